@@ -1,0 +1,6 @@
+public interface ITimeStampAware<TTimestampAware>
+{
+    long TimeStampMs { get; set; }
+
+    void CopyTo(TTimestampAware other);
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Needs no members of its own; all behaviour comes from SimplePopupDialog.
+/// </summary>
+public class LoggedTwicePopupDialog : SimplePopupDialog<LoggedTwicePopupDialog> { }

@@ -1,0 +1,53 @@
+using UnityEngine;
+
+[RequireComponent(typeof(MeshRenderer))]
+public class OffsetMatWithWorldSpace : MonoBehaviour
+{
+	private void Start()
+	{
+		// Reading material gives this renderer its own instance, so offsets leave other renderers
+		// untouched.
+		this.m_material = base.GetComponent<MeshRenderer>().material;
+		this.m_transform = base.transform;
+	}
+
+	private void Update()
+	{
+		// Degrees to radians.
+		float num = this.m_transform.eulerAngles.y * 0.0174532924f;
+		float num2 = Mathf.Cos(num);
+		float num3 = Mathf.Sin(num);
+		Vector2 baseOffset = this.m_baseOffset;
+		Vector3 position = this.m_transform.position;
+		if (this.m_X)
+		{
+			// Uses position x and y, rotated by yaw. For example, yaw 0, x 10, y 5 and factor 0.1
+			// give an offset of (1.0, 0.5).
+			baseOffset.x += (position.x * num2 + position.y * num3) * this.m_factor;
+		}
+		if (this.m_Z)
+		{
+			baseOffset.y += (position.x * num3 + position.y * num2) * this.m_factor;
+		}
+		this.m_material.SetTextureOffset(this.m_textureName, baseOffset);
+	}
+
+	[SerializeField]
+	private bool m_X = true;
+
+	[SerializeField]
+	private bool m_Z = true;
+
+	[SerializeField]
+	private Vector2 m_baseOffset = Vector2.zero;
+
+	[SerializeField]
+	private string m_textureName = "_MainTex";
+
+	[SerializeField]
+	private float m_factor = 0.1f;
+
+	private Material m_material;
+
+	private Transform m_transform;
+}

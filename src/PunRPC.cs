@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>Defines Photon's Remote Procedure Calls.</summary>
+public class PunRPC : System.Attribute
+{
+}

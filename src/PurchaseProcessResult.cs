@@ -1,0 +1,12 @@
+public enum PurchaseProcessResult
+{
+	/// <summary>
+	/// None is the default before any result is known.
+	/// </summary>
+	None,
+	Success,
+	Cancel,
+	Failure,
+	StoreFailure,
+	VerifFailure,
+}

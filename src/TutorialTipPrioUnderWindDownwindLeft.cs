@@ -1,0 +1,59 @@
+using System.Collections;
+using UnityEngine;
+
+public class TutorialTipPrioUnderWindDownwindLeft : MonoBehaviour
+{
+    [SerializeField] GameObject m_tutorialTip;
+
+    public static TutorialTipPrioUnderWindDownwindLeft Instance { get; private set; }
+
+    void Awake()
+    {
+        // The tip starts hidden and appears only through Show.
+        Hide();
+    }
+
+    void OnEnable()
+    {
+        Instance = this;
+    }
+
+    void OnDisable()
+    {
+        // Only this object clears Instance, so a newer enabled copy stays registered.
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+    public void Show(float delayS = 1f)
+    {
+        // Any pending delayed show is cancelled, so the most recent delay wins, such as 1 second
+        // by default.
+        StopAllCoroutines();
+        StartCoroutine(_ShowWithDelayS(delayS));
+    }
+
+    public void Hide()
+    {
+        if (m_tutorialTip != null)
+        {
+            m_tutorialTip.SetActive(false);
+        }
+    }
+
+    IEnumerator _ShowWithDelayS(float delayS)
+    {
+        // A delay of zero or less shows the tip in the same frame, with no wait.
+        if (delayS > 0f)
+        {
+            yield return new WaitForSeconds(delayS);
+        }
+
+        if (m_tutorialTip != null)
+        {
+            m_tutorialTip.SetActive(true);
+        }
+    }
+}

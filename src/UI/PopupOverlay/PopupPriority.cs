@@ -1,0 +1,7 @@
+namespace UI.PopupOverlay{
+	public enum PopupPriority{
+		Low,
+		Normal,
+		High
+	}
+}

@@ -1,0 +1,7 @@
+namespace UI.PopupOverlay{
+	public enum PopupState{
+		Hidden,
+		Loading,
+		Showing
+	}
+}

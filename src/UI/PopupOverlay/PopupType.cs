@@ -1,0 +1,13 @@
+namespace UI.PopupOverlay{
+	public enum PopupType{
+		None,
+		Welcome,
+		NewBoat,
+		Notifications,
+		FullBidons,
+		BoatUpgrading,
+		RegisterInvite,
+		RegisterConfirm,
+		Splashscreen
+	}
+}

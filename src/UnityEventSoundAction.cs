@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.Events;
+using AlvaRen.Common.Protocol;
+
+/// <summary>
+/// Serializable so a SoundAction event can be wired in the Inspector.
+/// </summary>
+[System.Serializable]
+public class UnityEventSoundAction : UnityEvent<SoundAction>
+{
+}
