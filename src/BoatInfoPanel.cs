@@ -239,7 +239,7 @@ public class BoatInfoPanel : MonoBehaviour
                 // Reset every frame so a stale prediction is not drawn once the boat turns away
                 // from the line.
                 _timeToLine = -1.0f;
-                if (raceState == AlvaRen.Common.Protocol.RaceStateIDs.OneMinute && localUser.UserRuleState == BoatStates.BaseRuleStatesIds.NONE)
+                if (raceState == AlvaRen.Common.Protocol.RaceStateIDs.OneMinute && localUser.UserRuleState == AlvaRen.Common.Protocol.UserStateIDs.NotStarted)
                 {
                     if (Singleton<GameplayManager>.Instance.StartPlane != null)
                     {

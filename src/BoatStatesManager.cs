@@ -267,7 +267,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
 
     private void SynchronizeClientRoomTime()
     {
-        if (Singleton<NetworkManager>.Instance.GameMode == GameMode.Race)
+        if (Singleton<NetworkManager>.Instance.GameMode == NetworkManager.Mode.Game)
         {
             // In race mode the client is taken to be half a round trip ahead of the server.
             clientAheadTimeMs = (Singleton<NetworkManager>.Instance.RoundTripTimeMs) / 2;   
@@ -551,7 +551,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
             
             // Before the race runs, the local boat ignores its speed, rotation and sail-switch
             // ratios.
-            if (user.IsLocal && Singleton<GameplayManager>.Instance.RaceState < RaceStateIDs.Running)
+            if (user.IsLocal && Singleton<GameplayManager>.Instance.RaceState < RaceStateIDs.Racing)
             {
                 boatModification.DownwindSpeedRatio = 1.0f;
                 boatModification.UpwindSpeedRatio = 1.0f;
@@ -570,7 +570,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
         simulation.Run(activeBoatStates, gameTimeMs, timeStepMs);
 
         //Post run
-        Setup setup = Singleton<GameplayManager>.Instance.LevelConfig.Rule;
+        RuleConfig setup = Singleton<GameplayManager>.Instance.LevelConfig.Rule;
         bool isPenaltyOn = setup.PenaltySpeedModeOn;
         foreach (User user in Singleton<UsersManager>.Instance.Users)
         {
@@ -599,7 +599,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
     {
         // Stored boat mods are reloaded for every known boat while the race state is at or below
         // Scoring.
-        if (Singleton<GameplayManager>.Instance.RaceState <= RaceStateIDs.Scoring)
+        if (Singleton<GameplayManager>.Instance.RaceState <= RaceStateIDs.Finished)
         {
             foreach (var item in this.activeBoatStates)
             {
@@ -739,7 +739,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
         {
             currentUser.CurrentPriorityRule = updateCollection.GetPriorityRuleByIndex(i);
             if (!currentUser.IsLocal)
-                currentUser.CurrentPriorityState = updateCollection.GetHasPriorityByIndex(i) ? User.PriorityState.Rule : User.PriorityState.Boat;
+                currentUser.CurrentPriorityState = updateCollection.GetHasPriorityByIndex(i) ? User.PriorityState.Priority : User.PriorityState.NoPriority;
         }
 
         if (updateCollection.HasRuleAllUsersLastPenaltyAndCount && !currentUser.IsLocal)
@@ -772,7 +772,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
                             if (priorityRule != PriorityRuleIDs.None)
                             {
                                 user.CurrentPriorityRule = priorityRule;
-                                user.CurrentPriorityState = hadPriority ? User.PriorityState.Rule : User.PriorityState.Boat;
+                                user.CurrentPriorityState = hadPriority ? User.PriorityState.Priority : User.PriorityState.NoPriority;
                             }
                         }
                     }

@@ -276,7 +276,7 @@ public class BuoyLaser : MonoBehaviour
         }
 
         // check should deactivate
-        shoudldDeactivate = GameplayManager.Instance.RaceState < RaceStateIDs.Countdown || GameplayManager.Instance.RaceState > RaceStateIDs.StartBlink;
+        shoudldDeactivate = GameplayManager.Instance.RaceState < RaceStateIDs.Warning || GameplayManager.Instance.RaceState > RaceStateIDs.OneMinute;
 
         return target;
     }

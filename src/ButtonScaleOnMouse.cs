@@ -5,12 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 //========================================
-[System.Serializable]
-public class ButtonScaleOnMouseClickEvent : UnityEvent<ButtonScaleOnMouse>
-{
-}
-
-//========================================
 public class ButtonScaleOnMouse : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
 {
     /// <summary>

@@ -244,7 +244,7 @@ public class ChallengeButtonBoatAnchor : MonoBehaviour
 				
 	    		_OnBoatPrefabLoaded(boatPrefab);
 			}, 
-			dontUseBundleManager:true);
+			false);
 	}
 
 	private void _OnBoatPrefabLoaded (GameObject boatPrefab)

@@ -74,7 +74,7 @@ public class ChatAvailability : Singleton<ChatAvailability>
 			return;
 		}
 
-		if (gameplayManager.RaceState < GameplayManager.State.InRace)
+		if (gameplayManager.RaceState < AlvaRen.Common.Protocol.RaceStateIDs.Racing)
 		{
 			return;
 		}

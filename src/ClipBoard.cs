@@ -1,19 +1,5 @@
 using UnityEngine;
 
-public interface IBoard
-{
-    /// <summary>
-    /// 文字列の設定
-    /// </summary>
-    void SetText(string str);
-
-    /// <summary>
-    /// 文字列をとってくる
-    /// うまくとれない端末or環境があります
-    /// </summary>
-    string GetText();
-}
-
 /// <summary>
 /// The board is created lazily on first use and is always the Android one, so its Java class must
 /// be present at runtime.

@@ -138,7 +138,7 @@ public class CommunityMessagesManager : Singleton<CommunityMessagesManager> {
         yield return new WaitUntil(() => isDone == true && LobbyPopupsOverlayManager.Instance != null);
         if (!hasShownSplash && splashMessages.Count > 0) {
             LobbyPopupsOverlayManager.Instance.HideAll();
-            LobbyPopupsOverlayManager.Instance.ShowPopup(PopupOverlay.PopupType.Splashscreen, null, splashMessages);
+            LobbyPopupsOverlayManager.Instance.ShowPopup(UI.PopupOverlay.PopupType.Splashscreen, null, splashMessages);
             hasShownSplash = true;
         }
     }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class CoroutineProxy : MonoBehaviour
 {
-    public void DelayedCall(Action callback, float delayS)
+    public void DelayedCall(Action callback, float delayS = 0.01f)
     {
         if (callback == null)
             return;

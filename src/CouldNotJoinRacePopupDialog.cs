@@ -42,13 +42,13 @@ public class CouldNotJoinRacePopupDialog : SimplePopupDialog<CouldNotJoinRacePop
         // QueuedUp it has started, and with no state or an earlier one the default text shows.
         if (raceStateNullable.HasValue)
         {
-            if (raceStateNullable.Value >= RaceStateIDs.Results)
+            if (raceStateNullable.Value >= RaceStateIDs.Finished)
             {
                 showAlreadyStarted = false;
                 showAlreadyFinished = true;
                 showDefaultInfo = false;
             }
-            else if (raceStateNullable.Value > RaceStateIDs.QueuedUp)
+            else if (raceStateNullable.Value > RaceStateIDs.Pending)
             {
                 showAlreadyStarted = true;
                 showAlreadyFinished = false;

@@ -527,9 +527,9 @@ public class CurrenciesManager : Singleton<CurrenciesManager> {
         if (!IsShopOpen && m_areButtonsEnabled) {
             // The bubble opens the shop only when the shop is closed and buttons are enabled. The
             // currency is stored as data so OpenShop and AreButtonsEnabled can read it back later.
-            m_bubble.Show(sourceUnit: null, contentText: trm.Get(contentLocalizationTag), clickCallback: OpenShop, bottomButtonCallback: OpenShop, data: currencyType);
+            m_bubble.Show(null, trm.Get(contentLocalizationTag), OpenShop, OpenShop, currencyType);
         } else {
-            m_bubble.Show(sourceUnit: null, contentText: trm.Get(contentLocalizationTag), clickCallback: null, bottomButtonCallback: null, data: currencyType);
+            m_bubble.Show(null, trm.Get(contentLocalizationTag), null, null, currencyType);
         }
     }
 

@@ -156,7 +156,7 @@ public class ElapsedTimePanel : MonoBehaviour
         }
 
         // build corrected display value: this is used for smoothing based on actual gametime deltas
-        if (raceState != AlvaRen.Common.Protocol.RaceStateIDs.NotInitialized && prevTimerValueMs == timerValueMs)
+        if (raceState != AlvaRen.Common.Protocol.RaceStateIDs.Pending && prevTimerValueMs == timerValueMs)
         {
             correctTimerValueMs += Mathf.FloorToInt(Time.deltaTime * 1000f);
         }

@@ -43,7 +43,8 @@ public struct GameSparksResponseError
         ERR310,
         ERR312,
         ERR311,
-        ERR999
+        ERR999,
+        PARSE_ERROR
     }
 
     public TypeMain MainType;

@@ -371,7 +371,7 @@ public class GameManager : Singleton<GameManager> {
             {
                 Debug.Log("Deserializing server settings as json string".ColorTo("ffee44"));
             }
-            ServerSettingsResponse = new Services.GameSparks.ResponseServerSettings().WithJSONDictRoot().WithRCErrorsCheck().FromJSonString(obj.ToString()) as Services.GameSparks.ResponseServerSettings;
+            ServerSettingsResponse = new Services.GameSparks.ResponseServerSettings().WithJSONDictRoot(null).WithRCErrorsCheck(false).FromJSonString(obj.ToString()) as Services.GameSparks.ResponseServerSettings;
         }
         else if (obj is GSData)
         {

@@ -58,7 +58,7 @@ public class IngameAdmin : MonoBehaviour
         {
             // Once the race leaves NotInitialized the button is hidden for good; nothing shows it
             // again.
-            if (Singleton<GameplayManager>.Instance.RaceState != AlvaRen.Common.Protocol.RaceStateIDs.NotInitialized)
+            if (Singleton<GameplayManager>.Instance.RaceState != AlvaRen.Common.Protocol.RaceStateIDs.Pending)
             {
                 forceStartButton.gameObject.SetActive(false);
             }

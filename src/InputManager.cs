@@ -100,7 +100,7 @@ public class InputManager : PlayerPrefsManager<InputManager> {
                 // Before the zero countdown the boat's base switch time applies; from then on it
                 // is scaled by the boat's modification ratio, e.g. 4 s with a ratio of 0.5 gives 2
                 // s.
-                return (Singleton<GameplayManager>.Instance.RaceState < AlvaRen.Common.Protocol.GameStateIDs.EnableZeroCountDown) ?
+                return (Singleton<GameplayManager>.Instance.RaceState < AlvaRen.Common.Protocol.RaceStateIDs.Racing) ?
                     Singleton<UsersManager>.Instance.LocalUser.BoatData.Setup.Sails.SailSwitchTimeS :
                     Singleton<UsersManager>.Instance.LocalUser.BoatData.Setup.Sails.SailSwitchTimeS * Singleton<BoatStatesManager>.Instance.GetBoatModification(Singleton<UsersManager>.Instance.LocalUser.Id).SailSwitchTimeRatio;
             }

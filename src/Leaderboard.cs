@@ -135,7 +135,7 @@ public class Leaderboard : MonoBehaviour
 
         Challenge? challenge = Singleton<GameplayManager>.Instance.GetCurrentChallenge();
 
-        if (challenge != null && challenge.Value.config != null && challenge.Value.config.isPrivate)
+        if (challenge != null && challenge.Value.config.isPrivate)
         {
             isVisible = true;
             // This flag stays set for the life of the component and makes UpdatePlayers read every
@@ -144,7 +144,7 @@ public class Leaderboard : MonoBehaviour
         }
         else if (alwaysVisible)
         {
-            isVisible = Singleton<GameplayManager>.Instance.RaceState > RaceStateIDs.NotReady;
+            isVisible = Singleton<GameplayManager>.Instance.RaceState > RaceStateIDs.Pending;
         }
         else if (Singleton<GameplayManager>.Instance.RaceState == RaceStateIDs.Racing)
         {

@@ -200,7 +200,7 @@ public class LeaderboardEntry : MonoBehaviour
                         {
                             // A state below NoCP or a non-empty penalty means disqualified; any
                             // other unfinished or unknown boat is shown as not finished.
-                            if (state < UserStateIDs.NoCP || (data.Penalty != null && data.Penalty.Length > 0))
+                            if (state == UserStateIDs.FalseStarted || state == UserStateIDs.Disqualified || (data.Penalty != null && data.Penalty.Length > 0))
                             {
                                 text = "DSQ";
                             }

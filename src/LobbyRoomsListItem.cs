@@ -18,8 +18,8 @@ public class LobbyRoomsListItem : MonoBehaviour
 {
     private string                      roomName;
     public  TextMeshProUGUI             RoomNameText;
-    public  RaceStateIDs                RoomStateID = RaceStateIDs.Creating;
-    private RaceStateIDs                PreviousRoomStateID = RaceStateIDs.Creating;
+    public  RaceStateIDs                RoomStateID = RaceStateIDs.Pending;
+    private RaceStateIDs                PreviousRoomStateID = RaceStateIDs.Pending;
     public  int       SecondsElapsedSinceLastStateChange = 0;
     public  double    RoomTimeWhenLastStateChange = 0;
     public  TextMeshProUGUI             PlayerAmountText;
@@ -103,7 +103,7 @@ public class LobbyRoomsListItem : MonoBehaviour
         // When this row was already Finished and the room now reports a state before Prep1, the
         // row removes itself instead of showing the room again.
         if (PreviousRoomStateID == RaceStateIDs.Finished &&
-            RoomStateID < RaceStateIDs.Prep1)
+            RoomStateID < RaceStateIDs.Warning)
         {
             Destroy(gameObject);
             return;
@@ -131,7 +131,7 @@ public class LobbyRoomsListItem : MonoBehaviour
         // Join is only updated when canJoin is set; otherwise the button keeps whatever state it
         // already had.
         if (JoinButton != null && canJoin)
-            JoinButton.interactable = RoomStateID == RaceStateIDs.Creating && ri.playerCount < ri.maxPlayers;
+            JoinButton.interactable = RoomStateID == RaceStateIDs.Pending && ri.playerCount < ri.maxPlayers;
 
         if (InfoButton != null)
         {
@@ -140,12 +140,12 @@ public class LobbyRoomsListItem : MonoBehaviour
             col.a = 1f;
             InfoButton.targetGraphic.color = col;
             // Info opens from Prep1 onward, or at any state for an arena room.
-            InfoButton.interactable = RoomStateID >= RaceStateIDs.Prep1 || isArena;
+            InfoButton.interactable = RoomStateID >= RaceStateIDs.Warning || isArena;
         }
 
         if (WatchButton != null)
         {
-            WatchButton.interactable = RoomStateID < RaceStateIDs.Other;
+            WatchButton.interactable = RoomStateID < RaceStateIDs.Finished;
             Image strokeImage = WatchButton.GetComponent<Image>();
             if (strokeImage != null)
             {
@@ -252,8 +252,8 @@ public class LobbyRoomsListItem : MonoBehaviour
 
         if (TimeElapsed != null &&
             timeSpan > 0 &&
-            RoomStateID >= RaceStateIDs.Prep1 &&
-            RoomStateID < RaceStateIDs.Other &&
+            RoomStateID >= RaceStateIDs.Warning &&
+            RoomStateID < RaceStateIDs.Finished &&
             PreviousRoomStateID != RaceStateIDs.Finished)
         {
             // In the OneMinute state the elapsed time becomes a negative countdown from

@@ -510,7 +510,7 @@ public class LootBoxOpenScreen : SimplePopupDialog<LootBoxOpenScreen>
 		StopAllCoroutines ();
 		GameManager gameManager = GameManager.Instance;
 		SceneController sceneController = gameManager != null ? gameManager.SceneController : null;
-		SoundsManager.Instance.SetupMainMusic(sceneController == null || sceneController.IsInMarinaScene ? SoundMusic.Marina : SoundMusic.Menu);
+		SoundsManager.Instance.SetupMainMusic(sceneController == null || sceneController.IsInMarinaScene ? SoundMusic.Marina : SoundMusic.Lobby);
 		CurrenciesManager.Instance.AreButtonsEnabled = true;
 		// The server balance is applied on quit so the displayed totals match it after the
 		// animated additions.

@@ -157,7 +157,7 @@ public class MarinaBoatCustomToggle : MonoBehaviour
 		// This refresh the current boat in the marina
 		var marinaManager = Singleton<MarinaManager>.Instance;
 		if (marinaManager != null)
-			marinaManager.RefreshCurrentPontoon(secondaryVisibility: false);
+			marinaManager.RefreshCurrentPontoon(false);
 
 		// Keeps the Hidden bit so arriving while the shop is open leaves both scenes inactive.
 		m_displayStatus = (m_displayStatus & DisplayStatus.Hidden) == DisplayStatus.Hidden ? DisplayStatus.Marina | DisplayStatus.Hidden : DisplayStatus.Marina;
@@ -246,7 +246,7 @@ public class MarinaBoatCustomToggle : MonoBehaviour
 			{
 				var marinaManager = Singleton<MarinaManager>.Instance;
 				if (marinaManager != null)
-					marinaManager.RefreshCurrentPontoon(secondaryVisibility: false);
+					marinaManager.RefreshCurrentPontoon(false);
 			}
 		}
 	}

@@ -67,10 +67,10 @@ public class MarinaPopupPurchaseDecorationConfirmation : PopupPurchaseConfirmati
 
 		// Decorations cost stickers only; the first price slot is unused.
 		_Setup(
-			price: 0,
-			priceCredit: decoration.stickerPrice,
-			currencyTypeP: VirtualGoodType.none,
-			currencyTypeC: VirtualGoodType.stickers
+			0,
+			decoration.stickerPrice,
+			VirtualGoodType.none,
+			VirtualGoodType.stickers
 		);
 		m_callbackEmpty = callback;
 

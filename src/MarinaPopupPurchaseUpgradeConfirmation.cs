@@ -115,6 +115,6 @@ public class MarinaPopupPurchaseUpgradeConfirmation : PopupPurchaseConfirmation
 		var translationMgr = Singleton<TranslationManager>.Instance;
 		// Level 0 shows the named base level, with "standard" as the fallback text, instead of a
 		// number.
-		label.text = level > 0 ? translationMgr.Get("boat_stats_level_overall_short") + string.Format(" {0}", StringUtils.FloatToString(level, 0, 1, removeFloat: true)) : translationMgr == null ? "standard" : translationMgr.Get("boat_stats_level_0_name", string.Empty, "standard");
+		label.text = level > 0 ? translationMgr.Get("boat_stats_level_overall_short") + string.Format(" {0}", StringUtils.FloatToString(level, 0, 1)) : translationMgr == null ? "standard" : translationMgr.Get("boat_stats_level_0_name", string.Empty, "standard");
 	}
 }

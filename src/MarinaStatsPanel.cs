@@ -174,7 +174,7 @@ public class MarinaStatsPanel : MonoBehaviour
 
         // A failed join fades the scene back out and shows a generic error; success fades in to
         // cover the scene change.
-        if (!Singleton<NetworkManager>.Instance.CreateOrJoinRoom(currentBoat.TrainingChallengeId))
+        if (!Singleton<NetworkManager>.Instance.CreateOrJoinRoom(currentBoat.TrainingChallengeId, 1))
         {
             Singleton<GameManager>.Instance.SceneController.FadeOut();
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Tween = Com.Alralin.Networks.Tween;
 
 /// <summary>
 /// Component that tweens a RectTransform's anchored position between a serialized start position

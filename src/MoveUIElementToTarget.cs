@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Tween = Com.Alralin.Networks.Tween;
 
 /// <summary>
 /// Tweens this element from its first local position to a target's local position, once per play.

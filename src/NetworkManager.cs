@@ -1031,12 +1031,12 @@ public class NetworkManager : Singleton<NetworkManager>
         AnalyticsManager amInstance = AnalyticsManager.Instance;
         if (amInstance == null)
         {
-            Debug.LogWarningFormat("Could not send '{0}' analytics event as analytics manager could not be found".ColorTo("f2ad24"), AnalyticsManager.EVENT_PRIVATE_GAME);
+            Debug.LogWarningFormat("Could not send '{0}' analytics event as analytics manager could not be found".ColorTo("f2ad24"), AnalyticsManager.AnalyticsEventNames.PrivateGame);
         }
 
         if (!isInRoom)
         {
-            Debug.LogWarningFormat("Could not send '{0}' analytics event as no player count can be found".ColorTo("f2ad24"), AnalyticsManager.EVENT_PRIVATE_GAME);
+            Debug.LogWarningFormat("Could not send '{0}' analytics event as no player count can be found".ColorTo("f2ad24"), AnalyticsManager.AnalyticsEventNames.PrivateGame);
             return;
         }
 
@@ -1051,7 +1051,7 @@ public class NetworkManager : Singleton<NetworkManager>
 
         if (boatId < 0)
         {
-            Debug.LogWarningFormat("Could not send '{0}' analytics event as no proper boat id could be found".ColorTo("f2ad24"), AnalyticsManager.EVENT_PRIVATE_GAME);
+            Debug.LogWarningFormat("Could not send '{0}' analytics event as no proper boat id could be found".ColorTo("f2ad24"), AnalyticsManager.AnalyticsEventNames.PrivateGame);
             return;
         }
 
@@ -1309,7 +1309,7 @@ public class NetworkManager : Singleton<NetworkManager>
         OnBoatConfigReceived = callback;
         if (PhotonNetwork.inRoom)
         {
-            PhotonNetwork.RaiseEvent((byte)EventCodes.BoatConfigXMLRequest, new Dictionary<byte, object>(), false, defaultRaiseEventOptions);
+            PhotonNetwork.RaiseEvent((byte)EventCodes.RequestLevelConfigXML, new Dictionary<byte, object>(), false, defaultRaiseEventOptions);
         }
     }
 

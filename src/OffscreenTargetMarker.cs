@@ -103,7 +103,7 @@ public class OffscreenTargetMarker : MonoBehaviour
         GameplayManager gameplayManager = GameplayManager.Instance;
         // Markers stay hidden before the race starts; with no GameplayManager they are still
         // shown.
-        if (gameplayManager != null && gameplayManager.RaceState < RaceState.Started)
+        if (gameplayManager != null && gameplayManager.RaceState < AlvaRen.Common.Protocol.RaceStateIDs.Racing)
         {
             Hide();
             return;

@@ -384,7 +384,7 @@ public class PlayerManager : PlayerPrefsManager<PlayerManager> {
         yield return new WaitUntil(() => IsLobbyLoaded);
         LobbyPopupsOverlayManager popupManager = LobbyPopupsOverlayManager.Instance;
         if (popupManager == null) yield break;
-        popupManager.Hide(PopupOverlay.PopupType.RegisterInvite);
+        popupManager.Hide(UI.PopupOverlay.PopupType.RegisterInvite);
         // Checked again after the delay because the popup manager may be destroyed meanwhile, for
         // example on a scene change.
         yield return new WaitForSeconds(2.2f);

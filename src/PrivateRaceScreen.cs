@@ -723,7 +723,7 @@ public class PrivateRaceScreen : MonoBehaviour
         m_raceDataCreate.FreeHelps = response.FreeHelps;
 
         // boat
-        GameSparksBoat givenBoat = response.GivenBoat;
+        BoatSetupData givenBoat = response.GivenBoat;
         if (givenBoat != null)
         {
             // decoration
@@ -771,7 +771,7 @@ public class PrivateRaceScreen : MonoBehaviour
         m_raceDataJoin.FreeHelps = response.FreeHelps;
 
         // boat
-        GameSparksBoat givenBoat = response.GivenBoat;
+        BoatSetupData givenBoat = response.GivenBoat;
         if (givenBoat != null)
         {
             // decoration

@@ -111,7 +111,7 @@ public class RaceCourseStartImage : MonoBehaviour {
 
         // Compares by enum order: a missing manager, or any state from Starting on, hides the
         // picture with an animation.
-        if(gameplayManager == null || (byte)gameplayManager.RaceState >= (byte)GameplayManager.RaceStates.Starting) {
+        if(gameplayManager == null || (byte)gameplayManager.RaceState >= (byte)AlvaRen.Common.Protocol.RaceStateIDs.Racing) {
             _Hide(true);
         }
     }
@@ -133,7 +133,7 @@ public class RaceCourseStartImage : MonoBehaviour {
         }
 
         // Returns without clearing the flag, so after the race has ended init is never retried.
-        if((byte)GameplayManager.Instance.RaceState >= (byte)GameplayManager.RaceStates.Ended) {
+        if((byte)GameplayManager.Instance.RaceState >= (byte)AlvaRen.Common.Protocol.RaceStateIDs.Finished) {
             return;
         }
 

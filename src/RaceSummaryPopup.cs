@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Cinemachine;
-using AlvaRen.Common.Protocol.RaceSummary;
+using static AlvaRen.Common.Protocol.RaceSummary;
 using AlvaRen.Common.Settings;
 using Services.GameSparks;
 
@@ -1285,7 +1285,7 @@ public class RaceSummaryPopup : MonoBehaviour
 
             // Replay is offered only for a non-duel race in Challenge matchmaking mode; it stays
             // hidden otherwise.
-            if (!Singleton<PlayerManager>.Instance.LastIsDuel && Singleton<NetworkManager>.Instance.GameMode == MatchmakingConfig.MatchmakingMode.Challenge)
+            if (!Singleton<PlayerManager>.Instance.LastIsDuel && Singleton<NetworkManager>.Instance.GameMode == NetworkManager.Mode.Game)
                 replayButton.SetActive(true);
         }
 

@@ -68,11 +68,11 @@ public class RaceSummaryUI : MonoBehaviour
 
             if (networkManager.GameMode == NetworkManager.Mode.Observation)
             {
-                return GameplayManager.Instance.RaceState >= RaceState.Ended && rankingManager.NumUsersRacing == 0;
+                return GameplayManager.Instance.RaceState >= RaceStateIDs.Finished && rankingManager.NumUsersRacing == 0;
             }
 
             return rankingManager.IsRaceFinished || rankingManager.IsLocalUserArrived
-                || (GameplayManager.Instance != null && GameplayManager.Instance.IsCurrentChallengeMatch && GameplayManager.Instance.RaceState > RaceState.NotReady && rankingManager.CheckLocalVictoryByForfeit);
+                || (GameplayManager.Instance != null && GameplayManager.Instance.IsCurrentChallengeMatch && GameplayManager.Instance.RaceState > RaceStateIDs.Pending && rankingManager.CheckLocalVictoryByForfeit);
         }
     }
 
@@ -230,7 +230,7 @@ public class RaceSummaryUI : MonoBehaviour
 
         _InvokePersonalSummary();
 
-        string userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralBestAvgSpeed]);
+        string userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.BEST_AVERAGE_SPEED_PLAYER_INDEX]);
         // An unknown id leaves the popup's previous name in place, while the number is still
         // overwritten.
         if (!string.IsNullOrEmpty(userName))
@@ -239,35 +239,35 @@ public class RaceSummaryUI : MonoBehaviour
         }
         raceSummaryPopup.GeneralBestAverageSpeedNum = raceSummary.Statistics.BestAverageSpeedKnots;
 
-        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralBestMaxSpeed]);
+        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.BEST_MAX_SPEED_PLAYER_INDEX]);
         if (!string.IsNullOrEmpty(userName))
         {
             raceSummaryPopup.GeneralBestMaxSpeedName = userName;
         }
         raceSummaryPopup.GeneralBestMaxSpeedNum = raceSummary.Statistics.BestMaxSpeedKnots;
 
-        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralQuickestStart]);
+        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.BEST_START_PLAYER_INDEX]);
         if (!string.IsNullOrEmpty(userName))
         {
             raceSummaryPopup.GeneralBestStartName = userName;
         }
         raceSummaryPopup.GeneralBestStartNum = raceSummary.Statistics.BestStartSeconds;
 
-        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralNumOfGybes]);
+        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.MOST_GYBES_PLAYER_INDEX]);
         if (!string.IsNullOrEmpty(userName))
         {
             raceSummaryPopup.GeneralLargestNumberOfGybesName = userName;
         }
         raceSummaryPopup.GeneralLargestNumberOfGybesNum = raceSummary.Statistics.MostGybes;
 
-        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralShortestDistanceSailed]);
+        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.SHORTEST_DISTANCE_PLAYER_INDEX]);
         if(!string.IsNullOrEmpty(userName))
         {
             raceSummaryPopup.GeneralShortestDistSailedName = userName;
         }
         raceSummaryPopup.GeneralShortestDistSailedNum = raceSummary.Statistics.ShortestDistanceSailedNauticalMiles;
 
-        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralNumOfPenalties]);
+        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.MOST_PENALTIES_PLAYER_INDEX]);
         if(!string.IsNullOrEmpty(userName))
         {
             raceSummaryPopup.GeneralLargestNumOfPenaltiesName = userName;
@@ -275,7 +275,7 @@ public class RaceSummaryUI : MonoBehaviour
         raceSummaryPopup.GeneralLargestNumOfPenaltiesNum = raceSummary.Statistics.MostPenalties;
 
         raceSummaryPopup.GeneralBestWindMaxSpeedNum = raceSummary.Statistics.BestMaxWindKnots;
-        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[(int)RaceSummary.Stat.GeneralBestMaxWindSpeed]);
+        userName = UsersManager.Instance.GetUserNameById(raceSummary.Statistics.PlayerIds[RaceSummary.RaceStatistics.BEST_MAX_WIND_PLAYER_INDEX]);
         if (!string.IsNullOrEmpty(userName))
         {
             raceSummaryPopup.GeneralBestWindMaxSpeedName = userName;
@@ -403,7 +403,7 @@ public class RaceSummaryUI : MonoBehaviour
                 // are repeated, keeping the line continuous.
                 if (rankedPlayer == null)
                 {
-                    raceSummaryPopup.LegsChartAddPositionChange(progress: progress, position: position, actorRanking.ActorID);
+                    raceSummaryPopup.LegsChartAddPositionChange(raceProgress: progress, position: position, actorRanking.ActorID);
                 }
                 else
                 {
@@ -411,7 +411,7 @@ public class RaceSummaryUI : MonoBehaviour
 
                     progress = rankedPlayerValue.Progress;
                     position = rankedPlayerValue.RankIndex;
-                    raceSummaryPopup.LegsChartAddPositionChange(progress: progress, position: position, actorRanking.ActorID);
+                    raceSummaryPopup.LegsChartAddPositionChange(raceProgress: progress, position: position, actorRanking.ActorID);
                 }
             }
 

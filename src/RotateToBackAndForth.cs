@@ -70,12 +70,12 @@ public class RotateToBackAndForth : MonoBehaviour
             if (m_forth)
             {
                 m_tweenMove.TweenRotation(m_origRotation, m_moveSettings.TargetRotation,
-                        m_moveSettings.TransitionTypeForth, m_moveSettings.MoveTimeS, useLocal: true);
+                        m_moveSettings.TransitionTypeForth, m_moveSettings.MoveTimeS);
             }
             else
             {
                 m_tweenMove.TweenRotation(m_moveSettings.TargetRotation, m_origRotation,
-                        m_moveSettings.TransitionTypeBack, m_moveSettings.MoveTimeS, useLocal: true);
+                        m_moveSettings.TransitionTypeBack, m_moveSettings.MoveTimeS);
             }
         }
     }
@@ -120,7 +120,7 @@ public class RotateToBackAndForth : MonoBehaviour
         m_forth = true;
         // The first forward leg is queued here, and Update runs it once m_isRunning is true.
         m_tweenMove.TweenRotation(m_origRotation, m_moveSettings.TargetRotation, m_moveSettings.TransitionTypeForth,
-                m_moveSettings.MoveTimeS, useLocal: true);
+                m_moveSettings.MoveTimeS);
     }
 
     void _OnStopped()

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Tween = Com.Alralin.Networks.Tween;
 
 /// <summary>
 /// Loops the scale endlessly between two setups, each with its own duration, easing and delay.

@@ -210,8 +210,8 @@ public class ScreenCertified : Singleton<ScreenCertified>
         // description start empty.
         UserInfos userInfos = playerDetails != null ? playerDetails.userInfos : new UserInfos().FromDefault();
 
-        m_fieldName.Init(userInfos.lastName, isDisplayError: true);
-        m_fieldFirstName.Init(userInfos.firstName, isDisplayError: true);
+        m_fieldName.Init(userInfos.lastName);
+        m_fieldFirstName.Init(userInfos.firstName);
         m_fieldFacebookPage.Init();
         m_fieldTweetName.Init();
         m_fieldInstagramName.Init();

@@ -12,7 +12,7 @@ public class ServiceArgument {
     public object Value;
     public bool IsVar;
     public bool IsInChecksum = true;
-    public ServiceArgument(string name, object value, bool isVar, bool isInChecksum = true) {
+    public ServiceArgument(string name, object value, bool isVar = false, bool isInChecksum = true) {
         Name = name;
         Value = value;
         IsVar = isVar;

@@ -56,10 +56,10 @@ public class SetupInput {
         }
     }
 
-    public void Init(string initText, bool canEditIfSet = false, int maxNumChars = 0) {
+    public void Init(string initText = null, bool canEditIfSet = false, int charLimit = 0) {
         OnMinNumChars(m_minNumChars);
         // A limit of 0 leaves the length unlimited.
-        Input.characterLimit = maxNumChars;
+        Input.characterLimit = charLimit;
 
         bool hasLabelSet = LabelSet != null;
         if (hasLabelSet) {

@@ -93,7 +93,7 @@ public class ShopAutoScrollList : MonoBehaviour
 		// so you won't see how the scroll is being directed (you will only see delays)
 
 		//-----
-		if (currencyType == VirtualGoodType.invalid)
+		if (currencyType == VirtualGoodType.none)
 		{
 			return;
 		}

@@ -111,7 +111,7 @@ public class SoundsManager: PlayerPrefsManager<SoundsManager>
     base.OnAwake();
     foreach (SoundPlayer prefab in this.soundPlayerPrefabs)
     {
-      if (prefab != null && prefab.SoundAction != SoundAction.NONE)
+      if (prefab != null && prefab.SoundAction != SoundAction.None)
       {
         // A later prefab with the same action replaces the earlier one in the lookup, but the
         // first pre-made instance is kept.
@@ -133,7 +133,7 @@ public class SoundsManager: PlayerPrefsManager<SoundsManager>
   public SoundPlayer PlaySound(SoundAction soundAction, Transform parent = null, bool canStopAndPlay=true, float volume = 1)
   {
     SoundPlayer prefab;
-    if (soundAction != SoundAction.NONE && prefabs.TryGetValue(soundAction, out prefab) && prefab != null)
+    if (soundAction != SoundAction.None && prefabs.TryGetValue(soundAction, out prefab) && prefab != null)
     {
       // This only checks that the prefab carries a SoundPlayer; the instance actually played is
       // chosen below.

@@ -33,6 +33,10 @@ public class State
         this.FSM = null;
     }
 
+    protected static UnityEngine.Object Instantiate(UnityEngine.Object original) { return UnityEngine.Object.Instantiate(original); }
+
+    protected static void Destroy(UnityEngine.Object obj) { UnityEngine.Object.Destroy(obj); }
+
     public virtual void Begin(object arg = null) { }
 
     public virtual void End() { }

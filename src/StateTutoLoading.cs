@@ -165,7 +165,7 @@ public class StateTutoLoading : State
     {
         var data = TutorialManager.Instance.GetData(m_currentIndex);
 
-        BoatState boatState = new BoatState();
+        AlvaRen.Common.BoatState boatState = new AlvaRen.Common.BoatState();
         Vector2 startPos;
 
         if (m_overrideBoatStart != null)

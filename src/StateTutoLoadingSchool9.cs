@@ -256,7 +256,7 @@ public class StateTutoLoadingSchool9 : State
 		TutorialUI.Instance.SetConditionPanelTuto(true);
 		TutorialManager.Instance.displayVMG = false;
 		TutorialManager.Instance.allowHeadToWind = true;
-		TutorialUI.Instance.SetAllures(disable: false);
+		TutorialUI.Instance.SetAllures(false);
 		TutorialUI.Instance.SetButtonRightSail(true);
 		TutorialUI.Instance.SetButtonRightTrim(true);
 		TutorialUI.Instance.SetButtonRightTack(false);

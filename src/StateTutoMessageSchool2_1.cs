@@ -27,7 +27,7 @@ public class StateTutoMessageSchool2_1 : StateTutoBase
 	{
 		TutorialUI.Instance.SetConditionPanelTuto(true);
 		TutorialManager.Instance.displayVMG = false;
-		TutorialUI.Instance.SetAllures(disable: true);
+		TutorialUI.Instance.SetAllures(true);
 	}
 
 	/// <summary>

@@ -39,7 +39,7 @@ public class StateTutoPrioUnderWindDownwindLeft : StateTutoBase
 		m_ValidatedBoatCollider = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
 		StartLineCollision startValidatedCollision = m_ValidatedBoatCollider.GetComponent<StartLineCollision>();
 		// Legindex -1 sets up the finish line without tying it to a course leg.
-		startValidatedCollision.Setup(StartLineCollision.Side.Center, bassinSize, _OnLegValidated, legIndex: -1);
+		startValidatedCollision.Setup(StartLineCollision.Side.Center, bassinSize, _OnLegValidated, legId: -1);
 
 		// The forbidden zones need the other boat object, so they are built in a coroutine that
 		// waits for it.

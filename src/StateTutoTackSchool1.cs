@@ -37,13 +37,13 @@ public class StateTutoTackSchool1 : StateTutoBase
         StartLineCollision startLineCenter = m_forbiddenCenterCollider.GetComponent<StartLineCollision>();
         // All three colliders share one callback, so touching any side fails the step the same
         // way.
-        startLineCenter.Setup(StartLineCollision.Side.Center, courseLength, _OnForbiddenZoneReached, mission: 2);
+        startLineCenter.Setup(StartLineCollision.Side.Center, courseLength, _OnForbiddenZoneReached, legId: 2);
         m_forbiddenLeftCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision startLineLeft = m_forbiddenLeftCollider.GetComponent<StartLineCollision>();
-        startLineLeft.Setup(StartLineCollision.Side.Left, courseLength, _OnForbiddenZoneReached, mission: 2);
+        startLineLeft.Setup(StartLineCollision.Side.Left, courseLength, _OnForbiddenZoneReached, legId: 2);
         m_forbiddenRightCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision startLineRight = m_forbiddenRightCollider.GetComponent<StartLineCollision>();
-        startLineRight.Setup(StartLineCollision.Side.Right, courseLength, _OnForbiddenZoneReached, mission: 2);
+        startLineRight.Setup(StartLineCollision.Side.Right, courseLength, _OnForbiddenZoneReached, legId: 2);
 
         // Highlight controls
 		TutorialHightlightControls[] allTutorialHightlightControls = Resources.FindObjectsOfTypeAll<TutorialHightlightControls>();

@@ -37,13 +37,13 @@ public class StateTutoTackSchool2 : StateTutoBase
         StartLineCollision startLineCenter = m_forbiddenCenterCollider.GetComponent<StartLineCollision>();
         // Mission 3 is passed here, where the first tack lesson passes 2, so the colliders are set
         // up for this lesson.
-        startLineCenter.Setup(StartLineCollision.Side.Center, courseLength, _OnForbiddenZoneReached, mission: 3);
+        startLineCenter.Setup(StartLineCollision.Side.Center, courseLength, _OnForbiddenZoneReached, legId: 3);
         m_forbiddenLeftCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision startLineLeft = m_forbiddenLeftCollider.GetComponent<StartLineCollision>();
-        startLineLeft.Setup(StartLineCollision.Side.Left, courseLength, _OnForbiddenZoneReached, mission: 3);
+        startLineLeft.Setup(StartLineCollision.Side.Left, courseLength, _OnForbiddenZoneReached, legId: 3);
         m_forbiddenRightCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision startLineRight = m_forbiddenRightCollider.GetComponent<StartLineCollision>();
-        startLineRight.Setup(StartLineCollision.Side.Right, courseLength, _OnForbiddenZoneReached, mission: 3);
+        startLineRight.Setup(StartLineCollision.Side.Right, courseLength, _OnForbiddenZoneReached, legId: 3);
 
         // Highlight controls
         TutorialHightlightControls[] allTutorialHightlightControls = Resources.FindObjectsOfTypeAll<TutorialHightlightControls>();

@@ -39,7 +39,7 @@ public class StateTutoThreeLenghPrio : StateTutoBuoys2
         StartLineCollision forbiddenCollisionCenter = m_IA_turnCollider.GetComponent<StartLineCollision>();
         // This collider only reacts to the computer boat and turns it rather than failing the
         // player.
-        forbiddenCollisionCenter.Setup(StartLineCollision.Side.Center, bassinSize, _OnTurnZoneReached, mission: -1);
+        forbiddenCollisionCenter.Setup(StartLineCollision.Side.Center, bassinSize, _OnTurnZoneReached, legId: -1);
         forbiddenCollisionCenter.IA_only = true;
         // The boat colliders need the computer boat, which may not exist yet, so registration runs
         // in a coroutine.
@@ -126,7 +126,7 @@ public class StateTutoThreeLenghPrio : StateTutoBuoys2
 
         if (TutorialTipChangeSail.Instance)
         {
-            TutorialTipChangeSail.Instance.OrderPressButton();
+            TutorialTipChangeSail.Instance.OrderPressButton(true);
         }
 
         if (TutorialTipGoAroundBackUpwind.Instance)

@@ -27,13 +27,13 @@ public class StateTutoVMGSchool1 : StateTutoBase
         //Instantiate 3 forbidden colliders
         m_forbiddenCenterCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision forbiddenCollisionCenter = m_forbiddenCenterCollider.GetComponent<StartLineCollision>();
-        forbiddenCollisionCenter.Setup(StartLineCollision.Side.Center, bassinSize, _OnForbiddenZoneReached, mission:2);
+        forbiddenCollisionCenter.Setup(StartLineCollision.Side.Center, bassinSize, _OnForbiddenZoneReached, legId: 2);
         m_forbiddenLeftCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision forbiddenCollisionLeft = m_forbiddenLeftCollider.GetComponent<StartLineCollision>();
-        forbiddenCollisionLeft.Setup(StartLineCollision.Side.Left, bassinSize, _OnForbiddenZoneReached, mission:2);
+        forbiddenCollisionLeft.Setup(StartLineCollision.Side.Left, bassinSize, _OnForbiddenZoneReached, legId: 2);
         m_forbiddenRightCollider = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
         StartLineCollision forbiddenCollisionRight = m_forbiddenRightCollider.GetComponent<StartLineCollision>();
-        forbiddenCollisionRight.Setup(StartLineCollision.Side.Right, bassinSize, _OnForbiddenZoneReached, mission:2);
+        forbiddenCollisionRight.Setup(StartLineCollision.Side.Right, bassinSize, _OnForbiddenZoneReached, legId: 2);
         
         // Highlight controls
 		TutorialHightlightWindSockSchool[] allTutorialHightlightControls = Resources.FindObjectsOfTypeAll<TutorialHightlightWindSockSchool>();

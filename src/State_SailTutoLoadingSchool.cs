@@ -119,7 +119,7 @@ public class StateTutoLoadingSchool6 : State
         Singleton<GameManager>.Instance.SceneController.OnGameplaySceneLoaded -= _OnGameplaySceneLoaded;
         StateTutoBase prevState = this.FSM.PrevState as StateTutoBase;
         // Passes -1 as the leg index when the previous state is not a tutorial step.
-        Singleton<GameplayManager>.Instance.VerifyBuoysStates( prevState != null ? prevState.LegIndex : -1, visibleBefore: false, activeBefore: false, ignoreInactive: true );
+        Singleton<GameplayManager>.Instance.VerifyBuoysStates( prevState != null ? prevState.LegIndex : -1, activateStartBuoysNotEnd: false, shouldAllowOffscreenMarkers: false, allowDeactivateAsset: true );
 
         // The course setup needs the level config. If it is not loaded yet, setup waits for the
         // change event instead of placing boats on an empty course.
@@ -219,7 +219,7 @@ public class StateTutoLoadingSchool6 : State
 
         // The tutorial is always reported as successful. Only the forced flag separates a user
         // quit from running out of steps.
-        TutorialManager.Instance.OnDone( success: true, forced: isForcedQuit );
+        TutorialManager.Instance.OnDone( success: true, isForcedQuit: isForcedQuit );
 
         // When a network manager exists it handles the return to the lobby. Otherwise the lobby
         // scene is loaded directly.
@@ -396,7 +396,7 @@ public class StateTutoLoadingSchool7 : State
     {
         Singleton<GameManager>.Instance.SceneController.OnGameplaySceneLoaded -= _OnGameplaySceneLoaded;
         StateTutoBase prevState = this.FSM.PrevState as StateTutoBase;
-        Singleton<GameplayManager>.Instance.VerifyBuoysStates( prevState != null ? prevState.LegIndex : -1, visibleBefore: false, activeBefore: false, ignoreInactive: true );
+        Singleton<GameplayManager>.Instance.VerifyBuoysStates( prevState != null ? prevState.LegIndex : -1, activateStartBuoysNotEnd: false, shouldAllowOffscreenMarkers: false, allowDeactivateAsset: true );
 
         if ( !Singleton<GameplayManager>.Instance.LevelConfigLoaded )
         {
@@ -491,7 +491,7 @@ public class StateTutoLoadingSchool7 : State
             Singleton<GameplayManager>.Instance.DeactivateAllBuoys();
         }
 
-        TutorialManager.Instance.OnDone( success: true, forced: isForcedQuit );
+        TutorialManager.Instance.OnDone( success: true, isForcedQuit: isForcedQuit );
 
         if ( Singleton<NetworkManager>.Instance != null )
         {
@@ -679,7 +679,7 @@ public class StateTutoLoadingSchool8 : State
     {
         Singleton<GameManager>.Instance.SceneController.OnGameplaySceneLoaded -= _OnGameplaySceneLoaded;
         StateTutoBase prevState = this.FSM.PrevState as StateTutoBase;
-        Singleton<GameplayManager>.Instance.VerifyBuoysStates( prevState != null ? prevState.LegIndex : -1, visibleBefore: false, activeBefore: false, ignoreInactive: true );
+        Singleton<GameplayManager>.Instance.VerifyBuoysStates( prevState != null ? prevState.LegIndex : -1, activateStartBuoysNotEnd: false, shouldAllowOffscreenMarkers: false, allowDeactivateAsset: true );
 
         if ( !Singleton<GameplayManager>.Instance.LevelConfigLoaded )
         {
@@ -788,7 +788,7 @@ public class StateTutoLoadingSchool8 : State
             Singleton<GameplayManager>.Instance.DeactivateAllBuoys();
         }
 
-        TutorialManager.Instance.OnDone( success: true, forced: isForcedQuit );
+        TutorialManager.Instance.OnDone( success: true, isForcedQuit: isForcedQuit );
 
         if ( Singleton<NetworkManager>.Instance != null )
         {

@@ -5,7 +5,7 @@ using System.Text;
 /// A fixed-size buffer sorted by ascending timestamp. Empty slots hold EmptyTimeStampMs and sit at
 /// the front, and slot instances are reused.
 /// </summary>
-public class TimeBufferCollection<TTimestampAware> where TTimestampAware : ITimeStampAware<TTimestampAware>, new()
+public partial class TimeBufferCollection<TTimestampAware> where TTimestampAware : ITimeStampAware<TTimestampAware>, new()
 {
 	/// <summary>
 	/// Lower than any timestamp that fits in an int, so empty slots sort first.

@@ -185,7 +185,7 @@ public class TutorialHighlightWindAllure : MonoBehaviour
 			}
 		}
 
-		DisplayedState displayedState = default;
+		AlvaRen.Common.BoatState displayedState = default;
 		bool isLocalSailingPortSide = false;
 		if (Singleton<UsersManager>.Instance != null && Singleton<UsersManager>.Instance.LocalUser != null)
 		{

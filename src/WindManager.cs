@@ -30,7 +30,7 @@ public class WindManager : Singleton<WindManager>
             // zero or below.
             if(maxWindShadowRange <= 0 && BoatStatesManager.Instance != null && BoatStatesManager.Instance.Simulation != null)
             {
-                maxWindShadowRange = BoatStatesManager.Instance.Simulation.MaxDistanceToApplyWindShadow;
+                maxWindShadowRange = (float)BoatStatesManager.Instance.Simulation.MaxDistanceToApplyWindShadow;
             }
 
             return maxWindShadowRange;

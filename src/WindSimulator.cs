@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using AlvaRen.Common;
-using AlvaRen.Common.Wind;
+using static AlvaRen.Common.Wind;
 
 /// <summary>
 /// Pushes inspector values to the wind grid only on frames where they change, and samples the grid

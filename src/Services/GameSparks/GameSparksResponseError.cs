@@ -31,7 +31,8 @@ namespace Services.GameSparks
         public enum ResultStatus
         {
             SignedIn,
-            Authenticate
+            Authenticate,
+            SwitchToNickname
         }
 
         public ResultStatus result;

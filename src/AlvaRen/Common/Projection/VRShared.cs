@@ -205,7 +205,7 @@ public static class VRIXMLProjection
 		return ToUnityPosition(obrarenPositionMeters.x, obrarenPositionMeters.y, yMax);
 	}
 
-	public static Vector3 ToUnityPosition(AlvaRen.Common.Config.XmlVector2D obrarenPositionMeters, float yMax)
+	public static Vector3 ToUnityPosition(this AlvaRen.Common.Config.XmlVector2D obrarenPositionMeters, float yMax)
 	{
 		return ToUnityPosition((float)obrarenPositionMeters.x, (float)obrarenPositionMeters.y, yMax);
 	}
@@ -223,7 +223,7 @@ public static class OBRARENSimulationProjection
 	/// <summary>
 	/// Simulation x and z swap places: simulation (10, 2, 5) becomes Unity (5, 2, 10).
 	/// </summary>
-	public static Vector3 ToUnityPosition(Vector3D obrarenPositionMeters)
+	public static Vector3 ToUnityPosition(this Vector3D obrarenPositionMeters)
 	{
 		return new Vector3(obrarenPositionMeters.z * 1, obrarenPositionMeters.y * 1, obrarenPositionMeters.x * 1);
 	}
@@ -245,7 +245,7 @@ public static class OBRARENSimulationProjection
 	/// <summary>
 	/// A simulation heading of 90 becomes Unity heading 0.
 	/// </summary>
-	public static float ToUnityBoatHeadingDegrees(float obrarenHeadingDegrees)
+	public static float ToUnityBoatHeadingDegrees(this float obrarenHeadingDegrees)
 	{
 		return obrarenHeadingDegrees - 90;
 	}
@@ -253,7 +253,7 @@ public static class OBRARENSimulationProjection
 	/// <summary>
 	/// Wind shifts by +90, opposite to the boat heading: simulation 0 becomes 90.
 	/// </summary>
-	public static float ToUnityWindDirectionDegrees(float obrarenDirectionDegrees)
+	public static float ToUnityWindDirectionDegrees(this float obrarenDirectionDegrees)
 	{
 		return obrarenDirectionDegrees + 90;
 	}

@@ -1,0 +1,71 @@
+using System;
+
+/// <summary>
+/// One row of the challenge history: title, start day, rank, races run over the races needed and
+/// average points. Odd rows are shaded; the boat button shows the boat's name in the history's
+/// help bubble.
+/// </summary>
+public class challengeItemManager : UnityEngine.MonoBehaviour
+{
+	public challengeItemManager()
+	{
+	}
+
+	public void Init(ChallengesHistory owner, Services.GameSparks.ChallengeResult result, bool isOddRow)
+	{
+		this.owner = owner;
+		this.boatName = result.challenge.boat.name;
+
+		this.title.text = result.challenge.title;
+		DateTime dateTime = TimeUtils.UnixTimeToDateTime(result.challenge.date.start);
+		this.day.text = dateTime.Day.ToString();
+		// A rank of 0 means not ranked.
+		this.rank.text = (result.rank > 0) ? result.rank.ToString() : "-";
+		this.races.text = result.nbRace.ToString() + " / " + result.minRaces.ToString();
+		this.points.text = StringUtils.FloatToString(result.avgPoints, 1, 1);
+		if (this.talririxIcon != null)
+		{
+			this.talririxIcon.SetActive(result.challenge.isTALRIRIX);
+		}
+		if (this.background != null)
+		{
+			this.background.enabled = isOddRow;
+		}
+	}
+
+	public void OnClickBoat()
+	{
+		if (this.owner != null && !string.IsNullOrEmpty(this.boatName) && this.boatButton != null)
+		{
+			this.owner.ShowBubble(this.boatButton.position, this.boatName);
+		}
+	}
+
+	[UnityEngine.SerializeField]
+	private TMPro.TextMeshProUGUI title;
+
+	[UnityEngine.SerializeField]
+	private TMPro.TextMeshProUGUI day;
+
+	[UnityEngine.SerializeField]
+	private TMPro.TextMeshProUGUI rank;
+
+	[UnityEngine.SerializeField]
+	private TMPro.TextMeshProUGUI races;
+
+	[UnityEngine.SerializeField]
+	private TMPro.TextMeshProUGUI points;
+
+	[UnityEngine.SerializeField]
+	private UnityEngine.GameObject talririxIcon;
+
+	[UnityEngine.SerializeField]
+	private UnityEngine.UI.Image background;
+
+	[UnityEngine.SerializeField]
+	private UnityEngine.RectTransform boatButton;
+
+	private ChallengesHistory owner;
+
+	private string boatName;
+}

@@ -1,0 +1,71 @@
+// Stand-in for TextMeshPro (TMPro, not rebuilt): TMP_Dropdown. The option list is not shown; value
+// changes (clamped to the options) fire onValueChanged and refresh the caption, as in Unity.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public class TMP_Dropdown : Selectable
+	{
+		[Serializable]
+		public class OptionData
+		{
+			[SerializeField] string m_Text;
+			[SerializeField] Sprite m_Image;
+
+			public OptionData() { }
+			public OptionData(string text) { m_Text = text; }
+			public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
+
+			public string text { get { return m_Text; } set { m_Text = value; } }
+			public Sprite image { get { return m_Image; } set { m_Image = value; } }
+		}
+
+		[Serializable]
+		public class OptionDataList
+		{
+			[SerializeField] List<OptionData> m_Options = new List<OptionData>();
+			public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
+		}
+
+		[Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+		[SerializeField] TMP_Text m_CaptionText;
+		[SerializeField] Image m_CaptionImage;
+		[SerializeField] int m_Value;
+		[SerializeField] OptionDataList m_Options = new OptionDataList();
+		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+		protected TMP_Dropdown() { }
+
+		public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+		public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
+		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+		public int value
+		{
+			get { return m_Value; }
+			set
+			{
+				if (value == m_Value || options.Count == 0) return;
+				m_Value = Mathf.Clamp(value, 0, options.Count - 1);
+				RefreshShownValue();
+				m_OnValueChanged.Invoke(m_Value);
+			}
+		}
+
+		public void RefreshShownValue()
+		{
+			OptionData data = m_Value >= 0 && m_Value < options.Count ? options[m_Value] : new OptionData();
+			if (m_CaptionText != null) m_CaptionText.text = data.text ?? string.Empty;
+			if (m_CaptionImage != null) { m_CaptionImage.sprite = data.image; m_CaptionImage.enabled = m_CaptionImage.sprite != null; }
+		}
+
+		public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
+
+		public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
+	}
+}

@@ -1,0 +1,55 @@
+// Stand-in for UnityEngine (engine, not rebuilt): Random, a seeded xorshift128 generator.
+using System;
+
+namespace UnityEngine
+{
+	public static class Random
+	{
+		static uint s0, s1, s2, s3;
+
+		// A fixed start so runs are repeatable until the game seeds it.
+		static Random() { InitState(0x2545F491); }
+
+		public static void InitState(int seed)
+		{
+			s0 = (uint)seed;
+			s1 = s0 * 1812433253u + 1u;
+			s2 = s1 * 1812433253u + 1u;
+			s3 = s2 * 1812433253u + 1u;
+		}
+
+		static uint NextUInt()
+		{
+			uint t = s0 ^ (s0 << 11);
+			s0 = s1; s1 = s2; s2 = s3;
+			s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
+			return s3;
+		}
+
+		// 0..1, both ends included.
+		public static float value { get { return (NextUInt() & 0x7FFFFFu) / 8388607f; } }
+
+		public static float Range(float minInclusive, float maxInclusive)
+		{
+			float t = value;
+			return minInclusive + (maxInclusive - minInclusive) * t;
+		}
+		public static int Range(int minInclusive, int maxExclusive)
+		{
+			if (minInclusive == maxExclusive) return minInclusive;
+			if (minInclusive < maxExclusive)
+				return (int)(minInclusive + (long)(NextUInt() % (uint)((long)maxExclusive - minInclusive)));
+			return (int)(minInclusive - (long)(NextUInt() % (uint)((long)minInclusive - maxExclusive)));
+		}
+
+		public static Vector2 insideUnitCircle
+		{
+			get
+			{
+				float angle = value * 2f * Mathf.PI;
+				float r = Mathf.Sqrt(value);
+				return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
+			}
+		}
+	}
+}

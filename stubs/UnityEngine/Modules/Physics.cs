@@ -1,0 +1,216 @@
+// Stand-in for UnityEngine (engine, not rebuilt): colliders and physics queries. Nothing is simulated (no
+// bodies move, no contact messages are sent); the queries (Physics.Raycast, Physics2D.Raycast and
+// OverlapPoint) are answered with real geometry against the enabled colliders of active objects.
+using System;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Collider : Component
+	{
+		[SerializeField] bool m_Enabled = true;
+		[SerializeField] bool m_IsTrigger;
+
+		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
+		public Bounds bounds { get { return WorldBounds(); } }
+
+		internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
+		internal virtual bool Intersect(Ray ray, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
+	}
+
+	public sealed class BoxCollider : Collider
+	{
+		[SerializeField] Vector3 m_Center;
+		[SerializeField] Vector3 m_Size = Vector3.one;
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
+
+		internal override Bounds WorldBounds() { return Mesh.ToWorld(new Bounds(m_Center, m_Size), transform.localToWorldMatrix); }
+
+		// slab test in the box's own space; the ray parameter is the same in world space
+		internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
+		{
+			distance = 0f;
+			normal = Vector3.zero;
+			Vector3 o = transform.InverseTransformPoint(ray.origin), d = transform.InverseTransformVector(ray.direction);
+			Vector3 min = m_Center - m_Size * 0.5f, max = m_Center + m_Size * 0.5f;
+			float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
+			int axis = -1;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-9f)
+				{
+					if (o[i] < min[i] || o[i] > max[i]) return false;
+					continue;
+				}
+				float t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
+				if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; }
+				if (t1 > tNear) { tNear = t1; axis = i; }
+				if (t2 < tFar) tFar = t2;
+				if (tNear > tFar || tFar < 0f) return false;
+			}
+			if (tNear < 0f) return false; // the ray starts inside: Unity's Raycast doesn't report that collider
+			distance = tNear;
+			Vector3 n = Vector3.zero;
+			n[axis] = d[axis] > 0f ? -1f : 1f;
+			normal = transform.TransformDirection(n).normalized;
+			return true;
+		}
+	}
+
+	public struct RaycastHit
+	{
+		internal Collider m_Collider;
+
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider { get { return m_Collider; } }
+		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+	}
+
+	public static class Physics
+	{
+		public const int DefaultRaycastLayers = ~(1 << 2);
+		public const int AllLayers = -1;
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers); }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			hitInfo = new RaycastHit();
+			bool found = false;
+			foreach (var c in Object.FindObjectsOfType<Collider>())
+			{
+				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+				if (!c.Intersect(ray, out float d, out Vector3 n) || d > maxDistance || found && d >= hitInfo.distance) continue;
+				hitInfo = new RaycastHit { m_Collider = c, point = ray.GetPoint(d), normal = n, distance = d };
+				found = true;
+			}
+			return found;
+		}
+	}
+
+	public class Collider2D : Behaviour
+	{
+		[SerializeField] Vector2 m_Offset;
+		[SerializeField] bool m_IsTrigger;
+
+		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
+		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
+
+		/// <summary>True when the world point lies inside the collider's area.</summary>
+		public virtual bool OverlapPoint(Vector2 point) { return false; }
+
+		// the collider's outline in world space (x, y), as segments
+		internal virtual Vector2[] Outline(out bool closed) { closed = false; return new Vector2[0]; }
+		internal Vector2 World(Vector2 local) { Vector3 p = transform.TransformPoint(local + m_Offset); return new Vector2(p.x, p.y); }
+	}
+
+	public sealed class BoxCollider2D : Collider2D
+	{
+		[SerializeField] Vector2 m_Size = Vector2.one;
+
+		public Vector2 size { get { return m_Size; } set { m_Size = value; } }
+
+		public override bool OverlapPoint(Vector2 point)
+		{
+			Vector3 local = transform.InverseTransformPoint(new Vector3(point.x, point.y, transform.position.z));
+			Vector2 p = new Vector2(local.x, local.y) - offset;
+			return Math.Abs(p.x) <= m_Size.x * 0.5f && Math.Abs(p.y) <= m_Size.y * 0.5f;
+		}
+
+		internal override Vector2[] Outline(out bool closed)
+		{
+			closed = true;
+			Vector2 h = m_Size * 0.5f;
+			return new[] { World(new Vector2(-h.x, -h.y)), World(new Vector2(h.x, -h.y)), World(new Vector2(h.x, h.y)), World(new Vector2(-h.x, h.y)) };
+		}
+	}
+
+	public sealed class EdgeCollider2D : Collider2D
+	{
+		[SerializeField] Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+
+		public Vector2[] points { get { return (Vector2[])m_Points.Clone(); } set { m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
+		public int pointCount { get { return m_Points.Length; } }
+
+		internal override Vector2[] Outline(out bool closed)
+		{
+			closed = false;
+			return m_Points.Select(World).ToArray();
+		}
+	}
+
+	public class Effector2D : Behaviour { }
+
+	public struct RaycastHit2D
+	{
+		internal Collider2D m_Collider;
+
+		public Vector2 point { get; set; }
+		public Vector2 normal { get; set; }
+		public float distance { get; set; }
+		public float fraction { get; set; }
+		public Collider2D collider { get { return m_Collider; } }
+		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+
+		public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
+	}
+
+	public static class Physics2D
+	{
+		public const int DefaultRaycastLayers = ~(1 << 2);
+		public const int AllLayers = -1;
+
+		static Collider2D[] Colliders(int layerMask)
+		{
+			return Object.FindObjectsOfType<Collider2D>().Where(c => c.isActiveAndEnabled && (layerMask & (1 << c.gameObject.layer)) != 0).ToArray();
+		}
+
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
+		/// <summary>The nearest collider along the ray; a collider holding the origin is hit at the origin.</summary>
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+		{
+			var best = new RaycastHit2D();
+			Vector2 dir = direction.normalized;
+			if (dir == Vector2.zero) return best;
+			float bestT = float.PositiveInfinity;
+			foreach (var c in Colliders(layerMask))
+			{
+				if (c.OverlapPoint(origin))
+				{
+					if (bestT > 0f) { bestT = 0f; best = new RaycastHit2D { m_Collider = c, point = origin, normal = -dir }; }
+					continue;
+				}
+				Vector2[] pts = c.Outline(out bool closed);
+				int n = closed ? pts.Length : pts.Length - 1;
+				for (int i = 0; i < n; i++)
+				{
+					Vector2 a = pts[i], b = pts[(i + 1) % pts.Length], e = b - a;
+					float den = dir.x * e.y - dir.y * e.x;
+					if (Math.Abs(den) < 1e-12f) continue;
+					Vector2 ao = a - origin;
+					float t = (ao.x * e.y - ao.y * e.x) / den, u = (ao.x * dir.y - ao.y * dir.x) / den;
+					if (t < 0f || t > distance || u < 0f || u > 1f || t >= bestT) continue;
+					bestT = t;
+					Vector2 nrm = new Vector2(-e.y, e.x).normalized;
+					if (Vector2.Dot(nrm, dir) > 0f) nrm = -nrm;
+					best = new RaycastHit2D { m_Collider = c, point = origin + dir * t, normal = nrm };
+				}
+			}
+			if (best)
+			{
+				best.distance = bestT;
+				best.fraction = float.IsInfinity(distance) ? 0f : bestT / distance;
+			}
+			return best;
+		}
+
+		public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers); }
+		public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return Colliders(layerMask).FirstOrDefault(c => c.OverlapPoint(point)); }
+	}
+}
