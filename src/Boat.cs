@@ -15,7 +15,7 @@ public class Boat : BoatUpdater
     /// </summary>
     public const string NoColorTag = "NoColor";
 
-    [SerializeField] public BoatSkeleton boatSkeleton;
+    [SerializeField] public BoatSkeleton boatSkeleton = new BoatSkeleton();
 
     [Header("Geometry")]
     [Tooltip("Tip of the bow; without it the bow is half the visual hull length ahead")]
@@ -132,7 +132,7 @@ public class Boat : BoatUpdater
                 return;
             }
             m_isInTheWay = value;
-            Renderer[] renderers = boatSkeleton != null ? boatSkeleton.GetRenderers(0) : GetComponentsInChildren<Renderer>();
+            Renderer[] renderers = GetComponentsInChildren<Renderer>(true);
             for (int i = 0; i < renderers.Length; i++)
             {
                 Material material = renderers[i] != null ? renderers[i].material : null;

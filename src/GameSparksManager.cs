@@ -83,8 +83,13 @@ public class GameSparksManager : Singleton<GameSparksManager>
 		DontDestroyOnLoad(gameObject);
 
 		GS.GameSparksAvailable += _OnGameSparksAvailable;
+	}
 
-		// Reading the state starts the SDK, which reports itself available once connected.
+	private void Start()
+	{
+		// Reading the state starts the SDK, which reports itself available once connected. If it
+		// already is, that report came before this manager existed: it is handled here, once the
+		// listeners of the session events are set up.
 		if (GS.Available)
 		{
 			_OnGameSparksAvailable(true);
@@ -105,8 +110,8 @@ public class GameSparksManager : Singleton<GameSparksManager>
 			return;
 		}
 
-		// A stored session of another (or no) loaded player signs in again without a request;
-		// a reconnection of the same player only reports the availability.
+		// The SDK came back with the stored session of a player not loaded yet: that player is
+		// signed in. A reconnection of the loaded player only reports the availability.
 		if (GS.Authenticated && (playerDetails == null || playerDetails.UserId != GS.GSPlatform.UserId))
 		{
 			_OnSignedIn(null, null, false);
@@ -292,8 +297,9 @@ public class GameSparksManager : Singleton<GameSparksManager>
 	#region Account
 
 	/// <summary>
-	/// Sends the password e-mail of a new account, or again with isResend. A new sign-up reloads
-	/// the account first, so its temporary credentials are known when the callback runs.
+	/// Sends the password e-mail of a new account, or again with isResend. A new sign-up gives the
+	/// account temporary credentials, so the account is loaded again for the sign-in form to know
+	/// them.
 	/// </summary>
 	public void SignUpWithMail(Action<ResponseSignUpWithMail> callback, string email, Action<ResponseSignUpWithMail> RCErrorHandler = null,
 		Action<ResponseSignUpWithMail> GSErrorHandler = null, bool isResend = false)
@@ -302,8 +308,7 @@ public class GameSparksManager : Singleton<GameSparksManager>
 		{
 			if (response != null && !isResend && GS.Authenticated)
 			{
-				_LoadUserDetails(() => { if (callback != null) callback(response); });
-				return;
+				_LoadUserDetails();
 			}
 
 			if (callback != null)

@@ -55,14 +55,14 @@ public partial class TimeBufferCollection<TTimestampAware> where TTimestampAware
 
 	public void RemoveAllAfter(int index)
 	{
-		// For example, with length 5 and index 2, slots 1 and 2 move to 3 and 4, then slots 0–2
-		// are marked empty.
+		// For example, with length 5 and index 2, slots 0–2 move to 2–4, then slots 0 and 1 are
+		// marked empty.
 		int shift = this.collection.Length - 1 - index;
-		for (int i = index; i > 0; i--)
+		for (int i = index; i >= 0; i--)
 		{
 			this.collection[i].CopyTo(this.collection[i + shift]);
 		}
-		for (int i = 0; i <= shift; i++)
+		for (int i = 0; i < shift; i++)
 		{
 			this.collection[i].TimeStampMs = EmptyTimeStampMs;
 		}

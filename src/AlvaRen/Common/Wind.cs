@@ -118,9 +118,8 @@ namespace AlvaRen.Common {
                 windHelpersPool[i].UpdateAsSpecificSource(inputs, mainWindHelper, i);
             }
 
-            // Sorts the XSecondI values ascending. After a swap, i -= 2 plus the loop increment
-            // rechecks the previous pair. Only XSecondI values move, while the R values stay in
-            // their slots.
+            // Sorts the sources by XSecondI ascending. After a swap, i -= 2 plus the loop increment
+            // rechecks the previous pair. Each source's R values move with its XSecondI.
             for (int i = 0; i < nbWindHelpers; i++) {
                 if (i > 0) {
                     var windHelper2 = windHelpersPool[i];
@@ -131,6 +130,8 @@ namespace AlvaRen.Common {
                         var swap = windHelper1.XSecondI;
                         windHelpersPool[i - 1].XSecondI = windHelper2.XSecondI;
                         windHelpersPool[i].XSecondI = swap;
+                        (windHelper1.RWindSpeed, windHelper2.RWindSpeed) = (windHelper2.RWindSpeed, windHelper1.RWindSpeed);
+                        (windHelper1.RWindDirection, windHelper2.RWindDirection) = (windHelper2.RWindDirection, windHelper1.RWindDirection);
 
                         i -= 2;
                     }

@@ -212,15 +212,13 @@ namespace AlvaRen.Common.Config
 
 			/// <summary>
 			/// The XML serializer uses this constructor, so the scale is fixed at 0.5 here whatever
-			/// visualScaling the file holds. The scaled lists are built now, before the serializer
-			/// fills the point lists.
+			/// visualScaling the file holds. The scaled lists are built on first read, after the
+			/// serializer fills the point lists.
 			/// </summary>
 			public OutlineSetup()
 			{
 				// XML default scale value
 				m_scale = 0.5f;
-				_RecalculateUpwindPointsScaled();
-				_RecalculateDownwindPointsScaled();
 			}
 
 			public OutlineSetup(float scale)

@@ -88,8 +88,7 @@ namespace AlvaRen.Common.Config
 
     /// <summary>
     /// These initializers stand when a rule element is missing. A present element is read into a
-    /// new instance that carries only its parsed attribute, so R15's TimeWindowMs is not 1000
-    /// there.
+    /// new instance that carries its parsed attribute and the class defaults.
     /// </summary>
     public class Priorities
     {
@@ -151,7 +150,7 @@ namespace AlvaRen.Common.Config
       public class R15Priority : Priority
       {
         [XmlIgnore]
-        public int TimeWindowMs;
+        public int TimeWindowMs = (int)TimeSpan.FromSeconds(1.0f).TotalMilliseconds;
       }
     }
   }

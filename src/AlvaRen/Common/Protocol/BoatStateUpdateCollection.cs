@@ -572,8 +572,6 @@ namespace AlvaRen.Common.Protocol {
         /// </summary>
         public void SetByPenaltyCollectionForLocalUser(LinkedList<PenaltyInfo> penalties) {
 
-            // The byte cast wraps for three or more penalties, since 300 exceeds 255, and the
-            // count then decodes wrongly.
             LastPenaltyAndCountEncoded = EncodePenaltyCount(penalties.Count);
             
             if (LastPenaltyAndCountEncoded > 0) {
@@ -954,7 +952,8 @@ namespace AlvaRen.Common.Protocol {
         }
 
         private byte EncodePenaltyCount(int count) {
-            return (byte) (count * 100);
+            // 300 would not fit in the byte, so the count stops at 2.
+            return (byte) (Math.Min(count, 2) * 100);
         }
 
         private byte EncodePenaltyReason(PenaltyReasons reason) {

@@ -98,6 +98,8 @@ namespace AlvaRen.Common.Serialization
 				Collection.HasRulePriorityRule = false;
 				Collection.HasRuleAllUsersLastPenaltyAndCount = false;
 				Collection.HasRuleRaceStartTimeMs = false;
+				Collection.HasRoomTimeMs = false;
+				Collection.HasAllPriorityRules = false;
 
                 for (int i = 0; i < itemsCount; i++)
 				{

@@ -95,11 +95,11 @@ namespace AlvaRen.Common.Serialization
 
             stream.SetLength(0);
 
-            // Ends only when the deflate stream end is reached; cut-off input never sets
-            // IsFinished, and the loop keeps going with 0-byte writes.
             while (!decompressor.IsFinished)
             {
                 int length = decompressor.Inflate(intermediateBuffer);
+                // Cut-off input never reaches the stream end.
+                if (length == 0 && !decompressor.IsFinished) throw new InvalidDataException("Truncated zip payload");
                 stream.Write(intermediateBuffer, 0, length);
             }
 
