@@ -73,7 +73,7 @@ public class PlayerManager : PlayerPrefsManager<PlayerManager> {
 
         // If the scene is already loaded when this runs, the lobby event will not fire again, so
         // the handler is called straight away.
-        if (Singleton<GameManager>.Instance.SceneController.IsInLoadingScene) _OnLobbyLoaded();
+        if (Singleton<GameManager>.Instance.SceneController.IsInLobbyScene) _OnLobbyLoaded();
 
         // Handlers are replayed for states reached before they were subscribed, so a late setup
         // still sees the existing sign-in, details and availability.

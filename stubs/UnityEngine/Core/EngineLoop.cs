@@ -131,6 +131,13 @@ namespace UnityEngine
 				if (b is MonoBehaviour && !b.m_destroyed && b.m_enabledState) Send(b, method, arg);
 		}
 
+		/// <summary>Runs an engine callback; an exception is logged, as the engine does, and the loop goes on.</summary>
+		static void Guard(Action action)
+		{
+			try { action(); }
+			catch (Exception e) { Debug.LogException(e); }
+		}
+
 		static object DefaultOf(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
 
 		static object Call(object target, MethodInfo m, object[] args)
@@ -363,7 +370,7 @@ namespace UnityEngine
 			Scene scene = SceneManager.Create(name, mode);
 			Time.s_levelLoadTime = Time.time;
 			if (EngineSettings.SceneBuilders.TryGetValue(name, out var build)) build();
-			SceneManager.RaiseLoaded(scene, mode);
+			Guard(() => SceneManager.RaiseLoaded(scene, mode));
 			op.Complete();
 		}
 
@@ -403,7 +410,8 @@ namespace UnityEngine
 			}
 			CallAll("Update", b => b.m_started && b.m_enabledState);
 			RunInvokes();
-			OnFrame?.Invoke();
+			if (OnFrame != null)
+				foreach (Action pump in OnFrame.GetInvocationList()) Guard(pump);
 			RunCoroutines(0);
 			CallAll("LateUpdate", b => b.m_started && b.m_enabledState);
 			RunCoroutines(1);
@@ -441,9 +449,11 @@ namespace UnityEngine
 			QuitRequested = true;
 		}
 
-		/// <summary>Clears the world: every object, coroutine, timer, scene and the clock (for tests).</summary>
+		/// <summary>Clears the world (for tests): every object is destroyed (with its messages), then the coroutines,
+		/// timers, scenes, clock and input are reset.</summary>
 		public static void Reset()
 		{
+			foreach (var o in s_gameObjects.Where(g => g.transform.parent == null && !g.m_destroyed).ToArray()) Guard(() => DestroyNow(o));
 			foreach (var o in s_gameObjects.ToArray()) { o.OnDestroyInternal(); o.transform.OnDestroyInternal(); }
 			foreach (var o in s_objects.ToArray()) o.OnDestroyInternal();
 			s_gameObjects.Clear(); s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear();

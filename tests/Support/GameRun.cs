@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace Tests.Support
+{
+	/// <summary>
+	/// Runs the game as the start program does: the engine pointed at a data folder of the test's own
+	/// and at the web folder, the Loading scene built, then frames on the simulated clock. Disposing it
+	/// clears the engine's world.
+	/// </summary>
+	public sealed class GameRun : IDisposable
+	{
+		public readonly string DataFolder;
+		public readonly List<string> Exceptions = new List<string>();
+		public readonly List<string> Errors = new List<string>();
+
+		GameRun(string dataFolder)
+		{
+			EngineLoop.Reset();
+			DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+			Program.Setup(DataFolder, Path.Combine(AppContext.BaseDirectory, "web"));
+			Application.logMessageReceived += _OnLog;
+		}
+
+		void _OnLog(string condition, string stackTrace, LogType type)
+		{
+			if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stackTrace);
+			else if (type == LogType.Error) Errors.Add(condition);
+		}
+
+		/// <summary>Starts the game from its first scene (a new data folder unless one is given).</summary>
+		public static GameRun Start(string dataFolder = null)
+		{
+			var run = new GameRun(dataFolder);
+			EngineLoop.LoadFirstScene(Scenes.Loading);
+			return run;
+		}
+
+		/// <summary>Starts the game and plays until the lobby counts as loaded with a signed-in player:
+		/// on a first run the player taps "guest" on the login menu.</summary>
+		public static GameRun ToLobby(string dataFolder = null)
+		{
+			var run = Start(dataFolder);
+			bool ok = EngineLoop.RunUntil(() =>
+			{
+				if (Scenes.GuestButtonShown && !GameSparks.Core.GS.Authenticated) Scenes.PressGuestButton();
+				return Singleton<PlayerManager>.Instance != null && Singleton<PlayerManager>.Instance.IsLobbyLoaded;
+			}, 60f);
+			if (!ok) throw new TimeoutException("The lobby did not load:\n" + string.Join("\n", run.Exceptions));
+			return run;
+		}
+
+		public bool Until(Func<bool> condition, float maxSeconds = 20f) { return EngineLoop.RunUntil(condition, maxSeconds); }
+		public void Run(float seconds) { EngineLoop.Run(seconds); }
+
+		public void Dispose()
+		{
+			Application.logMessageReceived -= _OnLog;
+			EngineLoop.Reset();
+		}
+	}
+}
