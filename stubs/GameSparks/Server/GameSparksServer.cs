@@ -1,7 +1,8 @@
 // Stand-in for the GameSparks backend (a hosted service, not reachable here): an in-process server behind
 // the SDK stand-in. It keeps players for real (device sign-in, registration, user name/password sign-in,
 // account details, change of details), saved as plain JSON under Application.persistentDataPath; answers
-// each LogEvent key with a handler a test sets, else with the plain data file <DataPath>/<eventKey>.json;
+// each LogEvent key with a handler a test sets, else with its own script for the keys where it keeps the
+// player's state ([ServerEvent] methods), else with the plain data file <DataPath>/<eventKey>.json;
 // and pushes messages (ScriptMessage, ...) to the client when a test asks. It decides no game outcome.
 using System;
 using System.Collections.Generic;
@@ -13,6 +14,15 @@ using UnityEngine;
 
 namespace GameSparks.Server
 {
+	/// <summary>Marks a static method (GSData player, GSData request) → response body as the server's
+	/// script for a LogEvent key or a request class.</summary>
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	public sealed class ServerEventAttribute : Attribute
+	{
+		public readonly string Key;
+		public ServerEventAttribute(string key) { Key = key; }
+	}
+
 	public static class GameSparksServer
 	{
 		/// <summary>Answers one request: player is the signed-in player (null if none), request its JSON
@@ -40,7 +50,7 @@ namespace GameSparks.Server
 			};
 		}
 
-		/// <summary>Sets the handler of a LogEvent key, or of a request class without its dot (e.g.
+		/// <summary>Sets a test's handler of a LogEvent key (it comes before the server's own script), or of a request class without its dot (e.g.
 		/// "LeaderboardDataRequest"); null removes it.</summary>
 		public static void SetHandler(string key, Handler handler)
 		{
@@ -129,7 +139,7 @@ namespace GameSparks.Server
 		static IDictionary<string, object> _Answer(string key, string requestClass, Dictionary<string, object> player, Dictionary<string, object> request)
 		{
 			Handler handler;
-			if (key != null && s_handlers.TryGetValue(key, out handler))
+			if (key != null && (s_handlers.TryGetValue(key, out handler) || _BuiltIn.TryGetValue(key, out handler)))
 			{
 				try
 				{
@@ -148,6 +158,24 @@ namespace GameSparks.Server
 			if (file == null || !File.Exists(file)) return _Error(requestClass == "LogEventRequest" ? "eventKey" : "request", "UNKNOWN");
 			return GSJson.From(File.ReadAllText(file)) as Dictionary<string, object> ?? _Error("script", "INVALID_DATA");
 		}
+
+		/// <summary>The server's own event scripts: static methods marked [ServerEvent] in this assembly.</summary>
+		static Dictionary<string, Handler> _BuiltIn
+		{
+			get
+			{
+				if (s_builtIn == null)
+				{
+					s_builtIn = new Dictionary<string, Handler>();
+					foreach (var type in typeof(GameSparksServer).Assembly.GetTypes())
+						foreach (var m in type.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+							foreach (ServerEventAttribute a in m.GetCustomAttributes(typeof(ServerEventAttribute), false))
+								s_builtIn[a.Key] = (Handler)Delegate.CreateDelegate(typeof(Handler), m);
+				}
+				return s_builtIn;
+			}
+		}
+		static Dictionary<string, Handler> s_builtIn;
 
 		static IDictionary<string, object> _Error(string key, string value)
 		{
