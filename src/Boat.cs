@@ -60,13 +60,14 @@ public class Boat : BoatUpdater
     }
 
     /// <summary>
-    /// Heading of the boat on the water plane.
+    /// Heading of the boat on the water plane. The hull's bow points along the object's local x:
+    /// BoatStatesManager yaws the boat to the simulation heading minus 90 degrees.
     /// </summary>
     public Vector3 BoatForward
     {
         get
         {
-            Vector3 forward = transform.forward;
+            Vector3 forward = transform.right;
             forward.y = 0f;
             return forward.sqrMagnitude > 0f ? forward.normalized : Vector3.forward;
         }
@@ -225,6 +226,7 @@ public class Boat : BoatUpdater
         BoatUIManager boatUIManager = BoatUIManager;
         if (boatUIManager != null)
         {
+            boatUIManager.gameObject.SetActive(user != null);
             boatUIManager.SetUser(user);
             if (user != null && user.BoatData != null && user.BoatData.Setup != null && user.BoatData.Setup.General != null)
             {

@@ -105,7 +105,7 @@ public class BoatsLogoLoader : MonoBehaviour
 		}
 		WWW www = new WWW(url);
 		yield return www;
-		Texture2D texture = www.texture;
+		Texture2D texture = string.IsNullOrEmpty(www.error) ? www.texture : null;
 		if (texture !=  null)
 		{
 			// The texture is copied into a new texture with mipmaps so clamp wrapping and
@@ -141,9 +141,8 @@ public class BoatsLogoLoader : MonoBehaviour
 
 	private IEnumerator _CallCallback(string url, Texture2D texture)
 	{
-		// A failed or empty download leaves its callbacks registered and does not start the next
-		// queued URL.
-		if (texture != null && !string.IsNullOrEmpty(url))
+		// A failed download calls back with no texture.
+		if (!string.IsNullOrEmpty(url))
 		{
 			if (m_loadingCallbacks.TryGetValue(url, out var value))
 			{

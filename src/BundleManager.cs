@@ -21,14 +21,14 @@ public class BundleManager : Singleton<BundleManager>
 	private const string LAST_DOWNLOADED_VERSION_PREF_NAME = "LastDownloadedBundleVersion";
 
 	/// <summary>
-	/// The URL's string hash serves as the bundle version, so any URL change counts as a new
-	/// version; -1 means no URL has been set.
+	/// The URL's hash (the same in every run, never negative) serves as the bundle version, so any
+	/// URL change counts as a new version; -1 means no URL has been set.
 	/// </summary>
 	private int GetCurrentVersion
 	{
 		get
 		{
-			return remoteServerUrl == null ? -1 : remoteServerUrl.GetHashCode();
+			return remoteServerUrl == null ? -1 : (int)(HashCode.GetInt64HashCode(remoteServerUrl) & int.MaxValue);
 		}
 	}
 
@@ -67,8 +67,7 @@ public class BundleManager : Singleton<BundleManager>
 			Debug.LogWarning("Asset bundle cache cleaned");
 
 
-			// A negative hash clears the cache but stores nothing, so the next check clears it
-			// again.
+			// With no URL the cache is cleared but nothing is stored.
 			int currentVersion = GetCurrentVersion;
 			if (currentVersion < 0)
 			{

@@ -231,11 +231,16 @@ public class ChatLogsManager : Singleton<ChatLogsManager>
 			QuickMessagesManager.Instance.AddNewEntry(user.Name, pushedEntry.LocalizedMessage, pushedEntry.EmojiSprite, user.Color);
 		}
 
+		m_messages.Add(_PullEntry(user.Name, pushedEntry.LocalizedMessage, pushedEntry.EmojiSprite, user.Color));
+		m_fadeAnim.Show();
+
 		while (m_messages.Count > m_maxNumMessages)
 		{
 			_PushEntry(m_messages[0]);
 			m_messages.RemoveAt(0);
 		}
+
+		_UpdateAlphas();
 
 		// After one entry, a new coroutine handles the rest, keeping the spacing between entries.
 		StopAllCoroutines();

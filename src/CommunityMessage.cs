@@ -38,7 +38,7 @@ public class CommunityMessage
     {
         string userid;
         if (!GS.Available || !GS.Authenticated || GS.GSPlatform == null || string.IsNullOrEmpty(userid = GS.GSPlatform.UserId)) return;
-        PlayerPrefs.SetInt( string.Format( _PlayerPrefKeyFormat_ReadTS, userid ), (int)TimeUtils.UnixTimeStampNow );
+        PlayerPrefs.SetInt( string.Format( _PlayerPrefKeyFormat_ReadTS, userid ), (int)TimeUtils.UnixTimeStampNowInSecs );
         PlayerPrefs.Save();
     }
 
@@ -48,7 +48,7 @@ public class CommunityMessage
         {
             if (mode == CommunityMessageMode.MESSAGE)
             {
-                long now = TimeUtils.UnixTimeStampNow;
+                long now = TimeUtils.UnixTimeStampNowInSecs;
                 // A message needs a send time, a start in the past and text; an EndTS of 0 means
                 // it never expires, and the end second itself still counts as valid.
                 return SendTS > 0 && StartTS > 0 && StartTS <= now && !string.IsNullOrEmpty(Message) && (EndTS == 0 || !(EndTS < now));

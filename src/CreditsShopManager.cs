@@ -401,6 +401,7 @@ public class CreditsShopManager : Singleton<CreditsShopManager>
         // Stored so OnDone can confirm the transaction to the purchaser after verification,
         // whatever its outcome.
         m_currReceipt = payloadData.json;
+        m_currSignature = payloadData.signature;
         gsm.VerifyReceiptAndroid(_OnVerifPurchaseReceipt, payloadData.signature, payloadData.json, pack.shortCode, args.purchasedProduct);
     }
 

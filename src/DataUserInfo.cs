@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 public class DataUserInfo
 {
 	// Attributes
-	[XmlAttribute("info")]
+	[XmlElement("info")]
 	public DataUserInfoInfo		Info;
 
 	[XmlElement("position")]

@@ -42,13 +42,10 @@ public class DragArea : MonoBehaviour
         m_lastPointerPosition = null;
     }
 
-    /// <summary>
-    /// Timestamps are whole seconds, so the gap between two samples is either 0 or at least 1.
-    /// </summary>
     internal struct TrackedPointerPosition
     {
         public Vector2 Position;
-        public long TimestampSecs;
+        public float TimestampSecs;
     }
 
     /// <summary>
@@ -79,9 +76,6 @@ public class DragArea : MonoBehaviour
             int pointerPositionCount;
             if ((pointerPositionCount = m_pointerPositions.Count) > 1)
             {
-                // With whole-second stamps this passes only when both samples fall in the same
-                // second, so a press and release that cross a second boundary never count as a
-                // click.
                 if (m_pointerPositions[pointerPositionCount - 1].TimestampSecs - m_pointerPositions[pointerPositionCount - 2].TimestampSecs < 0.033F)
                 {
                     // Tap tolerance scales with screen height: on a 1080 px tall screen a move
@@ -199,7 +193,7 @@ public class DragArea : MonoBehaviour
             m_pointerPositions.Add(new TrackedPointerPosition()
             {
                 Position = touch.position,
-                TimestampSecs = TimeUtils.UnixTimeStampNowInSecs
+                TimestampSecs = Time.realtimeSinceStartup
             });
         }
         else
@@ -213,7 +207,7 @@ public class DragArea : MonoBehaviour
                 m_pointerPositions[1] = new TrackedPointerPosition()
                 {
                     Position = touch.position,
-                    TimestampSecs = TimeUtils.UnixTimeStampNowInSecs
+                    TimestampSecs = Time.realtimeSinceStartup
                 };
             }
             else
@@ -221,7 +215,7 @@ public class DragArea : MonoBehaviour
                 m_pointerPositions.Add(new TrackedPointerPosition()
                 {
                     Position = touch.position,
-                    TimestampSecs = TimeUtils.UnixTimeStampNowInSecs
+                    TimestampSecs = Time.realtimeSinceStartup
                 });
             }
         }
@@ -257,7 +251,7 @@ public class DragArea : MonoBehaviour
             m_pointerPositions.Add(new TrackedPointerPosition()
             {
                 Position = mousePosition,
-                TimestampSecs = TimeUtils.UnixTimeStampNowInSecs
+                TimestampSecs = Time.realtimeSinceStartup
             });
         }
         else
@@ -269,7 +263,7 @@ public class DragArea : MonoBehaviour
                 m_pointerPositions[1] = new TrackedPointerPosition()
                 {
                     Position = mousePosition,
-                    TimestampSecs = TimeUtils.UnixTimeStampNowInSecs
+                    TimestampSecs = Time.realtimeSinceStartup
                 };
             }
             else
@@ -277,7 +271,7 @@ public class DragArea : MonoBehaviour
                 m_pointerPositions.Add(new TrackedPointerPosition()
                 {
                     Position = mousePosition,
-                    TimestampSecs = TimeUtils.UnixTimeStampNowInSecs
+                    TimestampSecs = Time.realtimeSinceStartup
                 });
             }
         }

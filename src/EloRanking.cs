@@ -553,20 +553,18 @@ public class EloRanking : MonoBehaviour
 
         if (generalRankingDisplayers.Count > 0)
         {
-            // A new iterator is created here, so stopping it does not stop a reveal that is
-            // already running.
-            StopCoroutine(ShowRankingDisplayers());
-            StartCoroutine(ShowRankingDisplayers());
+            StopAllCoroutines();
+            StartCoroutine(ShowRankingDisplayers(displayersIndex));
         }
     }
 
     /// <summary>
-    /// Shows the rows about five per frame: rows 0, 5, 10 and so on each wait for the end of the
-    /// frame. Rows hidden at load time are turned on as well.
+    /// Shows the rows filled for this page about five per frame: rows 0, 5, 10 and so on each wait
+    /// for the end of the frame.
     /// </summary>
-    private IEnumerator ShowRankingDisplayers()
+    private IEnumerator ShowRankingDisplayers(int count)
     {
-        for (int i = 0; i < generalRankingDisplayers.Count; i++)
+        for (int i = 0; i < count; i++)
         {
             if (generalRankingDisplayers[i].gameObject != null)
             {

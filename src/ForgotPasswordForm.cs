@@ -51,9 +51,9 @@ public class ForgotPasswordForm : BasicForm
 
     private void _OnForgotReturn(ServiceResponseBase response)
     {
-        if (response.Error.Length > 0)
+        if (!Service.CheckResponse(response))
         {
-            SetErrorText(response.Error);
+            SetErrorText(response != null && !string.IsNullOrEmpty(response.Error) ? response.Error : Singleton<TranslationManager>.Instance.Get("error_generic", "", "An error occurred"));
         }
         else
         {

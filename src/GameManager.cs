@@ -494,6 +494,8 @@ public class GameManager : Singleton<GameManager> {
         Singleton<QualityManager>.Init(transform);
         Singleton<InputManager>.Init(transform);
         Singleton<SpritesManager>.Init(transform);
+        Singleton<ServiceManager>.Init(transform);
+        Singleton<ServiceManager>.Instance.Init(isInProd: IsProduction);
         Singleton<SoundsManager>.Init(transform);
         Singleton<TranslationManager>.Init(transform);
         Singleton<LoggedTwicePopupDialog>.Init();

@@ -65,7 +65,7 @@ public class GameSparksChangeNameForm : BasicForm
     /// </summary>
     private void OnNameChangedResponse(ResponseSetUserInfos response)
     {
-        if (!response.HasGSErrors && !response.HasRCError)
+        if (response != null && !response.HasGSErrors && !response.HasRCError)
         {
             PlayerManager playerManager = Singleton<PlayerManager>.Instance;
             if (playerManager != null)

@@ -74,7 +74,7 @@ public class GameSparksChangePassForm : BasicForm
 	/// </summary>
     private void OnPasswordChangedResponse(ResponseChangeUserDetails response)
 	{
-		if (!response.HasGSErrors)
+		if (response != null && !response.HasGSErrors)
 		{
 			if (confirmText != null)
 			 	confirmText.SetText(Singleton<TranslationManager>.Instance.Get("user_inscription_PasswordChanged"));

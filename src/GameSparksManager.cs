@@ -173,6 +173,22 @@ public class GameSparksManager : Singleton<GameSparksManager>
 	public void SignIn(Action<ResponseAuthenticateUser, string, string, bool> callback, string email, string password,
 		Action<ResponseAuthenticateUser> RCErrorHandler = null, Action<ResponseAuthenticateUser> GSErrorHandler = null)
 	{
+		// An event needs a session: without one the device's player signs in first, without
+		// loading the lobby, as the login menu does before its other screens.
+		if (!GS.Authenticated)
+		{
+			loadScene = false;
+			AuthenticateGuest((auth) =>
+			{
+				loadScene = true;
+				if (auth != null && !auth.HasErrors)
+				{
+					SignIn(callback, email, password, RCErrorHandler, GSErrorHandler);
+				}
+			}, true);
+			return;
+		}
+
 		RequestAuthenticateUser.Call((response) =>
 		{
 			if (response == null)

@@ -226,7 +226,7 @@ public class GameSparksRegisterForm : BasicForm
 
     private void OnNameChangedResponse(ResponseChangeUserDetails response)
     {
-        Debug.LogWarning("NAME CHANGED:" + !response.HasGSErrors);
+        Debug.LogWarning("NAME CHANGED:" + (response != null && !response.HasGSErrors));
     }
 
     #region oldstuff

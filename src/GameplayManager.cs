@@ -2182,7 +2182,7 @@ public class GameplayManager : Singleton<GameplayManager>
                 float dist = Vector3.Distance(raceTrack.waypoints[i].worldPos, raceTrack.waypoints[i + 1].worldPos) * 2/3f;
                 raceTrack.waypoints[i] = new RaceWaypoint(
                     raceTrack.waypoints[i].worldPos,
-                    raceTrack.waypoints[0].legIndex,
+                    raceTrack.waypoints[i].legIndex,
                     (raceTrack.waypoints[i + 1].worldPos - raceTrack.waypoints[i - 1].worldPos).normalized * (35 > dist ? dist : 35));
 
             }

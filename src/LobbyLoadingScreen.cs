@@ -42,11 +42,24 @@ public class LobbyLoadingScreen : MonoBehaviour
   }
 
   /// <summary>
-  /// While showing, alpha rises and the minimum delay counts down. After end of loading, the
-  /// overlay keeps fading in until that delay has run out, then fades out.
+  /// Follows the player's loading. While showing, alpha rises and the minimum delay counts down.
+  /// After end of loading, the overlay keeps fading in until that delay has run out, then fades out.
   /// </summary>
   private void Update()
   {
+    PlayerManager playerManager = Singleton<PlayerManager>.Instance;
+    if (playerManager != null)
+    {
+      if (playerManager.CheckIfLoading())
+      {
+        _OnStartLoading();
+      }
+      else if (playerManager.IsLobbyLoaded)
+      {
+        _OnEndLoading();
+      }
+    }
+
     if (m_isShowing)
     {
       _IncreaseAlpha();

@@ -533,8 +533,8 @@ public class LobbyMenuRace : MonoBehaviour
         // timestamp now *1000
         long timestampNow = TimeUtils.UnixTimeStampNowByTicks;
 
-        // Challenge ended ?
-        bool ended = (!challengeEnded && (timestampNow >= m_endTS));
+        // Challenge ended ? (an untimed challenge never ends)
+        bool ended = m_endTS > 0 && timestampNow >= m_endTS;
 
         // Display boat image (icon or 3d) - not displayed if challenge ended (final position is boatId)
         bool hasBoatId = ri.boatID > 0;

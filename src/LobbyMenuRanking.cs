@@ -1156,8 +1156,8 @@ public class LobbyMenuRanking : MonoBehaviour
         ResponseGetChallengeTopRanking.Player[] data = rankingData.data;
         ResponseGetChallengeTopRanking.Player rankData;
         RacePanelRankingPlayerDisplayer generalRankingDisplayer;
-        // The server's page count is trusted over the array length. It assumes data holds at least
-        // Pagination.Count entries.
+        // With pagination, Count is the number of rows of this page: the extra entry asked for to
+        // detect a next page is left out.
         int playerCount = data != null ? (rankingData.Pagination != null ? rankingData.Pagination.Count : data.Length) : 0;
         int generalRankingDisplayersCount = 0;
         int generalRankingDisplayersLen = m_generalRankingDisplayers.Count;

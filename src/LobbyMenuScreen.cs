@@ -330,8 +330,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
     }
 
     /// <summary>
-    /// Destroys every listed race widget. raceInfos is left untouched, so lookups by id still find
-    /// races that were added earlier.
+    /// Destroys every listed race widget and forgets the races, so a reloaded list replaces them.
     /// </summary>
     public void CleanChallengesList() {
 
@@ -343,6 +342,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
 
             raceList = new List<LobbyMenuRace>();
         }
+        raceInfos.Clear();
     }
 
     /// <summary>
@@ -1679,7 +1679,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
             // Races whose end time has passed (a positive EndTS) open on the podium instead of the
             // info screen, unless a sub-screen is already open. An EndTS of 0 counts as having no
             // end.
-            if (TimeUtils.UnixTimeStampNowByTicks >= race.EndTS &&
+            else if (TimeUtils.UnixTimeStampNowByTicks >= race.EndTS &&
                 race.EndTS > 0 &&
                 !raceInfoScreen.activeInHierarchy &&
                 !m_rankingScreen.gameObject.activeInHierarchy &&

@@ -98,8 +98,8 @@ public class MarinaPopupPurchaseDecorationConfirmation : PopupPurchaseConfirmati
 	////////////////////////////////////////////////////////////////////////////////
 	private void _OnLogoLoaded(Texture2D texture)
 	{
-		// Ignores a late load after the popup has been closed.
-		if (!isActiveAndEnabled)
+		// Ignores a late load after the popup has been closed, and a failed one.
+		if (!isActiveAndEnabled || texture == null)
 			return;
 
 		// The sprite covers the full texture with a centred pivot.

@@ -1026,7 +1026,7 @@ public class NetworkManager : Singleton<NetworkManager>
             roomName = PhotonNetwork.room.name;
         }
 
-        PhotonNetwork.RaiseEvent((byte)EventCodes.KickStart, null, false, defaultRaiseEventOptions);
+        PhotonNetwork.RaiseEvent((byte)EventCodes.ForceRaceStart, null, false, defaultRaiseEventOptions);
 
         AnalyticsManager amInstance = AnalyticsManager.Instance;
         if (amInstance == null)
@@ -1306,7 +1306,7 @@ public class NetworkManager : Singleton<NetworkManager>
             callback(CurrentBoatConfig);
             return;
         }
-        OnBoatConfigReceived = callback;
+        OnBoatConfigReceived += callback;
         if (PhotonNetwork.inRoom)
         {
             PhotonNetwork.RaiseEvent((byte)EventCodes.RequestLevelConfigXML, new Dictionary<byte, object>(), false, defaultRaiseEventOptions);
@@ -1400,7 +1400,7 @@ public class NetworkManager : Singleton<NetworkManager>
                 CurrentGameConfig = gameConfigSerializer.Deserialize(levelConfigDictionary);
                 CurrentBoatConfig = CurrentGameConfig.Boat;
                 Debug.Log("Config received".ColorTo("7a92ff"));
-                OnBoatConfigReceived(CurrentGameConfig.Boat);
+                if (OnBoatConfigReceived != null) OnBoatConfigReceived(CurrentGameConfig.Boat);
                 if(Singleton<GameManager>.Instance.SceneController.IsInGameplayScene)
                 {
                     Singleton<GameplayManager>.Instance.SetupGameConfig(CurrentGameConfig);
@@ -1571,7 +1571,7 @@ public class NetworkManager : Singleton<NetworkManager>
             }
             else
             {
-                rejoinTry = rejoinTryMax;
+                rejoinTry = rejoinTryMax + 1;
             }
         }
         isTryingToRejoin = false;
@@ -1692,6 +1692,7 @@ public class NetworkManager : Singleton<NetworkManager>
         }
         else if (!Singleton<GameManager>.Instance.SceneController.IsInRaceEditorScene && !isTryingToRejoin)
         {
+            OnEnterLobby();
             Singleton<GameManager>.Instance.SceneController.LoadLobbyScene();
         }
     }

@@ -61,6 +61,9 @@ public class PenaltiesPanelMaster : MonoBehaviour
         {
             penaltiesPanel.TurnOn();
             penaltiesPanel.PenaltiesAmount = UsersManager.Instance.LocalUser.PenaltiesCount;
+            // A penalty with no details (the sandbox's fake penalty) shows no countdown or rule.
+            if (UsersManager.Instance.LocalUser.LastPenalty == null)
+                return;
             // Milliseconds are cut down to whole seconds, e.g. 2999 gives 2.
             penaltiesPanel.CountdownValue = UsersManager.Instance.LocalUser.LastPenalty.TimeToRecoverMs/1000;
             penaltiesPanel.RuleNumber = Penalties.GetPenaltyNumber(UsersManager.Instance.LocalUser.LastPenalty.Reason);

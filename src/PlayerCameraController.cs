@@ -839,7 +839,8 @@ public class PlayerCameraController : Singleton<PlayerCameraController>
                 }
 
                 GameObject targetObject = GetTargetObject<Boat>();
-                targetObject = GetTargetObject<Buoy>();
+                if (targetObject == null)
+                    targetObject = GetTargetObject<Buoy>();
 
                 if (targetObject != null)
                 {

@@ -200,10 +200,8 @@ public class PolarGenerator : MonoBehaviour
             // with the default 20.
             maxValue = 30f;
 
-            // The gennaker polar is drawn with the upwind renderers and the jib with the downwind
-            // ones, the reverse of the VMG leg each was given.
-            Refresh(gennakerPolar, polarUpLineRenderer, polarBestUpLineRenderer, polarUpSymmetryLineRenderer);
-            Refresh(jibPolar, polarDownLineRenderer, polarBestDownLineRenderer, polarDownSymmetryLineRenderer);
+            Refresh(jibPolar, polarUpLineRenderer, polarBestUpLineRenderer, polarUpSymmetryLineRenderer);
+            Refresh(gennakerPolar, polarDownLineRenderer, polarBestDownLineRenderer, polarDownSymmetryLineRenderer);
         }
 
         if (polarWindSpeed != null)

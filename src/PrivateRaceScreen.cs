@@ -1068,6 +1068,7 @@ public class PrivateRaceScreen : MonoBehaviour
         m_createLabelError.text = null;
         // Only the create code is cleared; the typed join code is kept for another try.
         m_createInputCode.text = null;
+        m_prevInputCodeCreateStr = m_createInputCode.text;
         m_loadingLabel.text = null;
         m_buttonCancelContainer.SetActive(false);
 

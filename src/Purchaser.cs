@@ -23,8 +23,6 @@ public class Purchaser : PlayerPrefsManager<Purchaser>, IStoreListener
 
 	public void Setup (List<PurchaserInitHelper> productsData, Action<bool> callback = null)
 	{
-		m_StoreController = null;
-		m_StoreExtensionProvider = null;
 		m_initCallback = callback;
 
 		if ( IsInitialized() ) {

@@ -24,8 +24,14 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
 
         /// <summary>
         /// The hash follows what identifies each error kind: position for out-of-bounds buoys and
-        /// the leg numbers for path errors. No Equals override uses it.
+        /// the leg numbers for path errors. Equals uses it, so the same error is listed once.
         /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as Error;
+            return other != null && other.ErrorType == ErrorType && other.GetHashCode() == GetHashCode();
+        }
+
         public override int GetHashCode()
         {
             switch (ErrorType) {
@@ -583,7 +589,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
                 md.Position.x = m_beaconData[i].Position.x;
                 md.Position.y = m_beaconData[i].Position.y;
                 // Every beacon takes the global buoy radius field, not its own Radius.
-                md.Radius = double.Parse(m_inputBuoysRadius.text);
+                md.Radius = _BuoysRadius;
                 md.Type = m_beaconData[i].Type;
                 cfg.Beacons.Add(md);
             }
@@ -639,8 +645,8 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
     }
 
     /// <summary>
-    /// The getter returns null while validation errors exist or while any list is empty. Text
-    /// fields are inserted without quoting or escaping, and the trailing comma removal expects at
+    /// The getter returns null while validation errors exist or while any list is empty. The
+    /// number fields are inserted as typed, and the trailing comma removal expects at
     /// least one non-null entry per list. The setter clears everything first and stops at the first
     /// missing required section, leaving the earlier sections loaded.
     /// </summary>
@@ -659,7 +665,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
 
             var builder = new StringBuilder("{");
             builder.AppendFormat("\"_id\":{0}", m_inputId.text);
-            builder.AppendFormat(",\"description\":\"{0}\"", m_inputDesc.text);
+            builder.AppendFormat(",\"description\":{0}", MiniJSON.Json.Serialize(m_inputDesc.text));
 
             var basin = Singleton<RaceEditorBasinOutline>.Instance;
 
@@ -901,7 +907,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
                         tex.SetPixels(m_emptyTex32Colors);
                     }
                     sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 1);
-                });
+                }, true, true);
                 options.Add(new Dropdown.OptionData(keptAssetUrl, sprite));
             }
             m_dropdownRaceImages.AddOptions(options);
@@ -1015,7 +1021,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
                 endMarkData1 = _GetMarkDataById(endMark1);
                 startStbdData = endMarkData1 != null ? _GetBeaconDataById(endMarkData1.Beacon) : null;
                 if (startStbdData == null) {
-                    beacon = RuntimeHandle.GetAtPosition(startPortData.Position);
+                    beacon = RuntimeHandle.GetAtPosition(new Vector2(startPortData.Position.x, basin.SizeMeter - startPortData.Position.y));
                     // An existing single buoy at this position is reused, so a course that passes
                     // the same buoy twice shares one handle.
                     if (beacon == null || beacon is RuntimeHandleWithRotation) {
@@ -1044,7 +1050,8 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
                         startPortData = _GetBeaconDataById(endMarkData1.Beacon);
                         startStbdData = _GetBeaconDataById(endMarkData0.Beacon);
                     }
-                    gate = RuntimeHandleWithRotation.GetAtPosition(startPortData.Position, startStbdData.Position);
+                    gate = RuntimeHandleWithRotation.GetAtPosition(new Vector2(startPortData.Position.x, basin.SizeMeter - startPortData.Position.y),
+                        new Vector2(startStbdData.Position.x, basin.SizeMeter - startStbdData.Position.y));
                     if (gate == null) {
                         gate = creator.AddGate(); 
                         gate.WorldPositionLeft = new Vector3(startPortData.Position.x, 0f, basin.SizeMeter - startPortData.Position.y);
@@ -1076,23 +1083,22 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
 
     /// <summary>
     /// With isFinal false, this returns NaN at the first problem and records nothing, so it can
-    /// serve as a quick course-length probe. With isFinal true, it collects every error, shows them
-    /// in the log popup and toggles the test and export buttons. It returns the course length, or
-    /// NaN when any error was recorded. LastValidJsonData is overwritten even when errors exist, in
-    /// which case it becomes null through JsonData.
+    /// serve as a quick course-length probe; the last final validation's errors are kept. With
+    /// isFinal true, it collects every error, shows them in the log popup and toggles the test
+    /// and export buttons. It returns the course length, or NaN when any error was recorded.
+    /// LastValidJsonData is overwritten even when errors exist, in which case it becomes null
+    /// through JsonData.
     /// </summary>
     public float Validate(bool isFinal)
     {
         float shortestDistance = 0f;
 
-        m_errors.Clear();
         Error error;
         if (isFinal) {
-            // Int32.Parse throws on non-numeric text, because only an empty id is checked first.
-            if (String.IsNullOrEmpty(m_inputId.text) || Int32.Parse(m_inputId.text) <= 0) {
+            m_errors.Clear();
+            int raceId;
+            if (!Int32.TryParse(m_inputId.text, out raceId) || raceId <= 0) {
                 error = new Error { ErrorType = Error.Type.InvalidRaceCourseId };
-                // Error has no Equals override, so Contains compares references and never matches
-                // a freshly created Error. Duplicates are therefore not filtered by this check.
                 if (!m_errors.Contains(error)) {
                     m_errors.Add(error);
                 }
@@ -1142,9 +1148,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
         for (int i = 0; i < numLegLines; ++i) {
             legLine = allLegLines[i];
             if (legLine.IsStartLeg) {
-                // This is an assignment, not an OR, so only the last start line found decides
-                // whether leg 1 starts from a start line.
-                hasStartLeg = legLine.Numbers.Contains(1);
+                hasStartLeg |= legLine.Numbers.Contains(1);
             }
             if (legLine.IsFinishLeg) {
                 hasFinishLeg = true;
@@ -1242,7 +1246,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             }
         }
         LastValidJsonData = JsonData;
-        return ((errorCount > 0) ? float.NaN : shortestDistance);
+        return ((isFinal && errorCount > 0) ? float.NaN : shortestDistance);
     }
 
     private void _ValidateBuoyWorldPosition(Vector3 worldPosition, float basinSize)
@@ -1342,9 +1346,9 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             if (removeLegNumberAt > -1) {
                 remainingLegNumbers.RemoveAt(removeLegNumberAt);
             }
-            // This is the last leg
+            // This is the last leg, after the current one
             if (!Single.IsNaN(dist)) {
-                dist += nextLegLine.Distance;
+                dist += currentLegLine.Distance + nextLegLine.Distance;
             }
             return true;
         }
@@ -1638,7 +1642,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             BeaconData bData4 = new BeaconData();
             bData4.Id = 4;
             bData4.IsComity = false;
-            bData4.Radius = 1f;
+            bData4.Radius = radius;
             bData4.Position.x = runtimeHandleWithRotation.WorldPositionRight.x;
             bData4.Position.y = basin.SizeMeter - runtimeHandleWithRotation.WorldPositionRight.z;
 
@@ -1670,7 +1674,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             BeaconData bData3 = new BeaconData();
             bData3.Id = 3;
             bData3.IsComity = false;
-            bData3.Radius = 1;
+            bData3.Radius = radius;
             bData3.Position.x = runtimeHandle.WorldPosition.x;
             bData3.Position.y = basin.SizeMeter - runtimeHandle.WorldPosition.z;
             m_beaconData.Add(bData3);

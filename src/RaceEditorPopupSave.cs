@@ -71,11 +71,10 @@ public class RaceEditorPopupSave : MonoBehaviour
     public void Copy()
     {
         string jsonData = _JsonData;
-        if (!string.IsNullOrEmpty(jsonData))
-            StringExtensions.CopyToClipboard(jsonData);
+        if (string.IsNullOrEmpty(jsonData))
+            return;
+        StringExtensions.CopyToClipboard(jsonData);
 
-        // These run even when copying failed, so the error set by _JsonData is hidden and the copy
-        // message shown.
         m_logCopy.SetActive(true);
         m_logSave.SetActive(false);
         m_logError.gameObject.SetActive(false);

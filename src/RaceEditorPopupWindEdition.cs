@@ -192,12 +192,14 @@ public class RaceEditorPopupWindEdition : MonoBehaviour
         private GSWindConfig _currentWindConfig;
 
         /// <summary>
-        /// Each read writes the slider values into the stored config and returns that same config.
+        /// Each read copies the stored config, writes the slider values into the copy and returns
+        /// it, so the config it was given (the simulator's) is never written.
         /// </summary>
         public GSWindConfig currentWindConfig
         {
             get
             {
+                _currentWindConfig = JsonUtility.FromJson<GSWindConfig>(_currentWindConfig.ToString());
                 // An empty name field keeps the loaded description.
                 if (windName != null && !string.IsNullOrEmpty(windName.text))
                 {

@@ -70,8 +70,7 @@ public class ResetPassword : MonoBehaviour
 			yield break;
 		}
 
-		// The untrimmed input is sent, not the lower-cased email that was validated.
-		using (UnityWebRequest request = GameSparksManager.CallbackResetPassword(this.m_emailInput.text))
+		using (UnityWebRequest request = GameSparksManager.CallbackResetPassword(email))
 		{
 			if (request == null)
 			{

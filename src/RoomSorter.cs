@@ -27,6 +27,9 @@ public class RoomSorter : IComparer, IComparer<RoomInfo>
 			// A room without "R" counts as Removed.
 			RaceStateIDs raceStateIDs = ri1.customProperties.ContainsKey("R") ? ((RaceStateIDs)ri1.customProperties["R"]) : RaceStateIDs.Removed;
 			RaceStateIDs raceStateIDs2 = ri2.customProperties.ContainsKey("R") ? ((RaceStateIDs)ri2.customProperties["R"]) : RaceStateIDs.Removed;
+			// Pending and Finished rank together as the other states.
+			if (raceStateIDs == RaceStateIDs.Finished) raceStateIDs = RaceStateIDs.Pending;
+			if (raceStateIDs2 == RaceStateIDs.Finished) raceStateIDs2 = RaceStateIDs.Pending;
 			if (raceStateIDs != raceStateIDs2)
 			{
 				if (raceStateIDs == RaceStateIDs.OneMinute)
@@ -55,7 +58,7 @@ public class RoomSorter : IComparer, IComparer<RoomInfo>
 					{
 						return 1;
 					}
-					return 0;
+					return raceStateIDs2 == RaceStateIDs.Removed ? -1 : 1;
 				}
 			}
 			else
@@ -67,11 +70,7 @@ public class RoomSorter : IComparer, IComparer<RoomInfo>
 				// Within the same state, a higher "T" comes first; a missing "T" counts as 0.
 				int num = ri1.customProperties.ContainsKey("T") ? ((int)ri1.customProperties["T"]) : 0;
 				int num2 = ri2.customProperties.ContainsKey("T") ? ((int)ri2.customProperties["T"]) : 0;
-				if (num > num2)
-				{
-					return -1;
-				}
-				return 1;
+				return num2.CompareTo(num);
 			}
 		}
 	}

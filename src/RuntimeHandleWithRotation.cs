@@ -602,8 +602,8 @@ public class RuntimeHandleWithRotation : RuntimeHandle
             result = list[i];
             if (result != null)
             {
-                if ((result.WorldPositionLeft.x.ToString("0.00") == worldPositionLeft.x.ToString("0.00") || result.WorldPositionLeft.z.ToString("0.00") == worldPositionLeft.y.ToString("0.00"))
-                    && (result.WorldPositionRight.x.ToString("0.00") == worldPositionRight.x.ToString("0.00") || result.WorldPositionRight.z.ToString("0.00") == worldPositionRight.y.ToString("0.00")))
+                if ((result.WorldPositionLeft.x.ToString("0.00") == worldPositionLeft.x.ToString("0.00") && result.WorldPositionLeft.z.ToString("0.00") == worldPositionLeft.y.ToString("0.00"))
+                    && (result.WorldPositionRight.x.ToString("0.00") == worldPositionRight.x.ToString("0.00") && result.WorldPositionRight.z.ToString("0.00") == worldPositionRight.y.ToString("0.00")))
                 {
                     return result;
                 }

@@ -154,11 +154,7 @@ public class Service {
     public const string CREDITS_USE_VAR_OPTION_ID                   = "id_option";
     public const string CREDITS_USE_VAR_NUM_CREDITS                 = "nb_credits";
     public const string CREDITS_USE_VAR_CUSTOM_MSG                  = "customTxt";
-    /// <summary>
-    /// This holds the same field name as CREDITS_USE_VAR_OPTION_ID, so a request carrying both
-    /// article and option sends that field twice.
-    /// </summary>
-    public const string CREDITS_USE_VAR_ARTICLE_ID                  = "id_option";
+    public const string CREDITS_USE_VAR_ARTICLE_ID                  = "id_article";
 
 	// GetUserIphone
 	public const string GET_PORTAL_INFO					= "GetUserIphone";
@@ -400,9 +396,7 @@ public class Service {
         // The action field is the reverse of a bool flag: adding sends 0 and removing sends 1.
         ServiceArgument actionArg = new ServiceArgument(VAR_ACTION, (isAdd ? 0 : 1), true, true);
         ServiceArgument localKeyArg = new ServiceArgument(KEY_USER_KEY, userKey, false, true);
-        // The call is registered under SEARCH_USERS_NAME while the service argument names
-        // FRIENDS_ACTION_NAME, so the server dispatches on the argument.
-        Singleton<ServiceManager>.Instance.Call<ServiceResponseBase>(SEARCH_USERS_NAME, serviceCallback, serviceArg, userIdArg, friendIdArg, actionArg, localKeyArg);
+        Singleton<ServiceManager>.Instance.Call<ServiceResponseBase>(FRIENDS_ACTION_NAME, serviceCallback, serviceArg, userIdArg, friendIdArg, actionArg, localKeyArg);
     }
 
     /// <summary>
@@ -464,9 +458,7 @@ public class Service {
         // The last message id is sent as given. A value of 0 is passed on unchanged.
         ServiceArgument lastMsgIdArg = new ServiceArgument(NEW_MESSAGES_SEEN_VAR_LAST_MSG_ID, lastMsgId, true, true);
         ServiceArgument localKeyArg = new ServiceArgument(KEY_USER_KEY, userKey, false, true);
-        // The call is registered under NEW_FRIENDS_SEEN_NAME while the service argument names
-        // NEW_MESSAGES_SEEN_NAME.
-        Singleton<ServiceManager>.Instance.Call<ServiceResponseBase>(NEW_FRIENDS_SEEN_NAME, serviceCallback, serviceArg, userIdArg, lastMsgIdArg, localKeyArg);
+        Singleton<ServiceManager>.Instance.Call<ServiceResponseBase>(NEW_MESSAGES_SEEN_NAME, serviceCallback, serviceArg, userIdArg, lastMsgIdArg, localKeyArg);
     }
 
     /// <summary>
@@ -546,7 +538,6 @@ public class Service {
             if (isTeamMode) {
                 targetUserIdArg = new ServiceArgument(CREDITS_USE_VAR_TARGET_USER_ID, targetUserId, true, true);
             }
-            // Article and option both go out under "id_option", one after the other.
             articleIdArg = new ServiceArgument(CREDITS_USE_VAR_ARTICLE_ID, articleId, true, true);
             optionIdArg = new ServiceArgument(CREDITS_USE_VAR_OPTION_ID, optionId, true, true);
         }
@@ -635,9 +626,7 @@ public class Service {
         ServiceArgument emailArg = new ServiceArgument(AUTH_LOGIN_PASSWORD_VAR_EMAIL, email, true, true);
         ServiceArgument passwordArg = new ServiceArgument(AUTH_LOGIN_PASSWORD_VAR_PASSWORD, password, true, true);
         ServiceArgument languageArg = new ServiceArgument(AUTH_LOGIN_PASSWORD_VAR_LANGUAGE, language, true, true);
-        // Here the pKey's second flag is false, while every other argument in this class passes
-        // true.
-        ServiceArgument pKeyArg = new ServiceArgument(KEY_P_KEY, pKey, false, false);
+        ServiceArgument pKeyArg = new ServiceArgument(KEY_P_KEY, pKey, false, true);
 
         // The event path has no "/iphone" segment, unlike the portal calls.
         Singleton<ServiceManager>.Instance.CallOverrideUrl<ServiceResponseLoginPass>(AUTH_LOGIN_PASSWORD, serviceCallback, eventUrl + "/core/Service/ServiceCaller.php", serviceArg, emailArg, passwordArg, languageArg, pKeyArg);

@@ -178,9 +178,12 @@ public class ServiceManager : Singleton<ServiceManager>
                             }
                             return;
                         } else if(previous.IsLoading) {
-                            // A still-running earlier request within the window is abandoned and
-                            // the new caller replaces it in the cache.
-                            previous.Clear();
+                            // A still-running earlier request within the window answers this call
+                            // too.
+                            if(serviceCallback != null) {
+                                previous.SignalOnServiceResponse += serviceCallback;
+                            }
+                            return;
                         }
                     }
                 }

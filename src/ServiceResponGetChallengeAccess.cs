@@ -9,11 +9,7 @@ public class ServiceResponGetChallengeAccess : ServiceResponseBase
 {
 	// Attributes
 	[XmlElement("statut")]
-	public override string State
-	{
-		get;
-		set;
-	}
+	public string Statut { get { return State; } set { State = value; } }
 	
 	[XmlElement("room_access")]
 	public DataChallengeAccess access;

@@ -48,11 +48,7 @@ public class ServiceResponseGetChallengeTopRanking : ServiceResponseBase
 {
 	// Attributes
 	[XmlElement("statut")]
-	public override string State
-	{
-		get;
-		set;
-	}
+	public string Statut { get { return State; } set { State = value; } }
 	
 	[XmlElement("ranking")]
 	public DataGetChallengeTopRanking	Ranking;

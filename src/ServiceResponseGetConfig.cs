@@ -170,6 +170,7 @@ public class ServiceResponseGetConfig : ServiceResponseBase
     /// Always reports "OK" whatever the server sent; the setter still stores the value in the base
     /// class, but this getter never reads it.
     /// </summary>
+    [XmlElement("state")]
     public override string State
     {
         get { return "OK"; }
@@ -179,6 +180,7 @@ public class ServiceResponseGetConfig : ServiceResponseBase
     /// <summary>
     /// Always null, so callers checking Error never see a failure for this reply.
     /// </summary>
+    [XmlElement("error", IsNullable = true)]
     public override string Error
     {
         get { return null; }

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 public class ServiceResponseGetListChallenges : ServiceResponseBase {
 
 	[XmlElement("statut")]
-	public override string State { get; set; }
+	public string Statut { get { return State; } set { State = value; } }
 
 	[XmlArray("challenges")]
 	[XmlArrayItem("challenge")]

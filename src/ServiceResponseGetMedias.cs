@@ -11,12 +11,14 @@ public class ServiceResponseGetMedias : ServiceResponseBase
     [XmlArrayItem("MMedia")]
     public List<DataGetMediasMedia> Medias = new List<DataGetMediasMedia>();
 
+    [XmlElement("state")]
     public override string State
     {
         get { return "OK"; }
         set { base.State = value; }
     }
 
+    [XmlElement("error", IsNullable = true)]
     public override string Error
     {
         get { return null; }

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 public class ServiceResponseGetUserFriends:ServiceResponseBase
 {
     [XmlElement("statut")]
-    public override string State{ get; set; }
+    public string Statut { get { return State; } set { State = value; } }
 
     [XmlElement("id_user")]
     public int Id;

@@ -9,7 +9,7 @@ public class ServiceResponseGetUserInformations : ServiceResponseBase
 {
 
 	[XmlElement("statut")]
-	public override string State { get; set; }
+	public string Statut { get { return State; } set { State = value; } }
 
 	[XmlElement("id_user")]
 	public int Id;

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 public class ServiceResponseLoginPass : ServiceResponseBase
 {
 	[XmlElement("statut")]
-	public override string State { get; set; }
+	public string Statut { get { return State; } set { State = value; } }
 
 	[XmlElement("key")]
 	public string Key;

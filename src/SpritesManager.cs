@@ -61,8 +61,8 @@ public class SpritesManager: Singleton<SpritesManager>
         }
         tex.wrapMode = TextureWrapMode.Clamp;
         tex.Apply();
-        // The pivot is the centre; for example, a 256×128 picture gets its pivot at (128, 64).
-        sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(tex.width * 0.5f, tex.height * 0.5f));
+        // The pivot is the centre, given as a fraction of the size.
+        sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
         sprite.name = url;
       }
       this.sprites.Add(url, sprite);

@@ -56,8 +56,7 @@ public class StateTutoEndSchool6 : StateTutoBase
 	}
 
 	/// <summary>
-	/// Undoes only what _StartScenario showed or hid, and does not call base._Reset. Progress
-	/// writes are kept.
+	/// Undoes what _StartScenario showed or hid, then the base reset. Progress writes are kept.
 	/// </summary>
 	protected override void _Reset()
 	{
@@ -70,6 +69,7 @@ public class StateTutoEndSchool6 : StateTutoBase
 		{
 			TutorialUI.Instance.SetRightPart(true);
 		}
+		base._Reset();
 	}
 }
 
@@ -126,6 +126,7 @@ public class StateTutoEndSchool7 : StateTutoBase
 		{
 			TutorialUI.Instance.SetRightPart(true);
 		}
+		base._Reset();
 	}
 }
 
@@ -182,6 +183,7 @@ public class StateTutoEndSchool8 : StateTutoBase
 		{
 			TutorialUI.Instance.SetRightPart(true);
 		}
+		base._Reset();
 	}
 }
 
@@ -239,5 +241,6 @@ public class StateTutoEndSchool9 : StateTutoBase
 		{
 			TutorialUI.Instance.SetRightPart(true);
 		}
+		base._Reset();
 	}
 }

@@ -45,9 +45,6 @@ public class StateTutoEndSchool1:StateTutoBase
         base._StartScenario();
     }
 
-    /// <summary>
-    /// Does not call base._Reset.
-    /// </summary>
     protected override void _Reset()
     {
         if(Singleton<EndScreenMissionManager>.Instance)
@@ -55,6 +52,7 @@ public class StateTutoEndSchool1:StateTutoBase
 
         if (TutorialUI.Instance)
             TutorialUI.Instance.SetRightPart(true);
+        base._Reset();
     }
 
 }

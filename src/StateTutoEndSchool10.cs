@@ -42,7 +42,7 @@ public class StateTutoEndSchool10 : StateTutoBase
     }
 
     /// <summary>
-    /// Restores the end screen and right UI part only; base._Reset is not called.
+    /// Restores the end screen and right UI part, then the base reset.
     /// </summary>
     protected override void _Reset()
     {
@@ -51,6 +51,7 @@ public class StateTutoEndSchool10 : StateTutoBase
 
         if (TutorialUI.Instance)
             TutorialUI.Instance.SetRightPart(true);
+        base._Reset();
     }
 
 }

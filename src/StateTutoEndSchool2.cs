@@ -50,6 +50,7 @@ public class StateTutoEndSchool2 : StateTutoBase
 
         if (TutorialUI.Instance)
             TutorialUI.Instance.SetRightPart(true);
+        base._Reset();
     }
 
 }

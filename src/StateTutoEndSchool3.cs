@@ -43,7 +43,7 @@ public class StateTutoEndSchool3 : StateTutoBase
     }
 
     /// <summary>
-    /// Undoes the end screen and right-part hiding; base._Reset is not called.
+    /// Undoes the end screen and right-part hiding, then the base reset.
     /// </summary>
     protected override void _Reset()
     {
@@ -52,6 +52,7 @@ public class StateTutoEndSchool3 : StateTutoBase
 
         if (TutorialUI.Instance)
             TutorialUI.Instance.SetRightPart(true);
+        base._Reset();
     }
 
 }

@@ -42,7 +42,7 @@ public class StateTutoEndSchool4 : StateTutoBase
     }
 
     /// <summary>
-    /// Restores the UI hidden in _StartScenario; base._Reset is not called.
+    /// Restores the UI hidden in _StartScenario, then the base reset.
     /// </summary>
     protected override void _Reset()
     {
@@ -51,6 +51,7 @@ public class StateTutoEndSchool4 : StateTutoBase
 
         if (TutorialUI.Instance)
             TutorialUI.Instance.SetRightPart(true);
+        base._Reset();
     }
 
 }

@@ -44,7 +44,7 @@ public class StateTutoEndSchool5 : StateTutoBase
     }
 
     /// <summary>
-    /// Reverses the end screen and UI changes; base._Reset is not called.
+    /// Reverses the end screen and UI changes, then the base reset.
     /// </summary>
     protected override void _Reset()
     {
@@ -53,6 +53,7 @@ public class StateTutoEndSchool5 : StateTutoBase
 
         if (TutorialUI.Instance)
             TutorialUI.Instance.SetRightPart(true);
+        base._Reset();
     }
 
 }

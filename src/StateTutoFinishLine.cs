@@ -18,12 +18,12 @@ public class StateTutoFinishLine : StateTutoBase
 
 	protected override void _StartScenario()
 	{
-		// This collider is not stored, so _Reset never destroys it. From the start it reports the
-		// forbidden-zone callback.
+		// This collider only gives the arrows their rotation; it reports nothing and is destroyed
+		// once they are placed.
 		GameObject col = (GameObject)Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider"));
 
 		StartLineCollision startLine = col.GetComponent<StartLineCollision>();
-		startLine.Setup(StartLineCollision.Side.Center, m_manager.CurrentGameConfig.Course.Size, _OnForbiddenZoneReached);
+		startLine.Setup(StartLineCollision.Side.Center, m_manager.CurrentGameConfig.Course.Size, null);
 
 		List<Vector3> startPos = Singleton<GameplayManager>.Instance.GetLegStartPositions(0);
 		int count = startPos?.Count ?? 0;
@@ -39,6 +39,7 @@ public class StateTutoFinishLine : StateTutoBase
 				m_arrows.Add(arrow);
 			}
 		}
+		Destroy(col);
 
 		if (TutorialPanel.Instance != null)
 			TutorialPanel.Instance.Show(Singleton<TranslationManager>.Instance.Get("tutorial_finish_line_panel", defaultValue: "C'est la dernière ligne droite! Il est temps de passer la <color=#4bec09ff>ligne d'arrivée</color>"), _OnPanelShown, m_startDelayS, 0f);

@@ -95,7 +95,7 @@ public class StateTutoLoading : State
                 if (args.ShouldForceSceneLoad)
                 {
                     GameManager.Instance.SceneController.OnGameplaySceneLoaded += _OnGameplaySceneLoaded;
-                    GameManager.Instance.SceneController.LoadGameplayScene();
+                    GameManager.Instance.SceneController.LoadGameplayScene(true);
                 }
                 else
                 {
@@ -125,12 +125,14 @@ public class StateTutoLoading : State
 
         if (m_overrideRaceCourse != null)
         {
-            // An override course replaces the loaded beacons, marks, legs and size; the other
-            // course settings stay from the file.
+            // An override course replaces the loaded beacons, marks, legs, size, start line
+            // coefficient and beacon randomness; the other course settings stay from the file.
             TutorialManager.Instance.CurrentGameConfig.Course.Beacons = m_overrideRaceCourse.Beacons;
             TutorialManager.Instance.CurrentGameConfig.Course.Marks = m_overrideRaceCourse.Marks;
             TutorialManager.Instance.CurrentGameConfig.Course.Legs = m_overrideRaceCourse.Legs;
             TutorialManager.Instance.CurrentGameConfig.Course.Size = m_overrideRaceCourse.Size;
+            TutorialManager.Instance.CurrentGameConfig.Course.BoatLengthToStartLineLengthCoefficient = m_overrideRaceCourse.BoatLengthToStartLineLengthCoefficient;
+            TutorialManager.Instance.CurrentGameConfig.Course.BeaconPositionRandomnessRadiusMeters = m_overrideRaceCourse.BeaconPositionRandomnessRadiusMeters;
         }
 
         if (m_overrideBoatConfig != null)
@@ -139,7 +141,7 @@ public class StateTutoLoading : State
         }
 
         GameManager.Instance.SceneController.OnGameplaySceneLoaded += _OnGameplaySceneLoaded;
-        GameManager.Instance.SceneController.LoadGameplayScene();
+        GameManager.Instance.SceneController.LoadGameplayScene(true);
     }
 
     private void _OnGameplaySceneLoaded()

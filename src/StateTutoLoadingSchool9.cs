@@ -77,7 +77,7 @@ public class StateTutoLoadingSchool9 : State
 					// Subscribed before the load starts so the loaded callback cannot be missed;
 					// the handler unsubscribes itself.
 					Singleton<GameManager>.Instance.SceneController.OnGameplaySceneLoaded += _OnGameplaySceneLoaded;
-					Singleton<GameManager>.Instance.SceneController.LoadGameplayScene();
+					Singleton<GameManager>.Instance.SceneController.LoadGameplayScene(true);
 				}
 				else
 				{
@@ -106,7 +106,7 @@ public class StateTutoLoadingSchool9 : State
 		}
 
 		Singleton<GameManager>.Instance.SceneController.OnGameplaySceneLoaded += _OnGameplaySceneLoaded;
-		Singleton<GameManager>.Instance.SceneController.LoadGameplayScene();
+		Singleton<GameManager>.Instance.SceneController.LoadGameplayScene(true);
 	}
 
 	void _OnGameplaySceneLoaded()

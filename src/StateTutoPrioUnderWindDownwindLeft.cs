@@ -182,9 +182,9 @@ public class StateTutoPrioUnderWindDownwindLeft : StateTutoBase
 			TutorialHightlightControls.Instance.Hide();
 		}
 
-		if (TutorialTipGoAroundFrontUpwind.Instance)
+		if (TutorialTipPrioUnderWindDownwindLeft.Instance)
 		{
-			TutorialTipGoAroundFrontUpwind.Instance.Hide();
+			TutorialTipPrioUnderWindDownwindLeft.Instance.Hide();
 		}
 
 		base._Reset();

@@ -181,8 +181,8 @@ public class StateTutoPrioUnderWindDownwindRight : StateTutoBase
         if (TutorialHightlightControls.Instance != null)
             TutorialHightlightControls.Instance.Hide();
         
-        if(TutorialTipGoAroundFrontUpwind.Instance)
-            TutorialTipGoAroundFrontUpwind.Instance.Hide();
+        if(TutorialTipPrioUnderWindDownwindRight.Instance)
+            TutorialTipPrioUnderWindDownwindRight.Instance.Hide();
         base._Reset();
     }
 }

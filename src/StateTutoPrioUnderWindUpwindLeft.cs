@@ -181,8 +181,8 @@ public class StateTutoPrioUnderWindUpwindLeft : StateTutoBase
         if (TutorialHightlightControls.Instance != null)
             TutorialHightlightControls.Instance.Hide();
         
-        if(TutorialTipGoAroundFrontUpwind.Instance)
-            TutorialTipGoAroundFrontUpwind.Instance.Hide();
+        if(TutorialTipPrioUnderWindUpwindLeft.Instance)
+            TutorialTipPrioUnderWindUpwindLeft.Instance.Hide();
             
         base._Reset();
     }

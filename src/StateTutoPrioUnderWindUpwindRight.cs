@@ -181,8 +181,8 @@ public class StateTutoPrioUnderWindUpwindRight : StateTutoBase
         if (TutorialHightlightControls.Instance != null)
             TutorialHightlightControls.Instance.Hide();
         
-        if(TutorialTipGoAroundFrontUpwind.Instance)
-            TutorialTipGoAroundFrontUpwind.Instance.Hide();
+        if(TutorialTipPrioUnderWindUpwindRight.Instance)
+            TutorialTipPrioUnderWindUpwindRight.Instance.Hide();
             
         base._Reset();
     }

@@ -209,9 +209,9 @@ public class StateTutoThreeLenghPrio : StateTutoBuoys2
             TutorialHightlightControls.Instance.Hide();
         }
 
-        if (TutorialTipGoAroundBackUpwind.Instance)
+        if (TutorialTipThreeLengthPrio.Instance)
         {
-            TutorialTipGoAroundBackUpwind.Instance.Hide();
+            TutorialTipThreeLengthPrio.Instance.Hide();
         }
         base._Reset();
     }

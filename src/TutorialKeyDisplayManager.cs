@@ -61,6 +61,7 @@ public class TutorialKeyDisplayManager : MonoBehaviour
 
     public void Show()
     {
+        root.SetActive(true);
     }
 
     public void Hide()

@@ -12,26 +12,28 @@ public static class TutorialLessons
 {
 	private const string TUTORIAL = "Tutorial/Tutorial.xml";
 
+	// The race tutorial: start line, windward mark left to starboard, leeward mark to port, finish on
+	// the start line.
 	public static readonly StateData[][] Tutorial =
 	{
 		new[]
 		{
-			_Message("StateTutoWelcome", TUTORIAL, 300f, 300f, 40f, 6f),
-			_Message("StateTutoWind", TUTORIAL, 300f, 300f, 40f, 10f),
-			_Step("StateTutoTack", TUTORIAL, 300f, 300f, 40f),
-			_StartLine("StateTutoStartLine", TUTORIAL, 300f, 300f, 40f),
-			_Step("StateTutoBuoys", TUTORIAL, 346.3f, 355.2f, 40f),
+			_Message("StateTutoWelcome", TUTORIAL, 380f, 100f, 45f, 6f),
+			_Message("StateTutoWind", TUTORIAL, 380f, 100f, 45f, 10f),
+			_Step("StateTutoTack", TUTORIAL, 380f, 100f, 45f),
+			_StartLine("StateTutoStartLine", TUTORIAL, 380f, 100f, 45f),
+			_Step("StateTutoBuoys", TUTORIAL, 433f, 250f, 45f),
 		},
 		new[]
 		{
-			_Step("StateTutoBuoys2", TUTORIAL, 359.9f, 536.6f, 135f),
+			_Step("StateTutoBuoys2", TUTORIAL, 425f, 405f, -160f),
 		},
 		new[]
 		{
-			_Step("StateTutoCamera", TUTORIAL, 408f, 280f, -45f, true),
-			_Step("StateTutoZoom", TUTORIAL, 408f, 280f, -45f, true),
-			_StartLine("StateTutoFinishLine", TUTORIAL, 408f, 280f, -45f, true),
-			_End("StateTutoEnd", TUTORIAL, 338.6f, 360f, -45f, 5f, true),
+			_Step("StateTutoCamera", TUTORIAL, 400f, 290f, 146f, true),
+			_Step("StateTutoZoom", TUTORIAL, 400f, 290f, 146f, true),
+			_StartLine("StateTutoFinishLine", TUTORIAL, 400f, 290f, 146f, true),
+			_End("StateTutoEnd", TUTORIAL, 433f, 220f, 180f, 5f, true),
 		},
 	};
 
@@ -49,8 +51,8 @@ public static class TutorialLessons
 		{
 			new[]
 			{
-				_Message("StateTutoMessageSchool1_1", "Tutorial/School1.xml", 150f, 400f, 90f, 6f),
-				_Message("StateTutoMessageSchool1_2", "Tutorial/School1.xml", 150f, 400f, 90f, 8f),
+				_Message("StateTutoMessageSchool1_1", "Tutorial/School1.xml", 120f, 400f, 90f, 6f),
+				_Message("StateTutoMessageSchool1_2", "Tutorial/School1.xml", 120f, 400f, 90f, 8f),
 				_StartLine("StateTutoStartLineSchool1", "Tutorial/School1.xml", 150f, 400f, 90f),
 				_Step("StateTutoBuoysSchool1_1", "Tutorial/School1.xml", 212f, 400f, 90f),
 			},
@@ -169,65 +171,68 @@ public static class TutorialLessons
 				_End("StateTutoEndSchool5", "Tutorial/School5.xml", 437.3f, 198.3f, -135f),
 			},
 		},
-		// 6. A regatta course: windward mark, leeward mark, finish on the start line.
+		// 6. The race tutorial's course: windward mark left to starboard, leeward mark to port, finish
+		// on the start line.
 		new[]
 		{
 			new[]
 			{
-				_Step("StateTutoCameraSchool", "Tutorial/School6.xml", 400f, 200f, 40f, true, false),
-				_Step("StateTutoZoomSchool", "Tutorial/School6.xml", 400f, 200f, 40f, true, false),
-				_StartLine("StateTutoStartLineSchool6", "Tutorial/School6.xml", 400f, 200f, 40f, true),
-				_Step("StateTutoBuoys", "Tutorial/School6.xml", 433.4f, 239.8f, 40f, true),
+				_Step("StateTutoCameraSchool", "Tutorial/School6.xml", 380f, 100f, 45f, true, false),
+				_Step("StateTutoZoomSchool", "Tutorial/School6.xml", 380f, 100f, 45f, true, false),
+				_StartLine("StateTutoStartLineSchool6", "Tutorial/School6.xml", 380f, 100f, 45f, true),
+				_Step("StateTutoBuoys", "Tutorial/School6.xml", 433f, 250f, 45f, true),
 			},
 			new[]
 			{
-				_Step("StateTutoBuoys2", "Tutorial/School6.xml", 434.2f, 344.7f, 135f, true),
+				_Step("StateTutoBuoys2", "Tutorial/School6.xml", 425f, 405f, -160f, true),
 			},
 			new[]
 			{
-				_StartLine("StateTutoFinishLine", "Tutorial/School6.xml", 482.3f, 124.6f, -30f, true),
-				_End("StateTutoEndSchool6", "Tutorial/School6.xml", 425.7f, 245f, -30f, 0f, true),
+				_StartLine("StateTutoFinishLine", "Tutorial/School6.xml", 400f, 290f, 146f, true),
+				_End("StateTutoEndSchool6", "Tutorial/School6.xml", 433f, 220f, 180f, 0f, true),
 			},
 		},
-		// 7. Keeping clear of the slow boat ahead.
+		// 7. Keeping clear of the slow boat ahead (it starts past the start line, at half speed).
 		new[]
 		{
 			new[]
 			{
-				_StartLine("StateTutoStartLineSchool7", "Tutorial/School7.xml", 550f, 400f, -90f),
-				_Step("StateTutoGoAroundBoat", "Tutorial/School7.xml", 498f, 400f, -90f),
-				_Step("StateTutoGoAroundBoatBackUpwind", "Tutorial/School7.xml", 498f, 400f, -90f),
+				_StartLine("StateTutoStartLineSchool7", "Tutorial/School7.xml", 560f, 310f, -90f),
+				_Step("StateTutoGoAroundBoat", "Tutorial/School7.xml", 520f, 310f, -90f),
+				_Step("StateTutoGoAroundBoatBackUpwind", "Tutorial/School7.xml", 520f, 310f, -90f),
 			},
 			new[]
 			{
-				_End("StateTutoEndSchool7", "Tutorial/School7.xml", 298f, 400f, -90f),
+				_End("StateTutoEndSchool7", "Tutorial/School7.xml", 400f, 340f, -45f),
 			},
 		},
-		// 8. Port gives way to starboard, upwind then downwind under gennaker (step 4).
+		// 8. Port gives way to starboard: reach the hidden gate upwind, then downwind under gennaker
+		// (step 4), without crossing the other boat's course.
 		new[]
 		{
 			new[]
 			{
 				_StartLine("StateTutoStartLineSchool8", "Tutorial/School8.xml", 400f, 200f, 40f),
-				_Skip("StateTutoSkipLoadSchool", "Tutorial/School8.xml", 400f, 200f, 40f),
-				_Step("StateTutoGoAroundBoatFrontUpwind", "Tutorial/School8.xml", 400f, 200f, 40f),
-				_Skip("StateTutoSkipLoadSchool1", "Tutorial/School8.xml", 450f, 450f, -140f),
-				_Step("StateTutoGoAroundBoatFrontDownwind", "Tutorial/School8.xml", 450f, 450f, -140f),
-				_End("StateTutoEndSchool8", "Tutorial/School8.xml", 450f, 450f, -140f),
+				_Skip("StateTutoSkipLoadSchool", "Tutorial/School8.xml", 375f, 270f, 40f),
+				_Step("StateTutoGoAroundBoatFrontUpwind", "Tutorial/School8.xml", 375f, 270f, 40f),
+				_Skip("StateTutoSkipLoadSchool1", "Tutorial/School8.xml", 450f, 330f, -140f),
+				_Step("StateTutoGoAroundBoatFrontDownwind", "Tutorial/School8.xml", 450f, 330f, -140f),
+				_End("StateTutoEndSchool8", "Tutorial/School8.xml", 450f, 330f, -140f),
 			},
 		},
-		// 9. Windward boat keeps clear: upwind on both tacks, then downwind (step 4).
+		// 9. Windward boat keeps clear: upwind on both tacks, then downwind (step 4), up to the
+		// hidden lines.
 		new[]
 		{
 			new[]
 			{
 				_Step("StateTutoPrioUnderWindUpwindLeft", "Tutorial/School9.xml", 400f, 300f, -39f),
-				_Skip("StateTutoSkipLoadSchool", "Tutorial/School9.xml", 400f, 300f, 39f),
-				_Step("StateTutoPrioUnderWindUpwindRight", "Tutorial/School9.xml", 400f, 300f, 39f),
-				_Skip("StateTutoSkipLoadSchool1", "Tutorial/School9.xml", 500f, 500f, -132f),
-				_Step("StateTutoPrioUnderWindDownwindLeft", "Tutorial/School9.xml", 500f, 500f, -132f),
-				_Step("StateTutoPrioUnderWindDownwindRight", "Tutorial/School9.xml", 500f, 500f, -132f),
-				_End("StateTutoEndSchool9", "Tutorial/School9.xml", 500f, 500f, -132f),
+				_Skip("StateTutoSkipLoadSchool", "Tutorial/School9.xml", 400f, 270f, 39f),
+				_Step("StateTutoPrioUnderWindUpwindRight", "Tutorial/School9.xml", 400f, 270f, 39f),
+				_Skip("StateTutoSkipLoadSchool1", "Tutorial/School9.xml", 450f, 360f, -132f),
+				_Step("StateTutoPrioUnderWindDownwindLeft", "Tutorial/School9.xml", 450f, 360f, -132f),
+				_Step("StateTutoPrioUnderWindDownwindRight", "Tutorial/School9.xml", 450f, 360f, -132f),
+				_End("StateTutoEndSchool9", "Tutorial/School9.xml", 450f, 360f, -132f),
 			},
 		},
 		// 10. Room at the mark: the other boat turns inside the three-length zone.

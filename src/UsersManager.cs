@@ -477,7 +477,7 @@ public class UsersManager : Singleton<UsersManager> {
             // Moves from the boat centre to its bow by half the hull length along the heading, so
             // rank is measured at the bow, e.g. a 10 m hull adds 5 m.
             headPosition.x += Mathf.Cos(headingRad) * halfBoatHeadToTailLength;
-            headPosition.y += Mathf.Sin(headingRad) * halfBoatHeadToTailLength;
+            headPosition.z -= Mathf.Sin(headingRad) * halfBoatHeadToTailLength;
 
             // LegIndex appears 1-based, so the leg passed is LegIndex - 1. The distance is
             // truncated to whole units and made non-negative.

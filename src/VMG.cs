@@ -105,7 +105,7 @@ public class VMG : Singleton<VMG> {
         else
             Current.WindLegType = Best.WindLegType = WindLegType.Upwind;
 
-        bool hasGennaker = Best.WindLegType == WindLegType.Downwind;
+        bool hasGennaker = Best.WindLegType == WindLegType.Downwind && boatConfig.Sails.HasGennaker;
 
         float currentSpeedKnots;
         Best.SpeedKnots = -10000;

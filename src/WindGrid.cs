@@ -216,8 +216,8 @@ public class WindGrid : MonoBehaviour
 
         while (true)
         {
-            // The wind is looked up lazily, since the manager may configure it after this starts.
-            if (wind == null)
+            // The wind is looked up on each pass, since the manager may configure a new one at any
+            // time (the race editor applies edited winds).
             {
                 var windManager = Singleton<WindManager>.Instance;
                 wind = windManager ? windManager.Wind : null;

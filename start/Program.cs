@@ -25,11 +25,12 @@ public static class Program
 		Console.WriteLine("Data folder: " + EngineSettings.DataPath);
 		EngineLoop.LoadFirstScene(Scenes.Loading);
 
-		bool guestPressed = false;
+		bool guestPressed = false, lobbyLoaded = false;
 		float end = Time.time + seconds;
 		while (Time.time < end && !EngineLoop.QuitRequested)
 		{
 			EngineLoop.Step();
+			lobbyLoaded |= Singleton<PlayerManager>.Instance != null && Singleton<PlayerManager>.Instance.IsLobbyLoaded;
 			if (!guestPressed && Scenes.GuestButtonShown)
 			{
 				Console.WriteLine("The player taps \"guest\" on the login menu.");
@@ -40,9 +41,9 @@ public static class Program
 		Application.Quit();
 		var player = Singleton<GameSparksManager>.Instance != null ? Singleton<GameSparksManager>.Instance.playerDetails : null;
 		Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-			"Ran {0:0.#} s of game time ({1} frames); scene {2}; player {3}; lobby loaded: {4}; {5} exception(s) logged.",
+			"Ran {0:0.#} s of game time ({1} frames); scene {2}; player {3}; lobby reached: {4}; {5} exception(s) logged.",
 			Time.time, Time.frameCount, SceneManager.GetActiveScene().name, player != null ? player.DisplayName + " (" + player.UserId + ")" : "none",
-			Singleton<PlayerManager>.Instance != null && Singleton<PlayerManager>.Instance.IsLobbyLoaded, exceptions));
+			lobbyLoaded, exceptions));
 		return 0;
 	}
 
@@ -55,5 +56,6 @@ public static class Program
 		SceneManager.BuildScenes.AddRange(new[] { Scenes.Loading, Scenes.Lobby, "Gameplay", "TutorialLoading", "BoatCustomer", "RaceEditor" });
 		EngineSettings.SceneBuilders[Scenes.Loading] = Scenes.BuildLoading;
 		EngineSettings.SceneBuilders[Scenes.Lobby] = Scenes.BuildLobby;
+		EngineSettings.SceneBuilders["Gameplay"] = Scenes.BuildGameplay;
 	}
 }

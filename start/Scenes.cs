@@ -33,10 +33,13 @@ public static partial class Scenes
 
 		// scene objects that the managers' Init finds (inactive until then), with their references
 		Blank<SoundsManager>("SoundsManager");
-		Blank<UpdateAppPopupDialog>("UpdateAppPopupDialog");
-		Blank<LoggedTwicePopupDialog>("LoggedTwicePopupDialog");
-		Blank<SimpleTextPopupDialog>("SimpleTextPopupDialog");
-		Blank<SimpleTextFieldPopupDialog>("SimpleTextFieldPopupDialog");
+		// the popups live across scenes
+		Blank<UpdateAppPopupDialog>("UpdateAppPopupDialog").gameObject.AddComponent<DontDestroyOnLoad>();
+		Blank<LoggedTwicePopupDialog>("LoggedTwicePopupDialog").gameObject.AddComponent<DontDestroyOnLoad>();
+		var textPopup = Blank<SimpleTextPopupDialog>("SimpleTextPopupDialog");
+		textPopup.gameObject.AddComponent<DontDestroyOnLoad>();
+		Ui("Label", textPopup.transform.Find("confirmButton"), typeof(TextMeshProUGUI));
+		Blank<SimpleTextFieldPopupDialog>("SimpleTextFieldPopupDialog").gameObject.AddComponent<DontDestroyOnLoad>();
 		Blank<PlayerInfoHelper>("PlayerInfoHelper");
 
 		var gameManager = root.AddComponent<GameManager>();
@@ -48,6 +51,9 @@ public static partial class Scenes
 		var tutorial = Blank<TutorialManager>("TutorialManager");
 		Set(tutorial, "m_isAutoInit", true);
 		tutorial.gameObject.SetActive(true);
+		AutoInit(Blank<BoatsListManager>("BoatsListManager"));
+		AutoInit(Blank<ReconnectManager>("ReconnectManager"));
+		AutoInit(Blank<CouldNotJoinRacePopupDialog>("CouldNotJoinRacePopupDialog", root.transform));
 	}
 
 	/// <summary>The Lobby scene: the event system and the GameSparks login menu with its sign-in form.</summary>

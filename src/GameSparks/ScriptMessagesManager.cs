@@ -404,7 +404,7 @@ namespace GameSparks
                 challengeId = -1;
             }
 
-            DuelPopupManager.OnDuelProposed(userId, displayName, challengeId, roomId);
+            DuelPopupManager.OnDuelProposed?.Invoke(userId, displayName, challengeId, roomId);
 
             return true;
         }
@@ -444,7 +444,7 @@ namespace GameSparks
                 }
             }
 
-            DuelPopupManager.OnDuelAccepted(userId, displayName, challengeId, freeHelpsDic);
+            DuelPopupManager.OnDuelAccepted?.Invoke(userId, displayName, challengeId, freeHelpsDic);
 
             return true;
         }
@@ -462,7 +462,7 @@ namespace GameSparks
             var userId = dictRoot.TryGetValue("userId", out v) && v != null ? v.ToString() : null;
             var displayName = dictRoot.TryGetValue("displayName", out v) && v != null ? v.ToString() : null;
 
-            DuelPopupManager.OnDuelCanceled(userId, displayName);
+            DuelPopupManager.OnDuelCanceled?.Invoke(userId, displayName);
 
             return true;
         }
@@ -486,7 +486,7 @@ namespace GameSparks
                 auto = true;
             }
 
-            DuelPopupManager.OnDuelDeclined(userId, displayName, auto);
+            DuelPopupManager.OnDuelDeclined?.Invoke(userId, displayName, auto);
 
             return true;
         }

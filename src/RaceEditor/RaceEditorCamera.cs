@@ -307,6 +307,8 @@ namespace RaceEditor
                     {
                         m_dragPositions[ 0 ].Position = currentScreenPosition;
                         m_dragPositions[ 0 ].TS = TimeUtils.UnixTimeStampNow;
+                        m_dragPositions[ 1 ].Position = currentScreenPosition;
+                        m_dragPositions[ 1 ].TS = m_dragPositions[ 0 ].TS;
                     }
                     else
                     {

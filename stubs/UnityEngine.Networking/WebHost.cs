@@ -1,12 +1,15 @@
 // Stand-in for the engine's web layer (UnityWebRequest/WWW, engine not rebuilt): real HTTP, except that the
 // product's hosts are mapped to a local folder of plain files (EngineSettings.WebRoot/<host>/<path>), so no
 // run reaches the internet. A file "<name>.headers" beside a served file gives its response headers
-// ("Name: value" lines). Header names come back upper-cased, as the engine returns them.
+// ("Name: value" lines). A path that is a folder serves the file named by the value of the query's first
+// field if there is one, else its "index". Header names come back upper-cased, as the engine returns them.
+// An in-process server stand-in may answer a host itself (Servers); where it answers null the folder serves.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
@@ -23,19 +26,27 @@ namespace UnityEngine.Networking
 	{
 		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
+		/// <summary>In-process servers by host: the request's URL → the JSON body of a 200 reply, or null.</summary>
+		internal static readonly Dictionary<string, Func<Uri, string>> Servers = new Dictionary<string, Func<Uri, string>>();
+
 		/// <summary>Starts a request; the task ends with the response (never throws).</summary>
 		public static Task<WebResponse> Send(string url, string method, byte[] body, Dictionary<string, string> headers)
 		{
 			try
 			{
 				var uri = new Uri(url);
-				if (uri.IsFile) return Task.FromResult(FromFile(uri.LocalPath));
+				// "file:///" + an absolute path (as the engine takes it) reads here as a network share's path
+				if (uri.IsFile) return Task.FromResult(FromFile(uri.IsUnc ? "/" + Uri.UnescapeDataString(url.Substring(url.IndexOf(':') + 1).TrimStart('/')) : uri.LocalPath));
+				Func<Uri, string> server;
+				string answer = Servers.TryGetValue(uri.Host, out server) ? server(uri) : null;
+				if (answer != null)
+					return Task.FromResult(new WebResponse { Code = 200, Body = Encoding.UTF8.GetBytes(answer), Headers = { { "CONTENT-TYPE", "application/json" } } });
 				string root = EngineSettings.WebRoot;
 				if (!string.IsNullOrEmpty(root) && Directory.Exists(Path.Combine(root, uri.Host)))
 				{
 					string path = Uri.UnescapeDataString(uri.AbsolutePath).Trim('/');
 					string file = Path.Combine(root, uri.Host, path.Length == 0 ? "index" : path);
-					if (Directory.Exists(file)) file = Path.Combine(file, "index");
+					if (Directory.Exists(file)) file = Path.Combine(file, _QueryName(uri, file) ?? "index");
 					return Task.FromResult(FromFile(file));
 				}
 				return Http(uri, method, body, headers);
@@ -44,6 +55,15 @@ namespace UnityEngine.Networking
 			{
 				return Task.FromResult(new WebResponse { Error = e.Message });
 			}
+		}
+
+		/// <summary>The value of the query's first field when the folder holds a file of that name (a script's
+		/// answers by request, e.g. ServiceCaller.php?service=X serves ServiceCaller.php/X), else null.</summary>
+		static string _QueryName(Uri uri, string folder)
+		{
+			string first = uri.Query.TrimStart('?').Split('&')[0];
+			string name = Uri.UnescapeDataString(first.Substring(first.IndexOf('=') + 1));
+			return name.Length > 0 && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !name.StartsWith(".") && File.Exists(Path.Combine(folder, name)) ? name : null;
 		}
 
 		static WebResponse FromFile(string file)

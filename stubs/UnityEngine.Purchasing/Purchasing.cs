@@ -1,6 +1,7 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing), a billing service that is not rebuilt. The store
 // initialises with the products the game configures and answers every purchase unpaid (PaymentDeclined);
-// only a test's own call to FakeStore.PayNextPurchase makes one succeed, with the receipt the test gives.
+// only a test's own call to FakeStore.PayNextPurchase makes one succeed, with the receipt the test gives;
+// the receipts it delivered are kept for the purchase check of the GameSparks stand-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,6 +124,7 @@ namespace UnityEngine.Purchasing
 	public sealed class FakeStore : IStoreController, IExtensionProvider, IAppleExtensions
 	{
 		static string s_nextReceipt;
+		static readonly List<string> s_delivered = new List<string>();
 		readonly IStoreListener m_listener;
 		int m_transactions;
 
@@ -132,8 +134,13 @@ namespace UnityEngine.Purchasing
 			products = new ProductCollection(definitions.Select(d => new Product(d, new ProductMetadata("", d.id, "", "", 0m))).ToList());
 		}
 
+		static FakeStore() { EngineLoop.OnReset += () => { s_nextReceipt = null; s_delivered.Clear(); }; }
+
 		/// <summary>Test hook: the next purchase is paid, with this store receipt.</summary>
 		public static void PayNextPurchase(string receipt) { s_nextReceipt = receipt; }
+
+		/// <summary>The receipts of the purchases paid so far.</summary>
+		public static IList<string> DeliveredReceipts { get { return s_delivered.AsReadOnly(); } }
 
 		internal static void OnNextFrame(Action action)
 		{
@@ -154,6 +161,7 @@ namespace UnityEngine.Purchasing
 			{
 				if (receipt == null) { m_listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined); return; }
 				product.receipt = receipt;
+				s_delivered.Add(receipt);
 				product.transactionID = "T" + (++m_transactions);
 				m_listener.ProcessPurchase(new PurchaseEventArgs(product));
 			});

@@ -124,7 +124,7 @@ namespace AlvaRen.Common {
             // Works on a copy, so the displayed boat is never moved.
             BoatState state = new BoatState(localUser.BoatData.DisplayedState);
 
-            var windData = wind.Run(state.Advance.Position, roomTimeInitialMs / 1000f);
+            var windData = wind.Run(new Vector3D(state.Advance.Position.z, 0, state.Advance.Position.x), roomTimeInitialMs / 1000f);
             state.Wind.TwdDegrees = windData.Direction;
             state.Wind.TwsKnots = windData.Speed;
             state.WindWithoutWindShadow.TwdDegrees = windData.Direction;
@@ -180,7 +180,7 @@ namespace AlvaRen.Common {
             BoatState state = new BoatState(localUser.BoatData.DisplayedState);
             BoatState stateWithoutWindShadow = new BoatState(localUser.BoatData.DisplayedState);
 
-            var windData = wind.Run(state.Advance.Position, roomTimeInitialMs / 1000f);
+            var windData = wind.Run(new Vector3D(state.Advance.Position.z, 0, state.Advance.Position.x), roomTimeInitialMs / 1000f);
             // This overwrites the shared shadow dictionary that Run also fills.
             wind.CalculateWindShadows(Singleton<BoatStatesManager>.Instance.ActiveBoatStates, windShadows, (float)m_maxDistanceToApplyWindShadow, m_gameConfig.Boat);
             WindShadow windShadow = GetWindShadow(Singleton<UsersManager>.Instance.LocalUser.Id);

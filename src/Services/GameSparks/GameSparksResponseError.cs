@@ -151,6 +151,7 @@ namespace Services.GameSparks
             // The argument is ignored here, so RC checking always starts enabled. Use
             // WithRCErrorsCheck to turn it off.
             m_shouldCheckRCErrors = true;
+            RCError.HasError = false;
         }
 
         public bool HasRCError

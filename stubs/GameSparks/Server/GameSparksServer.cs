@@ -3,7 +3,9 @@
 // account details, change of details), saved as plain JSON under Application.persistentDataPath; answers
 // each LogEvent key with a handler a test sets, else with its own script for the keys where it keeps the
 // player's state ([ServerEvent] methods), else with the plain data file <DataPath>/<eventKey>.json;
-// and pushes messages (ScriptMessage, ...) to the client when a test asks. It decides no game outcome.
+// answers its callback scripts (https://live.gamesparks.net/callback/<key>/<credential>/<secret>/) with the
+// [ServerEvent] script named by the credential; and pushes messages (ScriptMessage, ...) to the client when
+// a test asks. It decides no game outcome.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using GameSparks.Core;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace GameSparks.Server
 {
@@ -42,6 +45,7 @@ namespace GameSparks.Server
 
 		static GameSparksServer()
 		{
+			WebHost.Servers["live.gamesparks.net"] = _Callback;
 			EngineLoop.OnReset += () =>
 			{
 				s_store = null;
@@ -151,7 +155,7 @@ namespace GameSparks.Server
 					return _Error("script", e.Message);
 				}
 			}
-			// A purchase is paid only when a test's own handler says so.
+			// A purchase without a script (Events.Marina checks Google Play ones) is paid only when a test's own handler says so.
 			if (requestClass == "GooglePlayBuyGoodsRequest" || requestClass == "IOSBuyGoodsRequest") return _Error("verificationError", "UNPAID");
 
 			string file = key != null && key.Length > 0 && key.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !key.Contains("..") ? Path.Combine(DataPath, key + ".json") : null;
@@ -184,6 +188,22 @@ namespace GameSparks.Server
 
 		// ---- players ----
 
+		/// <summary>A callback script: request = the query's fields, no player; null (the web folder answers)
+		/// without a script.</summary>
+		static string _Callback(Uri uri)
+		{
+			string[] path = uri.AbsolutePath.Trim('/').Split('/');
+			Handler handler;
+			if (path.Length < 3 || path[0] != "callback" || !_BuiltIn.TryGetValue(path[2], out handler)) return null;
+			var request = new Dictionary<string, object>();
+			foreach (string pair in uri.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				int i = pair.IndexOf('=');
+				if (i > 0) request[Uri.UnescapeDataString(pair.Substring(0, i))] = Uri.UnescapeDataString(pair.Substring(i + 1).Replace('+', ' '));
+			}
+			return GSJson.To(handler(null, new GSData(request)));
+		}
+
 		static Dictionary<string, object> _Store
 		{
 			get
@@ -197,9 +217,9 @@ namespace GameSparks.Server
 			}
 		}
 
-		static List<object> _Players { get { return (List<object>)_Store["players"]; } }
+		internal static List<object> _Players { get { return (List<object>)_Store["players"]; } }
 
-		static Dictionary<string, object> _Find(string field, string value)
+		internal static Dictionary<string, object> _Find(string field, string value)
 		{
 			if (string.IsNullOrEmpty(value)) return null;
 			foreach (Dictionary<string, object> player in _Players)
@@ -250,14 +270,14 @@ namespace GameSparks.Server
 			}
 		}
 
-		static void _SetPassword(Dictionary<string, object> player, string password)
+		internal static void _SetPassword(Dictionary<string, object> player, string password)
 		{
 			string salt = Guid.NewGuid().ToString("N");
 			player["salt"] = salt;
 			player["password"] = _Hash(salt, password);
 		}
 
-		static bool _CheckPassword(Dictionary<string, object> player, string password)
+		internal static bool _CheckPassword(Dictionary<string, object> player, string password)
 		{
 			return player.ContainsKey("password") && password != null && _Hash((string)player["salt"], password) == (string)player["password"];
 		}

@@ -81,6 +81,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
+		// a new run of the app (EngineLoop.Reset) starts at the display's own resolution again
+		static Screen() { EngineLoop.OnReset += () => { width = 1920; height = 1080; }; }
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
 		public static float dpi { get; set; } = 326f;

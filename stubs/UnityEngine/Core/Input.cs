@@ -60,7 +60,8 @@ namespace UnityEngine
 		public static bool GetKey(string name) { return GetKey(ToKey(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(ToKey(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(ToKey(name)); }
-		static KeyCode ToKey(string name) { return System.Enum.TryParse(name, true, out KeyCode k) ? k : KeyCode.None; }
+		// Unity's key names: "left", "right", "up" and "down" are the arrow keys
+		static KeyCode ToKey(string name) { return System.Enum.TryParse(name is "left" or "right" or "up" or "down" ? name + "arrow" : name, true, out KeyCode k) ? k : KeyCode.None; }
 
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }

@@ -45,6 +45,7 @@ namespace UnityEngine
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == m_parent) return;
+			if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot set the parent of " + name + " to itself or one of its children"); return; }
 			bool wasActive = gameObject.activeInHierarchy;
 			Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
 			if (m_parent != null) gameObject.m_scene = root.gameObject.m_scene;

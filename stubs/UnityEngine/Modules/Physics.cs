@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine (engine, not rebuilt): colliders and physics queries. Nothing is simulated (no
-// bodies move, no contact messages are sent); the queries (Physics.Raycast, Physics2D.Raycast and
-// OverlapPoint) are answered with real geometry against the enabled colliders of active objects.
+// bodies move, no contact messages are sent but OnTriggerEnter); the queries (Physics.Raycast, Physics2D.Raycast and
+// OverlapPoint) are answered with real geometry against the enabled colliders of active objects. Each frame, two
+// box colliders (one a trigger) that start to overlap get OnTriggerEnter(the other collider) on their objects.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -17,6 +19,8 @@ namespace UnityEngine
 
 		internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
 		internal virtual bool Intersect(Ray ray, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
+
+		static Collider() { EngineLoop.OnFrame += Physics.SendTriggers; EngineLoop.OnReset += Physics.s_touching.Clear; }
 	}
 
 	public sealed class BoxCollider : Collider
@@ -28,6 +32,28 @@ namespace UnityEngine
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
 		internal override Bounds WorldBounds() { return Mesh.ToWorld(new Bounds(m_Center, m_Size), transform.localToWorldMatrix); }
+
+		// the box's centre and its three half-extent vectors in world space
+		internal Vector3[] HalfAxes(out Vector3 centre)
+		{
+			centre = transform.TransformPoint(m_Center);
+			return new[] { transform.TransformVector(new Vector3(m_Size.x * 0.5f, 0f, 0f)), transform.TransformVector(new Vector3(0f, m_Size.y * 0.5f, 0f)), transform.TransformVector(new Vector3(0f, 0f, m_Size.z * 0.5f)) };
+		}
+
+		// separating axis test between two oriented boxes
+		internal bool Overlaps(BoxCollider other)
+		{
+			Vector3 ca, cb;
+			Vector3[] a = HalfAxes(out ca), b = other.HalfAxes(out cb);
+			var axes = a.Concat(b).Concat(a.SelectMany(u => b.Select(v => Vector3.Cross(u, v))));
+			foreach (Vector3 n in axes)
+			{
+				if (n.sqrMagnitude < 1e-8f) continue;
+				float r = a.Concat(b).Sum(h => Math.Abs(Vector3.Dot(h, n)));
+				if (Math.Abs(Vector3.Dot(cb - ca, n)) > r) return false;
+			}
+			return true;
+		}
 
 		// slab test in the box's own space; the ray parameter is the same in world space
 		internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
@@ -75,6 +101,27 @@ namespace UnityEngine
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
 		public const int AllLayers = -1;
+
+		internal static readonly HashSet<(BoxCollider, BoxCollider)> s_touching = new HashSet<(BoxCollider, BoxCollider)>();
+
+		// sends OnTriggerEnter to both objects of each pair (one a trigger) that overlaps now and did not last frame
+		internal static void SendTriggers()
+		{
+			BoxCollider[] boxes = Object.FindObjectsOfType<BoxCollider>().Where(c => c.enabled).OrderBy(c => c.GetInstanceID()).ToArray();
+			var now = new HashSet<(BoxCollider, BoxCollider)>();
+			for (int i = 0; i < boxes.Length; i++)
+				for (int j = i + 1; j < boxes.Length; j++)
+				{
+					BoxCollider a = boxes[i], b = boxes[j];
+					if ((!a.isTrigger && !b.isTrigger) || a.gameObject == b.gameObject || !a.Overlaps(b)) continue;
+					now.Add((a, b));
+					if (s_touching.Contains((a, b))) continue;
+					a.gameObject.SendMessage("OnTriggerEnter", b, SendMessageOptions.DontRequireReceiver);
+					if (a && b) b.gameObject.SendMessage("OnTriggerEnter", a, SendMessageOptions.DontRequireReceiver);
+				}
+			s_touching.Clear();
+			s_touching.UnionWith(now);
+		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameSparks.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Social
+{
+	public class PrivateChatTests
+	{
+		static void Say(int from, string to, string text)
+		{
+			SocialServer.As(FriendsTests.User(from), "Social_SendFriendMessage", new Dictionary<string, object> { { "friendId", to }, { "message", text } });
+		}
+
+		static List<string> Feed(ScreenPrivateChat chat)
+		{
+			return Social.Get<GameObject>(chat, "m_conversationContainer").GetComponentsInChildren<LobbyChatLine>().Select(l => Social.Text(l, "text")).ToList();
+		}
+
+		[Fact]
+		public void ConversationsOpenReadSendAndReceiveAndTheBadgeCountsWhatIsUnread()
+		{
+			string me;
+			using (var run = Social.Lobby(true))
+			{
+				me = Social.Me;
+				SocialServer.As(FriendsTests.User(1), "Social_Friendship", new Dictionary<string, object> { { "userId", Social.Me }, { "action", "invite" } });
+				SocialServer.As(Social.Me, "Social_Friendship", new Dictionary<string, object> { { "userId", FriendsTests.User(1) }, { "action", "accept" } });
+				Say(3, Social.Me, "Race tonight?");
+				Say(1, Social.Me, "Hello skipper");
+				Say(1, Social.Me, "Nice start yesterday");
+				run.Run(0.5f);
+				var badge = Social.Make<PrivateChatButton>("PrivateChatButton");
+				Social.Wait(run, () => Social.Text(badge, "m_labelCount") == "3");
+				Assert.True(Social.Get<GameObject>(badge, "m_notif").activeSelf);
+				FriendsTests.Panel(out SocialManager social);
+				var chat = ScreenPrivateChat.Instance;
+
+				// Marie's conversation: read on opening
+				social.OpenPrivateChat(FriendsTests.User(1));
+				Social.Wait(run, () => Feed(chat).Count == 2);
+				Assert.Equal(new[] { "Hello skipper", "Nice start yesterday" }, Feed(chat));
+				Assert.Equal("Marie Tabarly", Social.Text(chat, "m_conversationHeaderLabelNickname"));
+				var partners = Social.Get<List<FriendLine>>(chat, "m_friendLines").Where(l => l.gameObject.activeSelf).ToList();
+				Assert.Equal(new[] { FriendsTests.User(1), FriendsTests.User(3) }, partners.Select(l => l.friend.userId));
+				Assert.False(partners[0].IsNotifVisible);
+				Assert.True(partners[1].IsNotifVisible);
+
+				// the player answers, Marie replies while the conversation is open
+				Social.Get<TMPro.TMP_InputField>(chat, "m_inputMessage").text = "  Thanks! ";
+				Social.Get<SpriteSwapButton>(chat, "m_btnMessageValidation").Button.onClick.Invoke();
+				Social.Wait(run, () => Feed(chat).Count == 3);
+				Assert.Equal("Thanks!", Feed(chat)[2]);
+				Say(1, Social.Me, "See you on the water");
+				Social.Wait(run, () => Feed(chat).Count == 4);
+
+				// closing refreshes the badge: only Ellen's message is left unread
+				chat.Close();
+				Social.Wait(run, () => Social.Text(badge, "m_labelCount") == "1");
+				Assert.Empty(run.Exceptions);
+			}
+			var kept = SocialServer.As(FriendsTests.User(1), "Social_GetFriendMessages", new Dictionary<string, object> { { "friendId", me } });
+			var messages = (List<object>)((Dictionary<string, object>)kept["scriptData"])["res"];
+			Assert.Equal("Thanks!", ((Dictionary<string, object>)messages[2])["message"]);
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameSparks.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Social
+{
+	public class RankingTests
+	{
+		static List<RacePanelRankingPlayerDisplayer> Rows(Component content)
+		{
+			return content.GetComponentsInChildren<RacePanelRankingPlayerDisplayer>().ToList();
+		}
+
+		/// <summary>Waits for the list to settle (rows are revealed a few per frame), then checks it.</summary>
+		static void Shows(Tests.Support.GameRun run, Component content, int count, string firstRank, string label = "m_rankLabel")
+		{
+			run.Until(() => Rows(content).Count == count);
+			run.Run(0.5f);
+			Assert.Equal(count, Rows(content).Count);
+			Assert.Equal(firstRank, Social.Text(Rows(content)[0], label));
+		}
+
+		[Fact]
+		public void GeneralRankingPagesTheSkillListWithThePlayersOwnRankThenTheChampionshipLists()
+		{
+			using (var run = Social.Lobby(true))
+			{
+				Social.Wait(run, () => PlayerManager.Instance.MNAInfos.IsValid);
+				SocialServer.PostScore("LDB_elo", Social.Me, new Dictionary<string, object> { { "points", 211.0 } });
+				var elo = Social.Make<EloRanking>("EloRanking", null, false);
+				var content = Social.Get<RectTransform>(elo, "generalRankingListContent");
+				Social.Make<RacePanelRankingPlayerDisplayer>("Row", content);
+				var screen = Social.Make<GeneralRankingScreen>("GeneralRankingScreen", null, false);
+				Scenes.Set(screen, "rootContent", elo);
+				Scenes.Set(screen, "menuScreen", Social.Make<LobbyMenuScreen>("LobbyMenuScreen", null, false));
+				screen.gameObject.SetActive(true);
+
+				screen.Show(false);
+				Shows(run, content, 50, "1.");
+				Assert.Equal("Marie Tabarly", Social.Text(Rows(content)[0], "m_nameLabel"));
+				var me = Social.Get<RacePanelRankingPlayerDisplayer>(elo, "localPlayerPanel");
+				Assert.True(me.gameObject.activeSelf);
+				Assert.Equal("16.", Social.Text(me, "m_rankLabel"));
+				Assert.Equal("page 1", Social.Text(elo, "m_labelPageNumber"));
+
+				var next = Social.Get<SpriteSwapButton>(elo, "m_btnPageNext");
+				Assert.True(next.IsEnabled);
+				next.Button.onClick.Invoke();
+				Shows(run, content, 11, "51.");
+				Assert.False(next.IsEnabled);
+				Assert.Equal("page 2", Social.Text(elo, "m_labelPageNumber"));
+
+				// the championship: world, then the player's country, then the qualified players
+				elo.Switch();
+				Shows(run, content, 30, "1.");
+				elo.SwitchTALRIRIXSection(true);
+				Shows(run, content, 15, "1.");
+				elo.SwitchTALRIRIXSection(false);
+				Shows(run, content, 30, "1.");
+				elo.ToggleQualifiedPlayoff();
+				Shows(run, content, 5, "Marie Tabarly", "m_nameLabel");
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void ChallengeRankingPagesTheTopAndShowsThePlayersRankAndRacesAndThePanelShowsTheSeasonRank()
+		{
+			using (var run = Social.Lobby())
+			{
+				SocialServer.PostScore("LDB_Challenge.challengeId.2", Social.Me, new Dictionary<string, object> { { "points", 30.0 }, { "challengeId", 2 } });
+				SocialServer.PostScore("LDB_talririx.season.1", Social.Me, new Dictionary<string, object> { { "points", 85.5 } });
+				var ranking = Social.Make<LobbyMenuRanking>("LobbyMenuRanking", null, false);
+				var content = Social.Get<RectTransform>(ranking, "m_generalRankingListContent");
+				Social.Make<RacePanelRankingPlayerDisplayer>("Row", content);
+				var races = Social.Get<RectTransform>(ranking, "m_personalRankingListContent");
+				Social.Make<RacePanelRankingDisplayerRow>("RaceRow", races);
+				Social.Make<TMPro.TextMeshProUGUI>("Label", Social.Get<GameObject>(ranking, "m_emptyPersonalRankingContainer").transform);
+				var challenge = PlayerManager.Instance.Challenges.First(c => c._id == 2);
+
+				ranking.Show(LobbyMenuScreen.RaceInfo.FromChallenge(challenge));
+				Social.Wait(run, () => !Social.Get<GameObject>(ranking, "m_loadingIconGameObject").activeSelf);
+				Shows(run, content, 20, "1.");
+				Assert.Equal("page 1", Social.Text(ranking, "m_labelPageNumber"));
+				Assert.Equal("15", Social.Text(ranking, "m_labelRankValue").Substring(0, 2));
+				Assert.Equal("30.0", Social.Text(ranking, "m_labelPointValue"));
+				// three races and the play slot, two per row
+				Assert.Equal(2, races.GetComponentsInChildren<RacePanelRankingDisplayerRow>().Length);
+
+				Social.Get<SpriteSwapButton>(ranking, "m_btnPageNext").Button.onClick.Invoke();
+				Shows(run, content, 6, "21.");
+				Assert.Equal("page 2", Social.Text(ranking, "m_labelPageNumber"));
+
+				// the lobby panel asks for the player's rank in the current season
+				var panel = PlayerInfoHelper.Instance;
+				panel.UpdateFromRanking();
+				Assert.True(run.Until(() => Social.Text(panel, "talririxText") == "6"));
+				Assert.Empty(run.Exceptions);
+			}
+		}
+	}
+}
