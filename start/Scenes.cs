@@ -41,6 +41,14 @@ public static partial class Scenes
 		Ui("Label", textPopup.transform.Find("confirmButton"), typeof(TextMeshProUGUI));
 		Blank<SimpleTextFieldPopupDialog>("SimpleTextFieldPopupDialog").gameObject.AddComponent<DontDestroyOnLoad>();
 		Blank<PlayerInfoHelper>("PlayerInfoHelper");
+		AutoInit(Blank<BoatsDecorationsManager>("BoatsDecorationsManager"));
+		var input = Blank<InputManager>("InputManager");
+		Set(input, "left", new KeyEvent { keyCode = KeyCode.LeftArrow, keyState = KeyState.Hold });
+		Set(input, "right", new KeyEvent { keyCode = KeyCode.RightArrow, keyState = KeyState.Hold });
+		Set(input, "sailType", new KeyEvent { keyCode = KeyCode.Space });
+		Set(input, "toggleCameraUp", new KeyEvent { keyCode = KeyCode.UpArrow });
+		Set(input, "toggleCameraDown", new KeyEvent { keyCode = KeyCode.DownArrow });
+		((UnityEngine.Events.UnityEvent)typeof(InputManager).GetField("onToggleSailType", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(input)).AddListener(input.TryToChangeSail);
 
 		var gameManager = root.AddComponent<GameManager>();
 		Set(gameManager, "sceneController", sceneController);

@@ -378,8 +378,28 @@ public class NetworkingPeer : PhotonPeer
 		int sender = LocalPlayer.ID;
 		if (options == null) options = new RaiseEventOptions();
 		CountOperation();
-		Enqueue(() => PhotonServer.ClientRaiseEvent(eventCode, content, reliable, options, sender));
+		object sent = Serialized(content);
+		Enqueue(() => PhotonServer.ClientRaiseEvent(eventCode, sent, reliable, options, sender));
 		return true;
+	}
+
+	/// <summary>The content as it goes on the wire at the call: later changes to the caller's
+	/// dictionaries and arrays don't reach what was sent.</summary>
+	static object Serialized(object content)
+	{
+		if (content is System.Collections.IDictionary d)
+		{
+			var copy = (System.Collections.IDictionary)Activator.CreateInstance(content.GetType());
+			foreach (System.Collections.DictionaryEntry e in d) copy[e.Key] = Serialized(e.Value);
+			return copy;
+		}
+		if (content is Array a)
+		{
+			var copy = (Array)a.Clone();
+			for (int i = 0; i < copy.Length; i++) copy.SetValue(Serialized(copy.GetValue(i)), i);
+			return copy;
+		}
+		return content;
 	}
 
 	internal void SetLocalProperties(Hashtable properties)

@@ -51,14 +51,9 @@ namespace Tests.Marina
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 			_Account(folder, scriptData);
-			// a new run of the app has no store yet (the purchase wrapper keeps it in statics)
-			foreach (string store in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-				typeof(Purchaser).GetField(store, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			var run = GameRun.Start(folder);
 			PlayerPrefs.SetInt("OBRAREN_TutorialDone", 1);
 			Shop();
-			Persistent<BoatsListManager>();
-			Persistent<BoatsDecorationsManager>();
 			if (lobby != null)
 			{
 				Action build = EngineSettings.SceneBuilders[Scenes.Lobby];

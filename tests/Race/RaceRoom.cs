@@ -35,7 +35,7 @@ namespace Tests.Race
 		{
 			var run = GameRun.Start();
 			PlayerPrefs.SetInt("OBRAREN_TutorialDone", 1);
-			Persistent<BoatsDecorationsManager>();
+
 			if (!run.Until(() =>
 			{
 				if (Scenes.GuestButtonShown && !GameSparks.Core.GS.Authenticated) Scenes.PressGuestButton();

@@ -81,7 +81,6 @@ namespace Tests.Social
 		[InlineData(true)]
 		public void AnAcceptedDuelTakesThePlayerThroughTheAssistsToTheDuelRoom(bool isChallenger)
 		{
-			Social.NewProcess();
 			using (var run = RoomsRun.ToLobby())
 			{
 				var duel = Popup();

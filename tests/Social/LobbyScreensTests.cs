@@ -34,7 +34,6 @@ namespace Tests.Social
 		[Fact]
 		public void TheInfoOfARaceAlreadySailedOpensOnItsPodium()
 		{
-			Social.NewProcess();
 			using (var run = RoomsRun.ToLobby(RoomsRun.Challenge(14, "Always", 8)))
 			{
 				var screen = LobbyMenuScreen.Instance;

@@ -42,7 +42,6 @@ namespace Tests.Social
 		[Fact]
 		public void CreatingARaceWithACodeAndABoatOpensItsRoomAsHost()
 		{
-			Social.NewProcess();
 			using (var run = RoomsRun.ToLobby())
 			{
 				var screen = Open(run, out LobbyRaceAssistances assist);
@@ -71,7 +70,6 @@ namespace Tests.Social
 		[Fact]
 		public void JoiningWithAnotherSkippersCodeWaitsForTheirRoomAndCodeErrorsStayShown()
 		{
-			Social.NewProcess();
 			using (var run = RoomsRun.ToLobby())
 			{
 				string race = Race(SocialServer.As(FriendsTests.User(1), "PrivateRace_Start", new Dictionary<string, object> { { "code", "marie1" }, { "boatId", 41 } }));

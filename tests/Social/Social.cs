@@ -37,7 +37,6 @@ namespace Tests.Social
 		/// <summary>Plays a started game to the lobby (a first run signs in as a guest).</summary>
 		public static GameRun Boot(GameRun run)
 		{
-			NewProcess();
 			PlayerPrefs.SetInt("OBRAREN_TutorialDone", 1);
 			bool ok = run.Until(() =>
 			{
@@ -46,22 +45,6 @@ namespace Tests.Social
 			}, 60f);
 			if (!ok) throw new TimeoutException("The lobby did not load:\n" + string.Join("\n", run.Exceptions));
 			return run;
-		}
-
-		/// <summary>The game's statics as a new process has them (other runs left their values and listeners).</summary>
-		public static void NewProcess()
-		{
-			FriendManager.connectedFriendsCount = -1;
-			FriendManager.invitationCount = -1;
-			FriendManager.OnConnectedFriendsCountUpdate = null;
-			FriendManager.OnInvitationCountUpdate = null;
-			FriendManager.OnFriendshipPush = null;
-			FriendManager.OnFriendConnectionPush = null;
-			FriendManager.OnFriendMessagePush = null;
-			DuelPopupManager.OnDuelProposed = null;
-			DuelPopupManager.OnDuelAccepted = null;
-			DuelPopupManager.OnDuelCanceled = null;
-			DuelPopupManager.OnDuelDeclined = null;
 		}
 
 		/// <summary>Plays until the condition holds; fails with what the game logged otherwise.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Tests.Support
@@ -19,6 +20,7 @@ namespace Tests.Support
 		GameRun(string dataFolder)
 		{
 			EngineLoop.Reset();
+			NewProcess();
 			DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 			Program.Setup(DataFolder, Path.Combine(AppContext.BaseDirectory, "web"));
 			Application.logMessageReceived += _OnLog;
@@ -28,6 +30,42 @@ namespace Tests.Support
 		{
 			if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stackTrace);
 			else if (type == LogType.Error) Errors.Add(condition);
+		}
+
+		/// <summary>The game's static fields as a new process has them, read before any test runs.</summary>
+		static readonly Dictionary<FieldInfo, object> s_initialStatics = new Dictionary<FieldInfo, object>();
+
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void ReadInitialStatics()
+		{
+			foreach (var f in GameStatics()) s_initialStatics[f] = f.GetValue(null);
+		}
+
+		static IEnumerable<FieldInfo> GameStatics()
+		{
+			const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			foreach (var type in typeof(GameManager).Assembly.GetTypes())
+			{
+				Type outer = type;
+				while (outer.DeclaringType != null) outer = outer.DeclaringType;
+				// the Photon stand-in is compiled with the game and clears itself on EngineLoop.Reset
+				if (type.ContainsGenericParameters || outer.Name.StartsWith("Photon") || outer.Name == "NetworkingPeer") continue;
+				foreach (var f in type.GetFields(statics))
+					if (!f.IsLiteral) yield return f;
+			}
+		}
+
+		/// <summary>Gives the game's static fields back the values a new process starts with (earlier runs in
+		/// this test process left theirs: caches, listeners, counters); collections that started empty are emptied.</summary>
+		static void NewProcess()
+		{
+			foreach (var pair in s_initialStatics)
+			{
+				object now = pair.Key.GetValue(null), initial = pair.Value;
+				if (initial is System.Collections.IDictionary d && d.Count == 0 && now == initial) d.Clear();
+				else if (initial is System.Collections.IList l && !l.IsFixedSize && l.Count == 0 && now == initial) l.Clear();
+				else if (!pair.Key.IsInitOnly) pair.Key.SetValue(null, initial);
+			}
 		}
 
 		/// <summary>Starts the game from its first scene (a new data folder unless one is given).</summary>

@@ -72,7 +72,7 @@ namespace Tests.Tutorial
 				Assert.Contains(Text("generic_adj_leftside_m", "gauche"), Panel);
 				Assert.Contains(Text("generic_portside", "bâbord"), Panel);
 
-				// three seconds on the left arrow key pass the steering step; the key prompt shows
+				// three seconds on the left arrow key turn the boat to port and pass the steering step; the key prompt shows
 				Assert.True(run.Until(() => Fsm.CurrentState is StateTutoTack, 20f));
 				float heading = Helm.Boat.Rotation.HeadingDegrees;
 				Input.SimulateKey(KeyCode.LeftArrow, true);
@@ -81,7 +81,7 @@ namespace Tests.Tutorial
 				Assert.NotEqual(TutorialKeyDisplayManager.listOfKeyType.NONE, TutorialKeyDisplayManager.Instance.currentKeyDisplayed);
 				Assert.True(run.Until(() => Fsm.CurrentState is StateTutoStartLine, 10f));
 				Input.SimulateKey(KeyCode.LeftArrow, false);
-				Assert.Equal(heading, Helm.Boat.Rotation.HeadingDegrees, 1);
+				Assert.True(Helm.Boat.Rotation.HeadingDegrees < heading - 30f);
 				Assert.False(TutorialKeyDisplayManager.Instance.isShown);
 
 				// through the start line, then the windward mark rounded on the wrong side: played again
