@@ -598,7 +598,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
     public void OnRaceStateChanged()
     {
         // Stored boat mods are reloaded for every known boat while the race state is at or below
-        // Scoring.
+        // Finished.
         if (Singleton<GameplayManager>.Instance.RaceState <= RaceStateIDs.Finished)
         {
             foreach (var item in this.activeBoatStates)

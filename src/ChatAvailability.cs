@@ -52,7 +52,7 @@ public class ChatAvailability : Singleton<ChatAvailability>
 	}
 
 	/// <summary>
-	/// Waits until the race reaches InRace, fills and enables the button once, then turns this
+	/// Waits until the race reaches Racing, fills and enables the button once, then turns this
 	/// component off.
 	/// </summary>
 	private void Update()

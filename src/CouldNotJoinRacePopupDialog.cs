@@ -38,8 +38,8 @@ public class CouldNotJoinRacePopupDialog : SimplePopupDialog<CouldNotJoinRacePop
         bool showAlreadyStarted = false;
         bool showAlreadyFinished = false;
 
-        // Relies on RaceStateIDs ordering: at Results or later the race is finished, after
-        // QueuedUp it has started, and with no state or an earlier one the default text shows.
+        // Relies on RaceStateIDs ordering: at Finished or later the race is finished, after
+        // Pending it has started, and with no state or an earlier one the default text shows.
         if (raceStateNullable.HasValue)
         {
             if (raceStateNullable.Value >= RaceStateIDs.Finished)

@@ -56,7 +56,7 @@ public class IngameAdmin : MonoBehaviour
     {
         if (forceStartButton != null && forceStartButton.gameObject.activeInHierarchy)
         {
-            // Once the race leaves NotInitialized the button is hidden for good; nothing shows it
+            // Once the race leaves Pending the button is hidden for good; nothing shows it
             // again.
             if (Singleton<GameplayManager>.Instance.RaceState != AlvaRen.Common.Protocol.RaceStateIDs.Pending)
             {

@@ -127,7 +127,7 @@ public class Leaderboard : MonoBehaviour
 
     /// <summary>
     /// A private room is always shown; otherwise alwaysVisible shows the board once the race is
-    /// past NotReady, and by default it shows only while racing with at least two boats listed.
+    /// past Pending, and by default it shows only while racing with at least two boats listed.
     /// </summary>
     void UpdateVisibility()
     {

@@ -198,7 +198,7 @@ public class LeaderboardEntry : MonoBehaviour
 
                         if (!isFinished)
                         {
-                            // A state below NoCP or a non-empty penalty means disqualified; any
+                            // A false start, a disqualification or a non-empty penalty means disqualified; any
                             // other unfinished or unknown boat is shown as not finished.
                             if (state == UserStateIDs.FalseStarted || state == UserStateIDs.Disqualified || (data.Penalty != null && data.Penalty.Length > 0))
                             {

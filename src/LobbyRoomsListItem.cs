@@ -100,7 +100,7 @@ public class LobbyRoomsListItem : MonoBehaviour
             InfoButton.interactable = false;
         }
 
-        // When this row was already Finished and the room now reports a state before Prep1, the
+        // When this row was already Finished and the room now reports a state before Warning, the
         // row removes itself instead of showing the room again.
         if (PreviousRoomStateID == RaceStateIDs.Finished &&
             RoomStateID < RaceStateIDs.Warning)
@@ -139,7 +139,7 @@ public class LobbyRoomsListItem : MonoBehaviour
             Color col = InfoButton.targetGraphic.color;
             col.a = 1f;
             InfoButton.targetGraphic.color = col;
-            // Info opens from Prep1 onward, or at any state for an arena room.
+            // Info opens from Warning onward, or at any state for an arena room.
             InfoButton.interactable = RoomStateID >= RaceStateIDs.Warning || isArena;
         }
 
@@ -242,7 +242,7 @@ public class LobbyRoomsListItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the time since the last state change while the room is between Prep1 and Other and has
+    /// Shows the time since the last state change while the room is between Warning and Finished and has
     /// not been marked Finished. In any other case the timer is hidden.
     /// </summary>
     private void SetTimer()

@@ -292,7 +292,7 @@ public class MarinaButtonUpgrade : MonoBehaviour
 			return;
 
 		BoatSetupData.Upgrade boatUpgrade = boatSetup.BoatUpgrade;
-		// Starting needs no active upgrade and a valid status; speeding up or ending needs an
+		// Starting needs no active upgrade and a ready status; speeding up or ending needs an
 		// active upgrade and upgrading status. Any other mix is logged as a mismatch.
 		if ((boatUpgrade == null || boatUpgrade.LevelType == UpgradeLevelType.none) && boatSetup.Status == BoatSetupData.StatusType.ready)
 		{

@@ -35,7 +35,6 @@ public class MiniMapCameraObject : MonoBehaviour
 
 	public int RotationDir
 	{
-		get { return m_rotationDir; }
 		set { m_rotationDir = value; }
 	}
 

@@ -20,7 +20,6 @@ namespace Com.Alralin.Networks { internal static class NamespacePlaceholder { } 
 namespace Company.GlobalCode { internal static class NamespacePlaceholder { } }
 namespace Extensions { internal static class NamespacePlaceholder { } }
 namespace Gameplay { internal static class NamespacePlaceholder { } }
-namespace GameSparksJson { internal static class NamespacePlaceholder { } }
 namespace Hardware { internal static class NamespacePlaceholder { } }
 namespace HWUI { internal static class NamespacePlaceholder { } }
 namespace Purchasing { internal static class NamespacePlaceholder { } }

@@ -7,7 +7,7 @@ using AlvaRen.Common.Config;
 
 /// <summary>
 /// Loads the course picture, shows it with an animation and hides it once the race reaches
-/// Starting. While it is shown, the listed objects are deactivated.
+/// Racing. While it is shown, the listed objects are deactivated.
 /// </summary>
 public class RaceCourseStartImage : MonoBehaviour {
 
@@ -109,7 +109,7 @@ public class RaceCourseStartImage : MonoBehaviour {
 
         GameplayManager gameplayManager = GameplayManager.Instance;
 
-        // Compares by enum order: a missing manager, or any state from Starting on, hides the
+        // Compares by enum order: a missing manager, or any state from Racing on, hides the
         // picture with an animation.
         if(gameplayManager == null || (byte)gameplayManager.RaceState >= (byte)AlvaRen.Common.Protocol.RaceStateIDs.Racing) {
             _Hide(true);

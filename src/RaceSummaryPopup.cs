@@ -1283,7 +1283,7 @@ public class RaceSummaryPopup : MonoBehaviour
         {
             replayButton.SetActive(false);
 
-            // Replay is offered only for a non-duel race in Challenge matchmaking mode; it stays
+            // Replay is offered only for a non-duel race in game mode; it stays
             // hidden otherwise.
             if (!Singleton<PlayerManager>.Instance.LastIsDuel && Singleton<NetworkManager>.Instance.GameMode == NetworkManager.Mode.Game)
                 replayButton.SetActive(true);

@@ -48,7 +48,7 @@ public class RaceSummaryUI : MonoBehaviour
     /// <summary>
     /// True once the local player may see results. Observers wait until the race has ended and
     /// nobody is still racing. Players qualify on race finish, on their own arrival, or on winning
-    /// a challenge match by forfeit after the race has left NotReady.
+    /// a challenge match by forfeit after the race has left Pending.
     /// </summary>
     private bool _CanDisplaySummary
     {

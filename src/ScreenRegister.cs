@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Services.GameSparks;
 using UnityEngine;
 using UnityEngine.UI;
 

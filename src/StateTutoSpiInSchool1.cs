@@ -23,14 +23,14 @@ public class StateTutoSpiInSchool1 :  StateTutoSpiOutSchool1
     }
 
     /// <summary>
-    /// Only failure aborts the waits. Success is set here alone, once the gennaker is up and the
+    /// Only failure aborts the waits. Success is set here alone, once the gennaker is down and the
     /// step has started.
     /// </summary>
     System.Collections.IEnumerator _CheckSpi()
     {     
         if (m_hasSucceeded || m_hasFailed)
             yield break;
-        while (!Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Sails.IsInGennaker)
+        while (Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Sails.IsInGennaker)
         {
             if (m_hasFailed)
                 yield break;

@@ -10,14 +10,10 @@ public class TimeGraph : MonoBehaviour
 	[SerializeField] private int m_maxEntries = 600;
 	[SerializeField] private TimeGraphDataSet m_dataSet = new TimeGraphDataSet(Color.green);
 
-	private bool m_isEnabled;
-
 	public bool IsEnabled
 	{
-		get { return m_isEnabled; }
 		set
 		{
-			m_isEnabled = value;
 			if (m_graphRoot != null)
 			{
 				m_graphRoot.SetActive(value);

@@ -27,7 +27,6 @@ public static class TimeUtils
 	/// </summary>
 	public static long ClientServerTimeDiffS
 	{
-		get { return m_clientServerTimeDiffMS / 1000L; }
 		set { m_clientServerTimeDiffMS = value * 1000L; }
 	}
 

@@ -2,8 +2,7 @@ using System;
 
 /// <summary>
 /// One row of the challenge history: title, start day, rank, races run over the races needed and
-/// average points. Odd rows are shaded; the boat button shows the boat's name in the history's
-/// help bubble.
+/// average points. Odd rows are shaded.
 /// </summary>
 public class challengeItemManager : UnityEngine.MonoBehaviour
 {
@@ -13,9 +12,6 @@ public class challengeItemManager : UnityEngine.MonoBehaviour
 
 	public void Init(ChallengesHistory owner, Services.GameSparks.ChallengeResult result, bool isOddRow)
 	{
-		this.owner = owner;
-		this.boatName = result.challenge.boat.name;
-
 		this.title.text = result.challenge.title;
 		DateTime dateTime = TimeUtils.UnixTimeToDateTime(result.challenge.date.start);
 		this.day.text = dateTime.Day.ToString();
@@ -30,14 +26,6 @@ public class challengeItemManager : UnityEngine.MonoBehaviour
 		if (this.background != null)
 		{
 			this.background.enabled = isOddRow;
-		}
-	}
-
-	public void OnClickBoat()
-	{
-		if (this.owner != null && !string.IsNullOrEmpty(this.boatName) && this.boatButton != null)
-		{
-			this.owner.ShowBubble(this.boatButton.position, this.boatName);
 		}
 	}
 
@@ -61,11 +49,4 @@ public class challengeItemManager : UnityEngine.MonoBehaviour
 
 	[UnityEngine.SerializeField]
 	private UnityEngine.UI.Image background;
-
-	[UnityEngine.SerializeField]
-	private UnityEngine.RectTransform boatButton;
-
-	private ChallengesHistory owner;
-
-	private string boatName;
 }

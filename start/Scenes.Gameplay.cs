@@ -7,8 +7,6 @@ using UnityEngine.EventSystems;
 
 public static partial class Scenes
 {
-	public const string Gameplay = "Gameplay";
-
 	static Buoy s_buoyPrefab, s_comityBuoyPrefab;
 	static StartLine s_startLinePrefab;
 	static GameObject s_offscreenMarkerPrefab;

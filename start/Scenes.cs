@@ -1,7 +1,6 @@
 // What the scenes hold, built as the engine would build them from the scene files (which are not in
 // this build): the objects and the references between them that the scripts need to run.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;

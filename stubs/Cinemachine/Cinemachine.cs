@@ -134,7 +134,6 @@ namespace Cinemachine
 		{
 			public Transform target;
 			public float weight;
-			public float radius;
 		}
 
 		public Target[] m_Targets = new Target[0];

@@ -1,7 +1,6 @@
 // Stand-in for Firebase (push messaging service, not served here): Firebase Cloud Messaging, plain and in
 // process. A handler that subscribes to TokenReceived gets this install's token on the next frame; the token
-// is a GUID kept in a file under Application.persistentDataPath. No server sends messages: a test may hand one
-// to SimulateMessage, and MessageReceived raises it on the next frame.
+// is a GUID kept in a file under Application.persistentDataPath. No server sends messages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,11 +28,6 @@ namespace Firebase.Messaging
 
 	public sealed class MessageReceivedEventArgs : EventArgs
 	{
-		public MessageReceivedEventArgs(FirebaseMessage message)
-		{
-			Message = message;
-		}
-
 		public FirebaseMessage Message { get; private set; }
 	}
 
@@ -41,9 +35,7 @@ namespace Firebase.Messaging
 	{
 		private const string TOKEN_FILE = "firebase_messaging_token";
 
-		private static EventHandler<MessageReceivedEventArgs> s_messageReceived;
 		private static readonly List<EventHandler<TokenReceivedEventArgs>> s_pendingTokenHandlers = new List<EventHandler<TokenReceivedEventArgs>>();
-		private static readonly Queue<FirebaseMessage> s_pendingMessages = new Queue<FirebaseMessage>();
 		private static string s_token;
 		private static bool s_hooked;
 
@@ -65,21 +57,11 @@ namespace Firebase.Messaging
 			}
 		}
 
-		public static event EventHandler<MessageReceivedEventArgs> MessageReceived
-		{
-			add { s_messageReceived += value; }
-			remove { s_messageReceived -= value; }
-		}
+		public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
 
 		public static Task RequestPermissionAsync()
 		{
 			return Task.CompletedTask;
-		}
-
-		public static void SimulateMessage(FirebaseMessage message)
-		{
-			s_pendingMessages.Enqueue(message);
-			_Hook();
 		}
 
 		private static void _Hook()
@@ -97,15 +79,7 @@ namespace Firebase.Messaging
 			foreach (var handler in handlers)
 				handler(null, new TokenReceivedEventArgs(_Token()));
 
-			int count = s_pendingMessages.Count;
-			for (int i = 0; i < count; i++)
-			{
-				var message = s_pendingMessages.Dequeue();
-				if (s_messageReceived != null)
-					s_messageReceived(null, new MessageReceivedEventArgs(message));
-			}
-
-			if (s_pendingTokenHandlers.Count == 0 && s_pendingMessages.Count == 0)
+			if (s_pendingTokenHandlers.Count == 0)
 			{
 				EngineLoop.OnFrame -= _OnFrame;
 				s_hooked = false;
@@ -144,9 +118,8 @@ namespace Firebase.Messaging
 
 		private static void _Reset()
 		{
-			s_messageReceived = null;
+			MessageReceived = null;
 			s_pendingTokenHandlers.Clear();
-			s_pendingMessages.Clear();
 			s_token = null;
 			if (s_hooked)
 				EngineLoop.OnFrame -= _OnFrame;

@@ -304,7 +304,7 @@ public class NetworkingPeer : PhotonPeer
 			SendMonoMessage(callback, new object[] { code, message });
 			if (code == PhotonServer.PluginReportedError && NetworkManager.Instance != null)
 			{
-				NetworkManager.Instance.OnServerPluginReportedError(new OperationResponse { OperationCode = opCode, ReturnCode = code, DebugMessage = message });
+				NetworkManager.Instance.OnServerPluginReportedError(new OperationResponse { DebugMessage = message });
 			}
 			CountResult(opCode, watch);
 			return;
@@ -459,29 +459,6 @@ public class NetworkingPeer : PhotonPeer
 			CurrentRoom.masterClientId = actorNr;
 			PhotonPlayer master = GetPlayer(actorNr);
 			if (master != null) SendMonoMessage("OnMasterClientSwitched", master);
-		});
-	}
-
-	internal void ServerRoomChanged(string roomName, bool open, Hashtable changes)
-	{
-		Enqueue(() =>
-		{
-			if (!IsIn(roomName)) return;
-			CurrentRoom.open = open;
-			if (changes == null || changes.Count == 0) return;
-			PhotonServer.Merge(CurrentRoom.customProperties, changes);
-			SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", changes);
-		});
-	}
-
-	internal void ServerPlayerPropertiesChanged(string roomName, int actorNr, Hashtable changes)
-	{
-		Enqueue(() =>
-		{
-			PhotonPlayer player;
-			if (!IsIn(roomName) || !m_players.TryGetValue(actorNr, out player)) return;
-			PhotonServer.Merge(player.customProperties, changes);
-			SendMonoMessage("OnPhotonPlayerPropertiesChanged", new object[] { player, changes });
 		});
 	}
 

@@ -15,8 +15,6 @@ public class RoomOptions
 
 public class TypedLobby
 {
-	public string Name = string.Empty;
-	public LobbyType Type = LobbyType.Default;
 }
 
 public class RaiseEventOptions

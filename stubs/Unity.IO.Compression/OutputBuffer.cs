@@ -11,17 +11,6 @@ namespace Unity.IO.Compression
 		private uint m_bitBuf;
 		private int m_bitCount;
 
-		internal void UpdateBuffer(byte[] output)
-		{
-			m_buffer = output;
-			m_position = 0;
-		}
-
-		internal int BytesWritten
-		{
-			get { return m_position; }
-		}
-
 		internal int FreeBytes
 		{
 			get { return m_buffer.Length - m_position; }

@@ -12,7 +12,6 @@ namespace UnityEngine
 		readonly List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
 		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
 		public void AddField(string fieldName, string value) { m_fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty)); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 		public byte[] data
 		{
 			get
@@ -33,12 +32,11 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
 			m_startFrame = Time.frameCount;
-			m_task = WebHost.Send(url, postData == null ? "GET" : "POST", postData, headers);
+			m_task = WebHost.Send(url);
 		}
 
 		public string url { get; private set; }
@@ -49,8 +47,6 @@ namespace UnityEngine
 		public string error { get { return Response?.Error; } }
 		public byte[] bytes { get { return Response?.Body ?? new byte[0]; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(bytes) : string.Empty; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
 		public Dictionary<string, string> responseHeaders { get { return Response?.Headers ?? new Dictionary<string, string>(); } }
 		public Texture2D texture
 		{
@@ -66,7 +62,6 @@ namespace UnityEngine
 		}
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace("+", " ")); }
 		public void Dispose() { }
 	}
 }

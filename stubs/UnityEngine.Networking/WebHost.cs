@@ -1,14 +1,13 @@
-// Stand-in for the engine's web layer (UnityWebRequest/WWW, engine not rebuilt): real HTTP, except that the
-// product's hosts are mapped to a local folder of plain files (EngineSettings.WebRoot/<host>/<path>), so no
-// run reaches the internet. A file "<name>.headers" beside a served file gives its response headers
-// ("Name: value" lines). A path that is a folder serves the file named by the value of the query's first
-// field if there is one, else its "index". Header names come back upper-cased, as the engine returns them.
-// An in-process server stand-in may answer a host itself (Servers); where it answers null the folder serves.
+// Stand-in for the engine's web layer (UnityWebRequest/WWW, engine not rebuilt): the product's hosts are
+// mapped to a local folder of plain files (EngineSettings.WebRoot/<host>/<path>); any other host is
+// unreachable, so no run reaches the internet. The request's method and body play no part. A file
+// "<name>.headers" beside a served file gives its response headers ("Name: value" lines). A path that is a
+// folder serves the file named by the value of the query's first field if there is one, else its "index".
+// Header names come back upper-cased, as the engine returns them. An in-process server stand-in may answer
+// a host itself (Servers); where it answers null the folder serves.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -24,13 +23,11 @@ namespace UnityEngine.Networking
 
 	internal static class WebHost
 	{
-		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-
 		/// <summary>In-process servers by host: the request's URL → the JSON body of a 200 reply, or null.</summary>
 		internal static readonly Dictionary<string, Func<Uri, string>> Servers = new Dictionary<string, Func<Uri, string>>();
 
 		/// <summary>Starts a request; the task ends with the response (never throws).</summary>
-		public static Task<WebResponse> Send(string url, string method, byte[] body, Dictionary<string, string> headers)
+		public static Task<WebResponse> Send(string url)
 		{
 			try
 			{
@@ -49,7 +46,7 @@ namespace UnityEngine.Networking
 					if (Directory.Exists(file)) file = Path.Combine(file, _QueryName(uri, file) ?? "index");
 					return Task.FromResult(FromFile(file));
 				}
-				return Http(uri, method, body, headers);
+				return Task.FromResult(new WebResponse { Error = "Cannot resolve destination host" });
 			}
 			catch (Exception e)
 			{
@@ -93,32 +90,6 @@ namespace UnityEngine.Networking
 				case ".html": return "text/html";
 				default: return "text/plain";
 			}
-		}
-
-		static async Task<WebResponse> Http(Uri uri, string method, byte[] body, Dictionary<string, string> headers)
-		{
-			var r = new WebResponse();
-			try
-			{
-				var msg = new HttpRequestMessage(new HttpMethod(method), uri);
-				if (body != null) msg.Content = new ByteArrayContent(body);
-				if (headers != null)
-					foreach (var h in headers)
-						if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value) && msg.Content != null)
-							msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-				using (var resp = await s_client.SendAsync(msg).ConfigureAwait(false))
-				{
-					r.Code = (long)resp.StatusCode;
-					r.Body = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-					foreach (var h in resp.Headers.Concat(resp.Content.Headers)) r.Headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-					if (!resp.IsSuccessStatusCode) r.Error = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
-				}
-			}
-			catch (Exception e)
-			{
-				r.Error = e.InnerException != null ? e.InnerException.Message : e.Message;
-			}
-			return r;
 		}
 	}
 }

@@ -51,7 +51,6 @@ namespace UnityEngine.Purchasing
 		readonly List<Product> m_products;
 		internal ProductCollection(List<Product> products) { m_products = products; }
 		public Product WithID(string id) { return m_products.FirstOrDefault(p => p.definition.id == id); }
-		public Product[] all { get { return m_products.ToArray(); } }
 	}
 
 	public class PurchaseEventArgs
@@ -65,8 +64,6 @@ namespace UnityEngine.Purchasing
 		ProductCollection products { get; }
 		void InitiatePurchase(Product product);
 		void InitiatePurchase(Product product, string payload);
-		void InitiatePurchase(string productId);
-		void ConfirmPendingPurchase(Product product);
 	}
 
 	public interface IStoreExtension { }
@@ -78,7 +75,6 @@ namespace UnityEngine.Purchasing
 	public interface IStoreListener
 	{
 		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-		void OnInitializeFailed(InitializationFailureReason error);
 		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
 		void OnPurchaseFailed(Product i, PurchaseFailureReason p);
 	}
@@ -151,7 +147,6 @@ namespace UnityEngine.Purchasing
 		}
 
 		public ProductCollection products { get; private set; }
-		public void InitiatePurchase(string productId) { InitiatePurchase(products.WithID(productId)); }
 		public void InitiatePurchase(Product product) { InitiatePurchase(product, null); }
 		public void InitiatePurchase(Product product, string payload)
 		{
@@ -166,7 +161,6 @@ namespace UnityEngine.Purchasing
 				m_listener.ProcessPurchase(new PurchaseEventArgs(product));
 			});
 		}
-		public void ConfirmPendingPurchase(Product product) { }
 		public T GetExtension<T>() where T : IStoreExtension { return (T)(object)this; }
 		public void RestoreTransactions(Action<bool> callback) { OnNextFrame(() => callback(true)); }
 	}

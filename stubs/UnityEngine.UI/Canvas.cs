@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	public interface ICanvasRaycastFilter
 	{
-		bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
 	}
 
 	public sealed class Canvas : Behaviour

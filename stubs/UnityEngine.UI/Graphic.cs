@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
-		public virtual Texture mainTexture { get { return null; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
 
@@ -54,7 +53,7 @@ namespace UnityEngine.UI
 		public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; } }
 		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public override Texture mainTexture { get { Sprite s = overrideSprite; return s != null ? s.texture : null; } }
+		public Texture mainTexture { get { Sprite s = overrideSprite; return s != null ? s.texture : null; } }
 	}
 
 	public class RawImage : MaskableGraphic
@@ -66,7 +65,6 @@ namespace UnityEngine.UI
 
 		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
 		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
-		public override Texture mainTexture { get { return m_Texture; } }
 	}
 
 	public class Text : MaskableGraphic

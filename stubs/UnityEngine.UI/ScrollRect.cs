@@ -36,8 +36,6 @@ namespace UnityEngine.UI
 		public float horizontalNormalizedPosition { get { return GetNormalizedPosition(0); } set { SetNormalizedPosition(value, 0); } }
 		public float verticalNormalizedPosition { get { return GetNormalizedPosition(1); } set { SetNormalizedPosition(value, 1); } }
 
-		public void StopMovement() { m_Velocity = Vector2.zero; }
-
 		// content rectangle in the view's local space (min, size), and the view's own rectangle
 		void GetBounds(out Vector2 contentMin, out Vector2 contentSize, out Vector2 viewMin, out Vector2 viewSize)
 		{

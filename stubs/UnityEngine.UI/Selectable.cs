@@ -278,8 +278,6 @@ namespace UnityEngine.UI
 			if (eventData.button != PointerEventData.InputButton.Left) return;
 			Press();
 		}
-
-		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
 	}
 
 	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
@@ -311,8 +309,6 @@ namespace UnityEngine.UI
 			if (eventData.button != PointerEventData.InputButton.Left) return;
 			InternalToggle();
 		}
-
-		public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
 	}
 
 	public class Slider : Selectable

@@ -2,7 +2,6 @@ using System.Linq;
 using GameSparks.Core;
 using GameSparks.Server;
 using TMPro;
-using Tests.Support;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

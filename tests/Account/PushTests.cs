@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using GameSparks.Server;
-using Tests.Support;
 using Xunit;
 
 namespace Tests.Account

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.Editor.CourseTests;
 using static Tests.Editor.EditorScene;
 
 namespace Tests.Editor

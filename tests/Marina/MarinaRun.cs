@@ -85,11 +85,6 @@ namespace Tests.Marina
 			Persist(currencies);
 		}
 
-		public static T Persistent<T>() where T : Component
-		{
-			return Persist(Scenes.Blank<T>(typeof(T).Name));
-		}
-
 		static T Persist<T>(T c) where T : Component
 		{
 			c.gameObject.AddComponent<DontDestroyOnLoad>();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using AssetBundles;
 using UnityEngine;
-using UnityEngine.UI;
 using static Tests.Marina.MarinaRun;
 
 namespace Tests.Marina

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GameSparks.Core;
 using Newtonsoft.Json;
 using Services.GameSparks;
 using UnityEngine;

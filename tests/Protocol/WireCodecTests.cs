@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using AlvaRen.Common;
-using AlvaRen.Common.Config;
 using AlvaRen.Common.Protocol;
 using AlvaRen.Common.Serialization;
 using MsgPack;

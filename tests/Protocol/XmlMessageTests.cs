@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlvaRen.Common;
 using AlvaRen.Common.Config;
 using AlvaRen.Common.Protocol;
 using AlvaRen.Common.Serialization;
@@ -54,27 +53,16 @@ namespace Tests.Protocol
 			Assert.Equal(3, got.Rule.MaxNumberOfPenalties);
 			Assert.Equal(8, got.Room.MaxPlayersCount);
 			Assert.Equal(100, got.Server.BoatStateUpdateIntervalMs);
-		}
-
-		[Fact]
-		public void BoatOutlineIsScaledAfterXml()
-		{
-			var outline = SendConfig(MakeConfig()).Boat.Outline;
 
 			// The XML outline is scaled by 0.5.
+			var outline = got.Boat.Outline;
 			Assert.Single(outline.PointsUpwindScaled);
 			Assert.Equal(1, outline.PointsUpwindScaled[0].x);
 			Assert.Equal(2, outline.PointsUpwindScaled[0].y);
 			Assert.Single(outline.PointsDownwindScaled);
 			Assert.Equal(3, outline.PointsDownwindScaled[0].y);
-		}
 
-		[Fact]
-		public void Rule15TimeWindowIsKeptThroughXml()
-		{
-			var got = SendConfig(MakeConfig());
-
-			Assert.Equal(new RuleConfig().PriorityRules.R15.TimeWindowMs, got.Rule.PriorityRules.R15.TimeWindowMs);
+			// R15's time window, not in the XML, keeps its default.
 			Assert.Equal(1000, got.Rule.PriorityRules.R15.TimeWindowMs);
 		}
 

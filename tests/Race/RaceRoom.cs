@@ -63,16 +63,6 @@ namespace Tests.Race
 			return action != null ? action[(byte)field] : null;
 		}
 
-		/// <summary>A Loading-scene object that lives across scenes, as the scene holds it.</summary>
-		static void Persistent<T>() where T : Component
-		{
-			if (Resources.FindObjectsOfTypeAll<T>().Length > 0) return;
-			var c = Scenes.Blank<T>(typeof(T).Name);
-			c.gameObject.AddComponent<DontDestroyOnLoad>();
-			Scenes.Set(c, "m_isAutoInit", true);
-			c.gameObject.SetActive(true);
-		}
-
 		public ServerRoom Server { get { return PhotonServer.Rooms.First(r => r.ClientActor != null); } }
 		public int LocalId { get { return PhotonNetwork.player.ID; } }
 		public User Local { get { return Singleton<UsersManager>.Instance.LocalUser; } }

@@ -1,6 +1,5 @@
 using System.Linq;
 using AlvaRen.Common;
-using AlvaRen.Common.Config;
 using AlvaRen.Common.Protocol;
 using UnityEngine;
 using Xunit;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AlvaRen.Common;
 using AlvaRen.Common.Protocol;
 using AlvaRen.Common.Serialization;
 using TMPro;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Tests.Support;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

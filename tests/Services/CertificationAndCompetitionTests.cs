@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using GameSparks.Server;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using AlvaRen;
-using TMPro;
-using Tests.Support;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

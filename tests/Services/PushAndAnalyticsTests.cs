@@ -1,6 +1,5 @@
 using System.IO;
 using GameSparks.Server;
-using Tests.Support;
 using UnityEngine;
 using Xunit;
 

@@ -39,9 +39,9 @@ namespace Tests.Social
 				run.Run(0.1f);
 
 				// the player challenges Marie, who declines
-				duel.ShowProposing("Marie Tabarly", Marie);
+				duel.ShowProposing("Marie Tabarin", Marie);
 				Assert.True(Shows(duel, "loadingIcon"));
-				Assert.Equal("Marie Tabarly", Social.Text(duel, "pseudoB"));
+				Assert.Equal("Marie Tabarin", Social.Text(duel, "pseudoB"));
 				run.Run(0.5f);
 				Assert.Equal(2, Social.Get<int>(duel, "challengeId"));
 				Act("Duel_DeclineChallenge");
@@ -50,7 +50,7 @@ namespace Tests.Social
 				Assert.False(Shows(duel, null));
 
 				// the player challenges Marie again, then cancels
-				duel.ShowProposing("Marie Tabarly", Marie);
+				duel.ShowProposing("Marie Tabarin", Marie);
 				run.Run(0.5f);
 				duel.OnClickOnNoButton();
 				Assert.False(Shows(duel, null));
@@ -59,7 +59,7 @@ namespace Tests.Social
 				// Marie challenges the player, who declines
 				Act("Duel_ChallengePlayer", new Dictionary<string, object> { { "userId", Social.Me } });
 				Social.Wait(run, () => Shows(duel, "yesButton"));
-				Assert.Equal("Marie Tabarly", Social.Text(duel, "pseudoA"));
+				Assert.Equal("Marie Tabarin", Social.Text(duel, "pseudoA"));
 				duel.OnClickOnNoButton();
 				Assert.False(Shows(duel, null));
 				run.Run(0.5f);
@@ -90,7 +90,7 @@ namespace Tests.Social
 				if (isChallenger)
 				{
 					// Marie accepts the player's challenge: the player opens the room
-					duel.ShowProposing("Marie Tabarly", Marie);
+					duel.ShowProposing("Marie Tabarin", Marie);
 					run.Run(0.5f);
 					roomId = Social.Get<string>(duel, "roomId");
 					Act("Duel_AcceptChallenge");

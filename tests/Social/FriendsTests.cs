@@ -64,7 +64,7 @@ namespace Tests.Social
 
 				social.OpenFriend();
 				Social.Wait(run, () => Lines(friends, "friendsLabel").Count == 50);
-				Assert.Equal(new[] { "Marie Tabarly ♀", "Paul Cayard ♂" }, Lines(friends, "invitationLabel").Select(l => Social.Text(l, "pseudo")));
+				Assert.Equal(new[] { "Marie Tabarin ♀", "Paul Carrel ♂" }, Lines(friends, "invitationLabel").Select(l => Social.Text(l, "pseudo")));
 				Assert.Equal("1 / 2", Social.Text(friends, "pageNumberDisplay"));
 				Social.Wait(run, () => Social.Text(button, "nbConnected") == "0");
 				Assert.Equal("+2", Social.Text(button, "nbInvite"));
@@ -76,7 +76,7 @@ namespace Tests.Social
 				// accept Marie (connected), refuse Paul
 				Lines(friends, "invitationLabel")[0].ClickOnYesButton();
 				Social.Wait(run, () => Lines(friends, "friendsLabel").Count == 2);
-				Assert.Equal("Marie Tabarly ♀", Social.Text(Lines(friends, "friendsLabel")[0], "pseudo"));
+				Assert.Equal("Marie Tabarin ♀", Social.Text(Lines(friends, "friendsLabel")[0], "pseudo"));
 				Lines(friends, "invitationLabel")[0].ClickOnNoButton();
 				Social.Wait(run, () => Lines(friends, "invitationLabel").Count == 0);
 				Assert.Equal("1", Social.Text(button, "nbConnected"));
@@ -115,17 +115,17 @@ namespace Tests.Social
 				Social.Get<TMP_InputField>(friends, "addFriendInputField").text = "tabar";
 				var results = Social.Get<GameObject>(friends, "addFriendListResultContent").transform;
 				Social.Wait(run, () => results.childCount == 1);
-				Assert.Equal("Marie Tabarly", results.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().text);
+				Assert.Equal("Marie Tabarin", results.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().text);
 				results.GetChild(0).GetComponent<Toggle>().isOn = true;
 				friends.SearchFriend();
 
-				Social.Wait(run, () => Social.Text(card, "m_labelName") == "Marie Tabarly");
+				Social.Wait(run, () => Social.Text(card, "m_labelName") == "Marie Tabarin");
 				Assert.Equal("France", Social.Text(card, "m_labelCountry"));
 				Assert.Equal("2400", Social.Text(card, "m_labelElo"));
 				Assert.Equal("1", Social.Text(card, "m_labelRankElo"));
 				Assert.Equal("1", Social.Text(card, "m_labelFriendsCount"));
 				Social.Wait(run, () => Social.Get<List<FriendLine>>(card, "m_friendLines").Count == 1);
-				Assert.Equal("Eric Loizeau ♂", Social.Text(Social.Get<List<FriendLine>>(card, "m_friendLines")[0], "pseudo"));
+				Assert.Equal("Eric Lorand ♂", Social.Text(Social.Get<List<FriendLine>>(card, "m_friendLines")[0], "pseudo"));
 				var invite = Social.Get<SpriteSwapButton>(card, "m_buttonInvite");
 				Assert.True(invite.gameObject.activeSelf);
 				invite.Button.onClick.Invoke();

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Tests.Rooms;
 using Tests.Support;
 using UnityEngine;

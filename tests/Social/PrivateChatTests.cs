@@ -41,7 +41,7 @@ namespace Tests.Social
 				social.OpenPrivateChat(FriendsTests.User(1));
 				Social.Wait(run, () => Feed(chat).Count == 2);
 				Assert.Equal(new[] { "Hello skipper", "Nice start yesterday" }, Feed(chat));
-				Assert.Equal("Marie Tabarly", Social.Text(chat, "m_conversationHeaderLabelNickname"));
+				Assert.Equal("Marie Tabarin", Social.Text(chat, "m_conversationHeaderLabelNickname"));
 				var partners = Social.Get<List<FriendLine>>(chat, "m_friendLines").Where(l => l.gameObject.activeSelf).ToList();
 				Assert.Equal(new[] { FriendsTests.User(1), FriendsTests.User(3) }, partners.Select(l => l.friend.userId));
 				Assert.False(partners[0].IsNotifVisible);

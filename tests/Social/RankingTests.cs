@@ -39,7 +39,7 @@ namespace Tests.Social
 
 				screen.Show(false);
 				Shows(run, content, 50, "1.");
-				Assert.Equal("Marie Tabarly", Social.Text(Rows(content)[0], "m_nameLabel"));
+				Assert.Equal("Marie Tabarin", Social.Text(Rows(content)[0], "m_nameLabel"));
 				var me = Social.Get<RacePanelRankingPlayerDisplayer>(elo, "localPlayerPanel");
 				Assert.True(me.gameObject.activeSelf);
 				Assert.Equal("16.", Social.Text(me, "m_rankLabel"));
@@ -60,7 +60,7 @@ namespace Tests.Social
 				elo.SwitchTALRIRIXSection(false);
 				Shows(run, content, 30, "1.");
 				elo.ToggleQualifiedPlayoff();
-				Shows(run, content, 5, "Marie Tabarly", "m_nameLabel");
+				Shows(run, content, 5, "Marie Tabarin", "m_nameLabel");
 				Assert.Empty(run.Exceptions);
 			}
 		}

@@ -227,6 +227,53 @@ namespace Tests.Tutorial
 			}
 		}
 
+		static bool Passed(State step) { return (bool)typeof(StateTutoBase).GetField("m_hasSucceeded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(step); }
+
+		/// <summary>The sail step waits three seconds on the wrong sail; then Space, and it passes only with the asked sail set, after the switch time.</summary>
+		static void ChangeSail(Tests.Support.GameRun run, Helm helm, bool gennaker)
+		{
+			var step = Fsm.CurrentState;
+			Assert.False(Sail(run, helm, () => Passed(step), 3f));
+			Assert.NotEqual(gennaker, Helm.Boat.Sails.IsInGennaker);
+			float pressed = Time.time;
+			Input.SimulateKey(KeyCode.Space, true);
+			EngineLoop.Step();
+			Input.SimulateKey(KeyCode.Space, false);
+			Assert.True(Sail(run, helm, () => Passed(step), 10f));
+			Assert.Equal(gennaker, Helm.Boat.Sails.IsInGennaker);
+			Assert.True(Time.time - pressed > 2f, (Time.time - pressed).ToString());
+		}
+
+		[Fact]
+		public void SailStepsOfLessonFourPassOnlyOnceSpaceHasReallySetTheGennakerOutOrIn()
+		{
+			using (var run = ToLobby())
+			{
+				PressMenuButton(4);
+				Assert.True(SkipTo(run, "StateTutoSpiOutSchool1"));
+				var steps = Record();
+				// gennaker out on the run, down the run through gate 2, in again on the reach to gate 3, then down to the finish
+				var helm = new Helm(new Vector2(270f, 392f), new Vector2(386f, 449f), new Vector2(372.4f, 330f));
+				ChangeSail(run, helm, true);
+				Assert.True(Sail(run, helm, () => Fsm.CurrentState is StateTutoSpiInSchool1, 60f));
+				Assert.True(Helm.Boat.Sails.IsInGennaker);
+				ChangeSail(run, helm, false);
+				Assert.True(Sail(run, helm, () => Fsm.CurrentState is StateTutoSpiOutSchool2, 60f));
+
+				// no sail change: the finish line fails the step, which starts again from its own position under jib
+				Assert.True(Sail(run, helm, () => TutorialHightlightRedThumb.Instance.IsVisible, 60f));
+				Assert.True(run.Until(() => steps.Count(n => n == "StateTutoSpiOutSchool2") == 2, 20f));
+				Assert.True(Vector2.Distance(new Vector2(372.4f, 430.4f), Helm.Position) < 3f);
+				ChangeSail(run, helm, true);
+				Assert.True(Sail(run, helm, () => Fsm.CurrentState is StateTutoEndSchool4, 60f));
+				Assert.Equal(new[] { "StateTutoLoading", "StateTutoBuoysSchool4_2", "StateTutoLoading", "StateTutoMessageSchool2_3", "StateTutoLoading", "StateTutoSpiInSchool1",
+					"StateTutoLoading", "StateTutoBuoysSchool4_3", "StateTutoLoading", "StateTutoSpiOutSchool2", "StateTutoLoading", "StateTutoSpiOutSchool2",
+					"StateTutoLoading", "StateTutoBuoysSchool4_4", "StateTutoLoading", "StateTutoEndSchool4" }, steps);
+				Assert.Equal(1, TutorialManager.Instance.mission_finished_list[3]);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
 		[Fact]
 		public void EndOfSchoolCanIsAskedOnceFromTheServerAndOpensTheRewardWindow()
 		{

@@ -37,10 +37,6 @@ namespace GameSparks.Api.Requests
 	public class RegistrationRequest : GSTypedRequest<RegistrationRequest, RegistrationResponse>
 	{
 		public RegistrationRequest() : base("RegistrationRequest", d => new RegistrationResponse(d)) { }
-
-		public RegistrationRequest SetUserName(string userName) { request.AddString("userName", userName); return this; }
-		public RegistrationRequest SetPassword(string password) { request.AddString("password", password); return this; }
-		public RegistrationRequest SetDisplayName(string displayName) { request.AddString("displayName", displayName); return this; }
 	}
 
 	public class AccountDetailsRequest : GSTypedRequest<AccountDetailsRequest, AccountDetailsResponse>

@@ -18,8 +18,6 @@ namespace GameSparks.Api.Responses
 	public class RegistrationResponse : GSTypedResponse
 	{
 		public RegistrationResponse(GSData data) : base(data) { }
-
-		public string UserId { get { return response.GetString("userId"); } }
 	}
 
 	public class AccountDetailsResponse : GSTypedResponse

@@ -2,4 +2,5 @@
 // (ScreenCertified.cs) but takes nothing from.
 namespace GameSparksJson
 {
+	internal static class NamespaceMarker { }
 }

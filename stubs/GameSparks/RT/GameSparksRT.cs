@@ -32,11 +32,6 @@ namespace GameSparks.RT
 	public class RTPacket
 	{
 		public RTData Data { get; private set; }
-
-		public RTPacket(RTData data)
-		{
-			Data = data;
-		}
 	}
 
 	public static class GameSparksRT

@@ -3,8 +3,6 @@ namespace ExitGames.Client.Photon
 {
 	public class OperationResponse
 	{
-		public byte OperationCode;
-		public short ReturnCode;
 		public string DebugMessage;
 	}
 

@@ -47,12 +47,7 @@ public class RaisedEvent
 {
 	public byte Code;
 	public object Content;
-	public bool Reliable;
-	public RaiseEventOptions Options;
 	public string RoomName;
-	public int SenderId;
-	/// <summary>Actor numbers it went to.</summary>
-	public int[] Receivers;
 }
 
 public static class PhotonServer
@@ -140,44 +135,6 @@ public static class PhotonServer
 		UpdateMaster(room);
 		s_roomListChanged = true;
 		return actor.ActorNr;
-	}
-
-	public static void RemoveRemotePlayer(string roomName, int actorNr)
-	{
-		ServerRoom room = FindRoom(roomName);
-		ServerActor actor = room != null ? room.Actors.FirstOrDefault(a => a.ActorNr == actorNr && !a.IsClient) : null;
-		if (actor == null) return;
-		RemoveActor(room, actor);
-	}
-
-	/// <summary>Room properties set by the server side (e.g. the plugin's race state); a null value removes a key.</summary>
-	public static void SetRoomProperties(string roomName, Hashtable properties)
-	{
-		ServerRoom room = FindRoom(roomName);
-		if (room == null) return;
-		Hashtable changes = StringKeys(properties);
-		Merge(room.Properties, changes);
-		if (ClientIsIn(room)) PhotonNetwork.networkingPeer.ServerRoomChanged(room.Name, room.IsOpen, changes);
-		s_roomListChanged = true;
-	}
-
-	public static void SetRoomOpen(string roomName, bool open)
-	{
-		ServerRoom room = FindRoom(roomName);
-		if (room == null) return;
-		room.IsOpen = open;
-		if (ClientIsIn(room)) PhotonNetwork.networkingPeer.ServerRoomChanged(room.Name, open, null);
-		s_roomListChanged = true;
-	}
-
-	public static void SetPlayerProperties(string roomName, int actorNr, Hashtable properties)
-	{
-		ServerRoom room = FindRoom(roomName);
-		ServerActor actor = room != null ? room.Actors.FirstOrDefault(a => a.ActorNr == actorNr) : null;
-		if (actor == null) return;
-		Hashtable changes = StringKeys(properties);
-		Merge(actor.Properties, changes);
-		if (ClientIsIn(room)) PhotonNetwork.networkingPeer.ServerPlayerPropertiesChanged(room.Name, actorNr, changes);
 	}
 
 	/// <summary>An event to the client (as the room plugin sends them), delivered to OnEventCall next frame.</summary>
@@ -354,7 +311,7 @@ public static class PhotonServer
 		else if (options.Receivers == ReceiverGroup.Others) active = active.Where(a => a.ActorNr != senderId);
 		else if (options.Receivers == ReceiverGroup.MasterClient) active = active.Where(a => a.ActorNr == room.MasterClientId);
 		int[] receivers = active.Select(a => a.ActorNr).ToArray();
-		var raised = new RaisedEvent { Code = code, Content = content, Reliable = reliable, Options = options, RoomName = room.Name, SenderId = senderId, Receivers = receivers };
+		var raised = new RaisedEvent { Code = code, Content = content, RoomName = room.Name };
 		RaisedEvents.Add(raised);
 		if (receivers.Contains(senderId)) PhotonNetwork.networkingPeer.ServerEvent(code, content, senderId);
 		if (OnClientEvent != null) OnClientEvent(raised);

@@ -42,31 +42,18 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
-		public static string identifier { get; set; } = "com.example.game";
-		public static string productName { get; set; } = "Game";
-		public static string companyName { get; set; } = "Company";
 		public static string persistentDataPath { get { return EngineSettings.DataPath; } }
-		public static string temporaryCachePath { get { return Path.Combine(EngineSettings.DataPath, "Cache"); } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 		public static void Quit() { EngineLoop.Quit(); }
-		public static void Quit(int exitCode) { EngineLoop.Quit(); }
 	}
 
 	public static class SystemInfo
 	{
 		public static string deviceModel { get; set; } = "Stand-in Device";
-		public static string deviceName { get; set; } = "stand-in";
 		public static string graphicsDeviceName { get; set; } = "Stand-in GPU";
-		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-		public static int systemMemorySize { get; set; } = 4096;
-		public static int processorCount { get { return Environment.ProcessorCount; } }
 		/// <summary>Stable per install: kept in the data folder.</summary>
 		public static string deviceUniqueIdentifier
 		{
@@ -87,11 +74,9 @@ namespace UnityEngine
 		public static int height { get; private set; } = 1080;
 		public static float dpi { get; set; } = 326f;
 		public static bool fullScreen { get; set; } = true;
-		public static int sleepTimeout { get; set; }
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
-		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
 	}
 
 	public static class Handheld
@@ -101,7 +86,6 @@ namespace UnityEngine
 
 	public static class Cursor
 	{
-		public static bool visible { get; set; } = true;
 		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
 	}
 
@@ -119,12 +103,8 @@ namespace UnityEngine
 	public class AndroidJavaObject : IDisposable
 	{
 		public AndroidJavaObject(string className, params object[] args) { }
-		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return default(T); }
 		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-		public T GetStatic<T>(string fieldName) { return default(T); }
-		public T Get<T>(string fieldName) { return default(T); }
 		public void Dispose() { }
 	}
 

@@ -6,7 +6,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.All)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.All)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.All)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.All)] public sealed class ExecuteAlways : Attribute { }
 	[AttributeUsage(AttributeTargets.All)] public sealed class DisallowMultipleComponent : Attribute { }
 	[AttributeUsage(AttributeTargets.All)] public sealed class SelectionBaseAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
@@ -14,13 +13,12 @@ namespace UnityEngine
 	public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
 	public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8f; } public SpaceAttribute(float height) { this.height = height; } }
 	public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-	public sealed class MinAttribute : PropertyAttribute { public readonly float min; public MinAttribute(float min) { this.min = min; } }
-	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } }
 	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } public ContextMenu(string itemName, bool isValidateFunction) { } }
+	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+	public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
@@ -28,15 +26,11 @@ namespace UnityEngine
 	{
 		public Type m_Type0, m_Type1, m_Type2;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
-	[AttributeUsage(AttributeTargets.Method)]
-	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 }
 
 namespace UnityEngine.Serialization
 {
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public sealed class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
+	// src only imports the namespace
+	internal static class NamespaceMarker { }
 }

@@ -37,23 +37,6 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float m_waitUntil = -1f;
-		public float waitTime { get; set; }
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
-		public override bool keepWaiting
-		{
-			get
-			{
-				if (m_waitUntil < 0f) m_waitUntil = Time.realtimeSinceStartup + waitTime;
-				if (Time.realtimeSinceStartup < m_waitUntil) return true;
-				m_waitUntil = -1f;
-				return false;
-			}
-		}
-	}
-
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> m_predicate;
@@ -73,9 +56,6 @@ namespace UnityEngine
 	{
 		bool m_done;
 		public bool isDone { get { return m_done; } }
-		public virtual float progress { get { return m_done ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
 
 		/// <summary>Marks the operation done (called by the engine and the stand-ins that run it).</summary>

@@ -8,8 +8,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
-
 		static void Write(LogType type, object message, Object context)
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -27,7 +25,6 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
 		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), context); }
 		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
-		public static void LogWarningFormat(Object context, string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), context); }
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
 		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args), context); }
 		public static void LogException(Exception exception) { LogException(exception, null); }
@@ -36,13 +33,8 @@ namespace UnityEngine
 			Console.WriteLine("[Exception] " + exception);
 			Application.RaiseLog(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? string.Empty, LogType.Exception);
 		}
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
 
-		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void Break() { }
 	}
 }

@@ -333,7 +333,6 @@ namespace UnityEngine
 			s_invokes.Add(new InvokeEntry { Target = target, Method = method, Time = Time.time + time, Rate = rate });
 		}
 		internal static void CancelInvoke(MonoBehaviour target, string method) { s_invokes.RemoveAll(i => i.Target == (object)target && (method == null || i.Method == method)); }
-		internal static bool IsInvoking(MonoBehaviour target, string method) { return s_invokes.Any(i => i.Target == (object)target && (method == null || i.Method == method)); }
 
 		static void RunInvokes()
 		{
@@ -438,9 +437,6 @@ namespace UnityEngine
 			}
 			return true;
 		}
-
-		/// <summary>Sends OnApplicationPause to every behaviour, as when the app goes to the background and back.</summary>
-		public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
 
 		internal static void Quit()
 		{

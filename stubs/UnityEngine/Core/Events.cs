@@ -8,10 +8,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-
-	public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
 
 	[Serializable]
 	public abstract class UnityEventBase
@@ -23,9 +19,6 @@ namespace UnityEngine.Events
 		protected Delegate[] Calls { get { return m_calls.ToArray(); } }
 
 		public void RemoveAllListeners() { m_calls.Clear(); }
-		public int GetPersistentEventCount() { return 0; }
-		public string GetPersistentMethodName(int index) { return null; }
-		public void SetPersistentListenerState(int index, UnityEventCallState state) { }
 	}
 
 	[Serializable]
@@ -42,21 +35,5 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call) { Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Calls) c(arg0); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> c in Calls) c(arg0, arg1); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> c in Calls) c(arg0, arg1, arg2); }
 	}
 }

@@ -2,7 +2,6 @@
 // presses a key, a mouse button or touches the screen through the Simulate* calls; a key pressed between
 // two frames reads as "down" during the next frame.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -13,8 +12,6 @@ namespace UnityEngine
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -28,8 +25,6 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; private set; }
 		public static bool multiTouchEnabled { get; set; } = true;
-		public static string inputString { get; private set; } = string.Empty;
-		public static Vector3 acceleration { get; private set; }
 
 		/// <summary>Presses (down = true) or releases a key (stand-in only).</summary>
 		public static void SimulateKey(KeyCode key, bool down)
@@ -45,8 +40,6 @@ namespace UnityEngine
 		}
 		/// <summary>Sets the touches the screen reports from now on (stand-in only).</summary>
 		public static void SimulateTouch(params Touch[] touches) { s_touches = touches ?? new Touch[0]; }
-		/// <summary>Sets a virtual axis value (stand-in only).</summary>
-		public static void SimulateAxis(string axisName, float value) { s_axes[axisName] = value; }
 
 		internal static void ResetInput()
 		{
@@ -59,21 +52,15 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return s_upFrame.TryGetValue(key, out int f) && f == Time.frameCount; }
 		public static bool GetKey(string name) { return GetKey(ToKey(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(ToKey(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(ToKey(name)); }
 		// Unity's key names: "left", "right", "up" and "down" are the arrow keys
 		static KeyCode ToKey(string name) { return System.Enum.TryParse(name is "left" or "right" or "up" or "down" ? name + "arrow" : name, true, out KeyCode k) ? k : KeyCode.None; }
 
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static bool GetButton(string buttonName) { return false; }
-		public static bool GetButtonDown(string buttonName) { return false; }
-		public static bool GetButtonUp(string buttonName) { return false; }
 		public static float GetAxis(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
 		public static bool anyKey { get { return s_held.Count > 0; } }
-		public static bool anyKeyDown { get { return s_downFrame.Values.Any(f => f == Time.frameCount); } }
 		public static int touchCount { get { return s_touches.Length; } }
 		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
 		public static Touch GetTouch(int index) { return s_touches[index]; }

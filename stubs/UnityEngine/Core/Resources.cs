@@ -48,6 +48,5 @@ namespace UnityEngine
 		public TextAsset() : this(string.Empty) { }
 		public TextAsset(string text) { m_text = text ?? string.Empty; }
 		public string text { get { return m_text; } }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_text); } }
 	}
 }

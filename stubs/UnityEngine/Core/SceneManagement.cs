@@ -2,7 +2,6 @@
 // unloads the objects not kept by DontDestroyOnLoad, makes the named scene active, builds what
 // EngineSettings.SceneBuilders holds for it and raises sceneLoaded.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -17,16 +16,11 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return m_handle; } }
 		public string name { get { return m_name; } }
-		public string path { get { return m_name == null ? null : "Assets/Scenes/" + m_name + ".unity"; } }
 		public bool isLoaded { get { return m_loaded; } }
-		public int buildIndex { get { return SceneManager.BuildIndex(m_name); } }
 		public bool IsValid() { return m_handle != 0; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public GameObject[] GetRootGameObjects() { return EngineLoop.Roots(this); }
 		public override bool Equals(object other) { return other is Scene s && s.m_handle == m_handle; }
 		public override int GetHashCode() { return m_handle; }
-		public static bool operator ==(Scene a, Scene b) { return a.m_handle == b.m_handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_handle != b.m_handle; }
 	}
 
 	public static class SceneManager
@@ -38,36 +32,20 @@ namespace UnityEngine.SceneManagement
 
 		/// <summary>Scene names in build order (stand-in setting), for the int overloads and buildIndex.</summary>
 		public static readonly List<string> BuildScenes = new List<string>();
-		internal static int BuildIndex(string name) { return BuildScenes.IndexOf(name); }
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
 		public static event UnityAction<Scene, Scene> activeSceneChanged;
-
-		public static int sceneCount { get { return s_loaded.Count; } }
 
 		public static Scene GetActiveScene()
 		{
 			if (s_active.m_handle == 0) s_active = Create("", LoadSceneMode.Single);
 			return s_active;
 		}
-		public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; var old = s_active; s_active = scene; activeSceneChanged?.Invoke(old, scene); return true; }
-		public static Scene GetSceneByName(string name) { return s_loaded.FirstOrDefault(s => s.m_name == name); }
-		public static Scene GetSceneAt(int index) { return s_loaded[index]; }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { EngineLoop.RequestSceneLoad(sceneName, mode); }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(BuildScenes[sceneBuildIndex]); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return EngineLoop.RequestSceneLoad(sceneName, mode); }
-		public static AsyncOperation UnloadSceneAsync(string sceneName)
-		{
-			var scene = GetSceneByName(sceneName);
-			foreach (var go in scene.GetRootGameObjects()) Object.DestroyImmediate(go);
-			s_loaded.Remove(scene);
-			sceneUnloaded?.Invoke(scene);
-			var op = new AsyncOperation(); op.Complete(); return op;
-		}
 
 		internal static Scene Create(string name, LoadSceneMode mode)
 		{

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (engine, not rebuilt): Transform and RectTransform (hierarchy, local and
 // world position, rotation and scale; RectTransform anchors as plain values).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,7 +81,6 @@ namespace UnityEngine
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
 
 		public Transform Find(string n)
 		{
@@ -95,7 +93,6 @@ namespace UnityEngine
 			}
 			return cur;
 		}
-		[Obsolete] public Transform FindChild(string n) { return Find(n); }
 
 		// ---- local values ----
 		public Vector3 localPosition { get { return GetLocalPosition(); } set { SetLocalPosition(value); hasChanged = true; } }
@@ -131,24 +128,18 @@ namespace UnityEngine
 			Vector3 inParent = localPosition + m_localRotation * Vector3.Scale(m_localScale, p);
 			return m_parent == null ? inParent : m_parent.TransformPoint(inParent);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 inParent = m_parent == null ? p : m_parent.InverseTransformPoint(p);
 			Vector3 v = Quaternion.Inverse(m_localRotation) * (inParent - localPosition);
 			return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
 		public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
 
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.Self ? TransformDirection(translation) : translation; }
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
-		public void Translate(Vector3 translation, Transform relativeTo) { position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation; }
 
 		public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 		public void Rotate(Vector3 eulers, Space relativeTo)
@@ -158,19 +149,7 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			if (relativeTo == Space.Self) localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
-			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
@@ -183,7 +162,6 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 
 		Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f);
 		Vector2 m_anchoredPosition, m_sizeDelta = new Vector2(100f, 100f), m_pivot = new Vector2(0.5f, 0.5f);
@@ -211,7 +189,6 @@ namespace UnityEngine
 		public Vector2 anchorMin { get { return m_anchorMin; } set { m_anchorMin = value; } }
 		public Vector2 anchorMax { get { return m_anchorMax; } set { m_anchorMax = value; } }
 		public Vector2 anchoredPosition { get { return m_anchoredPosition; } set { m_anchoredPosition = value; } }
-		public Vector3 anchoredPosition3D { get { return new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_localPosition.z); } set { m_anchoredPosition = value; m_localPosition.z = value.z; } }
 		public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
 		public Vector2 pivot { get { return m_pivot; } set { m_pivot = value; } }
 		public Vector2 offsetMin
@@ -241,16 +218,6 @@ namespace UnityEngine
 			sd[i] = size - parentSize[i] * (m_anchorMax[i] - m_anchorMin[i]);
 			m_sizeDelta = sd;
 		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			Vector2 amin = m_anchorMin, amax = m_anchorMax, ap = m_anchoredPosition, sd = m_sizeDelta;
-			amin[axis] = end ? 1f : 0f; amax[axis] = amin[axis];
-			sd[axis] = size;
-			ap[axis] = end ? -inset - size * (1f - m_pivot[axis]) : inset + size * m_pivot[axis];
-			m_anchorMin = amin; m_anchorMax = amax; m_anchoredPosition = ap; m_sizeDelta = sd;
-		}
 		public void GetLocalCorners(Vector3[] corners)
 		{
 			Rect r = rect;
@@ -262,6 +229,5 @@ namespace UnityEngine
 			GetLocalCorners(corners);
 			for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
 		}
-		public void ForceUpdateRectTransforms() { }
 	}
 }

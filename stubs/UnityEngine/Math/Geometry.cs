@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine (engine, not rebuilt): Ray, Plane, GeometryUtility and LineUtility.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,7 +26,6 @@ namespace UnityEngine
 			m_Normal = inNormal.normalized;
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
-		public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
 		public Plane(Vector3 a, Vector3 b, Vector3 c)
 		{
 			m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
@@ -37,12 +35,7 @@ namespace UnityEngine
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { this = new Plane(inNormal, inPoint); }
-		public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
 		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-		public bool SameSide(Vector3 inPt0, Vector3 inPt1) { return GetSide(inPt0) == GetSide(inPt1); }
-		public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
 
 		public bool Raycast(Ray ray, out float enter)
 		{
@@ -132,13 +125,6 @@ namespace UnityEngine
 				}
 			}
 			for (int i = 0; i < n; i++) if (keep[i]) pointsToKeep.Add(i);
-		}
-		public static void Simplify(List<Vector2> points, float tolerance, List<Vector2> simplifiedPoints)
-		{
-			List<int> keep = new List<int>();
-			Simplify(points, tolerance, keep);
-			simplifiedPoints.Clear();
-			foreach (int i in keep) simplifiedPoints.Add(points[i]);
 		}
 
 		static float DistanceToSegment(Vector2 p, Vector2 a, Vector2 b)

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (engine, not rebuilt): LayerMask and the layer name table.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -19,10 +18,7 @@ namespace UnityEngine
 			return n;
 		}
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
 		public static string LayerToName(int layer)
 		{

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine (engine, not rebuilt): Random, a seeded xorshift128 generator.
-using System;
 
 namespace UnityEngine
 {

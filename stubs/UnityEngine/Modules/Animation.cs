@@ -9,9 +9,7 @@ namespace UnityEngine
 		readonly Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
 
 		public void SetBool(string name, bool value) { m_Parameters[name] = value; }
-		public bool GetBool(string name) { return m_Parameters.TryGetValue(name, out var v) && v is bool b && b; }
 		/// <summary>A trigger stays set until a transition (none here) or ResetTrigger consumes it.</summary>
 		public void SetTrigger(string name) { m_Parameters[name] = true; }
-		public void ResetTrigger(string name) { m_Parameters[name] = false; }
 	}
 }

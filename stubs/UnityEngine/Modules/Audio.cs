@@ -7,20 +7,12 @@ namespace UnityEngine
 {
 	public sealed class AudioClip : Object
 	{
-		int m_Samples, m_Channels = 1, m_Frequency = 44100;
+		int m_Samples, m_Frequency = 44100;
 
 		// blank placeholder (missing art): no samples
 		AudioClip() { }
 
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			return new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
-		}
-
 		public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
-		public int samples { get { return m_Samples; } }
-		public int channels { get { return m_Channels; } }
-		public int frequency { get { return m_Frequency; } }
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -36,10 +28,7 @@ namespace UnityEngine
 
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 		public bool mute { get { return m_Mute; } set { m_Mute = value; } }
-		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
 
 		public bool isPlaying
 		{

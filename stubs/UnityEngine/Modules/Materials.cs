@@ -79,7 +79,6 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { Set(name, value); }
 		public float GetFloat(string name) { return Get(name, 0f); }
 		public void SetInt(string name, int value) { Set(name, (float)value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetTexture(string name, Texture value) { Set(name, value); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 

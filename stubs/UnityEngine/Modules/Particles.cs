@@ -58,9 +58,6 @@ namespace UnityEngine
 			internal MainModule(ParticleSystem system) { m_System = system; }
 			MainState S { get { return m_System.m_Main; } }
 
-			public float duration { get { return S.duration; } set { S.duration = value; } }
-			public bool loop { get { return S.loop; } set { S.loop = value; } }
-			public bool playOnAwake { get { return S.playOnAwake; } set { S.playOnAwake = value; } }
 			public MinMaxCurve startSpeed { get { return S.startSpeed; } set { S.startSpeed = value; } }
 			public float startSpeedMultiplier { get { return S.startSpeed.constant; } set { S.startSpeed.constant = value; } }
 			public MinMaxCurve startRotationZ { get { return S.startRotationZ; } set { S.startRotationZ = value; } }

@@ -15,9 +15,7 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
-		public Bounds bounds { get { return WorldBounds(); } }
 
-		internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
 		internal virtual bool Intersect(Ray ray, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
 
 		static Collider() { EngineLoop.OnFrame += Physics.SendTriggers; EngineLoop.OnReset += Physics.s_touching.Clear; }
@@ -28,10 +26,7 @@ namespace UnityEngine
 		[SerializeField] Vector3 m_Center;
 		[SerializeField] Vector3 m_Size = Vector3.one;
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
-
-		internal override Bounds WorldBounds() { return Mesh.ToWorld(new Bounds(m_Center, m_Size), transform.localToWorldMatrix); }
 
 		// the box's centre and its three half-extent vectors in world space
 		internal Vector3[] HalfAxes(out Vector3 centre)
@@ -94,13 +89,11 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 	}
 
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int AllLayers = -1;
 
 		internal static readonly HashSet<(BoxCollider, BoxCollider)> s_touching = new HashSet<(BoxCollider, BoxCollider)>();
 
@@ -123,7 +116,6 @@ namespace UnityEngine
 			s_touching.UnionWith(now);
 		}
 
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
@@ -143,10 +135,8 @@ namespace UnityEngine
 	public class Collider2D : Behaviour
 	{
 		[SerializeField] Vector2 m_Offset;
-		[SerializeField] bool m_IsTrigger;
 
 		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
-		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 
 		/// <summary>True when the world point lies inside the collider's area.</summary>
 		public virtual bool OverlapPoint(Vector2 point) { return false; }
@@ -182,7 +172,6 @@ namespace UnityEngine
 		[SerializeField] Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
 		public Vector2[] points { get { return (Vector2[])m_Points.Clone(); } set { m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
-		public int pointCount { get { return m_Points.Length; } }
 
 		internal override Vector2[] Outline(out bool closed)
 		{
@@ -201,8 +190,6 @@ namespace UnityEngine
 		public Vector2 normal { get; set; }
 		public float distance { get; set; }
 		public float fraction { get; set; }
-		public Collider2D collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 
 		public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
 	}
@@ -210,15 +197,12 @@ namespace UnityEngine
 	public static class Physics2D
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int AllLayers = -1;
 
 		static Collider2D[] Colliders(int layerMask)
 		{
 			return Object.FindObjectsOfType<Collider2D>().Where(c => c.isActiveAndEnabled && (layerMask & (1 << c.gameObject.layer)) != 0).ToArray();
 		}
 
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
 		/// <summary>The nearest collider along the ray; a collider holding the origin is hit at the origin.</summary>
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
 		{

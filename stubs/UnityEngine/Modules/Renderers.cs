@@ -113,7 +113,6 @@ namespace UnityEngine
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Color m_Color = Color.white;
 
-		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
 
 		internal override Bounds WorldBounds() { return m_Sprite == null ? base.WorldBounds() : Mesh.ToWorld(m_Sprite.bounds, transform.localToWorldMatrix); }
@@ -131,11 +130,6 @@ namespace UnityEngine
 		}
 		public float widthMultiplier { get { return m_WidthMultiplier; } set { m_WidthMultiplier = value; } }
 
-		public void SetPosition(int index, Vector3 position)
-		{
-			if (index < 0 || index >= m_Positions.Length) throw new ArgumentOutOfRangeException("index");
-			m_Positions[index] = position;
-		}
 		public Vector3 GetPosition(int index) { return m_Positions[index]; }
 		public void SetPositions(Vector3[] positions)
 		{
@@ -185,10 +179,6 @@ namespace UnityEngine
 		public LOD[] GetLODs()
 		{
 			return m_LODs.Select(l => new LOD(l.height, (Renderer[])l.renderers.Clone()) { fadeTransitionWidth = l.fadeWidth }).ToArray();
-		}
-		public void SetLODs(LOD[] lods)
-		{
-			m_LODs = lods.Select(l => new Level { height = l.screenRelativeTransitionHeight, fadeWidth = l.fadeTransitionWidth, renderers = (Renderer[])(l.renderers ?? new Renderer[0]).Clone() }).ToList();
 		}
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (engine, not rebuilt): textures and sprites. Pixels set are kept and read back;
-// nothing is drawn. LoadImage keeps the encoded bytes and reads only the image size from the header
-// (no pixels are decoded).
+// nothing is drawn. LoadImage reads only the image size from the header (no pixels are decoded).
 using System;
 
 namespace UnityEngine
@@ -24,7 +23,6 @@ namespace UnityEngine
 	{
 		Color[] m_Pixels;
 		Texture2D m_PixelsOwner;
-		byte[] m_Encoded;
 
 		// blank placeholder (missing art)
 		Texture2D() : this(2, 2) { }
@@ -99,10 +97,8 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-		/// <summary>Keeps the bytes and takes the size from a PNG or JPEG header; pixels are not decoded.</summary>
+		/// <summary>Takes the size from a PNG or JPEG header; pixels are not decoded.</summary>
 		public bool LoadImage(byte[] data) { return LoadImage(data, false); }
 		public bool LoadImage(byte[] data, bool markNonReadable)
 		{
@@ -112,13 +108,11 @@ namespace UnityEngine
 			{
 				// as Unity: an unreadable image becomes an 8x8 placeholder and the call fails
 				m_Width = m_Height = 8;
-				m_Encoded = null;
 				return false;
 			}
 			m_Width = w;
 			m_Height = h;
 			format = png ? TextureFormat.RGBA32 : TextureFormat.RGB24;
-			m_Encoded = (byte[])data.Clone();
 			return true;
 		}
 
@@ -198,11 +192,8 @@ namespace UnityEngine
 
 		public Texture2D texture { get { return m_Texture; } }
 		public Rect rect { get { return m_Rect; } }
-		public Rect textureRect { get { return m_Rect; } }
 		/// <summary>In pixels from the rect's bottom-left corner.</summary>
 		public Vector2 pivot { get { return m_Pivot; } }
-		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
-		public Vector4 border { get { return Vector4.zero; } }
 		public Bounds bounds
 		{
 			get
