@@ -154,6 +154,31 @@ namespace GameSparks.Server
 			return _Ok("code", pack["code"], "productId", productId, "balance", balance);
 		}
 
+		/// <summary>Keeps the helps the server gives free for the player's next race (a challenge, a duel, a
+		/// private race), for Game_buyHelps.</summary>
+		internal static void KeepFreeHelps(GSData player, object freeHelps)
+		{
+			if (player == null) return;
+			_ScriptData(player)["freeHelps"] = freeHelps ?? new Dictionary<string, object>();
+			GameSparksServer.Save();
+		}
+
+		/// <summary>Access to a challenge's room: a challenge of the server's list, with its password if it has
+		/// one (ERR102 otherwise); the helps it gives free are kept.</summary>
+		[ServerEvent("Challenge_CheckAccess")]
+		static IDictionary<string, object> CheckAccess(GSData player, GSData request)
+		{
+			long id = request.GetLong("challengeId") ?? -1;
+			var challenge = _Find(_Data("Challenge_GetList"), "challenges", c => _Num(c["_id"]) == id);
+			if (challenge == null) return _Rc("ko", "Unknown challenge");
+			object password;
+			if (_Dict(challenge, "config").TryGetValue("password", out password) && password != null && password.ToString() != request.GetString("password"))
+				return _Rc("ERR102", "Wrong password");
+			var free = _Dict(challenge, "freeHelps");
+			KeepFreeHelps(player, free);
+			return _Ok("freeHelps", free);
+		}
+
 		/// <summary>Helps for the next race: a token for each one asked for that is not free (the free ones the
 		/// server granted are kept in scriptData.freeHelps); with one free, all five cost three.</summary>
 		[ServerEvent("Game_buyHelps")]

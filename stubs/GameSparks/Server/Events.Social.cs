@@ -278,6 +278,8 @@ namespace GameSparks.Server
 			var duel = _EndDuel(player, "to");
 			if (duel == null) return _Ko("No duel");
 			var freeHelps = _Settings("duelFreeHelps");
+			MarinaEvents.KeepFreeHelps(player, freeHelps);
+			MarinaEvents.KeepFreeHelps(GameSparksServer.FindPlayer((string)duel["from"]), freeHelps);
 			GameSparksServer.Push("duelAccepted", new Dictionary<string, object>
 			{
 				{ "userId", player.GetString("userId") }, { "displayName", player.GetString("displayName") }, { "challengeId", duel["challengeId"] }, { "freeHelps", freeHelps }
@@ -324,6 +326,7 @@ namespace GameSparks.Server
 				_List("races").Add(race);
 				_Save();
 			}
+			MarinaEvents.KeepFreeHelps(player, _Settings("privateFreeHelps"));
 			return _RaceAnswer(race);
 		}
 
@@ -340,6 +343,7 @@ namespace GameSparks.Server
 				players.Add(me);
 				_Save();
 			}
+			MarinaEvents.KeepFreeHelps(player, _Settings("privateFreeHelps"));
 			return _RaceAnswer(race);
 		}
 
