@@ -97,14 +97,14 @@ public static class ComponentExtensions
 			return false;
 		}
 
-		Rect inner = _GetScreenRect(rectTransform, camera);
-		Rect outer = _GetScreenRect(container, camera);
+		Rect inner = GetScreenRect(rectTransform, camera);
+		Rect outer = GetScreenRect(container, camera);
 		const float tolerance = 0.5f;
 		return inner.xMin >= outer.xMin - tolerance && inner.xMax <= outer.xMax + tolerance
 			&& inner.yMin >= outer.yMin - tolerance && inner.yMax <= outer.yMax + tolerance;
 	}
 
-	private static Rect _GetScreenRect(RectTransform rectTransform, Camera camera)
+	internal static Rect GetScreenRect(RectTransform rectTransform, Camera camera)
 	{
 		Vector3[] corners = new Vector3[4];
 		rectTransform.GetWorldCorners(corners);

@@ -194,17 +194,8 @@ public class OnScreenInput : MonoBehaviour
 
 	private bool _Contains(RectTransform zone, Vector2 screenPosition)
 	{
-		Vector3[] corners = new Vector3[4];
-		zone.GetWorldCorners(corners);
-		Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
-		Vector2 max = new Vector2(float.MinValue, float.MinValue);
-		for (int i = 0; i < corners.Length; i++)
-		{
-			Vector3 point = m_uiCamera != null ? m_uiCamera.WorldToScreenPoint(corners[i]) : corners[i];
-			min = Vector2.Min(min, point);
-			max = Vector2.Max(max, point);
-		}
-		return screenPosition.x >= min.x && screenPosition.x <= max.x && screenPosition.y >= min.y && screenPosition.y <= max.y;
+		Rect rect = ComponentExtensions.GetScreenRect(zone, m_uiCamera);
+		return screenPosition.x >= rect.xMin && screenPosition.x <= rect.xMax && screenPosition.y >= rect.yMin && screenPosition.y <= rect.yMax;
 	}
 
 	/// <summary>

@@ -143,7 +143,8 @@ public static partial class Scenes
 		return c;
 	}
 
-	static bool IsSingleton(Type t)
+	/// <summary>True for the game's Singleton&lt;T&gt; managers.</summary>
+	public static bool IsSingleton(Type t)
 	{
 		for (; t != null; t = t.BaseType)
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Singleton<>)) return true;

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Account
 {
@@ -22,8 +23,8 @@ namespace Tests.Account
 				Scenes.Set(Lobby.Menu, "ChangeNamePopup", form.gameObject);
 				settings.OpenPopupChangeName();
 				Assert.True(form.gameObject.activeSelf);
-				var input = Lobby.Get<TMP_InputField>(form, "displayNameInput");
-				var error = Lobby.Get<TextMeshProUGUI>(form, "m_errorText");
+				var input = Ui.Get<TMP_InputField>(form, "displayNameInput");
+				var error = Ui.Get<TextMeshProUGUI>(form, "m_errorText");
 
 				foreach (var rule in new[]
 				{
@@ -60,10 +61,10 @@ namespace Tests.Account
 				var form = Lobby.Popup<GameSparksChangePassForm>("ChangePassPopup");
 				Scenes.Set(Lobby.Menu, "ChangePassPopup", form.gameObject);
 				settings.OpenPopupChangePass();
-				var first = Lobby.Get<TMP_InputField>(form, "newPassInput");
-				var second = Lobby.Get<TMP_InputField>(form, "newPassConfirmInput");
-				var error = Lobby.Get<TextMeshProUGUI>(form, "m_errorText");
-				var confirm = Lobby.Get<EmptyTextAfterDelay>(form, "confirmText").GetComponent<TextMeshProUGUI>();
+				var first = Ui.Get<TMP_InputField>(form, "newPassInput");
+				var second = Ui.Get<TMP_InputField>(form, "newPassConfirmInput");
+				var error = Ui.Get<TextMeshProUGUI>(form, "m_errorText");
+				var confirm = Ui.Get<EmptyTextAfterDelay>(form, "confirmText").GetComponent<TextMeshProUGUI>();
 
 				first.text = "new-secret";
 				form.PassChangeRequest();
@@ -108,42 +109,42 @@ namespace Tests.Account
 				var menu = Scenes.Blank<LobbyMenuScreen>("LobbyMenuScreen");
 				Scenes.Set(settings, "menuScreen", menu);
 				settings.Show();
-				var changePopup = Lobby.Get<GameObject>(settings, "m_popupGameObjectChangeEmail");
-				var confirmPopup = Lobby.Get<GameObject>(settings, "m_popupGameObjectChangeEmailConfirm");
-				var changeError = Lobby.Get<TextMeshProUGUI>(settings, "m_labelErrorLogChangeEmail");
+				var changePopup = Ui.Get<GameObject>(settings, "m_popupGameObjectChangeEmail");
+				var confirmPopup = Ui.Get<GameObject>(settings, "m_popupGameObjectChangeEmailConfirm");
+				var changeError = Ui.Get<TextMeshProUGUI>(settings, "m_labelErrorLogChangeEmail");
 				changePopup.SetActive(true);
 
-				Lobby.Get<TMP_InputField>(settings, "m_inputChangeEmailPassword").text = "wrong";
-				Lobby.Get<TMP_InputField>(settings, "m_inputChangeEmailNewEmail").text = "Boom@Example.org";
-				Lobby.Click(Lobby.Get<Button>(settings, "m_buttonValidateChangeEmail"));
+				Ui.Get<TMP_InputField>(settings, "m_inputChangeEmailPassword").text = "wrong";
+				Ui.Get<TMP_InputField>(settings, "m_inputChangeEmailNewEmail").text = "Boom@Example.org";
+				Ui.Click(Ui.Get<Button>(settings, "m_buttonValidateChangeEmail"));
 				Assert.True(run.Until(() => changeError.text == "Wrong password"));
 				Assert.True(changePopup.activeSelf);
 
-				Lobby.Get<TMP_InputField>(settings, "m_inputChangeEmailPassword").text = password;
-				Lobby.Click(Lobby.Get<Button>(settings, "m_buttonValidateChangeEmail"));
+				Ui.Get<TMP_InputField>(settings, "m_inputChangeEmailPassword").text = password;
+				Ui.Click(Ui.Get<Button>(settings, "m_buttonValidateChangeEmail"));
 				Assert.True(run.Until(() => confirmPopup.activeSelf));
 				Assert.False(changePopup.activeSelf);
-				Assert.Contains("<b>boom@example.org</b>", Lobby.Get<TextMeshProUGUI>(settings, "m_labelChangeEmailConfirm").text);
+				Assert.Contains("<b>boom@example.org</b>", Ui.Get<TextMeshProUGUI>(settings, "m_labelChangeEmailConfirm").text);
 				Assert.Equal("boom@example.org", GameSparksServer.FindPlayer(userId).GetString("pendingEmail"));
 				Assert.Equal("boom@example.org", AccountEvents.SentMails.Last().Key);
 
-				Lobby.Click(Lobby.Get<Button>(settings, "m_buttonCancelChangeEmail"));
+				Ui.Click(Ui.Get<Button>(settings, "m_buttonCancelChangeEmail"));
 				Assert.True(run.Until(() => !confirmPopup.activeSelf));
 				Assert.Null(GameSparksServer.FindPlayer(userId).GetString("pendingEmail"));
 
-				var deleteError = Lobby.Get<TextMeshProUGUI>(settings, "m_labelErrorLogDelecteAccount");
-				Lobby.Get<GameObject>(settings, "m_popupGameObjectDeleteAccount").SetActive(true);
-				Lobby.Get<TMP_InputField>(settings, "m_inputDeleteAccountPassword").text = "wrong";
-				Lobby.Click(Lobby.Get<Button>(settings, "m_buttonValidateDeleteAccount"));
+				var deleteError = Ui.Get<TextMeshProUGUI>(settings, "m_labelErrorLogDelecteAccount");
+				Ui.Get<GameObject>(settings, "m_popupGameObjectDeleteAccount").SetActive(true);
+				Ui.Get<TMP_InputField>(settings, "m_inputDeleteAccountPassword").text = "wrong";
+				Ui.Click(Ui.Get<Button>(settings, "m_buttonValidateDeleteAccount"));
 				Assert.True(run.Until(() => deleteError.text == "Wrong password"));
 				Assert.NotNull(GameSparksServer.FindPlayer(userId));
 
-				Lobby.Get<TMP_InputField>(settings, "m_inputDeleteAccountPassword").text = password;
-				Lobby.Click(Lobby.Get<Button>(settings, "m_buttonValidateDeleteAccount"));
+				Ui.Get<TMP_InputField>(settings, "m_inputDeleteAccountPassword").text = password;
+				Ui.Click(Ui.Get<Button>(settings, "m_buttonValidateDeleteAccount"));
 				Assert.True(run.Until(() => Scenes.GuestButtonShown));
 				Assert.Null(GameSparksServer.FindPlayer(userId));
 				Assert.False(GS.Authenticated);
-				Assert.False(Lobby.Get<GameObject>(settings, "rootContent").activeSelf);
+				Assert.False(Ui.Get<GameObject>(settings, "rootContent").activeSelf);
 
 				Scenes.PressGuestButton();
 				Assert.True(run.Until(() => Lobby.Loaded, 30f));

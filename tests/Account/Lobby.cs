@@ -35,17 +35,12 @@ namespace Tests.Account
 
 		public static GameSparksAuthForm SignInForm { get { return Menu.GetComponentInChildren<GameSparksAuthForm>(true); } }
 
-		public static void Click(Component c)
-		{
-			ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-		}
-
 		/// <summary>A popup of the login menu (one of its secondary popups), as the scene holds it.</summary>
 		public static T Popup<T>(string name) where T : Component
 		{
 			var canvas = Menu.GetComponentInChildren<Canvas>(true).transform;
 			T popup = Scenes.Blank<T>(name, canvas);
-			var popups = Get<GameObject[]>(Menu, "secondaryPopups");
+			var popups = Ui.Get<GameObject[]>(Menu, "secondaryPopups");
 			Array.Resize(ref popups, popups.Length + 1);
 			popups[popups.Length - 1] = popup.gameObject;
 			Scenes.Set(Menu, "secondaryPopups", popups);
@@ -74,17 +69,6 @@ namespace Tests.Account
 			Singleton<GameSparksManager>.Instance.SignIn((response, e, p, nickname) => signedIn = true, email, password);
 			if (!run.Until(() => signedIn)) throw new TimeoutException("No account for " + email);
 			return password;
-		}
-
-		/// <summary>Reads a serialized field.</summary>
-		public static T Get<T>(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null) return (T)f.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

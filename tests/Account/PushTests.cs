@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using GameSparks.Server;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Account
 {
@@ -75,7 +76,7 @@ namespace Tests.Account
 				var chatLog = Lobby.Screen<ChatLogsManager>("ChatLogsManager");
 				Lobby.Screen<ChatMessageInterpreter>("ChatMessageInterpreter");
 				chatLog.gameObject.SetActive(false);  // hidden, it keeps the entries it is given
-				var entries = Lobby.Get<IList>(chatLog, "m_pushedMessages");
+				var entries = Ui.Get<IList>(chatLog, "m_pushedMessages");
 				GameSparksServer.Push("chatMessagePush", Data("emitterId", 7, "localizationTag", "warning", "serverRoomName", "other-room"), me);
 				GameSparksServer.Push("chatMessagePush", Data("emitterId", 7, "localizationTag", "warning", "serverRoomName", "chat-room"), me);
 				run.Run(0.2f);

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Account
 {
@@ -23,9 +24,9 @@ namespace Tests.Account
 				Scenes.Set(register, "m_registerPopup", register.gameObject);
 				Lobby.Menu.ShowScreen(register.gameObject);
 				run.Run(0.1f);
-				var mail = Lobby.Get<TMP_InputField>(register, "mailInput");
-				var terms = Lobby.Get<Toggle>(register, "cguToggle");
-				var send = Lobby.Get<Button>(register, "registerButton");
+				var mail = Ui.Get<TMP_InputField>(register, "mailInput");
+				var terms = Ui.Get<Toggle>(register, "cguToggle");
+				var send = Ui.Get<Button>(register, "registerButton");
 
 				mail.text = "new";
 				terms.isOn = true;
@@ -36,30 +37,30 @@ namespace Tests.Account
 				mail.text = "new.sailor-at-example.org";
 				terms.isOn = true;
 				Assert.True(send.interactable);
-				Lobby.Click(send);
+				Ui.Click(send);
 				run.Run(0.5f);
-				Assert.Equal("Invalid e-mail address", Lobby.Get<TextMeshProUGUI>(register, "m_errorText").text);
+				Assert.Equal("Invalid e-mail address", Ui.Get<TextMeshProUGUI>(register, "m_errorText").text);
 				Assert.Empty(AccountEvents.SentMails);
 
 				mail.text = "new.sailor@example.org";
-				Lobby.Click(send);
+				Ui.Click(send);
 				Assert.True(run.Until(() => AccountEvents.SentMails.Count > 0));
 				run.Run(0.5f);
 				var sent = AccountEvents.SentMails.Single();
 				Assert.Equal("new.sailor@example.org", sent.Key);
 				string password = sent.Value.Substring(sent.Value.LastIndexOf(' ') + 1);
 				Assert.True(Lobby.SignInForm.gameObject.activeSelf);
-				Assert.True(Lobby.Get<GameObject>(register, "m_passwordSentPopup").activeSelf);
-				Assert.Contains("new.sailor@example.org", Lobby.Get<TextMeshProUGUI>(register, "m_passwordSentPopupLabel").text);
+				Assert.True(Ui.Get<GameObject>(register, "m_passwordSentPopup").activeSelf);
+				Assert.Contains("new.sailor@example.org", Ui.Get<TextMeshProUGUI>(register, "m_passwordSentPopupLabel").text);
 				Assert.True(Lobby.Player.userInfos.HasTempCredentials);
 
 				var name = Lobby.Popup<GameSparksChangeNameForm>("NamePopup");
 				Scenes.Set(Lobby.SignInForm, "namePopup", name.gameObject);
-				Lobby.Get<TMP_InputField>(Lobby.SignInForm, "userNameInput").text = "new.sailor@example.org";
-				Lobby.Get<TMP_InputField>(Lobby.SignInForm, "passwordInput").text = password;
-				Lobby.Click(Lobby.Get<Button>(Lobby.SignInForm, "authButton"));
+				Ui.Get<TMP_InputField>(Lobby.SignInForm, "userNameInput").text = "new.sailor@example.org";
+				Ui.Get<TMP_InputField>(Lobby.SignInForm, "passwordInput").text = password;
+				Ui.Click(Ui.Get<Button>(Lobby.SignInForm, "authButton"));
 				Assert.True(run.Until(() => name.gameObject.activeSelf));
-				Lobby.Get<TMP_InputField>(name, "displayNameInput").text = "Skipper42";
+				Ui.Get<TMP_InputField>(name, "displayNameInput").text = "Skipper42";
 				name.NameChangeRequest();
 				Assert.True(run.Until(() => Lobby.Player != null && Lobby.Player.DisplayName == "Skipper42" && Lobby.Loaded, 30f));
 				Assert.Equal(guestId, Lobby.Player.UserId);
@@ -80,24 +81,24 @@ namespace Tests.Account
 				var dialog = Lobby.Screen<GenericPopupDialog>("GenericPopupDialog");
 
 				settings.LogOut();
-				Lobby.Click(Lobby.Get<Button>(dialog, "confirmButton"));
+				Ui.Click(Ui.Get<Button>(dialog, "confirmButton"));
 				Assert.True(run.Until(() => Scenes.GuestButtonShown));
 				Assert.False(GS.Authenticated);
 				Assert.Null(Lobby.Player);
 				Assert.True(Lobby.SignInForm.gameObject.activeSelf);
 
-				var email = Lobby.Get<TMP_InputField>(Lobby.SignInForm, "userNameInput");
-				var pass = Lobby.Get<TMP_InputField>(Lobby.SignInForm, "passwordInput");
-				var error = Lobby.Get<TextMeshProUGUI>(Lobby.SignInForm, "m_errorText");
+				var email = Ui.Get<TMP_InputField>(Lobby.SignInForm, "userNameInput");
+				var pass = Ui.Get<TMP_InputField>(Lobby.SignInForm, "passwordInput");
+				var error = Ui.Get<TextMeshProUGUI>(Lobby.SignInForm, "m_errorText");
 				email.text = "skipper@example.org";
 				pass.text = "not-" + password;
-				Lobby.Click(Lobby.Get<Button>(Lobby.SignInForm, "authButton"));
+				Ui.Click(Ui.Get<Button>(Lobby.SignInForm, "authButton"));
 				Assert.True(run.Until(() => !string.IsNullOrEmpty(error.text)));
 				Assert.Equal("Wrong e-mail or password", error.text);
 				Assert.True(Lobby.SignInForm.gameObject.activeSelf);
 
 				pass.text = password;
-				Lobby.Click(Lobby.Get<Button>(Lobby.SignInForm, "authButton"));
+				Ui.Click(Ui.Get<Button>(Lobby.SignInForm, "authButton"));
 				Assert.True(run.Until(() => !Lobby.SignInForm.gameObject.activeSelf));
 				run.Run(1f);
 				Assert.True(run.Until(() => Lobby.Loaded));
@@ -117,8 +118,8 @@ namespace Tests.Account
 			using (var run = Lobby.Start())
 			{
 				var form = Lobby.SignInForm;
-				var email = Lobby.Get<TMP_InputField>(form, "userNameInput");
-				var message = Lobby.Get<TextMeshProUGUI>(form, "m_errorText");
+				var email = Ui.Get<TMP_InputField>(form, "userNameInput");
+				var message = Ui.Get<TextMeshProUGUI>(form, "m_errorText");
 				Lobby.Menu.ShowScreen(form.gameObject);
 
 				Singleton<GameSparksManager>.Instance.SignUpWithMail(null, "reef@example.org");
@@ -146,7 +147,7 @@ namespace Tests.Account
 
 				email.text = "nobody@example.org";
 				run.Run(0.1f);
-				Lobby.Click(button);
+				Ui.Click(button);
 				Assert.True(run.Until(() => message.text.StartsWith("E-mail")));
 				Assert.Equal("E-mail <i>nobody@example.org</i> unknown, your password could not be reset", message.text);
 				Assert.True(run.Until(() => button.interactable));
@@ -154,7 +155,7 @@ namespace Tests.Account
 				int mails = AccountEvents.SentMails.Count;
 				email.text = " Reef@Example.org ";
 				run.Run(0.1f);
-				Lobby.Click(button);
+				Ui.Click(button);
 				Assert.True(run.Until(() => message.text == "Password reset, please check your e-mails"));
 				Assert.Equal("reef@example.org", AccountEvents.SentMails[mails].Key);
 				string mailed = AccountEvents.SentMails[mails].Value;

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 using static Tests.Editor.EditorScene;
+using Tests.Support;
 
 namespace Tests.Editor
 {
@@ -43,10 +44,10 @@ namespace Tests.Editor
 		internal static void TypeEnds(RuntimeHandleWithRotation gate, Vector3 left, Vector3 right)
 		{
 			Frames();
-			Get<TMP_InputField>(gate, "m_positionXInputFieldLeft").text = left.x.ToString("0.00");
-			Get<TMP_InputField>(gate, "m_positionZInputFieldLeft").text = left.z.ToString("0.00");
-			Get<TMP_InputField>(gate, "m_positionXInputFieldRight").text = right.x.ToString("0.00");
-			Get<TMP_InputField>(gate, "m_positionZInputFieldRight").text = right.z.ToString("0.00");
+			Ui.Get<TMP_InputField>(gate, "m_positionXInputFieldLeft").text = left.x.ToString("0.00");
+			Ui.Get<TMP_InputField>(gate, "m_positionZInputFieldLeft").text = left.z.ToString("0.00");
+			Ui.Get<TMP_InputField>(gate, "m_positionXInputFieldRight").text = right.x.ToString("0.00");
+			Ui.Get<TMP_InputField>(gate, "m_positionZInputFieldRight").text = right.z.ToString("0.00");
 			Input.SimulateKey(KeyCode.Return, true);
 			Frames();
 			Input.SimulateKey(KeyCode.Return, false);
@@ -58,10 +59,10 @@ namespace Tests.Editor
 		internal static RaceEditorLegLine Link(RuntimeHandle from, RuntimeHandle to, string number)
 		{
 			var outPoint = from.AvailableOutPoint;
-			var grip = Get<ButtonScaleOnMouse>(outPoint, "m_selfHandle");
+			var grip = Ui.Get<ButtonScaleOnMouse>(outPoint, "m_selfHandle");
 			Press(grip);
 			Frames(2);
-			var target = Get<ButtonScaleOnMouse>(to.AvailableInPoint, "m_selfHandle");
+			var target = Ui.Get<ButtonScaleOnMouse>(to.AvailableInPoint, "m_selfHandle");
 			Enter(target);
 			Release(grip);
 			Frames();
@@ -74,23 +75,23 @@ namespace Tests.Editor
 		/// <summary>Types a leg number on a leg line.</summary>
 		internal static void Number(RaceEditorLegLine line, string number)
 		{
-			Get<List<TMP_InputField>>(line, "m_fields").Last().text = number;
+			Ui.Get<List<TMP_InputField>>(line, "m_fields").Last().text = number;
 			Frames();
 		}
 
 		/// <summary>The player's course: a start line, a windward buoy and a leeward gate, linked into three legs.</summary>
 		internal static (RuntimeHandleWithRotation startLine, RuntimeHandle buoy, RuntimeHandleWithRotation gate) BuildCourse(EditorScene s)
 		{
-			Click(s.AddStartLine);
+			Ui.Click(s.AddStartLine);
 			var startLine = (RuntimeHandleWithRotation)RaceEditor.AddButtons.StartLineGameObject.GetComponent<RuntimeHandle>();
 			TypeEnds(startLine, W(450, 100), W(550, 100));
 
-			Click(s.AddBuoy);
+			Ui.Click(s.AddBuoy);
 			var buoy = Object.FindObjectsOfType<RuntimeHandle>().Single(h => !(h is RuntimeHandleWithRotation));
 			Frames();
-			Drag(s, Get<ButtonScaleOnMouse>(buoy, "m_iconHandle"), buoy.WorldPosition, W(500, 800));
+			Drag(s, Ui.Get<ButtonScaleOnMouse>(buoy, "m_iconHandle"), buoy.WorldPosition, W(500, 800));
 
-			Click(s.AddGate);
+			Ui.Click(s.AddGate);
 			var gate = Object.FindObjectsOfType<RuntimeHandleWithRotation>().Single(h => h != startLine);
 			TypeEnds(gate, W(470, 300), W(530, 300));
 			// a tap on the water deselects the gate, which shows the objects' link points again
@@ -111,10 +112,10 @@ namespace Tests.Editor
 				Assert.False(s.AddStartLine.IsEnabled);
 				Assert.False(gate.IsSelected);
 
-				Click(s.AddStartPoint);
+				Ui.Click(s.AddStartPoint);
 				var startPoint = Singleton<RaceEditorStartPoint>.Instance;
 				Frames();
-				Drag(s, Get<ButtonScaleOnMouse>(startPoint, "m_iconHandle"), startPoint.transform.position, W(500, 60));
+				Drag(s, Ui.Get<ButtonScaleOnMouse>(startPoint, "m_iconHandle"), startPoint.transform.position, W(500, 60));
 
 				Assert.Equal(500f, buoy.WorldPosition.x, 1);
 				Assert.Equal(200f, buoy.WorldPosition.z, 1);

@@ -442,11 +442,6 @@ namespace Tests.Editor
 
 		static PointerEventData Pointer() { return new PointerEventData(EventSystem.current); }
 
-		public static void Click(Component target)
-		{
-			ExecuteEvents.Execute(target.gameObject, Pointer(), ExecuteEvents.pointerClickHandler);
-		}
-
 		public static void Press(Component target) { ExecuteEvents.Execute(target.gameObject, Pointer(), ExecuteEvents.pointerDownHandler); }
 		public static void Release(Component target) { ExecuteEvents.Execute(target.gameObject, Pointer(), ExecuteEvents.pointerUpHandler); }
 		public static void Enter(Component target) { ExecuteEvents.Execute(target.gameObject, Pointer(), ExecuteEvents.pointerEnterHandler); }
@@ -455,14 +450,5 @@ namespace Tests.Editor
 		/// <summary>The screen point of a world point on the water, as the editor camera sees it.</summary>
 		public Vector3 Screen(Vector3 world) { return Camera.WorldToScreenPoint(world); }
 
-		public static T Get<T>(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
-				if (f != null) return (T)f.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
 	}
 }

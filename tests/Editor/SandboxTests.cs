@@ -41,7 +41,7 @@ namespace Tests.Editor
 			row.transform.SetParent(container.transform, false);
 			var model = row.AddComponent<SandboxLoadBoatSelector>();
 			Scenes.Wire(model, 0);
-			Get<Button>(model, "m_buttonSelect").image = Get<Button>(model, "m_buttonSelect").gameObject.AddComponent<Image>();
+			Ui.Get<Button>(model, "m_buttonSelect").image = Ui.Get<Button>(model, "m_buttonSelect").gameObject.AddComponent<Image>();
 			var load = new GameObject("Load", typeof(RectTransform), typeof(Image), typeof(Button));
 			load.transform.SetParent(container.transform, false);
 			load.GetComponent<Button>().image = load.GetComponent<Image>();
@@ -115,20 +115,20 @@ namespace Tests.Editor
 				Scenes.Set(button, "forcedWindData", new TutorialManager.HeadWindData { MaxTwaDegrees = 20f });
 				play.GetComponent<Button>().image = play.GetComponent<Image>();
 				play.GetComponent<Button>().onClick.AddListener(button.OnClick);
-				Click(play.GetComponent<Button>());
+				Ui.Click(play.GetComponent<Button>());
 
 				// the boat list comes from Boat_GetConfigList; its first boat is loaded at once, which
 				// reloads the scene with it
 				Assert.True(run.Until(() => SandboxLoadBoatPanel.LoadedAssetBundleName == "vrships-j70", 30f), string.Join("\n", run.Exceptions));
 				var first = s_current;
-				Assert.True(run.Until(() => s_current != first && InSandbox("J70") && Get<bool>(s_current.Boats, "m_isInit"), 30f), string.Join("\n", run.Exceptions));
+				Assert.True(run.Until(() => s_current != first && InSandbox("J70") && Ui.Get<bool>(s_current.Boats, "m_isInit"), 30f), string.Join("\n", run.Exceptions));
 				Assert.True(Singleton<TutorialManager>.Instance.SandboxMode);
-				Click(s_current.ShowBoats);
+				Ui.Click(s_current.ShowBoats);
 				Frames();
-				Assert.True(Get<GameObject>(s_current.Boats, "m_container").activeSelf);
+				Assert.True(Ui.Get<GameObject>(s_current.Boats, "m_container").activeSelf);
 				var star = UnityEngine.Object.FindObjectsOfType<SandboxLoadBoatSelector>().Single(b => b.BoatConfig.General.Name == "Star");
-				Click(Get<Button>(star, "m_buttonSelect"));
-				Click(s_current.LoadBoat);
+				Ui.Click(Ui.Get<Button>(star, "m_buttonSelect"));
+				Ui.Click(s_current.LoadBoat);
 				Assert.True(run.Until(() => InSandbox("Star"), 30f), string.Join("\n", run.Exceptions));
 				Assert.Equal("vrships-star", SandboxLoadBoatPanel.LoadedAssetBundleName);
 				var user = Singleton<UsersManager>.Instance.LocalUser;
@@ -140,9 +140,9 @@ namespace Tests.Editor
 				// the wind is nudged from the conditions panel, which reads the boat's conditions back
 				var wind = Singleton<GameplayManager>.Instance.LevelConfig.Wind;
 				float speed = wind.WindSpeedMean, direction = wind.WindDirectionMean;
-				Click(s_current.SpeedUp);
-				Click(s_current.SpeedUp);
-				Click(s_current.DirectionDown);
+				Ui.Click(s_current.SpeedUp);
+				Ui.Click(s_current.SpeedUp);
+				Ui.Click(s_current.DirectionDown);
 				Assert.Equal((int)speed + 2, wind.WindSpeedMean);
 				Assert.Equal((int)direction - 1, wind.WindDirectionMean);
 				Assert.Equal(wind.WindSpeedMean, Singleton<WindManager>.Instance.Wind.GetOverallWind().Speed);
@@ -158,7 +158,7 @@ namespace Tests.Editor
 				Input.SimulateKey(KeyCode.X, false);
 				Assert.True(user.HasPenalty);
 				Assert.True(user.BoatData.LastNetworkState.Penalty.IsActive);
-				var penalties = Get<PenaltiesPanel>(UnityEngine.Object.FindObjectOfType<PenaltiesPanelMaster>(), "penaltiesPanel");
+				var penalties = Ui.Get<PenaltiesPanel>(UnityEngine.Object.FindObjectOfType<PenaltiesPanelMaster>(), "penaltiesPanel");
 				Frames();
 				Assert.True(penalties.IsOn);
 				Input.SimulateKey(KeyCode.X, true);

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Tests.Editor.CourseTests;
 using static Tests.Editor.EditorScene;
+using Tests.Support;
 
 namespace Tests.Editor
 {
@@ -16,11 +17,11 @@ namespace Tests.Editor
 			{
 				BuildCourse(s);
 				// the boat starts south of the line, heading north-east
-				Click(s.AddStartPoint);
+				Ui.Click(s.AddStartPoint);
 				Frames();
 				var startPoint = Singleton<RaceEditorStartPoint>.Instance;
-				Drag(s, Get<ButtonScaleOnMouse>(startPoint, "m_iconHandle"), startPoint.transform.position, W(500, 60));
-				var turn = Get<ButtonScaleOnMouse>(startPoint, "m_rotationHandle");
+				Drag(s, Ui.Get<ButtonScaleOnMouse>(startPoint, "m_iconHandle"), startPoint.transform.position, W(500, 60));
+				var turn = Ui.Get<ButtonScaleOnMouse>(startPoint, "m_rotationHandle");
 				Input.SimulateMouse(0, true, s.Screen(W(600, 60)));
 				Press(turn);
 				Frames();
@@ -35,13 +36,13 @@ namespace Tests.Editor
 				s.Coefficient.text = "1.60";
 				s.Randomness.text = "5";
 				s.BuoysRadius.text = "";
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal("<color=#01a815>> Race course OK</color>", s.LogLabel.text);
 
-				Click(s.TestButton);
+				Ui.Click(s.TestButton);
 				var star = Object.FindObjectsOfType<RaceEditorBoatSelector>().Single(b => b.BoatConfig.General.Name == "Star");
-				Click(Get<Button>(star, "m_buttonSelect"));
-				Click(s.PopupTestButton);
+				Ui.Click(Ui.Get<Button>(star, "m_buttonSelect"));
+				Ui.Click(s.PopupTestButton);
 
 				var tutorial = Singleton<TutorialManager>.Instance;
 				Assert.True(run.Until(() => tutorial.StateMachine.CurrentState is StateTutoTestRaceCourse, 30f));

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Tests.Editor.CourseTests;
 using static Tests.Editor.EditorScene;
+using Tests.Support;
 
 namespace Tests.Editor
 {
@@ -19,7 +20,7 @@ namespace Tests.Editor
 
 		static void Choose(Component row, string button)
 		{
-			Click(Get<Button>(row, button));
+			Ui.Click(Ui.Get<Button>(row, button));
 		}
 
 		static Dictionary<string, object> Parse(string json) { return (Dictionary<string, object>)MiniJSON.Json.Deserialize(json); }
@@ -32,11 +33,11 @@ namespace Tests.Editor
 		/// <summary>Opens the load popup and loads the server's course with this description.</summary>
 		internal static void LoadCourse(EditorScene s, string description)
 		{
-			Click(s.LoadButton);
+			Ui.Click(s.LoadButton);
 			var row = UnityEngine.Object.FindObjectsOfType<RaceEditorRaceCourseSelector>()
-				.Single(r => Get<TMPro.TextMeshProUGUI>(r, "m_labelDesc").text == description);
+				.Single(r => Ui.Get<TMPro.TextMeshProUGUI>(r, "m_labelDesc").text == description);
 			Choose(row, "m_buttonSelect");
-			Click(s.PopupLoadButton);
+			Ui.Click(s.PopupLoadButton);
 			Frames(10);
 		}
 
@@ -58,14 +59,14 @@ namespace Tests.Editor
 					s.Id.text = "7";
 					s.Desc.text = "Bay \"north\" start";
 					s.BuoysRadius.text = "3";
-					Click(s.Validate);
+					Ui.Click(s.Validate);
 					Assert.Equal("<color=#01a815>> Race course OK</color>", s.LogLabel.text);
 					Assert.True(s.PopupLog.activeSelf);
 					Assert.True(s.Export.IsEnabled);
 					Assert.True(s.TestButton.IsEnabled);
 
-					Click(s.Export);
-					Click(s.SaveButton);
+					Ui.Click(s.Export);
+					Ui.Click(s.SaveButton);
 					Assert.True(s.LogSave.activeSelf);
 					string json = File.ReadAllText(Path.Combine(home, "Desktop", "racecourse_7.json")).Trim();
 					var course = Parse(json);
@@ -79,7 +80,7 @@ namespace Tests.Editor
 					Assert.Equal(500.0, (double)((Dictionary<string, object>)beacons[2]["position"])["x"]);
 					Assert.Equal(800.0, (double)((Dictionary<string, object>)beacons[2]["position"])["y"]);
 
-					Click(s.CopyButton);
+					Ui.Click(s.CopyButton);
 					Assert.True(s.LogCopy.activeSelf);
 					Assert.Contains("Set Text At AndroidBoard: " + json, log);
 
@@ -91,7 +92,7 @@ namespace Tests.Editor
 					Assert.Equal("/race_course/lagoon.png", s.Pictures.options[s.Pictures.value].text);
 					Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<RuntimeHandle>().Length);
 					Assert.Equal("Race course total distance : 1400.0m", s.LengthLabel.text);
-					Click(s.Validate);
+					Ui.Click(s.Validate);
 					Assert.Equal("<color=#01a815>> Race course OK</color>", s.LogLabel.text);
 					Assert.Contains("\"_id\":101", s.Data.JsonData);
 					Assert.Empty(run.Exceptions);
@@ -113,54 +114,54 @@ namespace Tests.Editor
 				var lines = UnityEngine.Object.FindObjectsOfType<RaceEditorLegLine>();
 
 				// two new buoys left where they appear, outside the basin, and an id that is not a number
-				Click(s.AddBuoy);
+				Ui.Click(s.AddBuoy);
 				Frames();
-				Click(s.AddBuoy);
+				Ui.Click(s.AddBuoy);
 				Frames();
 				s.Id.text = "abc";
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> Invalid race course id", "> Buoy out of bounds, position : {x : 0.0, z : 0.0}" }, Log(s));
 				Assert.False(s.Export.IsEnabled);
 				Assert.Null(s.Data.JsonData);
 				foreach (var extra in UnityEngine.Object.FindObjectsOfType<RuntimeHandle>().Where(h => h.WorldPosition.z == 0f))
 				{
-					if (!extra.IsSelected) Click(Get<ButtonScaleOnMouse>(extra, "m_iconHandle"));
-					Click(Get<Button>(extra, "m_deleteButton"));
+					if (!extra.IsSelected) Ui.Click(Ui.Get<ButtonScaleOnMouse>(extra, "m_iconHandle"));
+					Ui.Click(Ui.Get<Button>(extra, "m_deleteButton"));
 				}
 
 				s.Id.text = "7";
 				s.BasinSize.text = "0";
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> Invalid basin size (0m)" }, Log(s));
 				s.BasinSize.text = "1000";
 
 				Number(lines[2], "2");
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> Duplicate found for leg 2" }, Log(s));
 				Number(lines[2], "4");
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> No path found from leg 2" }, Log(s));
 				Number(lines[2], "3");
 
 				// a second line from the start line, not numbered yet
 				Link(startLine, gate, null);
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> Unused leg(s) : ?" }, Log(s));
 
 				// the player pulls the last leg off the start line, then the first one
 				var gateOut = lines[2].PointStart;
-				Press(Get<ButtonScaleOnMouse>(gateOut, "m_selfHandle"));
+				Press(Ui.Get<ButtonScaleOnMouse>(gateOut, "m_selfHandle"));
 				Frames();
-				Release(Get<ButtonScaleOnMouse>(gateOut, "m_selfHandle"));
+				Release(Ui.Get<ButtonScaleOnMouse>(gateOut, "m_selfHandle"));
 				Frames();
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> No proper finish line found" }, Log(s));
 				var startOut = lines[0].PointStart;
-				Press(Get<ButtonScaleOnMouse>(startOut, "m_selfHandle"));
+				Press(Ui.Get<ButtonScaleOnMouse>(startOut, "m_selfHandle"));
 				Frames();
-				Release(Get<ButtonScaleOnMouse>(startOut, "m_selfHandle"));
+				Release(Ui.Get<ButtonScaleOnMouse>(startOut, "m_selfHandle"));
 				Frames();
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> No proper start line found" }, Log(s));
 				Assert.False(s.TestButton.IsEnabled);
 				Assert.Empty(run.Exceptions);
@@ -174,28 +175,28 @@ namespace Tests.Editor
 			{
 				var (startLine, buoy, gate) = BuildCourse(s);
 				s.Id.text = "7";
-				Click(s.Validate);
-				Click(s.Export);
+				Ui.Click(s.Validate);
+				Ui.Click(s.Export);
 				s.Id.text = "0";
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal(new[] { "> Invalid race course id" }, Log(s));
 
 				// moving the buoy measures the course again, which does not make it valid
-				Click(Get<ButtonScaleOnMouse>(buoy, "m_iconHandle"));
-				Drag(s, Get<ButtonScaleOnMouse>(buoy, "m_iconHandle"), buoy.WorldPosition, W(500, 700));
+				Ui.Click(Ui.Get<ButtonScaleOnMouse>(buoy, "m_iconHandle"));
+				Drag(s, Ui.Get<ButtonScaleOnMouse>(buoy, "m_iconHandle"), buoy.WorldPosition, W(500, 700));
 				Assert.Equal("Race course total distance : 1200.0m", s.LengthLabel.text);
 				Assert.Null(s.Data.JsonData);
 				Assert.Null(s.Data.OverrideRaceCourseData);
 				Assert.Null(RaceEditorDataManager.LastValidJsonData);
-				Click(s.CopyButton);
+				Ui.Click(s.CopyButton);
 				Assert.False(s.LogCopy.activeSelf);
 				Assert.True(s.LogError.gameObject.activeSelf);
 				Assert.Equal("Error generating the json", s.LogError.text);
 
 				s.Id.text = "8";
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.NotNull(RaceEditorDataManager.LastValidJsonData);
-				Click(s.CopyButton);
+				Ui.Click(s.CopyButton);
 				Assert.True(s.LogCopy.activeSelf);
 				Assert.Empty(run.Exceptions);
 			}
@@ -228,7 +229,7 @@ namespace Tests.Editor
 				Assert.Equal(5, UnityEngine.Object.FindObjectsOfType<RaceEditorLegLine>().Sum(l => l.Numbers.Count));
 
 				s.BuoysRadius.text = "2";
-				Click(s.Validate);
+				Ui.Click(s.Validate);
 				Assert.Equal("<color=#01a815>> Race course OK</color>", s.LogLabel.text);
 				// 700 up, 500 down to the first gate, 500 up again, 250 down to the second gate, 450 home
 				Assert.Equal("Race course total distance : 2400.0m", s.LengthLabel.text);

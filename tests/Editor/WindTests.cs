@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Tests.Editor.EditorScene;
+using Tests.Support;
 
 namespace Tests.Editor
 {
@@ -20,11 +21,11 @@ namespace Tests.Editor
 		{
 			using (var run = Open(out var s))
 			{
-				Click(s.WindButton);
+				Ui.Click(s.WindButton);
 				Assert.True(s.PopupWind.gameObject.activeSelf);
 				var breeze = Object.FindObjectsOfType<RaceEditorWindSelector>().Single(r => r.WindConfig.description == "Sea breeze");
-				Click(Get<Button>(breeze, "m_buttonSelect"));
-				Click(s.PopupWindLoadButton);
+				Ui.Click(Ui.Get<Button>(breeze, "m_buttonSelect"));
+				Ui.Click(s.PopupWindLoadButton);
 				Assert.False(s.PopupWind.gameObject.activeSelf);
 				Assert.True(s.WindEdition.gameObject.activeSelf);
 				Assert.True(s.WindTime.gameObject.activeSelf);
@@ -42,13 +43,13 @@ namespace Tests.Editor
 				s.MeanPeriodMin.value = 150f;
 				s.WindName.text = "Sea breeze, long period";
 				s.Timeline.value = 45f;
-				Click(s.TimeUp);
-				Click(s.TimeUp);
+				Ui.Click(s.TimeUp);
+				Ui.Click(s.TimeUp);
 				Assert.Equal("time x3", s.TimeMultiplierText.text);
 				Assert.Equal("02:15", s.TimelineLabel.text);
 				Assert.Equal(45f, s.WindSim.roomTime);
 
-				Click(s.ExportWindButton);
+				Ui.Click(s.ExportWindButton);
 				var exported = JsonUtility.FromJson<GSWindConfig>(s.ExportText.text);
 				Assert.Equal("Sea breeze, long period", exported.description);
 				Assert.Equal(6f, exported.wind_amplitude_vs_tws[1].dTws);
@@ -57,7 +58,7 @@ namespace Tests.Editor
 				Assert.Equal(4f, s.WindSim.CurrentWindConfig.wind_amplitude_vs_tws[1].dTws);
 				Assert.Equal(4f, breeze.WindConfig.wind_amplitude_vs_tws[1].dTws);
 
-				Click(s.ApplyButton);
+				Ui.Click(s.ApplyButton);
 				var inputs = Singleton<WindManager>.Instance.Wind.Inputs;
 				Assert.Equal(6f, inputs.InterpolatedDeltaWindSpeed);
 				Assert.Equal(150f, inputs.MeanWindOscillations[0].PeriodMin);

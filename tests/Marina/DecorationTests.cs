@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Tests.Marina.MarinaRun;
+using Tests.Support;
 
 namespace Tests.Marina
 {
@@ -15,21 +16,21 @@ namespace Tests.Marina
 
 		static void Pick(MarinaBoatDecorationPanel panel, string id)
 		{
-			Click((Button)Field(Row(panel, id).Toggle, "m_buttonOff"));
+			Ui.Click((Button)Ui.Get<object>(Row(panel, id).Toggle, "m_buttonOff"));
 		}
 
 		/// <summary>Applies the decoration picked: a new one is bought on the confirmation popup first.</summary>
 		static void Apply(Tests.Support.GameRun run, MarinaBoatDecorationPanel panel)
 		{
-			Click((MarinaCustomApplyButton)Field(panel, "m_buttonApply"));
+			Ui.Click(Ui.Get<MarinaCustomApplyButton>(panel, "m_buttonApply"));
 			run.Run(0.5f);
-			var popup = (MarinaPopupPurchaseDecorationConfirmation)Field(panel, "m_popupConfirmation");
+			var popup = Ui.Get<MarinaPopupPurchaseDecorationConfirmation>(panel, "m_popupConfirmation");
 			Assert.True(popup.Visible);
-			Click((SpriteSwapButton)Field(popup, "m_buttonOk"));
+			Ui.Click(Ui.Get<SpriteSwapButton>(popup, "m_buttonOk"));
 			run.Run(1.5f);
 		}
 
-		static bool Shown(MarinaBoatDecorationPanelRowButton row) { return ((GameObject)Field(row, "m_iconPlainContainer")).activeSelf; }
+		static bool Shown(MarinaBoatDecorationPanelRowButton row) { return Ui.Get<GameObject>(row, "m_iconPlainContainer").activeSelf; }
 
 		[Fact]
 		public void TheCatalogueAndOwnedListsAreShownAColourAndALogoAreBoughtAndSelectedAndLogosDownload()
@@ -51,7 +52,7 @@ namespace Tests.Marina
 
 				// red: previewed on the boat, bought for its stickers, then selected
 				Pick(MarinaScene.Colors, "red");
-				Assert.Equal("2.0", ((TMPro.TextMeshProUGUI)Field(Field(MarinaScene.Colors, "m_buttonApply"), "m_labelPriceValue")).text);
+				Assert.Equal("2.0", ((TMPro.TextMeshProUGUI)Ui.Get<object>(Ui.Get<object>(MarinaScene.Colors, "m_buttonApply"), "m_labelPriceValue")).text);
 				Apply(run, MarinaScene.Colors);
 				Assert.Equal("red", decorations.GetSelectedColorDecoration(40)._id);
 				Assert.True(decorations.IsDecorationOwned(40, "red"));
@@ -66,10 +67,10 @@ namespace Tests.Marina
 				var logo1 = Row(MarinaScene.Logos, "logo1");
 				var logo2 = Row(MarinaScene.Logos, "logo2");
 				Assert.True(logo1.IsLoaded && logo2.IsLoaded);
-				Assert.Equal(8, ((RawImage)Field(logo1, "m_imagePlain")).texture.width);
+				Assert.Equal(8, Ui.Get<RawImage>(logo1, "m_imagePlain").texture.width);
 				Assert.True(Shown(logo1));
 				Assert.False(Shown(logo2));
-				Assert.False(((GameObject)Field(logo2, "m_loadingContainer")).activeSelf);
+				Assert.False(Ui.Get<GameObject>(logo2, "m_loadingContainer").activeSelf);
 
 				Pick(MarinaScene.Logos, "logo2");
 				Apply(run, MarinaScene.Logos);

@@ -6,6 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 using static Tests.Marina.MarinaRun;
+using Tests.Support;
 
 namespace Tests.Marina
 {
@@ -26,9 +27,9 @@ namespace Tests.Marina
 				var slot = s_slots[i] = go.AddComponent<LootBoxDisplayer>();
 				Scenes.Set(slot, "parent", cans);
 				Scenes.Wire(slot, 0);
-				((GameObject)Field(slot, "container")).AddComponent<SpriteSwapButton>();
-				((GameObject)Field(slot, "openButton")).AddComponent<CanvasGroup>();
-				((GameObject)Field(slot, "haloSpe")).AddComponent<Image>();
+				Ui.Get<GameObject>(slot, "container").AddComponent<SpriteSwapButton>();
+				Ui.Get<GameObject>(slot, "openButton").AddComponent<CanvasGroup>();
+				Ui.Get<GameObject>(slot, "haloSpe").AddComponent<Image>();
 			}
 			Scenes.Set(cans, "displayers", s_slots);
 			Auto(cans);
@@ -48,21 +49,21 @@ namespace Tests.Marina
 				return gain;
 			}).ToArray();
 			screen.container.AddComponent<CanvasGroup>();
-			((UnityEvent)Field(screen, "onHide")).AddListener(screen.OnQuitPopup);
+			Ui.Get<UnityEvent>(screen, "onHide").AddListener(screen.OnQuitPopup);
 			Auto(screen);
 
 			var early = Scenes.Blank<EarlyOpenPopupDialog>("EarlyOpenPopupDialog");
-			((Button)Field(early, "confirmButton")).onClick.AddListener(early.EarlyOpen);
+			Ui.Get<Button>(early, "confirmButton").onClick.AddListener(early.EarlyOpen);
 			Auto(early);
 		}
 
-		static string Text(object owner, string field) { return ((TextMeshProUGUI)Field(owner, field)).text; }
+		static string Text(object owner, string field) { return Ui.Get<TextMeshProUGUI>(owner, field).text; }
 
 		/// <summary>Taps the can until every gain is out.</summary>
 		static void Reveal(Tests.Support.GameRun run)
 		{
 			var screen = LootBoxOpenScreen.Instance;
-			for (int i = 0; i < 10 && !((GameObject)Field(screen, "backButton")).activeSelf; i++)
+			for (int i = 0; i < 10 && !Ui.Get<GameObject>(screen, "backButton").activeSelf; i++)
 			{
 				screen.ClickOnLootbox();
 				run.Run(1.5f);
@@ -112,7 +113,7 @@ namespace Tests.Marina
 				s_slots[0].OnButtonClick();
 				Assert.True(EarlyOpenPopupDialog.Instance.Visible);
 				Assert.Equal("20", Text(EarlyOpenPopupDialog.Instance, "confirmPrice"));
-				Click((Button)Field(EarlyOpenPopupDialog.Instance, "confirmButton"));
+				Ui.Click(Ui.Get<Button>(EarlyOpenPopupDialog.Instance, "confirmButton"));
 				run.Run(1.5f);
 				Assert.Equal(30, CurrenciesManager.Instance.NumCredits);
 				Reveal(run);

@@ -74,13 +74,13 @@ namespace Tests.Marina
 		static void Shop()
 		{
 			var currencies = Scenes.Blank<CurrenciesManager>("CurrenciesManager");
-			var popup = (CreditsShopPopup)Field(currencies, "m_shopPopup");
-			popup.transform.SetParent(((GameObject)Field(currencies, "m_shopContainer")).transform, false);
+			var popup = Ui.Get<CreditsShopPopup>(currencies, "m_shopPopup");
+			popup.transform.SetParent(Ui.Get<GameObject>(currencies, "m_shopContainer").transform, false);
 			foreach (string kind in new[] { "Credits", "Tokens", "Stickers" })
 			{
-				var displayer = Scenes.Blank<CreditsShopProductDisplayer>("Product" + kind, ((GameObject)Field(popup, "m_contentContainer" + kind)).transform);
+				var displayer = Scenes.Blank<CreditsShopProductDisplayer>("Product" + kind, Ui.Get<GameObject>(popup, "m_contentContainer" + kind).transform);
 				Scenes.Blank<SpriteSwapButton>("Buy", displayer.transform).gameObject.SetActive(true);
-				((List<CreditsShopProductDisplayer>)Field(popup, "m_productDisplayers" + kind)).Add(displayer);
+				Ui.Get<List<CreditsShopProductDisplayer>>(popup, "m_productDisplayers" + kind).Add(displayer);
 			}
 			Persist(currencies);
 		}
@@ -94,7 +94,7 @@ namespace Tests.Marina
 		public static T Auto<T>(T component) where T : Component
 		{
 			Graphics(component.gameObject);
-			if (component.GetType().GetField("m_isAutoInit", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy) != null || _IsSingleton(component.GetType()))
+			if (component.GetType().GetField("m_isAutoInit", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy) != null || Scenes.IsSingleton(component.GetType()))
 				Scenes.Set(component, "m_isAutoInit", true);
 			component.gameObject.SetActive(true);
 			return component;
@@ -115,33 +115,9 @@ namespace Tests.Marina
 					.Select(t => new PopupPurchaseConfirmation.CurrencyIcon { CurrencyType = t, Sprite = Resources.Load<Sprite>("Icon_" + t) }).ToArray());
 			foreach (var spawner in go.GetComponentsInChildren<AttractedObjectSpawner>(true))
 			{
-				var prefab = (GameObject)Field(spawner, "m_objectPrefab");
+				var prefab = Ui.Get<GameObject>(spawner, "m_objectPrefab");
 				if (prefab.GetComponent<AttractedObject>() == null) prefab.AddComponent<AttractedObject>();
 			}
-		}
-
-		static bool _IsSingleton(Type t)
-		{
-			for (; t != null; t = t.BaseType)
-				if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Singleton<>)) return true;
-			return false;
-		}
-
-		/// <summary>A serialized field's value (the scene's reference), read by name.</summary>
-		public static object Field(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
-		/// <summary>Taps a button, as the player does.</summary>
-		public static void Click(Component button)
-		{
-			ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using AssetBundles;
 using UnityEngine;
 using static Tests.Marina.MarinaRun;
+using Tests.Support;
 
 namespace Tests.Marina
 {
@@ -38,7 +39,7 @@ namespace Tests.Marina
 		/// <summary>Points a scene reference at another object of the scene (the blank one made for it goes).</summary>
 		static void Point(Component owner, string field, Object value)
 		{
-			var blank = Field(owner, field);
+			var blank = Ui.Get<object>(owner, field);
 			Object.DestroyImmediate(blank is Component c ? c.gameObject : (GameObject)blank);
 			Scenes.Set(owner, field, value);
 		}
@@ -58,7 +59,7 @@ namespace Tests.Marina
 			var button = Make<MarinaBoatDecorationPanelRowButton>("Button_0", row.transform);
 			Scenes.Wire(button.GetComponent<ToggleButton>(), 1);
 			Scenes.Set(row, "m_buttons", new List<MarinaBoatDecorationPanelRowButton> { button });
-			((List<MarinaBoatDecorationPanelRow>)Field(panel, "m_rows")).Add(row);
+			Ui.Get<List<MarinaBoatDecorationPanelRow>>(panel, "m_rows").Add(row);
 			return panel;
 		}
 
@@ -92,7 +93,7 @@ namespace Tests.Marina
 
 			// the customer view: the upgrade, logos and colours tabs over their panels
 			var customer = Scenes.Blank<MarinaCustomerManager>("MarinaCustomerManager");
-			var group = (MarinaCustomPanelTogglesGroup)Field(customer, "m_togglesGroup");
+			var group = Ui.Get<MarinaCustomPanelTogglesGroup>(customer, "m_togglesGroup");
 			var toggles = new TogglesGroup.ToggleSetup[3];
 			Tabs = new GameObject[3];
 			for (int i = 0; i < 3; i++)

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 using static Tests.Marina.MarinaRun;
+using Tests.Support;
 
 namespace Tests.Marina
 {
@@ -25,19 +26,19 @@ namespace Tests.Marina
 			run.Run(0.5f);
 		}
 
-		static void Tap(MarinaButtonUpgrade button) { Click((SpriteSwapButton)Field(button, "m_button")); }
+		static void Tap(MarinaButtonUpgrade button) { Ui.Click(Ui.Get<SpriteSwapButton>(button, "m_button")); }
 
 		static void Confirm(PopupPurchaseConfirmation popup)
 		{
 			Assert.True(popup.Visible);
-			Click((SpriteSwapButton)Field(popup, "m_buttonOk"));
+			Ui.Click(Ui.Get<SpriteSwapButton>(popup, "m_buttonOk"));
 		}
 
-		static string Label(object owner, string field) { return ((TextMeshProUGUI)Field(owner, field)).text; }
+		static string Label(object owner, string field) { return Ui.Get<TextMeshProUGUI>(owner, field).text; }
 
-		static MarinaPontoon Pontoon { get { return ((List<MarinaPontoon>)Field(MarinaManager.Instance, "m_pontoons"))[MarinaManager.Instance.Index]; } }
+		static MarinaPontoon Pontoon { get { return Ui.Get<List<MarinaPontoon>>(MarinaManager.Instance, "m_pontoons")[MarinaManager.Instance.Index]; } }
 
-		static string BoatName { get { return ((TextMeshProUGUI)Field(MarinaManager.Instance, "m_boatNameMarina")).text; } }
+		static string BoatName { get { return Ui.Get<TextMeshProUGUI>(MarinaManager.Instance, "m_boatNameMarina").text; } }
 
 		static BoatSetupData Star { get { return BoatsListManager.Instance.GetBoatSetupData(40); } }
 
@@ -54,10 +55,10 @@ namespace Tests.Marina
 				Assert.Equal("Star", BoatName);
 				MarinaManager.Instance.GoToNextPontoon();
 				Assert.Equal("Laser", BoatName);
-				Assert.False(((GameObject)Field(MarinaManager.Instance, "m_decorationPanel")).activeSelf);
+				Assert.False(Ui.Get<GameObject>(MarinaManager.Instance, "m_decorationPanel").activeSelf);
 				MarinaManager.Instance.GoToPreviousPontoon();
 				Assert.Equal("Star", BoatName);
-				Assert.True(((GameObject)Field(MarinaManager.Instance, "m_decorationPanel")).activeSelf);
+				Assert.True(Ui.Get<GameObject>(MarinaManager.Instance, "m_decorationPanel").activeSelf);
 
 				// the customer view opens on the tab asked for
 				ToCustomer(run, MarinaCustomPanels.Upgrade);
@@ -65,7 +66,7 @@ namespace Tests.Marina
 
 				// start: the popup tells the price and the time, the gold is paid and the timer runs
 				Tap(MarinaScene.UpgradeUpwind);
-				var purchase = (MarinaPopupPurchaseUpgradeConfirmation)Field(MarinaScene.UpgradeUpwind, "m_popupPurchaseConfirmation");
+				var purchase = Ui.Get<MarinaPopupPurchaseUpgradeConfirmation>(MarinaScene.UpgradeUpwind, "m_popupPurchaseConfirmation");
 				Assert.Equal("100", Label(purchase, "m_labelPrice"));
 				Assert.Equal("5 min", Label(purchase, "m_labelHours"));
 				Confirm(purchase);
@@ -74,11 +75,11 @@ namespace Tests.Marina
 				Assert.InRange(Star.RemainingTimeS, 290, 300);
 				Assert.Equal(400, CurrenciesManager.Instance.NumGold);
 				Assert.Equal(400, ServerData.GetGSData("balance").GetInt("gold"));
-				Assert.True(((GameObject)Field(Pontoon, "m_wipRoot")).activeSelf);
+				Assert.True(Ui.Get<GameObject>(Pontoon, "m_wipRoot").activeSelf);
 
 				// speed up: the popup tells the credits for the time left, the level comes at once
 				Tap(MarinaScene.SpeedUp);
-				var end = (MarinaPopupEndUpgradeConfirmation)Field(MarinaScene.SpeedUp, "m_popupEndConfirmation");
+				var end = Ui.Get<MarinaPopupEndUpgradeConfirmation>(MarinaScene.SpeedUp, "m_popupEndConfirmation");
 				run.Run(0.2f);
 				Assert.Equal("10", Label(end, "m_labelPrice"));
 				Confirm(end);
@@ -109,13 +110,13 @@ namespace Tests.Marina
 				Assert.Equal(40, BoatsListManager.Instance.HighestLevelBoatWithUpgrade);
 				ToMarina(run);
 				Assert.Equal("Star", BoatName);
-				Assert.True(((GameObject)Field(Pontoon, "m_wipRoot")).activeSelf);
+				Assert.True(Ui.Get<GameObject>(Pontoon, "m_wipRoot").activeSelf);
 
 				// the time is up: no price to pay, the level comes
 				ToCustomer(run, MarinaCustomPanels.Upgrade);
 				Tap(MarinaScene.SpeedUp);
 				run.Run(1f);
-				Assert.False(((MarinaPopupEndUpgradeConfirmation)Field(MarinaScene.SpeedUp, "m_popupEndConfirmation")).Visible);
+				Assert.False(Ui.Get<MarinaPopupEndUpgradeConfirmation>(MarinaScene.SpeedUp, "m_popupEndConfirmation").Visible);
 				Assert.False(Star.IsUpgrading);
 				Assert.Equal(1, Star.DownwindLevel);
 				Assert.Equal(1, Star.Level);
@@ -123,7 +124,7 @@ namespace Tests.Marina
 
 				// the next level costs 200 gold: the shop opens on gold, nothing is started
 				Tap(MarinaScene.UpgradeUpwind);
-				Confirm((MarinaPopupPurchaseUpgradeConfirmation)Field(MarinaScene.UpgradeUpwind, "m_popupPurchaseConfirmation"));
+				Confirm(Ui.Get<MarinaPopupPurchaseUpgradeConfirmation>(MarinaScene.UpgradeUpwind, "m_popupPurchaseConfirmation"));
 				run.Run(1f);
 				Assert.True(CurrenciesManager.Instance.IsShopOpen);
 				Assert.False(Star.IsUpgrading);

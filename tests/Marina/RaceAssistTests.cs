@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static Tests.Marina.MarinaRun;
+using Tests.Support;
 
 namespace Tests.Marina
 {
@@ -21,13 +22,13 @@ namespace Tests.Marina
 			// the race cards and ranking screens it points at are other screens of the lobby
 			foreach (string other in new[] { "m_raceEventDisplayer", "m_racePermanentDisplayer", "m_lobbyMenuInfoManager", "m_racePersonalRankingScreen" })
 			{
-				Object.DestroyImmediate(((Component)Field(s_screen, other)).gameObject);
+				Object.DestroyImmediate(Ui.Get<Component>(s_screen, other).gameObject);
 				Scenes.Set(s_screen, other, null);
 			}
 			Graphics(s_screen.gameObject);
 		}
 
-		static RaceAssistItem Item(string field) { return (RaceAssistItem)Field(s_screen, field); }
+		static RaceAssistItem Item(string field) { return Ui.Get<RaceAssistItem>(s_screen, field); }
 
 		static bool Has(NavHelpType help) { return NavigationHelpManager.Instance.HasNavHelper(help); }
 
@@ -59,7 +60,7 @@ namespace Tests.Marina
 				started = false;
 				s_screen.Show(() => started = true, null);
 				s_screen.ClickOnItem(Item("layline"));
-				Assert.True(((GameObject)Field(s_screen, "noTokenPopup")).activeSelf);
+				Assert.True(Ui.Get<GameObject>(s_screen, "noTokenPopup").activeSelf);
 				Assert.False(Item("layline").IsBought);
 				Assert.False(Has(NavHelpType.LONG_LAYLINES));
 				Assert.Equal(15, NavigationHelpManager.Instance.GetLaylineLength(200f));

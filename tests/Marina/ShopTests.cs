@@ -6,21 +6,22 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 using static Tests.Marina.MarinaRun;
+using Tests.Support;
 
 namespace Tests.Marina
 {
 	public class ShopTests
 	{
-		static CreditsShopPopup Popup { get { return (CreditsShopPopup)Field(CurrenciesManager.Instance, "m_shopPopup"); } }
+		static CreditsShopPopup Popup { get { return Ui.Get<CreditsShopPopup>(CurrenciesManager.Instance, "m_shopPopup"); } }
 
 		static List<CreditsShopProductDisplayer> Shown(string kind)
 		{
-			return ((List<CreditsShopProductDisplayer>)Field(Popup, "m_productDisplayers" + kind)).Where(d => d.gameObject.activeSelf).ToList();
+			return Ui.Get<List<CreditsShopProductDisplayer>>(Popup, "m_productDisplayers" + kind).Where(d => d.gameObject.activeSelf).ToList();
 		}
 
 		static void Buy(CreditsShopProductDisplayer displayer)
 		{
-			Click(displayer.GetComponentInChildren<SpriteSwapButton>());
+			Ui.Click(displayer.GetComponentInChildren<SpriteSwapButton>());
 		}
 
 		/// <summary>A Google Play receipt as the store gives it: the purchase data and its signature.</summary>
@@ -44,17 +45,17 @@ namespace Tests.Marina
 				run.Run(0.5f);
 				var credits = Shown("Credits");
 				Assert.Equal(new[] { "credits_small", "credits_large" }, credits.Select(d => d.ShortCode));
-				Assert.Equal("+100.0", ((TMPro.TextMeshProUGUI)Field(credits[0], "m_labelAmount")).text);
+				Assert.Equal("+100.0", Ui.Get<TMPro.TextMeshProUGUI>(credits[0], "m_labelAmount").text);
 				var tokens = Shown("Tokens").Single();
 				Assert.Equal("tokens_small", tokens.ShortCode);
-				Assert.Equal("20.0", ((TMPro.TextMeshProUGUI)Field(tokens, "m_labelPrice")).text);
+				Assert.Equal("20.0", Ui.Get<TMPro.TextMeshProUGUI>(tokens, "m_labelPrice").text);
 
 				// the store answers unpaid: the failure is reported and nothing is credited
 				Buy(credits[0]);
 				run.Run(1f);
 				Assert.Contains(run.Errors, e => e.StartsWith("Purchase failure (PurchaseProcessResult.StoreFailure)"));
 				Assert.Equal(30, CurrenciesManager.Instance.NumCredits);
-				Assert.False(((GameObject)Field(Popup, "m_blocker")).activeSelf);
+				Assert.False(Ui.Get<GameObject>(Popup, "m_blocker").activeSelf);
 
 				// paid: the receipt is checked by the server, which credits the pack; the stash of the receipt is cleared
 				FakeStore.PayNextPurchase(Receipt("credits_small", "GPA.1"));
@@ -67,9 +68,9 @@ namespace Tests.Marina
 				// tokens for credits, confirmed on the confirmation popup
 				Buy(tokens);
 				run.Run(0.5f);
-				var confirmation = (PopupPurchaseConfirmation)Field(Popup, "m_puchaseConfirmationPopup");
+				var confirmation = Ui.Get<PopupPurchaseConfirmation>(Popup, "m_puchaseConfirmationPopup");
 				Assert.True(confirmation.Visible);
-				Click((SpriteSwapButton)Field(confirmation, "m_buttonOk"));
+				Ui.Click(Ui.Get<SpriteSwapButton>(confirmation, "m_buttonOk"));
 				run.Run(2f);
 				Assert.Equal(110, CurrenciesManager.Instance.NumCredits);
 				Assert.Equal(5, CurrenciesManager.Instance.NumTokens);
@@ -97,7 +98,7 @@ namespace Tests.Marina
 				Assert.False(tokens.IsAvailable);
 				Buy(tokens);
 				run.Run(1f);
-				Assert.False(((PopupPurchaseConfirmation)Field(Popup, "m_puchaseConfirmationPopup")).Visible);
+				Assert.False(Ui.Get<PopupPurchaseConfirmation>(Popup, "m_puchaseConfirmationPopup").Visible);
 
 				ResponseBuyCurrency bought = null;
 				GameSparksManager.Instance.BuyCurrency(r => bought = r, "tokens_small", r => bought = r);

@@ -15,6 +15,17 @@ namespace Tests.Race
 			return root.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == name).text;
 		}
 
+		/// <summary>The race server sets up the room's race with Bob, and names its two racers.</summary>
+		static int RaceWithBob(RaceRoom room)
+		{
+			int bob = room.AddRacer("Bob");
+			Assert.True(room.Run.Until(() => room.Raised(EventCodes.RequestLevelConfigXML).Count > 0, 5f));
+			room.SendConfig(RaceRoom.Config(12f));
+			Assert.True(room.Run.Until(() => Singleton<UsersManager>.Instance.UsersCount == 2, 5f));
+			PhotonServer.SendEventToClient((byte)EventCodes.NicknamesUpdate, new Dictionary<byte, object> { { (byte)room.LocalId, "Guest1" }, { (byte)bob, "Bob" } });
+			return bob;
+		}
+
 		[Fact]
 		public void RankingBoostPenaltiesPrioritiesFinishAndSummariesUpdateTheHudAndThePlayer()
 		{
@@ -113,11 +124,7 @@ namespace Tests.Race
 		{
 			using (var room = RaceRoom.Join())
 			{
-				int bob = room.AddRacer("Bob");
-				Assert.True(room.Run.Until(() => room.Raised(EventCodes.RequestLevelConfigXML).Count > 0, 5f));
-				room.SendConfig(RaceRoom.Config(12f));
-				Assert.True(room.Run.Until(() => Singleton<UsersManager>.Instance.UsersCount == 2, 5f));
-				PhotonServer.SendEventToClient((byte)EventCodes.NicknamesUpdate, new Dictionary<byte, object> { { (byte)room.LocalId, "Guest1" }, { (byte)bob, "Bob" } });
+				int bob = RaceWithBob(room);
 				var mine = new RaceRoom.Boat(room.LocalId, 500, 400, 45, 5) { UserState = UserStateIDs.Racing, Leg = 1 };
 				var bobs = new RaceRoom.Boat(bob, 520, 400, 45, 5) { UserState = UserStateIDs.Finished, Leg = 3 };
 				room.SendStates(RaceStateIDs.Racing, -1, mine, bobs);
@@ -164,11 +171,7 @@ namespace Tests.Race
 		{
 			using (var room = RaceRoom.Join())
 			{
-				int bob = room.AddRacer("Bob");
-				Assert.True(room.Run.Until(() => room.Raised(EventCodes.RequestLevelConfigXML).Count > 0, 5f));
-				room.SendConfig(RaceRoom.Config(12f));
-				Assert.True(room.Run.Until(() => Singleton<UsersManager>.Instance.UsersCount == 2, 5f));
-				PhotonServer.SendEventToClient((byte)EventCodes.NicknamesUpdate, new Dictionary<byte, object> { { (byte)room.LocalId, "Guest1" }, { (byte)bob, "Bob" } });
+				int bob = RaceWithBob(room);
 
 				// both hulls centred 200 m below the windward mark: Bob's bow points at it, the local boat's away
 				var mine = new RaceRoom.Boat(room.LocalId, 520, 500, 180, 0) { UserState = UserStateIDs.Racing, Leg = 1 };

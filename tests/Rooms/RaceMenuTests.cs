@@ -5,6 +5,7 @@ using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Rooms
 {
@@ -37,17 +38,17 @@ namespace Tests.Rooms
 				var cards = RoomsRun.Cards;
 				Assert.Equal(new[] { 13, 14, 12, 11 }, cards.Select(c => c.ChallengeId));
 				Assert.Equal(new[] { true, true, false, false }, cards.Select(c => c.PlayButton.interactable));
-				Assert.Equal("8", ((TMPro.TextMeshProUGUI)RoomsRun.Field(cards[1], "boatsNumText")).text);
+				Assert.Equal("8", Ui.Get<TMPro.TextMeshProUGUI>(cards[1], "boatsNumText").text);
 				// the challenge's boat is shown on the cards of races that have not ended
 				Assert.Equal(new[] { 40, 40, 40, 0 }, cards.Select(c => c.GetComponentInChildren<ChallengeButtonBoatAnchor>().CurrentBoatId));
 				// the camera shows on the card whose challenge has a room of several boats
 				Assert.Equal(new[] { false, true, false, false }, cards.Select(c => c.CameraButton.gameObject.activeSelf));
 				Assert.Equal(new[] { "r14" }, Singleton<NetworkManager>.Instance.GetRoomListByChallengeId(14).Select(r => r.name));
 
-				RoomsRun.Click(cards[1].PlayButton);
+				Ui.Click(cards[1].PlayButton);
 				var assist = Resources.FindObjectsOfTypeAll<LobbyRaceAssistances>().Single();
 				Assert.True(run.Until(() => assist.gameObject.activeInHierarchy, 5f));
-				RoomsRun.Click((Button)RoomsRun.Field(assist, "playButton"));
+				Ui.Click(Ui.Get<Button>(assist, "playButton"));
 
 				Assert.True(run.Until(() => PhotonNetwork.inRoom && Singleton<GameManager>.Instance.SceneController.IsInGameplayScene, 10f));
 				Assert.Equal("r14", PhotonNetwork.room.name);
@@ -105,7 +106,7 @@ namespace Tests.Rooms
 				run.Run(1f);
 
 				var card = RoomsRun.Cards.Single();
-				RoomsRun.Click(card.PlayButton);
+				Ui.Click(card.PlayButton);
 				var assist = Resources.FindObjectsOfTypeAll<LobbyRaceAssistances>().Single();
 				Assert.True(run.Until(() => assist.gameObject.activeInHierarchy, 5f));
 				Assert.False(GenericPopupDialog.Instance.Visible);

@@ -135,13 +135,13 @@ namespace Tests.Rooms
 			Scenes.Set(screen, "classicRacePrefab", card);
 			Scenes.Set(screen, "realRacePrefab", card);
 			Scenes.Set(screen, "m_matchChallengePrefab", card);
-			var root = (RectTransform)Field(screen, "challengesRoot");
+			var root = Ui.Get<RectTransform>(screen, "challengesRoot");
 			new GameObject("ListEnd", typeof(RectTransform)).transform.SetParent(root, false);
-			var info = (LobbyMenuInfoManager)Field(screen, "lobbyMenuInfoManager");
+			var info = Ui.Get<LobbyMenuInfoManager>(screen, "lobbyMenuInfoManager");
 			Relink(screen.gameObject, info);
 			Rewire(info, 0);
-			var assist = (LobbyRaceAssistances)Field(info, "raceInfoScreenRaceAssist");
-			((Button)Field(assist, "playButton")).onClick.AddListener(assist.OnStart);
+			var assist = Ui.Get<LobbyRaceAssistances>(info, "raceInfoScreenRaceAssist");
+			Ui.Get<Button>(assist, "playButton").onClick.AddListener(assist.OnStart);
 			assist.gameObject.SetActive(false);
 			Auto(screen);
 
@@ -155,31 +155,15 @@ namespace Tests.Rooms
 		{
 			get
 			{
-				var root = (RectTransform)Field(LobbyMenuScreen.Instance, "challengesRoot");
+				var root = Ui.Get<RectTransform>(LobbyMenuScreen.Instance, "challengesRoot");
 				return root.GetComponentsInChildren<LobbyMenuRace>(true);
 			}
-		}
-
-		/// <summary>A serialized field's value (the scene's reference), read by name.</summary>
-		public static object Field(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 
 		/// <summary>The exceptions logged on the lobby and network paths.</summary>
 		public static string[] Faults(GameRun run)
 		{
 			return run.Exceptions.Where(e => new[] { "NetworkManager", "LobbyMenu", "LobbyRace", "RoomSorter", "Photon", "NetworkingPeer" }.Any(e.Contains)).ToArray();
-		}
-
-		public static void Click(Component button)
-		{
-			ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		}
 	}
 }

@@ -131,7 +131,7 @@ namespace Tests.Rooms
 				run.Run(2f);
 
 				// in a race: the same place in the same room, the reconnect popup meanwhile
-				var popup = (GameObject)RoomsRun.Field(ReconnectManager.Instance, "container");
+				var popup = Ui.Get<GameObject>(ReconnectManager.Instance, "container");
 				PhotonServer.DropConnection();
 				Assert.True(run.Until(() => popup.activeSelf, 3f));
 				Assert.True(run.Until(() => PhotonNetwork.inRoom, 10f));
@@ -237,8 +237,8 @@ namespace Tests.Rooms
 				Assert.True(Network.JoinRoom("started"));
 				var couldNotJoin = CouldNotJoinRacePopupDialog.Instance;
 				Assert.True(run.Until(() => couldNotJoin.Visible, 5f));
-				Assert.True(((GameObject)RoomsRun.Field(couldNotJoin, "m_infoAlreadyStarted")).activeSelf);
-				Assert.False(((GameObject)RoomsRun.Field(couldNotJoin, "m_infoDefault")).activeSelf);
+				Assert.True(Ui.Get<GameObject>(couldNotJoin, "m_infoAlreadyStarted").activeSelf);
+				Assert.False(Ui.Get<GameObject>(couldNotJoin, "m_infoDefault").activeSelf);
 				Assert.True(InLobby());
 
 				// the player is in another race on another device

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Services
 {
@@ -17,20 +18,20 @@ namespace Tests.Services
 				var screen = ServicesRun.Screen<ScreenCertified>("ScreenCertified");
 				run.Run(0.1f);
 				screen.Open();
-				Assert.True(run.Until(() => ServicesRun.Get<GameObject>(screen, "m_contentContainer").activeSelf, 5f));
-				ServicesRun.Get<SetupInput>(screen, "m_fieldFirstName").Input.text = "Jeanne";
-				ServicesRun.Get<SetupInput>(screen, "m_fieldName").Input.text = "Le Port";
-				var validate = ServicesRun.Get<SpriteSwapButton>(screen, "m_buttonValidate").Button;
+				Assert.True(run.Until(() => Ui.Get<GameObject>(screen, "m_contentContainer").activeSelf, 5f));
+				Ui.Get<SetupInput>(screen, "m_fieldFirstName").Input.text = "Jeanne";
+				Ui.Get<SetupInput>(screen, "m_fieldName").Input.text = "Le Port";
+				var validate = Ui.Get<SpriteSwapButton>(screen, "m_buttonValidate").Button;
 
 				// no description: nothing is sent and the screen stays
-				ServicesRun.Click(validate);
+				Ui.Click(validate);
 				run.Run(1f);
 				Assert.True(screen.IsOpen);
 				Assert.Equal(CertificationRequestStatus.none, player.certificationRequestStatus);
 
-				ServicesRun.Get<SetupInput>(screen, "m_fieldDescription").Input.text = "Sailing dinghies since 2005.";
-				ServicesRun.Get<SetupInput>(screen, "m_fieldWebsite").Input.text = "https://jeanne.example.org";
-				ServicesRun.Click(validate);
+				Ui.Get<SetupInput>(screen, "m_fieldDescription").Input.text = "Sailing dinghies since 2005.";
+				Ui.Get<SetupInput>(screen, "m_fieldWebsite").Input.text = "https://jeanne.example.org";
+				Ui.Click(validate);
 				Assert.True(run.Until(() => !screen.IsOpen, 5f));
 				Assert.Equal(CertificationRequestStatus.pending, player.certificationRequestStatus);
 				var kept = GameSparksServer.FindPlayer(player.UserId).GetGSData("scriptData");
@@ -62,25 +63,25 @@ namespace Tests.Services
 				run.Run(0.1f);
 				bool play = false;
 				panel.Show(() => play = true);
-				var toggleProfile = ServicesRun.Get<Toggle>(panel, "m_toggleProfile");
-				var playButton = ServicesRun.Get<Button>(panel, "playButton");
-				Assert.True(ServicesRun.Get<Toggle>(panel, "m_toggleConnection").isOn);
+				var toggleProfile = Ui.Get<Toggle>(panel, "m_toggleProfile");
+				var playButton = Ui.Get<Button>(panel, "playButton");
+				Assert.True(Ui.Get<Toggle>(panel, "m_toggleConnection").isOn);
 				Assert.False(toggleProfile.isOn);
 				Assert.False(playButton.interactable);
 				panel.ValidateTALRIRIX();
 				Assert.False(play);
 
-				ServicesRun.Click(ServicesRun.Get<SpriteSwapButton>(panel, "m_btnProfile").Button);
+				Ui.Click(Ui.Get<SpriteSwapButton>(panel, "m_btnProfile").Button);
 				Assert.True(register.gameObject.activeSelf);
 				var fields = new[] { "m_fieldFirstName", "m_fieldLastName", "m_fieldZipCode", "m_fieldCity", "m_fieldCellphoneCode", "m_fieldCellphoneNumber", "m_fieldBirthDate" };
 				var values = new[] { "Jeanne", "Le Port", "56000", "Vannes", "+33", "612345678", "14/07/1990" };
-				for (int i = 0; i < fields.Length; i++) ServicesRun.Get<SetupInput>(register, fields[i]).Input.text = values[i];
-				ServicesRun.Get<Toggle>(register, "m_toggleSexFemale").isOn = true;
-				var validate = ServicesRun.Get<SpriteSwapButton>(register, "m_buttonValidate").Button;
-				ServicesRun.Click(validate); // the rules are not accepted yet
-				Assert.Equal("Please accept the rules", ServicesRun.Get<TextMeshProUGUI>(ServicesRun.Get<SetupError>(register, "m_setupError"), "m_label").text);
-				ServicesRun.Get<Toggle>(register, "m_toggleRules").isOn = true;
-				ServicesRun.Click(validate);
+				for (int i = 0; i < fields.Length; i++) Ui.Get<SetupInput>(register, fields[i]).Input.text = values[i];
+				Ui.Get<Toggle>(register, "m_toggleSexFemale").isOn = true;
+				var validate = Ui.Get<SpriteSwapButton>(register, "m_buttonValidate").Button;
+				Ui.Click(validate); // the rules are not accepted yet
+				Assert.Equal("Please accept the rules", Ui.Get<TextMeshProUGUI>(Ui.Get<SetupError>(register, "m_setupError"), "m_label").text);
+				Ui.Get<Toggle>(register, "m_toggleRules").isOn = true;
+				Ui.Click(validate);
 				Assert.True(run.Until(() => !register.gameObject.activeSelf, 5f));
 
 				Assert.True(toggleProfile.isOn);

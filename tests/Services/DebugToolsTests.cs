@@ -2,6 +2,7 @@ using AlvaRen;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Services
 {
@@ -33,11 +34,11 @@ namespace Tests.Services
 				var manager = ServicesRun.Screen<DebugManager>("DebugManager");
 				var menuPanel = new GameObject("DebugMenuPanel");
 				var menu = Scenes.Blank<DebugMenu>("DebugMenu");
-				ServicesRun.Get<UnityEventBool>(menu, "onEnableDebugMenuChanged").AddListener(menuPanel.SetActive);
+				Ui.Get<UnityEventBool>(menu, "onEnableDebugMenuChanged").AddListener(menuPanel.SetActive);
 				menu.gameObject.SetActive(true);
 				Assert.False(menuPanel.activeSelf);
 				var menuOption = Option<DebugOption>("DebugMenuOption", KeyCode.F1);
-				ServicesRun.Get<UnityEventBool>(menuOption, "onSwitch").AddListener(manager.SetEnableDebugMenu);
+				Ui.Get<UnityEventBool>(menuOption, "onSwitch").AddListener(manager.SetEnableDebugMenu);
 				menuOption.gameObject.SetActive(true);
 				var lod = Option<DebugLod>("DebugLod2k", KeyCode.F2);
 				Scenes.Set(lod, "boatLodMode", BoatLodMode.Lod2k);
@@ -88,7 +89,7 @@ namespace Tests.Services
 				var template = Scenes.Blank<NetworkConsoleRoomViewPlayer>("Player", roomView.PlayerListContainer);
 				roomView.PlayerPrefab = template.gameObject;
 				var statsView = Scenes.Blank<NetworkConsoleStatsView>("StatsView", console.transform);
-				var logView = ServicesRun.Get<NetworkConsoleLogView>(console, "logView");
+				var logView = Ui.Get<NetworkConsoleLogView>(console, "logView");
 				logView.gameObject.SetActive(true);
 				roomView.gameObject.SetActive(true);
 				statsView.gameObject.SetActive(true);
@@ -103,7 +104,7 @@ namespace Tests.Services
 				Assert.Equal("Start logging", logView.LogChangeButtonText.text);
 				logView.ChangeLogging();
 
-				Assert.True(ServicesRun.Get<Button>(console, "roomViewButton").gameObject.activeSelf);
+				Assert.True(Ui.Get<Button>(console, "roomViewButton").gameObject.activeSelf);
 				Assert.Equal(PhotonNetwork.room.name, roomView.RoomName.text);
 				PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Bob");
 				run.Run(0.5f);

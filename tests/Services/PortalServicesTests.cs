@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Services
 {
@@ -39,7 +40,7 @@ namespace Tests.Services
 				string language = Singleton<TranslationManager>.Instance.CurrentLanguage.GetCode();
 
 				email.text = "  jeanne@example.org ";
-				ServicesRun.Click(confirm.transform);
+				Ui.Click(confirm.transform);
 				Assert.Equal("https://www.talriria.com/iphone/core/Service/ServiceCaller.php?service=AuthForgotPassword&email=jeanne@example.org&language=" + language
 					+ "&checksum=" + Checksum("AuthForgotPassword" + "jeanne@example.org" + language), LastUrl());
 				Assert.True(run.Until(() => ok.activeSelf, 5f));
@@ -53,13 +54,13 @@ namespace Tests.Services
 				File.WriteAllText(answer + ".headers", "Content-Type: application/xml");
 				EngineSettings.WebRoot = Path.Combine(run.DataFolder, "web");
 				confirm.GetComponent<Button>().interactable = true;
-				ServicesRun.Click(confirm.transform);
+				Ui.Click(confirm.transform);
 				Assert.True(run.Until(() => error.text == "Unknown e-mail address", 5f));
 				Assert.False(ok.activeSelf);
 
 				// no answer at all (the page is missing): a message, not an exception
 				File.Delete(answer);
-				ServicesRun.Click(confirm.transform);
+				Ui.Click(confirm.transform);
 				Assert.True(run.Until(() => !string.IsNullOrEmpty(error.text), 5f));
 				Assert.NotEqual("Unknown e-mail address", error.text);
 				Assert.False(ok.activeSelf);

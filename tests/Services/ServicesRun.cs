@@ -63,21 +63,5 @@ namespace Tests.Services
 			go.transform.SetParent(parent.transform, false);
 			return go.AddComponent<T>();
 		}
-
-		/// <summary>Reads a serialized field.</summary>
-		public static T Get<T>(object target, string field)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null) return (T)f.GetValue(target);
-			}
-			throw new System.MissingFieldException(target.GetType().Name, field);
-		}
-
-		public static void Click(Component c)
-		{
-			ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Tests.Settings
 				french.gameObject.SetActive(true);
 				Assert.False(french.Toggle.isOn);
 
-				Lobby.Click(french.Toggle);
+				Ui.Click(french.Toggle);
 				var translations = Singleton<TranslationManager>.Instance;
 				Assert.True(run.Until(() => translations.IsCurrentLanguageLoaded && translations.CurrentLanguage == SystemLanguage.French));
 				Assert.Equal("Déconnexion", label.text);
@@ -69,14 +69,14 @@ namespace Tests.Settings
 				var options = Scenes.Blank<OptionsMenu>("OptionsMenu");
 				options.gameObject.SetActive(true);
 				run.Run(0.1f);
-				Assert.True(Lobby.Get<Toggle>(options, "musicOn").isOn);
-				Assert.False(Lobby.Get<Toggle>(options, "qualityOn").isOn);
+				Assert.True(Ui.Get<Toggle>(options, "musicOn").isOn);
+				Assert.False(Ui.Get<Toggle>(options, "qualityOn").isOn);
 
-				Lobby.Get<Toggle>(options, "musicOn").isOn = false;
-				Lobby.Get<Toggle>(options, "soundOn").isOn = false;
-				Lobby.Get<Toggle>(options, "qualityOn").isOn = true;
-				Lobby.Get<Toggle>(options, "m_reflectionsOn").isOn = true;
-				Lobby.Get<Toggle>(options, "debugRulesOn").isOn = true;
+				Ui.Get<Toggle>(options, "musicOn").isOn = false;
+				Ui.Get<Toggle>(options, "soundOn").isOn = false;
+				Ui.Get<Toggle>(options, "qualityOn").isOn = true;
+				Ui.Get<Toggle>(options, "m_reflectionsOn").isOn = true;
+				Ui.Get<Toggle>(options, "debugRulesOn").isOn = true;
 				Assert.False(sounds.MusicEnabled || sounds.SoundEnabled || quality.AutoAdjust);
 				Assert.Equal((int)QualityManager.QualityLevel.High, quality.Level);
 				Application.Quit();
@@ -93,10 +93,10 @@ namespace Tests.Settings
 				options.gameObject.SetActive(true);
 				again.Run(0.1f);
 				Assert.True(options.ReflectionEnabled);
-				Assert.False(Lobby.Get<Toggle>(options, "musicOn").isOn);
-				Assert.True(Lobby.Get<Toggle>(options, "musicOff").isOn);
-				Assert.False(Lobby.Get<Toggle>(options, "soundOn").isOn);
-				Assert.True(Lobby.Get<Toggle>(options, "qualityOn").isOn);
+				Assert.False(Ui.Get<Toggle>(options, "musicOn").isOn);
+				Assert.True(Ui.Get<Toggle>(options, "musicOff").isOn);
+				Assert.False(Ui.Get<Toggle>(options, "soundOn").isOn);
+				Assert.True(Ui.Get<Toggle>(options, "qualityOn").isOn);
 				Assert.Empty(again.Exceptions);
 			}
 		}
@@ -117,18 +117,18 @@ namespace Tests.Settings
 				Scenes.Set(settings, "menuScreen", Scenes.Blank<LobbyMenuScreen>("LobbyMenuScreen"));
 				foreach (string sex in new[] { "sexButtonM", "sexButtonF" })
 				{
-					Button button = Lobby.Get<Button>(settings, sex);
+					Button button = Ui.Get<Button>(settings, sex);
 					button.image = button.gameObject.AddComponent<Image>();
 					Scenes.Wire(button.gameObject.AddComponent<SpriteSwapButton>(), 1);
 				}
-				var confirm = Lobby.Get<Button>(Lobby.Screen<SimpleTextPopupDialog>("SimpleTextPopupDialog"), "confirmButton");
+				var confirm = Ui.Get<Button>(Lobby.Screen<SimpleTextPopupDialog>("SimpleTextPopupDialog"), "confirmButton");
 				new GameObject("Label", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(confirm.transform, false);
 				settings.Show();
-				var countries = Lobby.Get<TMP_Dropdown>(settings, "countryDropdown");
+				var countries = Ui.Get<TMP_Dropdown>(settings, "countryDropdown");
 				Assert.True(run.Until(() => countries.interactable));
 
 				// the rules can't be accepted without a sex
-				var rules = Lobby.Get<Toggle>(settings, "CGU_Toggle");
+				var rules = Ui.Get<Toggle>(settings, "CGU_Toggle");
 				rules.isOn = true;
 				settings.TryValidateCGU();
 				Assert.False(rules.isOn);
@@ -139,7 +139,7 @@ namespace Tests.Settings
 				settings.TryValidateCGU();
 				Assert.True(rules.isOn);
 				settings.OnSaveSettings(false);
-				Assert.True(run.Until(() => !Lobby.Get<GameObject>(settings, "m_blocker").activeSelf));
+				Assert.True(run.Until(() => !Ui.Get<GameObject>(settings, "m_blocker").activeSelf));
 				Assert.Equal("IE", Singleton<PlayerManager>.Instance.Country);
 				var kept = GameSparksServer.FindPlayer(userId).GetGSData("scriptData");
 				Assert.Equal("IE", kept.GetString("country"));

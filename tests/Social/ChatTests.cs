@@ -4,6 +4,7 @@ using System.Linq;
 using GameSparks.Server;
 using UnityEngine;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -39,7 +40,7 @@ namespace Tests.Social
 
 		static List<string> Log()
 		{
-			return Social.Get<List<ChatLogEntry>>(ChatLogsManager.Instance, "m_messages").Select(e => Social.Get<UnityEngine.UI.Image>(e, "m_emojiImage").sprite.name).ToList();
+			return Ui.Get<List<ChatLogEntry>>(ChatLogsManager.Instance, "m_messages").Select(e => Ui.Get<UnityEngine.UI.Image>(e, "m_emojiImage").sprite.name).ToList();
 		}
 
 		[Fact]
@@ -72,15 +73,15 @@ namespace Tests.Social
 				});
 				Social.Wait(run, () => Log().Count == 2);
 				Assert.Equal(new[] { "emoji_wave", "emoji_thumbsup" }, Log());
-				var quick = Social.Get<ChatLogEntry[]>(QuickMessagesManager.Instance, "messages");
+				var quick = Ui.Get<ChatLogEntry[]>(QuickMessagesManager.Instance, "messages");
 				Social.Wait(run, () => quick.Count(m => Social.Text(m, "m_labelName") == "Marie :") == 1);
 
 				// muted: the log is hidden, and so are the quick messages
 				s_button.ToggleGlobalMute();
 				Assert.True(s_button.IsMute);
-				Assert.False(Social.Get<GameObject>(ChatLogsManager.Instance, "m_container").activeSelf);
+				Assert.False(Ui.Get<GameObject>(ChatLogsManager.Instance, "m_container").activeSelf);
 				s_button.ToggleGlobalMute();
-				Assert.True(Social.Get<GameObject>(ChatLogsManager.Instance, "m_container").activeSelf);
+				Assert.True(Ui.Get<GameObject>(ChatLogsManager.Instance, "m_container").activeSelf);
 				Assert.Empty(run.Exceptions);
 			}
 		}

@@ -4,6 +4,7 @@ using UI.PopupOverlay;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -55,13 +56,13 @@ namespace Tests.Social
 			{
 				var news = Social.Make<OverlayPopupNews>("PopupNews", null, false);
 				news.gameObject.tag = "PopupNews";
-				var row = Social.Get<TextMeshProUGUI>(news, "m_rowPrefab");
+				var row = Ui.Get<TextMeshProUGUI>(news, "m_rowPrefab");
 				row.gameObject.SetActive(false);
 				news.gameObject.SetActive(true);
 				var button = new GameObject("NewsButton").AddComponent<ButtonShowNews>();
 
 				button.OnClick();
-				var content = Social.Get<Transform>(news, "m_listContent");
+				var content = Ui.Get<Transform>(news, "m_listContent");
 				Social.Wait(run, () => content.childCount == 2);
 				var rows = content.GetComponentsInChildren<TextMeshProUGUI>().ToList();
 				Assert.Equal("<b>New boat</b>\nThe 49er joins the fleet.", rows[0].text);

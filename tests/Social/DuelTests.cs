@@ -5,6 +5,7 @@ using Tests.Rooms;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -14,14 +15,14 @@ namespace Tests.Social
 
 		static bool Shows(DuelPopupManager duel, string icon)
 		{
-			return Social.Get<GameObject>(duel, "globalContainer").activeSelf && (icon == null || Social.Get<GameObject>(duel, icon).activeSelf);
+			return Ui.Get<GameObject>(duel, "globalContainer").activeSelf && (icon == null || Ui.Get<GameObject>(duel, icon).activeSelf);
 		}
 
 		/// <summary>The duel popup, hidden, as the lobby scene holds it.</summary>
 		static DuelPopupManager Popup()
 		{
 			var duel = Social.Make<DuelPopupManager>("DuelPopup");
-			Social.Get<GameObject>(duel, "globalContainer").SetActive(false);
+			Ui.Get<GameObject>(duel, "globalContainer").SetActive(false);
 			return duel;
 		}
 
@@ -43,7 +44,7 @@ namespace Tests.Social
 				Assert.True(Shows(duel, "loadingIcon"));
 				Assert.Equal("Marie Tabarin", Social.Text(duel, "pseudoB"));
 				run.Run(0.5f);
-				Assert.Equal(2, Social.Get<int>(duel, "challengeId"));
+				Assert.Equal(2, Ui.Get<int>(duel, "challengeId"));
 				Act("Duel_DeclineChallenge");
 				Social.Wait(run, () => Shows(duel, "declinedIcon"));
 				duel.OnClickOnNoButton();
@@ -92,7 +93,7 @@ namespace Tests.Social
 					// Marie accepts the player's challenge: the player opens the room
 					duel.ShowProposing("Marie Tabarin", Marie);
 					run.Run(0.5f);
-					roomId = Social.Get<string>(duel, "roomId");
+					roomId = Ui.Get<string>(duel, "roomId");
 					Act("Duel_AcceptChallenge");
 					Social.Wait(run, () => Shows(duel, "acceptedIcon"));
 				}
@@ -108,9 +109,9 @@ namespace Tests.Social
 				}
 				Social.Wait(run, () => assist.gameObject.activeInHierarchy);
 				// the free assist is drawn first
-				var play = (Button)RoomsRun.Field(assist, "playButton");
+				var play = Ui.Get<Button>(assist, "playButton");
 				Social.Wait(run, () => play.IsInteractable());
-				RoomsRun.Click(play);
+				Ui.Click(play);
 
 				Social.Wait(run, () => PhotonNetwork.inRoom);
 				Assert.Equal(roomId, PhotonNetwork.room.name);

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -21,25 +22,25 @@ namespace Tests.Social
 			Resources.Register("Prefabs/Social/FriendLine", line.gameObject);
 			Social.Make<GenericPopupDialog>("GenericPopupDialog");
 			var chat = Social.Make<ScreenPrivateChat>("ScreenPrivateChat", null, false);
-			Social.Make<FriendLine>("Line", Social.Get<GameObject>(chat, "m_conversationsListContainer").transform);
-			Social.Make<LobbyChatLine>("ChatLine", Social.Get<GameObject>(chat, "m_conversationContainer").transform);
+			Social.Make<FriendLine>("Line", Ui.Get<GameObject>(chat, "m_conversationsListContainer").transform);
+			Social.Make<LobbyChatLine>("ChatLine", Ui.Get<GameObject>(chat, "m_conversationContainer").transform);
 			chat.gameObject.SetActive(true);
 			social = Social.Make<SocialManager>("SocialManager");
 			var friends = Social.Make<FriendManager>("Friends", social.transform, false);
 			Scenes.Set(friends, "socialManager", social);
 			Scenes.Set(social, "friendContainer", friends.gameObject);
 			Scenes.Set(social, "m_privateChatScreen", chat);
-			var item = Social.Get<GameObject>(friends, "addFriendListResultItem");
+			var item = Ui.Get<GameObject>(friends, "addFriendListResultItem");
 			item.AddComponent<Toggle>();
 			Social.Make<TextMeshProUGUI>("Name", item.transform);
-			var input = Social.Get<TMP_InputField>(friends, "addFriendInputField");
+			var input = Ui.Get<TMP_InputField>(friends, "addFriendInputField");
 			input.onValueChanged.AddListener(_ => friends.OnInputFieldValueChanged());
 			return friends;
 		}
 
 		static List<FriendLine> Lines(FriendManager friends, string label)
 		{
-			return Social.Get<FriendGroupLabel>(friends, label).GetComponentsInChildren<FriendLine>().ToList();
+			return Ui.Get<FriendGroupLabel>(friends, label).GetComponentsInChildren<FriendLine>().ToList();
 		}
 
 		[Fact]
@@ -84,7 +85,7 @@ namespace Tests.Social
 
 				// remove Marie, once confirmed
 				friends.DeleteFriend(Lines(friends, "friendsLabel")[0]);
-				Social.Get<Button>(GenericPopupDialog.Instance, "confirmButton").onClick.Invoke();
+				Ui.Get<Button>(GenericPopupDialog.Instance, "confirmButton").onClick.Invoke();
 				Social.Wait(run, () => Lines(friends, "friendsLabel").Count == 1);
 				Assert.Equal("0", Social.Text(button, "nbConnected"));
 
@@ -112,8 +113,8 @@ namespace Tests.Social
 				social.OpenFriend();
 				run.Run(1f);
 
-				Social.Get<TMP_InputField>(friends, "addFriendInputField").text = "tabar";
-				var results = Social.Get<GameObject>(friends, "addFriendListResultContent").transform;
+				Ui.Get<TMP_InputField>(friends, "addFriendInputField").text = "tabar";
+				var results = Ui.Get<GameObject>(friends, "addFriendListResultContent").transform;
 				Social.Wait(run, () => results.childCount == 1);
 				Assert.Equal("Marie Tabarin", results.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().text);
 				results.GetChild(0).GetComponent<Toggle>().isOn = true;
@@ -124,9 +125,9 @@ namespace Tests.Social
 				Assert.Equal("2400", Social.Text(card, "m_labelElo"));
 				Assert.Equal("1", Social.Text(card, "m_labelRankElo"));
 				Assert.Equal("1", Social.Text(card, "m_labelFriendsCount"));
-				Social.Wait(run, () => Social.Get<List<FriendLine>>(card, "m_friendLines").Count == 1);
-				Assert.Equal("Eric Lorand ♂", Social.Text(Social.Get<List<FriendLine>>(card, "m_friendLines")[0], "pseudo"));
-				var invite = Social.Get<SpriteSwapButton>(card, "m_buttonInvite");
+				Social.Wait(run, () => Ui.Get<List<FriendLine>>(card, "m_friendLines").Count == 1);
+				Assert.Equal("Eric Lorand ♂", Social.Text(Ui.Get<List<FriendLine>>(card, "m_friendLines")[0], "pseudo"));
+				var invite = Ui.Get<SpriteSwapButton>(card, "m_buttonInvite");
 				Assert.True(invite.gameObject.activeSelf);
 				invite.Button.onClick.Invoke();
 				Assert.False(invite.gameObject.activeSelf);

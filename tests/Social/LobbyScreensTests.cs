@@ -18,7 +18,7 @@ namespace Tests.Social
 				lobby = EngineSettings.SceneBuilders[Scenes.Lobby];
 				EngineSettings.SceneBuilders[Scenes.Lobby] = () => { lobby(); overlay = Social.Make<LobbyLoadingScreen>("LobbyLoadingScreen"); };
 				Social.Wait(run, () => overlay != null);
-				var canvas = Social.Get<CanvasGroup>(overlay, "m_canvasGroup");
+				var canvas = Ui.Get<CanvasGroup>(overlay, "m_canvasGroup");
 				run.Run(2f);
 				Assert.True(canvas.gameObject.activeSelf && canvas.alpha == 1f && canvas.blocksRaycasts);
 
@@ -36,15 +36,15 @@ namespace Tests.Social
 			using (var run = RoomsRun.ToLobby(RoomsRun.Challenge(14, "Always", 8)))
 			{
 				var screen = LobbyMenuScreen.Instance;
-				var ranking = (LobbyMenuRanking)RoomsRun.Field(screen, "m_rankingScreen");
-				Social.Make<RacePanelRankingPlayerDisplayer>("Row", (RectTransform)RoomsRun.Field(ranking, "m_generalRankingListContent"));
-				Social.Make<RacePanelRankingDisplayerRow>("RaceRow", (RectTransform)RoomsRun.Field(ranking, "m_personalRankingListContent"));
+				var ranking = Ui.Get<LobbyMenuRanking>(screen, "m_rankingScreen");
+				Social.Make<RacePanelRankingPlayerDisplayer>("Row", Ui.Get<RectTransform>(ranking, "m_generalRankingListContent"));
+				Social.Make<RacePanelRankingDisplayerRow>("RaceRow", Ui.Get<RectTransform>(ranking, "m_personalRankingListContent"));
 				PlayerPrefs.SetInt("ChallengeIDJoined_0", 14);
 
 				screen.OnRaceInfoPressed(14);
 				run.Run(1f);
 				Assert.True(ranking.gameObject.activeSelf);
-				Assert.False(((GameObject)RoomsRun.Field(screen, "raceInfoScreen")).activeSelf);
+				Assert.False(Ui.Get<GameObject>(screen, "raceInfoScreen").activeSelf);
 				Assert.Empty(RoomsRun.Faults(run));
 			}
 		}

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -18,20 +19,20 @@ namespace Tests.Social
 				{
 					var lesson = Social.Make<InfoMissionSelector>("Lesson" + i, missions.transform);
 					lesson.gameObject.AddComponent<CanvasGroup>();
-					Social.Get<TextMeshProUGUI>(lesson, "TitleLesson").text = "Lesson " + i;
+					Ui.Get<TextMeshProUGUI>(lesson, "TitleLesson").text = "Lesson " + i;
 					return lesson;
 				}).ToList();
 				Scenes.Set(missions, "ListOfInfoMission", lessons);
 				Scenes.Set(missions, "ListOfPicturesMission", Enumerable.Range(1, 10).Select(i => Sprite.Create(new Texture2D(2, 2), new Rect(0f, 0f, 2f, 2f), Vector2.zero)).ToList());
 				Scenes.Set(missions, "lobbyMenuScreen", Social.Make<LobbyMenuScreen>("LobbyMenuScreen", null, false));
-				Social.Get<TutorialSchoolButton>(missions, "card_buttonLaunch").gameObject.AddComponent<Button>();
+				Ui.Get<TutorialSchoolButton>(missions, "card_buttonLaunch").gameObject.AddComponent<Button>();
 				missions.gameObject.SetActive(true);
 
 				// three lessons done, the fourth unlocked and selected
-				Assert.Equal(new[] { true, true, true, false, false }, lessons.Take(5).Select(l => Social.Get<Image>(l, "IconAccomplished").gameObject.activeSelf));
+				Assert.Equal(new[] { true, true, true, false, false }, lessons.Take(5).Select(l => Ui.Get<Image>(l, "IconAccomplished").gameObject.activeSelf));
 				Assert.Equal(new[] { 1f, 1f, 1f, 1f, 0.5f }, lessons.Take(5).Select(l => l.GetComponent<CanvasGroup>().alpha));
 				Assert.Equal("Lesson 4", Social.Text(missions, "card_title"));
-				var launch = Social.Get<TutorialSchoolButton>(missions, "card_buttonLaunch").GetComponent<Button>();
+				var launch = Ui.Get<TutorialSchoolButton>(missions, "card_buttonLaunch").GetComponent<Button>();
 				Assert.True(launch.interactable);
 
 				lessons[5].OnClick();
@@ -58,8 +59,8 @@ namespace Tests.Social
 				Scenes.Wire(header.GetComponent<dateItemManager>(), 0);
 				Scenes.Set(history, "challengePrefab", row);
 				Scenes.Set(history, "datePrefab", header);
-				var list = Social.Get<Transform>(history, "scrollListRoot");
-				Social.Get<Transform>(history, "pageSwitchContainer").SetParent(list, false);
+				var list = Ui.Get<Transform>(history, "scrollListRoot");
+				Ui.Get<Transform>(history, "pageSwitchContainer").SetParent(list, false);
 
 				history.gameObject.SetActive(true);
 				Social.Wait(run, () => list.GetComponentsInChildren<challengeItemManager>().Length == 3);
@@ -69,8 +70,8 @@ namespace Tests.Social
 				Assert.Equal(new[] { "7", "-", "3" }, rows.Select(r => Social.Text(r, "rank")));
 				Assert.Equal("5 / 3", Social.Text(rows[0], "races"));
 				Assert.Equal("1", Social.Text(rows[0], "day"));
-				Assert.Equal(new[] { false, true, false }, rows.Select(r => Social.Get<GameObject>(r, "talririxIcon").activeSelf));
-				Assert.False(Social.Get<SpriteSwapButton>(history, "pageNext").IsEnabled);
+				Assert.Equal(new[] { false, true, false }, rows.Select(r => Ui.Get<GameObject>(r, "talririxIcon").activeSelf));
+				Assert.False(Ui.Get<SpriteSwapButton>(history, "pageNext").IsEnabled);
 
 				history.SwitchFilter();
 				Social.Wait(run, () => list.GetComponentsInChildren<challengeItemManager>().Length == 1);

@@ -3,6 +3,7 @@ using System.Linq;
 using GameSparks.Server;
 using UnityEngine;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -15,7 +16,7 @@ namespace Tests.Social
 
 		static List<string> Feed(ScreenPrivateChat chat)
 		{
-			return Social.Get<GameObject>(chat, "m_conversationContainer").GetComponentsInChildren<LobbyChatLine>().Select(l => Social.Text(l, "text")).ToList();
+			return Ui.Get<GameObject>(chat, "m_conversationContainer").GetComponentsInChildren<LobbyChatLine>().Select(l => Social.Text(l, "text")).ToList();
 		}
 
 		[Fact]
@@ -33,7 +34,7 @@ namespace Tests.Social
 				run.Run(0.5f);
 				var badge = Social.Make<PrivateChatButton>("PrivateChatButton");
 				Social.Wait(run, () => Social.Text(badge, "m_labelCount") == "3");
-				Assert.True(Social.Get<GameObject>(badge, "m_notif").activeSelf);
+				Assert.True(Ui.Get<GameObject>(badge, "m_notif").activeSelf);
 				FriendsTests.Panel(out SocialManager social);
 				var chat = ScreenPrivateChat.Instance;
 
@@ -42,14 +43,14 @@ namespace Tests.Social
 				Social.Wait(run, () => Feed(chat).Count == 2);
 				Assert.Equal(new[] { "Hello skipper", "Nice start yesterday" }, Feed(chat));
 				Assert.Equal("Marie Tabarin", Social.Text(chat, "m_conversationHeaderLabelNickname"));
-				var partners = Social.Get<List<FriendLine>>(chat, "m_friendLines").Where(l => l.gameObject.activeSelf).ToList();
+				var partners = Ui.Get<List<FriendLine>>(chat, "m_friendLines").Where(l => l.gameObject.activeSelf).ToList();
 				Assert.Equal(new[] { FriendsTests.User(1), FriendsTests.User(3) }, partners.Select(l => l.friend.userId));
 				Assert.False(partners[0].IsNotifVisible);
 				Assert.True(partners[1].IsNotifVisible);
 
 				// the player answers, Marie replies while the conversation is open
-				Social.Get<TMPro.TMP_InputField>(chat, "m_inputMessage").text = "  Thanks! ";
-				Social.Get<SpriteSwapButton>(chat, "m_btnMessageValidation").Button.onClick.Invoke();
+				Ui.Get<TMPro.TMP_InputField>(chat, "m_inputMessage").text = "  Thanks! ";
+				Ui.Get<SpriteSwapButton>(chat, "m_btnMessageValidation").Button.onClick.Invoke();
 				Social.Wait(run, () => Feed(chat).Count == 3);
 				Assert.Equal("Thanks!", Feed(chat)[2]);
 				Say(1, Social.Me, "See you on the water");

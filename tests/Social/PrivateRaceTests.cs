@@ -6,6 +6,7 @@ using Tests.Rooms;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -16,22 +17,22 @@ namespace Tests.Social
 		{
 			assist = Resources.FindObjectsOfTypeAll<LobbyRaceAssistances>().Single();
 			var screen = Social.Make<PrivateRaceScreen>("PrivateRaceScreen", null, false);
-			Object.DestroyImmediate(Social.Get<LobbyRaceAssistances>(screen, "m_raceOptionsScreen").gameObject);
+			Object.DestroyImmediate(Ui.Get<LobbyRaceAssistances>(screen, "m_raceOptionsScreen").gameObject);
 			Scenes.Set(screen, "m_raceOptionsScreen", assist);
 			Scenes.Set(screen, "m_lobbyMenuScreen", LobbyMenuScreen.Instance);
-			var boats = Social.Get<TMP_Dropdown>(screen, "m_createDropdownBoats");
+			var boats = Ui.Get<TMP_Dropdown>(screen, "m_createDropdownBoats");
 			boats.captionText = Social.Make<TextMeshProUGUI>("Caption", boats.transform);
 			screen.gameObject.SetActive(true);
 			screen.Open();
-			Social.Wait(run, () => Social.Get<GameObject>(screen, "m_panelContainer").activeSelf);
+			Social.Wait(run, () => Ui.Get<GameObject>(screen, "m_panelContainer").activeSelf);
 			return screen;
 		}
 
 		static void Play(Tests.Support.GameRun run, LobbyRaceAssistances assist)
 		{
-			var play = (Button)RoomsRun.Field(assist, "playButton");
+			var play = Ui.Get<Button>(assist, "playButton");
 			Social.Wait(run, () => assist.gameObject.activeInHierarchy && play.IsInteractable());
-			RoomsRun.Click(play);
+			Ui.Click(play);
 		}
 
 		static string Race(IDictionary<string, object> answer)
@@ -45,13 +46,13 @@ namespace Tests.Social
 			using (var run = RoomsRun.ToLobby())
 			{
 				var screen = Open(run, out LobbyRaceAssistances assist);
-				string boat = Social.Get<TMP_Dropdown>(screen, "m_createDropdownBoats").captionText.text;
+				string boat = Ui.Get<TMP_Dropdown>(screen, "m_createDropdownBoats").captionText.text;
 				Assert.False(string.IsNullOrEmpty(boat));
 
-				Social.Get<TMP_InputField>(screen, "m_createInputCode").text = " Regatta ";
+				Ui.Get<TMP_InputField>(screen, "m_createInputCode").text = " Regatta ";
 				run.Run(0.1f);
-				Assert.True(Social.Get<SpriteSwapButton>(screen, "m_createValidationButton").IsEnabled);
-				Social.Get<SpriteSwapButton>(screen, "m_createValidationButton").Button.onClick.Invoke();
+				Assert.True(Ui.Get<SpriteSwapButton>(screen, "m_createValidationButton").IsEnabled);
+				Ui.Get<SpriteSwapButton>(screen, "m_createValidationButton").Button.onClick.Invoke();
 				Play(run, assist);
 
 				Social.Wait(run, () => PhotonNetwork.inRoom);
@@ -74,23 +75,23 @@ namespace Tests.Social
 			{
 				string race = Race(SocialServer.As(FriendsTests.User(1), "PrivateRace_Start", new Dictionary<string, object> { { "code", "marie1" }, { "boatId", 41 } }));
 				var screen = Open(run, out LobbyRaceAssistances assist);
-				var createError = Social.Get<TextMeshProUGUI>(screen, "m_createLabelError");
-				var joinError = Social.Get<TextMeshProUGUI>(screen, "m_joinLabelError");
+				var createError = Ui.Get<TextMeshProUGUI>(screen, "m_createLabelError");
+				var joinError = Ui.Get<TextMeshProUGUI>(screen, "m_joinLabelError");
 
 				// a code in use cannot name a new race; an unknown code names no race
-				Social.Get<TMP_InputField>(screen, "m_createInputCode").text = "marie1";
+				Ui.Get<TMP_InputField>(screen, "m_createInputCode").text = "marie1";
 				screen.CreateRace();
 				Social.Wait(run, () => !string.IsNullOrEmpty(createError.text));
 				run.Run(1f);
 				Assert.Equal("Invalid code, please try another one", createError.text);
-				Social.Get<TMP_InputField>(screen, "m_joinInputCode").text = "nobody";
+				Ui.Get<TMP_InputField>(screen, "m_joinInputCode").text = "nobody";
 				screen.JoinRace();
 				Social.Wait(run, () => !string.IsNullOrEmpty(joinError.text));
 				run.Run(1f);
 				Assert.Equal("Invalid code, please try another one", joinError.text);
 
 				// Marie's code, typed in capitals: the player waits for her room, then joins it
-				Social.Get<TMP_InputField>(screen, "m_joinInputCode").text = "MARIE1";
+				Ui.Get<TMP_InputField>(screen, "m_joinInputCode").text = "MARIE1";
 				run.Run(0.1f);
 				screen.JoinRace();
 				Play(run, assist);

@@ -3,6 +3,7 @@ using System.Linq;
 using GameSparks.Server;
 using UnityEngine;
 using Xunit;
+using Tests.Support;
 
 namespace Tests.Social
 {
@@ -30,7 +31,7 @@ namespace Tests.Social
 				Social.Wait(run, () => PlayerManager.Instance.MNAInfos.IsValid);
 				SocialServer.PostScore("LDB_elo", Social.Me, new Dictionary<string, object> { { "points", 211.0 } });
 				var elo = Social.Make<EloRanking>("EloRanking", null, false);
-				var content = Social.Get<RectTransform>(elo, "generalRankingListContent");
+				var content = Ui.Get<RectTransform>(elo, "generalRankingListContent");
 				Social.Make<RacePanelRankingPlayerDisplayer>("Row", content);
 				var screen = Social.Make<GeneralRankingScreen>("GeneralRankingScreen", null, false);
 				Scenes.Set(screen, "rootContent", elo);
@@ -40,12 +41,12 @@ namespace Tests.Social
 				screen.Show(false);
 				Shows(run, content, 50, "1.");
 				Assert.Equal("Marie Tabarin", Social.Text(Rows(content)[0], "m_nameLabel"));
-				var me = Social.Get<RacePanelRankingPlayerDisplayer>(elo, "localPlayerPanel");
+				var me = Ui.Get<RacePanelRankingPlayerDisplayer>(elo, "localPlayerPanel");
 				Assert.True(me.gameObject.activeSelf);
 				Assert.Equal("16.", Social.Text(me, "m_rankLabel"));
 				Assert.Equal("page 1", Social.Text(elo, "m_labelPageNumber"));
 
-				var next = Social.Get<SpriteSwapButton>(elo, "m_btnPageNext");
+				var next = Ui.Get<SpriteSwapButton>(elo, "m_btnPageNext");
 				Assert.True(next.IsEnabled);
 				next.Button.onClick.Invoke();
 				Shows(run, content, 11, "51.");
@@ -73,15 +74,15 @@ namespace Tests.Social
 				SocialServer.PostScore("LDB_Challenge.challengeId.2", Social.Me, new Dictionary<string, object> { { "points", 30.0 }, { "challengeId", 2 } });
 				SocialServer.PostScore("LDB_talririx.season.1", Social.Me, new Dictionary<string, object> { { "points", 85.5 } });
 				var ranking = Social.Make<LobbyMenuRanking>("LobbyMenuRanking", null, false);
-				var content = Social.Get<RectTransform>(ranking, "m_generalRankingListContent");
+				var content = Ui.Get<RectTransform>(ranking, "m_generalRankingListContent");
 				Social.Make<RacePanelRankingPlayerDisplayer>("Row", content);
-				var races = Social.Get<RectTransform>(ranking, "m_personalRankingListContent");
+				var races = Ui.Get<RectTransform>(ranking, "m_personalRankingListContent");
 				Social.Make<RacePanelRankingDisplayerRow>("RaceRow", races);
-				Social.Make<TMPro.TextMeshProUGUI>("Label", Social.Get<GameObject>(ranking, "m_emptyPersonalRankingContainer").transform);
+				Social.Make<TMPro.TextMeshProUGUI>("Label", Ui.Get<GameObject>(ranking, "m_emptyPersonalRankingContainer").transform);
 				var challenge = PlayerManager.Instance.Challenges.First(c => c._id == 2);
 
 				ranking.Show(LobbyMenuScreen.RaceInfo.FromChallenge(challenge));
-				Social.Wait(run, () => !Social.Get<GameObject>(ranking, "m_loadingIconGameObject").activeSelf);
+				Social.Wait(run, () => !Ui.Get<GameObject>(ranking, "m_loadingIconGameObject").activeSelf);
 				Shows(run, content, 20, "1.");
 				Assert.Equal("page 1", Social.Text(ranking, "m_labelPageNumber"));
 				Assert.Equal("15", Social.Text(ranking, "m_labelRankValue").Substring(0, 2));
@@ -89,7 +90,7 @@ namespace Tests.Social
 				// three races and the play slot, two per row
 				Assert.Equal(2, races.GetComponentsInChildren<RacePanelRankingDisplayerRow>().Length);
 
-				Social.Get<SpriteSwapButton>(ranking, "m_btnPageNext").Button.onClick.Invoke();
+				Ui.Get<SpriteSwapButton>(ranking, "m_btnPageNext").Button.onClick.Invoke();
 				Shows(run, content, 6, "21.");
 				Assert.Equal("page 2", Social.Text(ranking, "m_labelPageNumber"));
 

@@ -60,8 +60,7 @@ namespace Tests.Social
 		public static T Make<T>(string name, Transform parent = null, bool active = true) where T : Component
 		{
 			T component = Scenes.Blank<T>(name, parent);
-			for (Type t = typeof(T); t != null; t = t.BaseType)
-				if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Singleton<>)) Scenes.Set(component, "m_isAutoInit", true);
+			if (Scenes.IsSingleton(typeof(T))) Scenes.Set(component, "m_isAutoInit", true);
 			// a scene's buttons are drawn by their image
 			foreach (var button in component.GetComponentsInChildren<UnityEngine.UI.Button>(true))
 				if (button.image == null) button.image = button.GetComponent<UnityEngine.UI.Image>() ?? button.gameObject.AddComponent<UnityEngine.UI.Image>();
@@ -80,16 +79,6 @@ namespace Tests.Social
 			return component;
 		}
 
-		public static T Get<T>(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null) return (T)f.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
-		public static string Text(object target, string field) { return Get<TMPro.TMP_Text>(target, field).text; }
+		public static string Text(object target, string field) { return Ui.Get<TMPro.TMP_Text>(target, field).text; }
 	}
 }
