@@ -521,8 +521,8 @@ public class BoatInfoPanel : MonoBehaviour
             {
                 var firstBoatPos = firstUser.BoatData.BoatObject.BoatTransform.position;
                 // The leg vector of the first (leading) user's leg orients both boats'
-                // construction lines.
-                var firstWindVec = Singleton<GameplayManager>.Instance.GetLegVector(firstUser.LegIndex, AlvaRen.Common.WindLegType.None);
+                // construction lines. LegIndex is 1-based, GetLegVector reads legs 0-based.
+                var firstWindVec = Singleton<GameplayManager>.Instance.GetLegVector(firstUser.LegIndex - 1, AlvaRen.Common.WindLegType.None);
                 firstBoatPos.y = linesYPos;
                 var firstBoatNose = firstUser.BoatData.BoatObject.BoatForward * DistanceToNoseOfBoatScaled;
                 firstBoatNose.y = 0.0f;

@@ -91,12 +91,12 @@ public class BoatUpgradingPopup : PopupOverlayBase
 	{
 		if (boat != null)
 		{
-			// Buttons lock before the request, and every exit path below either unlocks them or
-			// leaves it to OnBoatUpgrade.
-			IsUpgrading = true;
 			BoatSetupData.Upgrade upgrade = boat.BoatUpgrade;
 			if (upgrade != null && upgrade.LevelType != UpgradeLevelType.none && boat.Status == BoatSetupData.StatusType.upgrading)
 			{
+				// Buttons lock before the request, and every exit path below either unlocks them or
+				// leaves it to OnBoatUpgrade.
+				IsUpgrading = true;
 				if (upgrade.LevelType == UpgradeLevelType.none)
 				{
 					Debug.LogError("[Boat Upgrade] Could not find any proper upgrade level type (2)");

@@ -17,16 +17,14 @@ public class DsqPopUpDialogProxy : MonoBehaviour
         ShowDialog(reason);
     }
 
-    /// <summary>
-    /// Listeners are added on every call and never removed, so each show adds another copy of this
-    /// proxy's actions to the shared events.
-    /// </summary>
     public void ShowDialog(DisqualificationReasons reason)
     {
         if(DsqPopUpDialog.Instance)
         {
             DsqPopUpDialog.Instance.Show(reason);
+            DsqPopUpDialog.Instance.OnStayButtonClick.RemoveListener(OnStayClickExtraActions.Invoke);
             DsqPopUpDialog.Instance.OnStayButtonClick.AddListener(OnStayClickExtraActions.Invoke);
+            DsqPopUpDialog.Instance.OnLeaveButtonClick.RemoveListener(OnLeaveClickExtraActions.Invoke);
             DsqPopUpDialog.Instance.OnLeaveButtonClick.AddListener(OnLeaveClickExtraActions.Invoke);
         }
         else

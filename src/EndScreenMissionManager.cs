@@ -13,7 +13,7 @@ public class EndScreenMissionManager : Singleton<EndScreenMissionManager>
     {
         if (!Singleton<EndScreenMissionManager>.Instance)
         {
-            Singleton<EndScreenMissionManager>.Init(transform);
+            Singleton<EndScreenMissionManager>.Init();
         }
     }
 

@@ -2376,8 +2376,8 @@ public class GSBoatConfig
             BaseAccelerationDamping = 0.75f;
             BaseDecelerationDamping = 0.5f;
 
-            AccelerationDampingRatioOverTwa = _DefaultDecelerationDampingRatioOverTwa;
-            DecelerationDampingRatioOverTwa = _DefaultAccelerationDampingRatioOverTwa;
+            AccelerationDampingRatioOverTwa = _DefaultAccelerationDampingRatioOverTwa;
+            DecelerationDampingRatioOverTwa = _DefaultDecelerationDampingRatioOverTwa;
 
             SpeedFactor = 1.0f;
             return this;
@@ -2746,7 +2746,7 @@ public class GSBoatConfig
                     HeightMeters = 0.8f;
                 }
 
-                if (!dictRoot.TryGetValue("AccelerationDamping", out o) || o == null || !float.TryParse(o.ToString(), out AccelerationDamping))
+                if (!dictRoot.TryGetValue("accelerationDamping", out o) || o == null || !float.TryParse(o.ToString(), out AccelerationDamping))
                 {
                     AccelerationDamping = 2f;
                 }

@@ -12,6 +12,7 @@ public class GSLoginMenuFade : FadeInOnEnable
 	{
 		if (!m_shouldCheckLogin)
 		{
+			base.Update();
 			return;
 		}
 

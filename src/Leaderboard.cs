@@ -307,11 +307,10 @@ public class Leaderboard : MonoBehaviour
         var datasCount = datas.Count;
 
         int place = -1;
-        // Slot 0 never gets data, because GetDataByPlace maps place p to datas[p - 1]; the first
-        // ranked boat appears in slot 1.
+        // Slot 0 shows the first ranked boat (place 1).
         while (++place < expandableLeaderboardItems.Length)
         {
-            var userData = GetDataByPlace(place);
+            var userData = GetDataByPlace(place + 1);
 
             if (userData != null)
             {

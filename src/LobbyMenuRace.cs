@@ -133,7 +133,7 @@ public class LobbyMenuRace : MonoBehaviour
             if (value > 0)
             {
                 m_SSLDisplay.text = value.ToString();
-                m_SSLDisplay.gameObject.SetActive(false);
+                m_SSLDisplay.gameObject.SetActive(true);
             }
             else
             {
@@ -382,11 +382,7 @@ public class LobbyMenuRace : MonoBehaviour
         {
             // Names longer than 21 characters are cut and get an ellipsis. For example, a
             // 30-character name becomes 21 characters plus "...", 24 in all.
-            if (ri.raceName != null && ri.raceName.Length > 21)
-            {
-                ri.raceName = string.Format("{0}...", ri.raceName.Substring(0, 21));
-            }
-            raceNameText.text = ri.raceName;
+            raceNameText.text = ri.raceName != null && ri.raceName.Length > 21 ? string.Format("{0}...", ri.raceName.Substring(0, 21)) : ri.raceName;
         }
 
         if (m_minRegataLabel != null)

@@ -222,8 +222,7 @@ public class LobbyMenuRanking : MonoBehaviour
 
             if (countryTALRIRIXToggle != null)
             {
-                // Listeners are added on every enable. Only the toggle's listener is removed in
-                // OnDisable.
+                // Listeners are added on every enable and removed in OnDisable.
                 countryTALRIRIXToggle.onValueChanged.AddListener(SwitchTALRIRIXSection);
                 countryTALRIRIXToggle.isOn = isNational;
             }
@@ -334,6 +333,10 @@ public class LobbyMenuRanking : MonoBehaviour
         {
             countryTALRIRIXToggle.onValueChanged.RemoveListener(SwitchTALRIRIXSection);
             countryTALRIRIXToggle.isOn = false;
+        }
+        if (countryTALRIRIXDropdown != null)
+        {
+            countryTALRIRIXDropdown.onValueChanged.RemoveListener(SwitchTALRIRIXSection);
         }
 
     }

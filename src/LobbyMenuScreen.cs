@@ -682,7 +682,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
                 if (tManager != null) {
                     // ERR102 is a wrong password. The cached password for this race is erased so
                     // the next attempt prompts again.
-                    SimpleTextPopupDialog.Instance.Show(tManager.Get("error_challenge_password_title", string.Empty, "Password failed"), tManager.Get("error_challenge_password_title", string.Empty, "Password failed"), tManager.Get("error_generic_password", string.Empty, "Please try again"), null);
+                    SimpleTextPopupDialog.Instance.Show(tManager.Get("error_challenge_password_title", string.Empty, "Password failed"), accessResponse.RCError.Message, tManager.Get("error_generic_password", string.Empty, "Please try again"), null);
                 }
                 else {
                     SimpleTextPopupDialog.Instance.Show("Password failed", "Wrong password", "Please try again", null);
@@ -1801,7 +1801,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
     public void OnRaceInfoNextSubpagePressed() {
         Debug.Log("OnRaceInfoNextSubpagePressed", this);
 
-        if (raceInfoScreenSubpage01 && raceInfoScreenSubpage02 && raceInfoScreenSubpage02)
+        if (raceInfoScreenSubpage01 && raceInfoScreenSubpage02 && raceInfoScreenSubpage03)
         {
             if (raceInfoScreenSubpage01.activeSelf) {
                 raceInfoScreenSubpage01.SetActive(false);
@@ -1828,7 +1828,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
     public void OnRaceInfoPrevSubpagePressed() {
         Debug.Log("OnRaceInfoPrevSubpagePressed", this);
 
-        if (raceInfoScreenSubpage01 && raceInfoScreenSubpage02 && raceInfoScreenSubpage02)
+        if (raceInfoScreenSubpage01 && raceInfoScreenSubpage02 && raceInfoScreenSubpage03)
         {
             if (raceInfoScreenSubpage01.activeSelf) {
                 raceInfoScreenSubpage01.SetActive(false);

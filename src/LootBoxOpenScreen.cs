@@ -55,10 +55,9 @@ public class LootBoxOpenScreen : SimplePopupDialog<LootBoxOpenScreen>
 						gains.Add (gainsContainer [2]);
 					}
 					for (int i = 0; i < gains.Count; ++i) {
-						// Random.Range with ints excludes the upper bound, so the last element is
-						// never picked as a swap target; with one gain the range is (0, 0) and the
-						// list stays as is.
-						int rand = Random.Range (0, gains.Count - 1);
+						// Random.Range with ints excludes the upper bound, so any gain can be the
+						// swap target.
+						int rand = Random.Range (0, gains.Count);
 						LootboxGainStruct tmp = gains [i];
 						gains [i] = gains [rand];
 						gains [rand] = tmp;

@@ -387,7 +387,7 @@ public class PlayerDetails : AccountDetailsResponse
                 // When neither server key yields a usable language, the device language is used.
                 if (!hasApplicationLanguageBeenApplied)
                 {
-                    trad.ChangeLanguage(Application.systemLanguage, true, localisationVersion);
+                    trad.ChangeLanguage(Application.systemLanguage, false, localisationVersion);
                 }
             }
 

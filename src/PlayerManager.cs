@@ -731,13 +731,9 @@ public class PlayerManager : PlayerPrefsManager<PlayerManager> {
         onChallengesListChanged.Invoke();
     }
 
-    /// <summary>
-    /// On error the getListChallenges key is never ended, so CheckIfLoading stays true and
-    /// DownloadData returns early until the table is cleared by a scene change or lobby load.
-    /// </summary>
     void _OnGetListChallengesError(ResponseGetListChallenges response)
     {
-
+        _EndLoading("getListChallenges");
     }
     #endregion
 

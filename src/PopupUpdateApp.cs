@@ -19,7 +19,7 @@ public class PopupUpdateApp : MonoBehaviour
         SystemLanguage language;
         if (TranslationManager.Instance != null)
         {
-            SystemLanguage? systemLanguage = Languages.ToSystemLanguage(Languages.System);
+            SystemLanguage? systemLanguage = Application.systemLanguage;
             if (systemLanguage != null)
             {
                 SupportedLanguage supportedLanguage;

@@ -912,6 +912,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             }
             m_dropdownRaceImages.AddOptions(options);
             m_dropdownRaceImages.onValueChanged.AddListener(_OnRaceImageUrlChange);
+            _OnRaceImageUrlChange(m_dropdownRaceImages.value);
         }
 
         if (!string.IsNullOrEmpty(LastValidJsonData)) {

@@ -159,7 +159,7 @@ public class SettingsPopup : MonoBehaviour
         else
         {
             PlayerDetails playerDetails = Singleton<GameSparksManager>.Instance.playerDetails;
-            playerDetails.userInfos = newUserInfos;
+            playerDetails.MergeWith(newUserInfos);
             Singleton<PlayerManager>.Instance.RefreshPlayerDetails(playerDetails);
 
             if (OnSettingsValidated != null)

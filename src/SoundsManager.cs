@@ -154,6 +154,7 @@ public class SoundsManager: PlayerPrefsManager<SoundsManager>
         }
       }
       instance.GetComponent<AudioSource>().mute = !this.SoundEnabled;
+      instance.MaxVolume = prefab.MaxVolume;
 
       if (parent == null)
       {
@@ -165,9 +166,8 @@ public class SoundsManager: PlayerPrefsManager<SoundsManager>
         var boat = parent.GetComponent<Boat>();
         if (boat != null && boat.User != null && !boat.User.IsLocal)
         {
-          // This multiplies the instance's own MaxVolume, and the instance is reused, so every
-          // play under a non-local boat lowers it again. With a ratio of 0.5, a MaxVolume of 1
-          // becomes 0.5, then 0.25.
+          // The prefab's MaxVolume is lowered for boats of other players: with a ratio of 0.5, a
+          // MaxVolume of 1 becomes 0.5.
           instance.MaxVolume *= this.ratioVolumeNonLocal;
         }
       }

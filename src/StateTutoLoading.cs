@@ -258,8 +258,8 @@ public class StateTutoLoading : State
     private void _OnTutorialLoadingSceneLoaded()
     {
         // With an override course the tutorial returns to the race editor, and the override is
-        // cleared so the next load goes to the lobby path; the handler stays subscribed until
-        // then.
+        // cleared so the next load goes to the lobby path.
+        GameManager.Instance.SceneController.OnTutorialLoadingLoaded -= _OnTutorialLoadingSceneLoaded;
         if (m_overrideRaceCourse != null)
         {
             m_overrideRaceCourse = null;
@@ -267,7 +267,6 @@ public class StateTutoLoading : State
         }
         else
         {
-            GameManager.Instance.SceneController.OnTutorialLoadingLoaded -= _OnTutorialLoadingSceneLoaded;
             if (NetworkManager.Instance != null)
             {
                 NetworkManager.Instance.ReturnToLobby();

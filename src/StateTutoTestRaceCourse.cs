@@ -108,10 +108,10 @@ public class StateTutoTestRaceCourse : StateTutoBase
         int count = m_legColliders.Count;
         for( int i = 0; i < count; i++ )
         {
-            // Destroys the remaining colliders without clearing the list, and leaves the start
-            // line collider alone.
             Object.Destroy( m_legColliders[ i ].gameObject );
         }
+        m_legColliders.Clear();
+        Object.Destroy( m_startlineCollider );
 
         if( TutorialHightlightBuoy.Instance != null )
         {

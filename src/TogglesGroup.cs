@@ -224,9 +224,8 @@ public class TogglesGroup : MonoBehaviour
 		int count = m_toggles.Length;
 		for (int i = 0; i < count; ++i)
 		{
-			// ToggleSetup is a struct, so this is a copy; state set on it here does not reach the
-			// array entry.
-			ToggleSetup toggleSetup = m_toggles[i];
+			// ToggleSetup is a struct, so the array entry itself is taken by reference.
+			ref ToggleSetup toggleSetup = ref m_toggles[i];
 
 			if (toggleSetup.Button == null)
 			{

@@ -17,11 +17,7 @@ public class TutorialPanel : MonoBehaviour
 
 	public bool										IsShowing		{ get; private set; }
 
-	/// <summary>
-	/// Unity never calls OnAwake by itself, so this initial hide only happens if something invokes
-	/// it.
-	/// </summary>
-	private void    OnAwake()
+	private void    Awake()
 	{
 		Hide(0f);
 	}

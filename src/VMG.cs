@@ -19,8 +19,8 @@ public class VMG : Singleton<VMG> {
     /// runtime by _Refresh.
     /// </summary>
     public Vector4 MinMaxTwasToCheck = new Vector4(0,90, 90,180);
-    public Data Best;
-    public Data Current;
+    public Data Best = new Data();
+    public Data Current = new Data();
 
 
 

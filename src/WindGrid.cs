@@ -133,7 +133,7 @@ public class WindGrid : MonoBehaviour
 
     /// <summary>
     /// Above the reference, moves from avgColor toward positiveColor over `delta` knots. Below it,
-    /// moves from negativeColor toward avgColor as the gap grows; Lerp clamps the ratio to 1.
+    /// moves from avgColor toward negativeColor as the gap grows; Lerp clamps the ratio to 1.
     /// </summary>
     public Color GetWindSpeedDebugColor(float windSpeed, float delta = 5)
     {
@@ -143,7 +143,7 @@ public class WindGrid : MonoBehaviour
             return Color.Lerp(avgColor, positiveColor, (windSpeed - WindSpeedReference) / delta);
         }
 
-        return Color.Lerp(negativeColor, avgColor, (WindSpeedReference - windSpeed) / delta);
+        return Color.Lerp(avgColor, negativeColor, (WindSpeedReference - windSpeed) / delta);
     }
 
     private void Awake()

@@ -382,7 +382,7 @@ public class WindShadowHelper {
 						for (int side = 0; side < 2; side++) {
 							if (side > 0) {
 								// Mirror index of the column around the centre for the other side.
-								vi = w - i + z*w;
+								vi = w - 1 - i + z*w;
 							}
 							_gridColor.a = 0;
 			                Vector3 vertex = vertices[vi];

@@ -251,9 +251,11 @@ public class Windsock : Singleton<Windsock>
       }
     }
 
-    // This runs last, so it overrides the finished-state toggle above: the socks are visible
-    // whenever a boat transform exists.
-    this.ToggleSocks(this.boatTransform != null);
+    // Without a boat transform the socks are hidden.
+    if (this.boatTransform == null)
+    {
+      this.ToggleSocks(false);
+    }
   }
 
   private void SetWindVolume()

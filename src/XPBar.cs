@@ -173,18 +173,21 @@ public class XPBar : MonoBehaviour
 		int xp = m_xp;
 		int lvl = m_level;
 		int maxXp = xpLevels[lvl];
+		// Each level crossed queues its own level-up. Example: levels [100, 200, 300], level 0 with
+		// 80 XP, adding 250 gives 80→100 at level 0, 0→200 at level 1, then 0→30 at level 2.
+		while (xpToAdd > maxXp - xp)
 		{
 			int toReachMax = maxXp - xp;
-			// Only one level-up is queued. Example: levels [100, 200], level 0 with 80 XP, adding
-			// 250 gives 80→100 at level 0, then 0→230 at level 1, which overfills the 200 bar.
-			if (xpToAdd > toReachMax)
+			m_animationTargets.Add(new AnimationTarget { OrigLevel = lvl, TargetLevel = ++lvl, OrigXp = xp, TargetXp = maxXp, MaxXp = maxXp });
+			xpToAdd -= toReachMax;
+			xp = 0;
+			// At the last level the bar stays full and the rest of the XP is dropped.
+			if (lvl >= xpLevels.Count)
 			{
-				m_animationTargets.Add(new AnimationTarget { OrigLevel = lvl, TargetLevel = ++lvl, OrigXp = xp, TargetXp = maxXp, MaxXp = maxXp });
-				xpToAdd -= toReachMax;
-				xp = 0;
-				// Reaching the last level here throws, because no entry exists for the next level.
-				maxXp = xpLevels[lvl];
+				_AnimateNext();
+				return true;
 			}
+			maxXp = xpLevels[lvl];
 		}
 
 		m_animationTargets.Add(new AnimationTarget { OrigLevel = lvl, TargetLevel = lvl, OrigXp = xp, TargetXp = xp + xpToAdd, MaxXp = maxXp });

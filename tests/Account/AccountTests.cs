@@ -146,6 +146,14 @@ namespace Tests.Account
 				Assert.False(GS.Authenticated);
 				Assert.False(Ui.Get<GameObject>(settings, "rootContent").activeSelf);
 
+				// the deleted account's e-mail no longer signs in
+				var error = Ui.Get<TextMeshProUGUI>(Lobby.SignInForm, "m_errorText");
+				Ui.Get<TMP_InputField>(Lobby.SignInForm, "userNameInput").text = "mast@example.org";
+				Ui.Get<TMP_InputField>(Lobby.SignInForm, "passwordInput").text = password;
+				Ui.Click(Ui.Get<Button>(Lobby.SignInForm, "authButton"));
+				Assert.True(run.Until(() => !string.IsNullOrEmpty(error.text)));
+				Assert.Equal("Wrong e-mail or password", error.text);
+
 				Scenes.PressGuestButton();
 				Assert.True(run.Until(() => Lobby.Loaded, 30f));
 				Assert.NotEqual(userId, Lobby.Player.UserId);

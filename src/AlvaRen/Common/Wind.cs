@@ -162,8 +162,9 @@ namespace AlvaRen.Common {
             // When x falls outside every interval, the wind uses the last source if x is beyond
             // it, and otherwise the first.
             if (returnedWindSpeed == 0 && isSet || float.IsNaN(returnedWindSpeed)) {
-                returnedWindSpeed = x > i2 && isSet ? tmpLastLocalSource.RWindSpeed : windHelpersPool[0].RWindSpeed;
-                returnedWindDirection += tmpLastLocalSource.RWindDirection;
+                var edgeSource = x > i2 && isSet ? tmpLastLocalSource : windHelpersPool[0];
+                returnedWindSpeed = edgeSource.RWindSpeed;
+                returnedWindDirection += edgeSource.RWindDirection;
             }
 
             // A negative direction is wrapped once by +360 before the offset is added. The sum is

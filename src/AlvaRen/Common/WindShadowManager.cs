@@ -35,12 +35,7 @@ namespace AlvaRen.Common
         /// Deltas under the thresholds below are treated as zero.
         /// </summary>
         public static WindShadow Compute(Vector3D testPosition, BoatState shadowCaster, BoatConfig boatConfig, WindInputs inputs){
-            // HullLengthMeters is static. It is set from the first boatConfig seen and then kept
-            // for every later call.
-            if (WindShadowManager.HullLengthMeters == 0)
-            {
-                WindShadowManager.HullLengthMeters = boatConfig.General.VisualHullLengthMeters;
-            }
+            WindShadowManager.HullLengthMeters = boatConfig.General.VisualHullLengthMeters;
             WindShadow shadow = new WindShadow();            
 
             //////////////////////////////////////bateauSource//////////////////////////////////////////////////////

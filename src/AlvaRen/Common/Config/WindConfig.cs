@@ -84,11 +84,9 @@ namespace AlvaRen.Common.Config
 
       WindOscillations = new Oscillations(gs.sinusoid);
       WindShadow = new Shadow(gs.windShadow);
-      // Seed, mean speed and mean direction are not taken from gs. They are reset to the same
-      // values as the field initializers.
-      Seed = 111;
-      WindSpeedMean = 20f;
-      WindDirectionMean = 0;
+      Seed = gs.Seed;
+      WindSpeedMean = gs.WindSpeedMean;
+      WindDirectionMean = gs.WindDirectionMean;
     }
 
     public sealed class Amplitude
