@@ -41,6 +41,9 @@ public static partial class Scenes
 		Blank<SimpleTextFieldPopupDialog>("SimpleTextFieldPopupDialog").gameObject.AddComponent<DontDestroyOnLoad>();
 		Blank<PlayerInfoHelper>("PlayerInfoHelper");
 		AutoInit(Blank<BoatsDecorationsManager>("BoatsDecorationsManager"));
+		var currencies = Blank<CurrenciesManager>("CurrenciesManager");
+		foreach (var button in currencies.GetComponentsInChildren<Button>(true)) button.image = button.GetComponent<Image>() ?? button.gameObject.AddComponent<Image>();
+		AutoInit(currencies);
 		var input = Blank<InputManager>("InputManager");
 		Set(input, "left", new KeyEvent { keyCode = KeyCode.LeftArrow, keyState = KeyState.Hold });
 		Set(input, "right", new KeyEvent { keyCode = KeyCode.RightArrow, keyState = KeyState.Hold });

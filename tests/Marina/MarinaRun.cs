@@ -73,7 +73,7 @@ namespace Tests.Marina
 		/// displayer (with its buy button) in each list the shop fills.</summary>
 		static void Shop()
 		{
-			var currencies = Scenes.Blank<CurrenciesManager>("CurrenciesManager");
+			var currencies = CurrenciesManager.Instance;
 			var popup = Ui.Get<CreditsShopPopup>(currencies, "m_shopPopup");
 			popup.transform.SetParent(Ui.Get<GameObject>(currencies, "m_shopContainer").transform, false);
 			foreach (string kind in new[] { "Credits", "Tokens", "Stickers" })

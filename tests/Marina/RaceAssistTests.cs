@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static Tests.Marina.MarinaRun;
@@ -35,14 +34,14 @@ namespace Tests.Marina
 		[Fact]
 		public void HelpsAreBoughtWithTokensOneFreeMakesAllFiveCostThreeAndTheRaceGetsThem()
 		{
-			using (var run = ToLobby(s =>
+			using (var run = ToLobby(s => s["balance"] = Balance(0, 0, 3, 0), BuildAssistances))
 			{
-				s["balance"] = Balance(0, 0, 3, 0);
-				s["freeHelps"] = new Dictionary<string, object> { { "timeToLine", true } };
-			}, BuildAssistances))
-			{
+				// the server's daily regatta gives the time to the line free
+				global::Services.GameSparks.ResponseGetRoomAccessConfirmation access = null;
+				Singleton<PlayerManager>.Instance.GetChallengeAccess(2, null, r => access = r);
+				Assert.True(run.Until(() => access != null, 5f));
 				bool started = false;
-				s_screen.Show(() => started = true, new Dictionary<string, bool> { { "timeToLine", true } });
+				s_screen.Show(() => started = true, access.freeHelps);
 				run.Run(8f);
 				Assert.True(Item("timeToStart").IsFree);
 				Assert.True(Has(NavHelpType.TIME_TO_LINE));

@@ -83,6 +83,10 @@ namespace Tests.Marina
 				Assert.False(ticket.HasError);
 				Assert.Equal(105, ticket.creditsSum);
 				Assert.Equal(105, ServerData.GetGSData("balance").GetInt("credits"));
+				// the challenge list downloaded anew shows it bought
+				Singleton<PlayerManager>.Instance.DownloadData();
+				Assert.True(run.Until(() => Singleton<PlayerManager>.Instance.IsLobbyLoaded, 10f));
+				Assert.True(Singleton<PlayerManager>.Instance.Challenges.Single(c => c._id == 2).ticketBought);
 				Assert.Empty(run.Exceptions);
 			}
 		}

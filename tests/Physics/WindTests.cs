@@ -66,9 +66,7 @@ namespace Tests.Physics
 		public void BoatInAnothersWindShadowGetsLessWind()
 		{
 			// Wind from direction 0 blows toward -x, so the second boat sits 10 m downwind of the
-			// first. Both sail at TWA 45. The hull length is kept from the first boat seen, so
-			// start from this one.
-			WindShadowManager.HullLengthMeters = 0;
+			// first. Both sail at TWA 45.
 			var config = PhysicsConfigs.Game(PhysicsConfigs.SteadyWind(20, 0));
 			var simulation = new Simulation(new Wind(config.Wind), config);
 			var boats = new Dictionary<int, BoatState>

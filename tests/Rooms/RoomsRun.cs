@@ -57,8 +57,6 @@ namespace Tests.Rooms
 			ChallengeList = challenges.ToList();
 			if (challenges.Length > 0)
 				GameSparksServer.SetHandler("Challenge_GetList", (p, r) => Ok(new Dictionary<string, object> { { "challenges", ChallengeList.Cast<object>().ToList() } }));
-			GameSparksServer.SetHandler("Challenge_CheckAccess", (p, r) => Ok());
-			GameSparksServer.SetHandler("Game_buyHelps", (p, r) => Ok());
 
 			// the persistent objects that the race menu's play flow uses
 			Persistent<GenericPopupDialog>();

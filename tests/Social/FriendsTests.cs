@@ -143,6 +143,9 @@ namespace Tests.Social
 			}
 			var marie = SocialServer.As(User(1), "Social_GetConnectedFriendsCount", null);
 			Assert.Equal(1, ((Dictionary<string, object>)marie["scriptData"])["invitationCount"]);
+			// a player signed in here is found too
+			var found = (List<object>)((Dictionary<string, object>)SocialServer.As(User(1), "Social_SearchUsers", new Dictionary<string, object> { { "displayName", "guest" } })["scriptData"])["res"];
+			Assert.Single(found);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -44,7 +45,12 @@ namespace Tests.Support
 		static IEnumerable<FieldInfo> GameStatics()
 		{
 			const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-			foreach (var type in typeof(GameManager).Assembly.GetTypes())
+			var types = new HashSet<Type>(typeof(GameManager).Assembly.GetTypes());
+			// a generic class keeps its statics in each closed form: those the game's classes derive from
+			foreach (var type in types.ToList())
+				for (Type b = type.BaseType; b != null; b = b.BaseType)
+					if (b.IsConstructedGenericType && !b.ContainsGenericParameters) types.Add(b);
+			foreach (var type in types)
 			{
 				Type outer = type;
 				while (outer.DeclaringType != null) outer = outer.DeclaringType;

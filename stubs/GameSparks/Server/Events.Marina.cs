@@ -1,9 +1,10 @@
 // Stand-in for the GameSparks backend (a hosted service, not reachable here): the cloud scripts of the shop,
-// can, boat and decoration events. They keep the player's balance, boats (levels, upgrade), decorations and
-// can slots in the player's scriptData, as the account details give them to the client, with the prices,
-// durations and can contents of the server's own data (Game_GetServerSettings.json, Shop_GetItems.json,
-// Challenge_GetList.json). A purchase the balance cannot pay is refused (rc ERR115); a purchase with money
-// is credited only for a receipt the store stand-in delivered (so paid by a test's own call), and only once.
+// can, boat, decoration and challenge events. They keep the player's balance, boats (levels, upgrade),
+// decorations, can slots, race tickets and free helps in the player's scriptData, as the account details give
+// them to the client, with the prices, durations and can contents of the server's own data
+// (Game_GetServerSettings.json, Shop_GetItems.json, Challenge_GetList.json). A purchase the balance cannot
+// pay is refused (rc ERR115); a purchase with money is credited only for a receipt the store stand-in
+// delivered (so paid by a test's own call), and only once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,6 +102,28 @@ namespace GameSparks.Server
 			return index < 0 ? 0 : _Num(prices[index]);
 		}
 
+		/// <summary>A challenge of the list the server gives this player.</summary>
+		static Dictionary<string, object> _Challenge(GSData player, long id)
+		{
+			var list = GameSparksServer.Answer("Challenge_GetList", player);
+			var scriptData = list.TryGetValue("scriptData", out object data) ? data as Dictionary<string, object> : null;
+			return scriptData != null ? _Find(scriptData, "challenges", c => _Num(c["_id"]) == id) : null;
+		}
+
+		/// <summary>The challenges of the server's data; those the player holds a ticket for show it bought.</summary>
+		[ServerEvent("Challenge_GetList")]
+		static IDictionary<string, object> GetChallenges(GSData player, GSData request)
+		{
+			var list = _Data("Challenge_GetList");
+			var tickets = _List(_ScriptData(player), "raceTickets").Select(_Num).ToList();
+			foreach (var challenge in _List(list, "challenges").OfType<Dictionary<string, object>>().Where(c => tickets.Contains(_Num(c["_id"]))))
+			{
+				challenge["ticketBought"] = true;
+				challenge["nextRacePrice"] = 0L;
+			}
+			return new Dictionary<string, object> { { "scriptData", list } };
+		}
+
 		// ---- shop ----
 
 		[ServerEvent("Shop_BuyCan")]
@@ -120,7 +143,7 @@ namespace GameSparks.Server
 		static IDictionary<string, object> BuyRace(GSData player, GSData request)
 		{
 			long id = request.GetLong("challengeId") ?? 0;
-			var challenge = _Find(_Data("Challenge_GetList"), "challenges", c => _Num(c["_id"]) == id);
+			var challenge = _Challenge(player, id);
 			long price = challenge != null && challenge.ContainsKey("nextRacePrice") ? _Num(challenge["nextRacePrice"]) : 0;
 			if (price <= 0) return _Rc("ko", "No ticket to buy for " + id);
 			var balance = _Balance(player);
@@ -168,8 +191,7 @@ namespace GameSparks.Server
 		[ServerEvent("Challenge_CheckAccess")]
 		static IDictionary<string, object> CheckAccess(GSData player, GSData request)
 		{
-			long id = request.GetLong("challengeId") ?? -1;
-			var challenge = _Find(_Data("Challenge_GetList"), "challenges", c => _Num(c["_id"]) == id);
+			var challenge = _Challenge(player, request.GetLong("challengeId") ?? -1);
 			if (challenge == null) return _Rc("ko", "Unknown challenge");
 			object password;
 			if (_Dict(challenge, "config").TryGetValue("password", out password) && password != null && password.ToString() != request.GetString("password"))
@@ -185,8 +207,10 @@ namespace GameSparks.Server
 		static IDictionary<string, object> BuyHelps(GSData player, GSData request)
 		{
 			var free = _Dict(_ScriptData(player), "freeHelps");
-			int numFree = s_helps.Count(h => free.TryGetValue(h, out object f) && true.Equals(f));
-			long count = s_helps.Count(h => (request.GetLong(h) ?? 0) == 1 && !(free.TryGetValue(h, out object f) && true.Equals(f)));
+			// a help is free when its value is a number above 0, as the client reads it
+			Func<string, bool> isFree = h => free.TryGetValue(h, out object f) && f != null && double.TryParse(f.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double v) && v > 0;
+			int numFree = s_helps.Count(isFree);
+			long count = s_helps.Count(h => (request.GetLong(h) ?? 0) == 1 && !isFree(h));
 			if (numFree == 1 && count == 4) count = 3;
 			var balance = _Balance(player);
 			if (!_Pay(balance, "tokens", count))

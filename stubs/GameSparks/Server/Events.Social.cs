@@ -72,7 +72,7 @@ namespace GameSparks.Server
 		static IDictionary<string, object> GetFriendableUsers(GSData player, GSData request)
 		{
 			string me = player.GetString("userId");
-			var met = _Users().Select(u => (string)u["userId"]).Where(id => id != me && _Relation(me, id) == null);
+			var met = _Community().Select(u => (string)u["userId"]).Where(id => id != me && _Relation(me, id) == null);
 			return _Ok(new Dictionary<string, object> { { "res", met.Select(id => (object)_Friend(me, id)).ToList() } });
 		}
 
@@ -81,7 +81,7 @@ namespace GameSparks.Server
 		{
 			string me = player.GetString("userId");
 			string name = (request.GetString("displayName") ?? "").Trim();
-			var found = _Users().Where(u => (string)u["userId"] != me && ((string)u["displayName"]).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
+			var found = _Community().Where(u => (string)u["userId"] != me && ((string)u["displayName"] ?? "").IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
 				.Take(request.GetInt("limit") ?? 50)
 				.Select(u => (object)new Dictionary<string, object>
 				{
@@ -442,6 +442,12 @@ namespace GameSparks.Server
 		static IEnumerable<Dictionary<string, object>> _Users()
 		{
 			return ((_Data("Users.json")["users"] as List<object>) ?? new List<object>()).Cast<Dictionary<string, object>>();
+		}
+
+		/// <summary>The players of the community data, then the players the server keeps.</summary>
+		static IEnumerable<Dictionary<string, object>> _Community()
+		{
+			return _Users().Concat(GameSparksServer._Players.Cast<Dictionary<string, object>>().Select(p => _Profile((string)p["userId"])));
 		}
 
 		/// <summary>A player of the community data, or a kept player (signed in here, so connected).</summary>

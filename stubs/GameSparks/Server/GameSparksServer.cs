@@ -140,6 +140,13 @@ namespace GameSparks.Server
 
 		// ---- events and other requests: a test's handler, else a data file ----
 
+		/// <summary>What the server answers to an event for this player (a test's handler, its script or its data
+		/// file), as its other scripts read it.</summary>
+		internal static IDictionary<string, object> Answer(string eventKey, GSData player)
+		{
+			return _Answer(eventKey, "LogEventRequest", (Dictionary<string, object>)player.BaseData, new Dictionary<string, object> { { "eventKey", eventKey } });
+		}
+
 		static IDictionary<string, object> _Answer(string key, string requestClass, Dictionary<string, object> player, Dictionary<string, object> request)
 		{
 			Handler handler;
