@@ -145,7 +145,7 @@ public static class TutorialLessons
 			{
 				_StartLine("StateTutoStartLineSchool5", "Tutorial/School5.xml", 400f, 150f, 40f),
 				_Step("StateTutoVMGSchool1", "Tutorial/School5.xml", 433.4f, 189.8f, 40f),
-				_Step("StateTutoBuoysSchool5_1", "Tutorial/School5.xml", 433.4f, 189.8f, 40f),
+				_Step("StateTutoBuoysSchool5_1", "Tutorial/School5.xml", 433.4f, 189.8f, -40f),
 			},
 			new[]
 			{

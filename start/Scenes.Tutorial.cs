@@ -58,6 +58,7 @@ public static partial class Scenes
 			}
 			foreach (string f in c is TutorialHighlightWindAllure ? new[] { "m_WindSockMain", "m_WindSockMini" } : c is TutorialTipVMG ? new[] { "m_progressBarre" } : new string[0])
 				Set(c, f, Ui(f, go.transform, typeof(Image)));
+			if (c is TutorialTipVMG) Set(c, "m_windSockGhost", Ui("m_windSockGhost", go.transform, typeof(CanvasGroup)));
 			if (c is HiddenDoorTuto)
 			{
 				var doors = new List<GameObject>();

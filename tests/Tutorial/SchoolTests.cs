@@ -275,6 +275,21 @@ namespace Tests.Tutorial
 		}
 
 		[Fact]
+		public void LessonFiveVmgStepBeginsInAFreshSceneAndGateOneIsPassedFromItsOwnStart()
+		{
+			using (var run = ToLobby())
+			{
+				PressMenuButton(5);
+				// the VMG step begins in the scene loaded afresh by the skip, then is skipped in turn
+				Assert.True(SkipTo(run, "StateTutoBuoysSchool5_1"));
+				var steps = Record();
+				Assert.True(Sail(run, new Helm(new Vector2(430f, 375f)), () => Fsm.CurrentState is StateTutoVMGSchool2, 150f));
+				Assert.Equal(new[] { "StateTutoLoading", "StateTutoVMGSchool2" }, steps);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void EndOfSchoolCanIsAskedOnceFromTheServerAndOpensTheRewardWindow()
 		{
 			using (var run = ToLobby())
