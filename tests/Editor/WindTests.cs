@@ -58,8 +58,10 @@ namespace Tests.Editor
 				Assert.Equal(4f, s.WindSim.CurrentWindConfig.wind_amplitude_vs_tws[1].dTws);
 				Assert.Equal(4f, breeze.WindConfig.wind_amplitude_vs_tws[1].dTws);
 
+				Ui.Get<RaceEditorPopupWindEdition.WindEditable>(s.WindEdition, "windEditable").twd.slider.value = 90f;
 				Ui.Click(s.ApplyButton);
 				var inputs = Singleton<WindManager>.Instance.Wind.Inputs;
+				Assert.Equal(90f, inputs.WindDirectionMean);
 				Assert.Equal(6f, inputs.InterpolatedDeltaWindSpeed);
 				Assert.Equal(150f, inputs.MeanWindOscillations[0].PeriodMin);
 				Assert.Equal(4f, breeze.WindConfig.wind_amplitude_vs_tws[1].dTws);
