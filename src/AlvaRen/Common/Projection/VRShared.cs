@@ -83,6 +83,7 @@ public class VRServiceWebRequest : IUrlRequest
 			{
 				m_error = "[WebRequestWrapper][Load] error on response";
 				System.Console.WriteLine(m_error);
+				m_isDone = true;
 				return;
 			}
 
