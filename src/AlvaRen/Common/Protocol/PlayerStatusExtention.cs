@@ -14,7 +14,7 @@ namespace AlvaRen.Common.Protocol
             {
                 case 'N':
                     UsersManager usersManager = UsersManager.Instance;
-                    User user = usersManager.GetUserById(actorId, true);
+                    User user = usersManager != null ? usersManager.GetUserById(actorId, true) : null;
                     // 'N' is shown as Racing only if the user is found and is still in the Racing
                     // rule state. Otherwise it is DidNotFinish.
                     if (usersManager == null || user == null || user.UserRuleState != UserStateIDs.Racing)
