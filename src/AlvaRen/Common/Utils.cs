@@ -17,10 +17,10 @@ namespace AlvaRen.Common
 				result = value;
 
 			else if (value < minValue)
-				result = System.Math.IEEERemainder(value, 360) + 360;
+				result = value + 360 * System.Math.Ceiling((minValue - value) / 360);
 
 			else if (value > maxValue)
-				result = System.Math.IEEERemainder(value, 360);
+				result = value - 360 * System.Math.Ceiling((value - maxValue) / 360);
 
 			else
 				result = value;
