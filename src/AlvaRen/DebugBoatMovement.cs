@@ -53,7 +53,7 @@ namespace AlvaRen
             // A zero speed skips the translate call.
             if (this.boatSpeed != 0.0f)
             {
-                this.boatTransform.Translate(this.boatTransform.right * Time.deltaTime * this.boatSpeed);
+                this.boatTransform.Translate(this.boatTransform.right * Time.deltaTime * this.boatSpeed, Space.World);
             }
 
             if (this.rotateOnWindTransform)
