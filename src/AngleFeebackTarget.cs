@@ -28,6 +28,11 @@ public class AngleFeebackTarget : MonoBehaviour
     /// </summary>
     private float m_currentAngleTarget = float.NaN;
 
+    /// <summary>
+    /// Raw target value from which the shown angle was computed.
+    /// </summary>
+    private float m_rawAngleTarget = float.NaN;
+
     private void OnEnable()
     {
         m_targetTimeDisplayed = 0f;
@@ -99,7 +104,7 @@ public class AngleFeebackTarget : MonoBehaviour
                     willBeDisplayed = false;
                 }
             }
-            else if (wasDisplayed && m_currentAngleTarget == Singleton<InputsManager>.Instance.BoatAction.AngleTarget)
+            else if (wasDisplayed && m_rawAngleTarget == Singleton<InputsManager>.Instance.BoatAction.AngleTarget)
             {
                 // An unchanged target hides once the minimum time has passed, and a repeat of the
                 // same value does not restart the timer.
@@ -139,6 +144,7 @@ public class AngleFeebackTarget : MonoBehaviour
                         m_currentAngleTarget += 360f;
                     }
 
+                    m_rawAngleTarget = Singleton<InputsManager>.Instance.BoatAction.AngleTarget;
                     m_targetTimeDisplayed = 0f;
                     doBump = true;
                 }
