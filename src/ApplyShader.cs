@@ -17,12 +17,12 @@ public static class ApplyShader
         string[] names = new string[sharedMaterials.Length];
         for (int i = 0; i < sharedMaterials.Length; i++)
         {
-            names[i] = sharedMaterials[i].shader.name;
+            names[i] = sharedMaterials[i] != null ? sharedMaterials[i].shader.name : null;
         }
 
         for (int i = 0; i < sharedMaterials.Length; i++)
         {
-            sharedMaterials[i].shader = Shader.Find(names[i]);
+            if (sharedMaterials[i] != null) sharedMaterials[i].shader = Shader.Find(names[i]);
         }
     }
 
