@@ -220,6 +220,7 @@ public class AttractedObjectSpawner : MonoBehaviour
         AttractedObject obj;
         GameObject go;
         var pool = Pool[m_typeName];
+        pool.RemoveAll(o => o == null);
 
         if (pool.Count == 0f)
         {
