@@ -238,7 +238,7 @@ public class BoatStatesManager : Singleton<BoatStatesManager>
 
             // Clamp the last step so the offset lands exactly on zero. Example: offset -40 with a
             // 16 ms frame gives steps 16, 16, 8.
-            if (((startStateTimestampMs + stepElapsedTimeMs) > 0))
+            if (stepElapsedTimeMs <= 0 || ((startStateTimestampMs + stepElapsedTimeMs) > 0))
             {
                 stepElapsedTimeMs = (-startStateTimestampMs);
             }
