@@ -15,8 +15,7 @@ public class Buoy : MonoBehaviour
     public bool IsPortRounding { get { return isPortRounding; } }
     public bool AreLaylinesActive { get { return laylinesAreActive; } }
     /// <summary>
-    /// False when no arrows transform is assigned, even though Update reads arrows without a null
-    /// check.
+    /// False when no arrows transform is assigned.
     /// </summary>
     public bool AreArrowsActive { get { return arrows != null && arrows.gameObject.activeSelf; } }
     public bool IsComity = false;
@@ -309,10 +308,11 @@ public class Buoy : MonoBehaviour
         {
             boatLayline.Reset();
             buoyLayline.Reset();
-            // -1 forces the arrow visibility to be re-applied on the next frame after laylines are
-            // turned off.
-            currentDistanceRange = -1;
         }
+
+        // -1 forces the arrow visibility to be re-applied on the next frame whenever laylines are
+        // turned on or off.
+        previousDistanceRange = -1;
 
         if (boatLaylineA)
         {
@@ -335,7 +335,7 @@ public class Buoy : MonoBehaviour
 
     void Update()
     {
-        if (arrows.gameObject.activeSelf)
+        if (arrows != null && arrows.gameObject.activeSelf)
         {
             int direction = isPortRounding ? 1 : -1;
             arrows.Rotate(0, 0, direction * arrowsRotationSpeed * Time.deltaTime);
