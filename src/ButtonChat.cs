@@ -251,7 +251,7 @@ public class ButtonChat : SpriteSwapButton
 
 		m_chatSelectionContainer.SetActive(!m_isMute);
 
-		// The log is hidden while the panel is open and shown again on close.
+		// The log is hidden while the panel is open and shown again on close unless muted.
 		m_chatLogsRoot.SetActive(false);
 	}
 
@@ -267,7 +267,7 @@ public class ButtonChat : SpriteSwapButton
 
 		m_chatSelectionContainer.SetActive(false);
 
-		m_chatLogsRoot.SetActive(true);
+		m_chatLogsRoot.SetActive(!m_isMute);
 	}
 
 	/// <summary>

@@ -82,6 +82,11 @@ namespace Tests.Social
 				Assert.False(Ui.Get<GameObject>(ChatLogsManager.Instance, "m_container").activeSelf);
 				s_button.ToggleGlobalMute();
 				Assert.True(Ui.Get<GameObject>(ChatLogsManager.Instance, "m_container").activeSelf);
+				// muted from the open panel: the log stays hidden once the panel closes
+				s_button.OpenChatContent();
+				s_button.ToggleGlobalMute();
+				s_button.CloseChatContent();
+				Assert.False(Ui.Get<GameObject>(s_button, "m_chatLogsRoot").activeSelf);
 				Assert.Empty(run.Exceptions);
 			}
 		}
