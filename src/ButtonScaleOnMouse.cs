@@ -280,8 +280,8 @@ public class ButtonScaleOnMouse : MonoBehaviour, IPointerEnterHandler, IPointerE
         if (listener != null)
         {
             m_onClickListenerOverride.AddListener(listener);
-            // Adding the same listener twice stores two hash codes, and each removal takes out
-            // one.
+            // Adding the same listener twice stores two hash codes, and a removal takes out
+            // all of them, as the event drops every copy.
             m_overrideListenerHashCodes.Add(listener.GetHashCode());
         }
     }
@@ -317,7 +317,7 @@ public class ButtonScaleOnMouse : MonoBehaviour, IPointerEnterHandler, IPointerE
         if (listener != null)
         {
             m_onClickListenerOverride.RemoveListener(listener);
-            m_overrideListenerHashCodes.Remove(listener.GetHashCode());
+            m_overrideListenerHashCodes.RemoveAll(h => h == listener.GetHashCode());
         }
     }
 
@@ -326,7 +326,7 @@ public class ButtonScaleOnMouse : MonoBehaviour, IPointerEnterHandler, IPointerE
         if (listener != null)
         {
             m_onClickListenerThisOverride.RemoveListener(listener);
-            m_overrideListenerHashCodes.Remove(listener.GetHashCode());
+            m_overrideListenerHashCodes.RemoveAll(h => h == listener.GetHashCode());
         }
     }
 

@@ -15,7 +15,7 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<Delegate> m_calls = new List<Delegate>();
 
 		protected void Add(Delegate d) { if (d != null) m_calls.Add(d); }
-		protected void Remove(Delegate d) { int i = m_calls.LastIndexOf(d); if (i >= 0) m_calls.RemoveAt(i); }
+		protected void Remove(Delegate d) { m_calls.RemoveAll(c => c.Equals(d)); }
 		protected Delegate[] Calls { get { return m_calls.ToArray(); } }
 
 		public void RemoveAllListeners() { m_calls.Clear(); }
