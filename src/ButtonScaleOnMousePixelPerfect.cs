@@ -17,8 +17,8 @@ public class ButtonScaleOnMousePixelPerfect : ButtonScaleOnMouse, ICanvasRaycast
 
     private Image _Image { get { return (m_image == null) ? (m_image = m_targetRectTransform.GetComponent<Image>()) : m_image; } }
     /// <summary>
-    /// Maps the screen point to a 0..1 spot in the rect, then to a texel of the whole sprite
-    /// texture.
+    /// Maps the screen point to a 0..1 spot in the rect, then to a texel of the sprite's
+    /// region in its texture.
     /// </summary>
     public bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
     {
@@ -32,7 +32,8 @@ public class ButtonScaleOnMousePixelPerfect : ButtonScaleOnMouse, ICanvasRaycast
         normalizedPoint.y = normalizedPoint.y / rectTransform.rect.height;
 
         var texture = _Image.sprite.texture;
+        var texRect = _Image.sprite.textureRect;
         // Reading pixels requires the sprite texture to be readable.
-        return texture.GetPixel((int)(normalizedPoint.x * texture.width), (int)(normalizedPoint.y * texture.height)).a > m_minAlpha;
+        return texture.GetPixel((int)(texRect.x + normalizedPoint.x * texRect.width), (int)(texRect.y + normalizedPoint.y * texRect.height)).a > m_minAlpha;
     }
 }

@@ -192,6 +192,7 @@ namespace UnityEngine
 
 		public Texture2D texture { get { return m_Texture; } }
 		public Rect rect { get { return m_Rect; } }
+		public Rect textureRect { get { return m_Rect; } }
 		/// <summary>In pixels from the rect's bottom-left corner.</summary>
 		public Vector2 pivot { get { return m_Pivot; } }
 		public Bounds bounds
