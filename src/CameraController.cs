@@ -93,9 +93,9 @@ public class CameraController : MonoBehaviour {
             // Rotation according to camera
             float rot = m_camera.transform.rotation.eulerAngles.y;
           
-            // Reading a touch while the mouse button is held assumes at least one touch exists.
-            // Without one, Input.GetTouch throws.
-            Vector3 wantedMovement = new Vector3(-Input.GetTouch(0).deltaPosition.x, 0, -Input.GetTouch(0).deltaPosition.y);
+            // Use the first touch when one exists, otherwise the mouse movement.
+            Vector2 delta = Input.touchCount > 0 ? Input.GetTouch(0).deltaPosition : new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"));
+            Vector3 wantedMovement = new Vector3(-delta.x, 0, -delta.y);
             wantedMovement = Quaternion.AngleAxis(rot, Vector3.up) * wantedMovement;
             
             Vector3 wantedPos = srcPos + wantedMovement;
