@@ -301,12 +301,14 @@ public class ChallengeButtonBoatAnchor : MonoBehaviour
 		if (lodGroup != null)
 		{
 			lodGroup.enabled = false;
-			LOD[] lods = lodGroup.GetLODs();
+		}
+		{
+			LOD[] lods = lodGroup != null ? lodGroup.GetLODs() : null;
 			// Expects at least three LOD levels; renderers missing from every LOD are treated as
 			// high detail and stay on.
-			List<Renderer> highLODRendererList = new List<Renderer>(lods[0].renderers);
-			List<Renderer> mediumLODRendererList = new List<Renderer>(lods[1].renderers);
-			List<Renderer> lowLODRendererList = new List<Renderer>(lods[2].renderers);
+			List<Renderer> highLODRendererList = new List<Renderer>(lods != null ? lods[0].renderers : new Renderer[0]);
+			List<Renderer> mediumLODRendererList = new List<Renderer>(lods != null ? lods[1].renderers : new Renderer[0]);
+			List<Renderer> lowLODRendererList = new List<Renderer>(lods != null ? lods[2].renderers : new Renderer[0]);
 
 			MeshRenderer[] renderers = m_currentBoatGameObject.GetComponentsInChildren<MeshRenderer>();
 			
