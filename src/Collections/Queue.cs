@@ -178,11 +178,12 @@ namespace Collections
 
             if(indexOne == indexTwo){ return false; }
 
+            if(IsFixed(objOne) || IsFixed(objTwo)){ return false; }
+
             int minIndex = Mathf.Min(indexOne, indexTwo);
             int maxIndex = Mathf.Max(indexOne, indexTwo);
 
-            // Kept so the order can be restored if either move fails, for example when one of the
-            // items is pinned.
+            // Kept so the order can be restored if either move fails.
             List<T> prevContent = new List<T>(Content);
 
             // Moving the earlier item to the later index and then the other item to the earlier
@@ -423,6 +424,7 @@ namespace Collections
                 {
                     fixedObj = m_fixedObjects[i];
                     fixedObj.Index--;
+                    m_fixedObjects[i] = fixedObj;
                 }
 
                 _CheckFixedObjects(false);
