@@ -629,6 +629,14 @@ public class CurrenciesManager : Singleton<CurrenciesManager> {
                 m_tweenGold = null;
                 m_tweenStickers = null;
                 m_tweenTokens = null;
+                if(creditSound != null) Singleton<SoundsManager>.Instance.StopSound(creditSound);
+                if(goldSound != null) Singleton<SoundsManager>.Instance.StopSound(goldSound);
+                if(stickerSound != null) Singleton<SoundsManager>.Instance.StopSound(stickerSound);
+                if(tokenSound != null) Singleton<SoundsManager>.Instance.StopSound(tokenSound);
+                creditSound = null;
+                goldSound = null;
+                stickerSound = null;
+                tokenSound = null;
                 break;
         }
     }
