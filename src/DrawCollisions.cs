@@ -81,17 +81,18 @@ public class DrawCollisions : MonoBehaviour
 
     public void RefreshPoints()
     {
-        // UpdateAll runs once per child, not once after the loop, and destroying children while
-        // iterating the parent can skip some.
-        foreach (Transform trans in parent)
+        // Children are walked from the last one back, so destroying them skips none; UpdateAll
+        // then runs once after the loop.
+        for (int c = parent.childCount - 1; c >= 0; c--)
         {
+            Transform trans = parent.GetChild(c);
             if (trans.name.Contains(m_colPointName))
             {
                 DestroyImmediate(trans.gameObject);
             }
-
-            UpdateAll();
         }
+
+        UpdateAll();
     }
 
     /// <summary>
@@ -317,8 +318,8 @@ public class DrawCollisions : MonoBehaviour
         {
             int indexInverse = collisionPoints.Length - index - 1;
 
-            //Also needed for the gameObject(index + allpoint.count / 2) to not be null
-            if (collisionPoints[index + (collisionPoints.Length) / 2] == null)
+            //Also needed for the gameObject(indexInverse) to not be null
+            if (collisionPoints[indexInverse] == null)
             {
                 return;
             }
