@@ -11,6 +11,8 @@ public class ExitButton : MonoBehaviour
 
     void Awake()
     {
+        GetComponent<Button>().onClick.AddListener(OnExit);
+
         // Starts hidden; something else has to enable it.
         this.gameObject.SetActive(false);
     }
