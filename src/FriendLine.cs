@@ -217,7 +217,8 @@ public class FriendLine : MonoBehaviour
     {
         if (!GameSparksManager.Instance.IsPlayerRegistered)
         {
-            infoCardManager.Hide();
+            if (infoCardManager)
+                infoCardManager.Hide();
             LobbyPopupsOverlayManager.Instance.ShowPopupRegisterInvite(GS.GSPlatform.UserId);
             return;
         }
