@@ -328,6 +328,7 @@ public class FriendManager : MonoBehaviour {
                     AddUserInList(response.friends[i]);
                 }
             }
+            deleteFriendToggle.gameObject.SetActive(response.friends.Count > 0);
             hasPreviousPage = response.hasPreviousPage;
             hasNextPage = response.hasNextPage;
             pageNum = response.pageNumber;

@@ -65,6 +65,7 @@ namespace Tests.Social
 
 				social.OpenFriend();
 				Social.Wait(run, () => Lines(friends, "friendsLabel").Count == 50);
+				Assert.True(Ui.Get<SpriteSwapToggle>(friends, "deleteFriendToggle").gameObject.activeSelf);
 				Assert.Equal(new[] { "Marie Tabarin ♀", "Paul Carrel ♂" }, Lines(friends, "invitationLabel").Select(l => Social.Text(l, "pseudo")));
 				Assert.Equal("1 / 2", Social.Text(friends, "pageNumberDisplay"));
 				Social.Wait(run, () => Social.Text(button, "nbConnected") == "0");
