@@ -155,7 +155,7 @@ public class GSWindConfig {
 
         /// <summary>
         /// Missing or bad numbers fall back to 1.75 for scaleFactor and 10 for each integer.
-        /// hullLengthMultiplier is never read here, so it keeps whatever value it had.
+        /// hullLengthMultiplier falls back to 0.
         /// </summary>
         public GSWindConfigWindShadow FromJsonDict(Dictionary<string, object> dictRoot) {
             object value = null;
@@ -171,10 +171,9 @@ public class GSWindConfig {
                 this.twaSpread = 10;
             if (!dictRoot.TryGetValue("coneSize", out value) || value == null || !int.TryParse(value.ToString(), out this.coneSize))
                 this.coneSize = 10;
-            // This reads dropOffRate a second time with the same key and default, so the result
-            // matches the first read.
-            if (!dictRoot.TryGetValue("dropOffRate", out value) || value == null || !int.TryParse(value.ToString(), out this.dropOffRate))
-                this.dropOffRate = 10;
+            // This reads the hull length multiplier as a float.
+            if (!dictRoot.TryGetValue("hullLengthMultiplier", out value) || value == null || !float.TryParse(value.ToString(), out this.hullLengthMultiplier))
+                this.hullLengthMultiplier = 0.0f;
             if (dictRoot.TryGetValue("upwind", out value) && value is List<object>) {
                 List<object> list = value as List<object>;
                 foreach (var item in list) {
