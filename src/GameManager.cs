@@ -636,7 +636,10 @@ public class GameManager : Singleton<GameManager> {
             return;
         }
         Debug.LogFormat("Push token received : {0}".ColorTo("7a92ff"), pushToken);
-        UniClipboard.SetText(pushToken);
+        if (!IsProduction)
+        {
+            UniClipboard.SetText(pushToken);
+        }
         StartCoroutine(_RegisterForPushInGS(pushToken));
     }
     //**************************************************************
