@@ -80,7 +80,7 @@ public class GateArrow : MonoBehaviour
         CheckDistanceFromBoat();
         // Visibility is set again every frame, so the hide checks always override the activation
         // below.
-        childTransform.gameObject.SetActive(!isHidden && isOutsideZone);
+        childTransform.gameObject.SetActive(isActive && !isHidden && isOutsideZone);
         
         if (!childTransform.gameObject.activeInHierarchy)
         {
