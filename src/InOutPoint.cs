@@ -67,7 +67,7 @@ public class InOutPoint : MonoBehaviour
     private float m_angle = Single.NaN;
 
     /// <summary>
-    /// Returns the first cached point of the opposite type under the pointer, or null; with several
+    /// Returns the first unlinked cached point of the opposite type under the pointer, or null; with several
     /// overlapping, scene order decides.
     /// </summary>
     public static InOutPoint GetPotentialConnection(InOutPoint self)
@@ -81,7 +81,7 @@ public class InOutPoint : MonoBehaviour
 
         foreach (var point in Cache)
         {
-            if (point == null || point.Type == self.Type || !point.IsOver)
+            if (point == null || point.Type == self.Type || !point.IsOver || point.ConnectedPoint != null)
             {
                 continue;
             }
@@ -762,7 +762,7 @@ public class InOutPoint : MonoBehaviour
         {
             GameObject child;
             InOutPoint point;
-            if ((child = parent.GetChild(i).gameObject) == null || (point = child.GetComponent<InOutPoint>()) == this)
+            if ((child = parent.GetChild(i).gameObject) == null || (point = child.GetComponent<InOutPoint>()) == null || point == this)
             {
                 continue;
             }
