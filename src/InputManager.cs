@@ -165,7 +165,7 @@ public class InputManager : PlayerPrefsManager<InputManager> {
 
         SwitchingSailCommand = command;
 
-        if (command.Equals(true)) {
+        if (SwitchingSailCommand) {
             if (sailChangeTimer < 0) {
                 if (Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Sails.IsInGennaker) {
                     playerHoistSpi = Singleton<SoundsManager>.Instance.PlaySound(SoundAction.SpiDn, Singleton<UsersManager>.Instance.LocalUser.BoatData.BoatObject.transform, true);
