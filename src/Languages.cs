@@ -84,6 +84,7 @@ public sealed class Languages
           _storedCulture = new CultureInfo("fr-FR");
           break;
 
+        case "sp":
         case "es":
           _storedCulture = new CultureInfo("es-ES");
           break;
