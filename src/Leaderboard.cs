@@ -158,8 +158,9 @@ public class Leaderboard : MonoBehaviour
         {
             if (isVisible)
             {
-                // Subscribing on every visible pass can add the handler more than once, since C#
+                // Removing first keeps a single subscription across visible passes, since C#
                 // events allow duplicate subscriptions.
+                Singleton<NetworkManager>.Instance.OnReceivedMessage -= UpdateList;
                 Singleton<NetworkManager>.Instance.OnReceivedMessage += UpdateList;
             }
             else
