@@ -22,10 +22,18 @@ public class LobbyMenuAvailabilityBlocker : UnityEngine.MonoBehaviour
 	{
 		get
 		{
+			if (this.m_background == null)
+			{
+				this.m_background = base.GetComponent<UnityEngine.UI.Image>();
+			}
 			return this.m_background.color.a;
 		}
 		set
 		{
+			if (this.m_background == null)
+			{
+				this.m_background = base.GetComponent<UnityEngine.UI.Image>();
+			}
 			UnityEngine.Color color = this.m_background.color;
 			color.a = value;
 			this.m_background.color = color;
