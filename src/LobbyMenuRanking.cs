@@ -157,7 +157,7 @@ public class LobbyMenuRanking : MonoBehaviour
 
         var translationManager = TranslationManager.Instance;
 
-        // TranslationManager.Instance is used below even when it is null.
+        // Labels are blanked when TranslationManager.Instance is null.
         if (translationManager == null)
         {
             m_labelTitle.text = string.Empty;
@@ -167,13 +167,15 @@ public class LobbyMenuRanking : MonoBehaviour
             m_labelRewardTitle.text = string.Empty;
             m_labelSubtitle.text = string.Empty;
         }
+        else
+        {
+            m_labelTitle.text = translationManager.Get("ranking_new");
+            m_labelSubtitle.text = translationManager.Get("lobby_info_title_challenge");
 
-        m_labelTitle.text = translationManager.Get("ranking_new");
-        m_labelSubtitle.text = translationManager.Get("lobby_info_title_challenge");
-
-        m_labelPointTitle.text = translationManager.Get("points");
-        m_labelRankTitle.text = translationManager.Get("ranking_new");
-        m_labelRewardTitle.text = (translationManager.Get("reward"));
+            m_labelPointTitle.text = translationManager.Get("points");
+            m_labelRankTitle.text = translationManager.Get("ranking_new");
+            m_labelRewardTitle.text = (translationManager.Get("reward"));
+        }
 
         MNAInfos = PlayerManager.Instance.MNAInfos;
 
@@ -283,9 +285,9 @@ public class LobbyMenuRanking : MonoBehaviour
             {
                 if(countryTALRIRIXToggle != null)
                 {
-                    // Turning the toggle on can also fire the bool handler, which sets isNational
-                    // and requests rankings before the selected MNA is assigned below.
-                    countryTALRIRIXToggle.isOn = true;
+                    // The toggle is turned on without firing the bool handler, so the rankings
+                    // are requested only once, below, after the selected MNA is assigned.
+                    countryTALRIRIXToggle.SetIsOnWithoutNotify(true);
                 }
 
                 selectedMNA = extMNA.Value;
@@ -1080,11 +1082,10 @@ public class LobbyMenuRanking : MonoBehaviour
                 if(racesLength != 0 && m_userRankingData == null)
                 {
                     var translationManager = TranslationManager.Instance;
-                    if (translationManager)
+                    if (translationManager && m_emptyPersonalRankingContainer != null)
                     {
 
-                        // Here m_emptyPersonalRankingContainer is not null-checked, unlike the
-                        // branch above.
+                        // The empty-state container is optional, so it is null-checked here too.
                         TextMeshProUGUI textMeshProUGUI = m_emptyPersonalRankingContainer.GetComponentInChildren<TextMeshProUGUI>();
                         textMeshProUGUI.text = translationManager.Get("challenge_no_ranking_all_dnf");
                     }
@@ -1094,7 +1095,10 @@ public class LobbyMenuRanking : MonoBehaviour
 
             if (!hide)
             {
-                m_emptyPersonalRankingContainer.SetActive(false);
+                if (m_emptyPersonalRankingContainer != null)
+                {
+                    m_emptyPersonalRankingContainer.SetActive(false);
+                }
                 if (m_shouldHidePaginationIfEmpty)
                 {
                     if (m_paginationContainer.activeSelf)
@@ -1105,7 +1109,7 @@ public class LobbyMenuRanking : MonoBehaviour
                     m_btnPagePrevious.IsEnabled = false;
                 }
             }
-            else
+            else if (m_emptyPersonalRankingContainer != null)
             {
                 m_emptyPersonalRankingContainer.SetActive(true);
             }
@@ -1258,7 +1262,7 @@ public class LobbyMenuRanking : MonoBehaviour
             }
             else
             {
-                m_labelSubtitle.text = (translationManager != null ? translationManager.Get("generic_total_format", m_userRankingDetails.races.Length.ToString(), "Total : {0}") : string.Format("Total : {0}", m_userRankingDetails.races.Length.ToString()));
+                m_labelSubtitle.text = (translationManager != null ? translationManager.Get("generic_total_format", (m_userRankingDetails.races != null ? m_userRankingDetails.races.Length : 0).ToString(), "Total : {0}") : string.Format("Total : {0}", (m_userRankingDetails.races != null ? m_userRankingDetails.races.Length : 0).ToString()));
             }
 
             m_labelSubtitle.enabled = true;

@@ -290,6 +290,7 @@ namespace UnityEngine.UI
 		protected Toggle() { }
 
 		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
+		public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
 		void Set(bool value, bool sendCallback)
 		{
