@@ -459,6 +459,7 @@ public class LobbyPopupsOverlayManager : MonoBehaviour
 
     private IEnumerator _CheckNotificationsLogic(int numRegattasIncrements)
     {
+        yield return new WaitUntil(() => PlayerManager.Instance != null);
         var playerManager = PlayerManager.Instance;
         if (playerManager == null)
         {
