@@ -249,6 +249,7 @@ public class LobbyRaceAssistances : MonoBehaviour
 
         // Stops a running draw before a new one starts, so two draws never move the same items.
         StopAllCoroutines();
+        animating = false;
 
         // Coroutines cannot start on an inactive object; OnEnable calls this again once visible.
         if (discountAvailable && isActiveAndEnabled)
