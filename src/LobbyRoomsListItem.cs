@@ -269,7 +269,7 @@ public class LobbyRoomsListItem : MonoBehaviour
             // The timer stays hidden until a positive "T" timestamp has been received.
             TimeElapsed.gameObject.SetActive(roomTimestampWhenSateIsCP > 0);
         }
-        else if (TimeElapsed.gameObject.activeInHierarchy)
+        else if (TimeElapsed != null && TimeElapsed.gameObject.activeInHierarchy)
         {
             TimeElapsed.gameObject.SetActive(false);
         }
