@@ -6,6 +6,7 @@ public class LocalRotation : MonoBehaviour
 	private void Start()
 	{
 		base.transform.localEulerAngles = this.m_data.StartRotation;
+		this.m_data.Reset();
 	}
 
 	/// <summary>
