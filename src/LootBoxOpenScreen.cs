@@ -146,6 +146,7 @@ public class LootBoxOpenScreen : SimplePopupDialog<LootBoxOpenScreen>
 		balance = null;
 
 		CurrenciesManager.Instance.AreButtonsEnabled = false;
+		container.GetComponent<CanvasGroup>().alpha = 1;
 
 		for (int i = 0; i < gainsContainer.Length; ++i)
 		{

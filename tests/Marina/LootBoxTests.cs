@@ -117,6 +117,8 @@ namespace Tests.Marina
 				run.Run(1.5f);
 				Assert.Equal(30, CurrenciesManager.Instance.NumCredits);
 				Reveal(run);
+				// the second can shows its gains: the screen's fade-out on the first close is undone
+				Assert.Equal(1f, LootBoxOpenScreen.Instance.container.GetComponent<CanvasGroup>().alpha);
 				LootBoxOpenScreen.Instance.OnCloseWithAnim();
 				run.Run(2f);
 				Assert.Equal(new CurrenciesBalance(30, 300, 3, 3).ToString(), CurrenciesManager.Instance.PlayerBalance.ToString());
