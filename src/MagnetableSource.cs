@@ -20,6 +20,7 @@ public class MagnetableSource : MonoBehaviour
     [SerializeField] private Vector2 delayBetweenSpawn = new Vector2(0.1f, 0.2f);
 
     private List<Magnetable> poolItems = new List<Magnetable>();
+    private HashSet<Magnetable> negativeItems = new HashSet<Magnetable>();
 
     public string MagnetLayer
     {
@@ -72,6 +73,7 @@ public class MagnetableSource : MonoBehaviour
         if (attr.weight < 0 && negativeSpawnedObject != null)
         {
             chunk = Instantiate(negativeSpawnedObject);
+            negativeItems.Add(chunk);
         }
         else
         {
@@ -94,7 +96,8 @@ public class MagnetableSource : MonoBehaviour
                 continue;
 
             // Only inactive chunks are free; an active one is still flying toward its target.
-            if (item.gameObject.activeInHierarchy == false)
+            if (item.gameObject.activeInHierarchy == false
+                && negativeItems.Contains(item) == (attr.weight < 0 && negativeSpawnedObject != null))
             {
                 // Position and attributes are set before SetActive so OnEnable and physics see the
                 // new state.
