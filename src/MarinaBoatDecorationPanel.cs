@@ -100,6 +100,7 @@ public class MarinaBoatDecorationPanel : MonoBehaviour {
         // is current next time. Logo lists do not depend on the boat and are kept.
         if (m_type == BoatsDecorationsManager.DecorationType.Color) {
             m_allDecorations = null;
+            m_isInit = false;
         }
 
         _Cancel();
