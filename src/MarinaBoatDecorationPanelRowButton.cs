@@ -346,12 +346,13 @@ public class MarinaBoatDecorationPanelRowButton : MonoBehaviour
                 if (m_imageDividedBot != null)
                     m_imageDividedBot.color = Color.white;
                 
+                m_imagePlain.texture = null;
                 m_imagePlain.color = decoration.Color1.Value;
             }
 
             // finish
             Toggle.IsEnabled = m_shouldEnable = IsLoaded = true;
-            m_loadedIconImageUrl = null;
+            m_loadedIconImageUrl = m_loadingIconImageUrl = null;
         }
         else if (isLogo)
         {
@@ -395,7 +396,7 @@ public class MarinaBoatDecorationPanelRowButton : MonoBehaviour
                     // so a repeat call before then starts a new load.
                     m_loadedIconImageUrl = null;
                     m_loadingIconImageUrl = logoURL;
-                    logosLoader.Load(logoURL, _OnLogoLoaded);
+                    logosLoader.Load(logoURL, texture => { if (m_loadingIconImageUrl == logoURL) _OnLogoLoaded(texture); });
                 }
                 // just show the image
                 else
@@ -405,7 +406,7 @@ public class MarinaBoatDecorationPanelRowButton : MonoBehaviour
                         m_loadingContainer.SetActive(false);
                         
                     m_iconPlainContainer.SetActive(true);
-                    Toggle.IsEnabled = m_shouldEnable = true;
+                    Toggle.IsEnabled = m_shouldEnable = IsLoaded = true;
                 }
             }
         }
@@ -413,7 +414,7 @@ public class MarinaBoatDecorationPanelRowButton : MonoBehaviour
         {
             Toggle.IsEnabled = m_shouldEnable = false;
             IsLoaded = true;
-            m_loadedIconImageUrl = null;
+            m_loadedIconImageUrl = m_loadingIconImageUrl = null;
             m_iconPlainContainer.SetActive(false);
 
             // reset loading spinner
@@ -429,7 +430,7 @@ public class MarinaBoatDecorationPanelRowButton : MonoBehaviour
     void _OnLogoLoaded(Texture2D texture)
     {
         // whether the decoration was destroyed
-        if (gameObject == null) return;
+        if (this == null) return;
 
         // enable toggle
         Toggle.IsEnabled = m_shouldEnable;
