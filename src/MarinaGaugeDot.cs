@@ -122,8 +122,11 @@ public class MarinaGaugeDot : MonoBehaviour
         if (shouldResetExtra)
         {
             m_isExtra = false;
-            // This needs m_extraAnim to be set, unlike the null-checked uses above.
-            m_extraAnim.IsEnabled = false;
+            // The extra anim is optional, as in the uses above.
+            if (m_extraAnim != null)
+            {
+                m_extraAnim.IsEnabled = false;
+            }
         }
 
         // An empty dot is always fully reset. A filled dot jumps straight to fully shown.
