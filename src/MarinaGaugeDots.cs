@@ -238,7 +238,7 @@ public class MarinaGaugeDots : MonoBehaviour
         // If new anim is lower than current one
         if (index < m_currentValue)
         {
-            dotIndex = m_currentValue - 1;
+            dotIndex = index;
 
             // Then stop current index
             if (dotIndex >= 0)
@@ -262,10 +262,10 @@ public class MarinaGaugeDots : MonoBehaviour
         else// If the index is higher than current one
         {
             // Then set current index
-            dotIndex = m_currentValue - 1;
+            dotIndex = index - 2;
             if (dotIndex < m_maxValue)
             {
-                // This settles the dots already filled without animation, so a jump of several
+                // This settles every dot below the newest one without animation, so a jump of several
                 // steps in one frame leaves no gaps. Only the newest dot animates.
                 for(; dotIndex >= 0; dotIndex--)
                 {
