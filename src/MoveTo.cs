@@ -60,11 +60,11 @@ public class MoveTo : MonoBehaviour
 
     float m_timeScale = 1f;
 
-    void Start()
+    void Awake()
     {
         m_transform = transform;
-        // The start position is taken in Start, but OnEnable runs first, so the first autoplay can
-        // tween from a zero start position.
+        // The start position is taken in Awake, which runs before OnEnable, so the first autoplay
+        // tweens from the real start position.
         m_startPosition = m_isWorldSpace ? m_transform.position : m_transform.localPosition;
         m_isInit = true;
     }
@@ -81,7 +81,7 @@ public class MoveTo : MonoBehaviour
     {
         m_tween = null;
 
-        // Restoring is skipped before Start, because m_transform and m_startPosition are not yet
+        // Restoring is skipped before Awake, because m_transform and m_startPosition are not yet
         // set.
         if (m_isInit)
         {
