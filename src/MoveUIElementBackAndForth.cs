@@ -186,7 +186,7 @@ public class MoveUIElementBackAndForth : MonoBehaviour
 	{
 		if (callback != null)
 		{
-			// This replaces any earlier callback. The Alpha variant adds to it instead.
+			// This replaces any earlier callback.
 			StopCallback = callback;
 		}
 		if (m_isRunning && !m_shouldPlay)

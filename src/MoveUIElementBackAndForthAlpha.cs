@@ -89,6 +89,7 @@ public class MoveUIElementBackAndForthAlpha : MonoBehaviour
 	}
 
 	public System.Action StopCallback;
+	private System.Action m_pendingStopCallback;
 
 	void Awake()
 	{
@@ -238,9 +239,8 @@ public class MoveUIElementBackAndForthAlpha : MonoBehaviour
 	{
 		if (callback != null)
 		{
-			// Callbacks accumulate across Stop calls and are never cleared here, so each one fires
-			// on every later stop.
-			StopCallback += callback;
+			// A callback passed here fires once, on the next stop, and is then cleared.
+			m_pendingStopCallback += callback;
 		}
 		if (m_isRunning && !m_shouldPlay)
 		{
@@ -281,6 +281,12 @@ public class MoveUIElementBackAndForthAlpha : MonoBehaviour
 		if (StopCallback != null)
 		{
 			StopCallback();
+		}
+		System.Action pending = m_pendingStopCallback;
+		m_pendingStopCallback = null;
+		if (pending != null)
+		{
+			pending();
 		}
 	}
 }
