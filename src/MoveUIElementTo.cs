@@ -224,7 +224,7 @@ public class MoveUIElementTo : MonoBehaviour
             }
             else
             {
-                startPosition = GetComponent<RectTransform>().anchoredPosition;
+                startPosition = m_startPosition;
             }            
         }
         else
