@@ -47,8 +47,11 @@ public class MultiImageButton : Button
             case SelectionState.Disabled:
                 tintColor = colors.disabledColor;
                 break;
+            case SelectionState.Selected:
+                tintColor = colors.selectedColor;
+                break;
             default:
-                // Any other state, including Selected, is tinted black.
+                // Any other state is tinted black.
                 tintColor = Color.black;
                 break;
         }
