@@ -847,6 +847,7 @@ public class NetworkManager : Singleton<NetworkManager>
         rejoinRunning = true;
         if (rejoinTry > rejoinTryMax || LastRaceStateId >= RaceStateIDs.Finished)
         {
+            rejoinRunning = false;
             ReturnToLobby();
             yield break;
         }
