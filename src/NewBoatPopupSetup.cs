@@ -104,6 +104,7 @@ public class NewBoatPopupSetup : PopupOverlayBase
 		BoatSetupData data_ = data as BoatSetupData;
 
 		if (data_ == null) {
+			isOpening = false;
 			_OnDone();
 			yield break;
 		}
@@ -111,6 +112,7 @@ public class NewBoatPopupSetup : PopupOverlayBase
 		BoatsListManager boatsListManager = BoatsListManager.Instance;
 		string assetName = boatsListManager != null ? boatsListManager.GetBoatPrefabName(data_.UnityTag) : null;
 		if (string.IsNullOrEmpty(assetName)) {
+			isOpening = false;
 			_OnDone();
 			yield break;
 		}
