@@ -27,7 +27,7 @@ public class OffsetMatWithWorldSpace : MonoBehaviour
 		}
 		if (this.m_Z)
 		{
-			baseOffset.y += (position.x * num3 + position.y * num2) * this.m_factor;
+			baseOffset.y += (-position.x * num3 + position.y * num2) * this.m_factor;
 		}
 		this.m_material.SetTextureOffset(this.m_textureName, baseOffset);
 	}
