@@ -198,6 +198,12 @@ public class PanicControls : MonoBehaviour
         }
     }
 
+    void OnEnable() {
+        // Restarts the repeating Check after a disable, once Start has found the local user.
+        if (localUser != null && !IsInvoking("Check"))
+            InvokeRepeating("Check", 1, 1 / timesCheckedPerSecond);
+    }
+
     void OnDisable() {
         // Stops the repeating Check, which otherwise keeps running while the component is
         // disabled.

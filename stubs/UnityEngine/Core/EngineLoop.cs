@@ -333,6 +333,7 @@ namespace UnityEngine
 			s_invokes.Add(new InvokeEntry { Target = target, Method = method, Time = Time.time + time, Rate = rate });
 		}
 		internal static void CancelInvoke(MonoBehaviour target, string method) { s_invokes.RemoveAll(i => i.Target == (object)target && (method == null || i.Method == method)); }
+		internal static bool IsInvoking(MonoBehaviour target, string method) { return s_invokes.Exists(i => i.Target == (object)target && i.Method == method); }
 
 		static void RunInvokes()
 		{
