@@ -83,9 +83,9 @@ public class PanicModeHelper
             }
             else
             {
-                // This branch adds the absolute rotation speed, unlike the speed sum, so a
-                // negative run stays negative only until the next sign check resets it.
-                avgRotSpeed += Mathf.Abs(state.Rotation.Speed);
+                // This branch adds the signed rotation speed, like the speed sum, so a
+                // run of one sign keeps accumulating in that direction.
+                avgRotSpeed += state.Rotation.Speed;
             }
 
             // hyperbol
