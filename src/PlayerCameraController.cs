@@ -558,7 +558,7 @@ public class PlayerCameraController : Singleton<PlayerCameraController>
     public void OnDrag(Vector2 m_currentDragDelta)
     {
         // If FreeLook, no orbital and X Axis from InputManager handle it
-        if (currentFreeCam != null && string.IsNullOrEmpty(currentFreeCam.m_XAxis.m_InputAxisName))
+        if (currentFreeCam != null && !string.IsNullOrEmpty(currentFreeCam.m_XAxis.m_InputAxisName))
         {
             return;
         }

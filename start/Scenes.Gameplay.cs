@@ -58,8 +58,10 @@ public static partial class Scenes
 		camera.tag = "MainCamera";
 		camera.SetActive(false);
 		var cameraController = camera.AddComponent<PlayerCameraController>();
-		Set(cameraController, "playerCameras", new CinemachineVirtualCameraBase[] { Ui("FreeLook", camera.transform).AddComponent<CinemachineFreeLook>(), Ui("TopDown", camera.transform).AddComponent<CinemachineVirtualCamera>() });
-		Set(cameraController, "spectatorCameras", new CinemachineVirtualCameraBase[] { Ui("SpectatorFreeLook", camera.transform).AddComponent<CinemachineFreeLook>() });
+		// the free-look cameras have no input axis: the player's drags turn them (PlayerCameraController.OnDrag)
+		CinemachineFreeLook FreeLook(string name) { var freeLook = Ui(name, camera.transform).AddComponent<CinemachineFreeLook>(); freeLook.m_XAxis.m_InputAxisName = ""; return freeLook; }
+		Set(cameraController, "playerCameras", new CinemachineVirtualCameraBase[] { FreeLook("FreeLook"), Ui("TopDown", camera.transform).AddComponent<CinemachineVirtualCamera>() });
+		Set(cameraController, "spectatorCameras", new CinemachineVirtualCameraBase[] { FreeLook("SpectatorFreeLook") });
 		Set(cameraController, "introCamera", intro);
 		Set(cameraController, "playersGroup", Ui("PlayersGroup", camera.transform).AddComponent<CinemachineTargetGroup>());
 		Set(cameraController, "m_isAutoInit", true);
