@@ -310,7 +310,7 @@ public class PlayerDetails : AccountDetailsResponse
                 XP = new XPData(scriptData.GetGSData("XP"));
             }
             // This runs even when "XP" is missing. In that case XP is still null, so the bar
-            // refresh would dereference null if an XPBar is present.
+            // is left as it is.
             _RefreshXPDisplay();
 
             // --- Slots
@@ -727,8 +727,8 @@ public class PlayerDetails : AccountDetailsResponse
         }
 
         // A NaN or zero delta is skipped. Otherwise the delta is rounded, and maxPoints follows
-        // the highest value seen. elo must not be null here.
-        if (!double.IsNaN(summary.Elo) && summary.Elo != 0)
+        // the highest value seen. Nothing is applied when elo is null.
+        if (elo != null && !double.IsNaN(summary.Elo) && summary.Elo != 0)
         {
             elo.points += (long)System.Math.Round(summary.Elo);
             elo.maxPoints = System.Math.Max(elo.points, elo.maxPoints);
@@ -743,7 +743,7 @@ public class PlayerDetails : AccountDetailsResponse
     {
         PlayerInfoHelper helper = PlayerInfoHelper.Instance;
         XPBar bar = helper != null ? helper.XPBar : null;
-        if (bar != null)
+        if (bar != null && XP != null)
         {
             bar.Refresh(XP.level, (int)XP.points, xpToAdd);
         }
