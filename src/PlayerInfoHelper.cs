@@ -201,11 +201,11 @@ public class PlayerInfoHelper : Singleton<PlayerInfoHelper>
         _SetTalririxRankLabel(playerDetails.talririxRank);
 
         // XP stuff
-        if (xpPopupTitle != null)
+        if (xpPopupTitle != null && TranslationManager.Instance != null)
         {
             xpPopupTitle.text = string.Format(TranslationManager.Instance.Get("xp_popup_title"), playerDetails.XP.level);
         }
-        if (xpPopupDesc != null)
+        if (xpPopupDesc != null && TranslationManager.Instance != null)
         {
             // The leading space separates this text from what precedes it in the layout.
             xpPopupDesc.text = " " + TranslationManager.Instance.Get("xp_popup_desc");
@@ -217,15 +217,15 @@ public class PlayerInfoHelper : Singleton<PlayerInfoHelper>
         }
 
         // ELO stuff
-        if (eloPopupTitle != null)
+        if (eloPopupTitle != null && TranslationManager.Instance != null)
         {
             eloPopupTitle.text = TranslationManager.Instance.Get("elo_popup_title");
         }
-        if (eloPopupDesc != null)
+        if (eloPopupDesc != null && TranslationManager.Instance != null)
         {
             eloPopupDesc.text = " " + string.Format(TranslationManager.Instance.Get("elo_popup_reached"), playerDetails.elo.points);
         }
-        if (eloPopupPoints != null)
+        if (eloPopupPoints != null && TranslationManager.Instance != null)
         {
             eloPopupPoints.text = string.Format(TranslationManager.Instance.Get("elo_popup_max"), playerDetails.elo.maxPoints);
         }
