@@ -151,6 +151,8 @@ public class PolarGenerator : MonoBehaviour
     public void LoadPolars(int windSpeed)
     {
         if (UsersManager.Instance != null &&
+            UsersManager.Instance.LocalUser != null &&
+            UsersManager.Instance.LocalUser.BoatData != null &&
             UsersManager.Instance.LocalUser.BoatData.Setup != null)
         {
             BoatConfig configBoatTemp = GameplayManager.Instance.LevelConfig.Boat;
