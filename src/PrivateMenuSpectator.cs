@@ -207,7 +207,7 @@ public class PrivateMenuSpectator : MonoBehaviour
                 // further row adds 200.
                 rootTransform.sizeDelta = new Vector2(
                     rootTransform.sizeDelta.x,
-                    (i / cols < 3 ? 0 : 160) + 200 * (i/cols - 3)
+                    i / cols < 3 ? 0 : 160 + 200 * (i/cols - 3)
                 );
 
                 i++;
