@@ -170,6 +170,11 @@ public class PrivateRaceScreen : MonoBehaviour
     private readonly RaceData m_raceDataJoin = new RaceData();
 
     /// <summary>
+    /// Id of the current create or join request
+    /// </summary>
+    private int m_requestId;
+
+    /// <summary>
     /// Empty colors for 32*32 texture
     /// </summary>
     private static Color[] m_emptyTex32Colors = new Color[1024];
@@ -293,6 +298,7 @@ public class PrivateRaceScreen : MonoBehaviour
         // screen.
         StopAllCoroutines();
         CancelInvoke();
+        ++m_requestId;
 
         // containers
         m_overallContainer.SetActive(false);
@@ -396,8 +402,11 @@ public class PrivateRaceScreen : MonoBehaviour
         m_buttonClose.IsEnabled = false;
 
         // One handler is passed for all three callbacks, so success and both failure paths all go
-        // through _OnRaceCreated and its checks.
-        gameSparksManager.PrivateRaceCreate(_OnRaceCreated, accessCode, boatSetupData.BoatId, _OnRaceCreated, _OnRaceCreated);
+        // through _OnRaceCreated and its checks, unless the request was cancelled since.
+        int requestId = ++m_requestId;
+        gameSparksManager.PrivateRaceCreate(r => { if (requestId == m_requestId) _OnRaceCreated(r); }, accessCode, boatSetupData.BoatId,
+            r => { if (requestId == m_requestId) _OnRaceCreated(r); },
+            r => { if (requestId == m_requestId) _OnRaceCreated(r); });
     }
 
     /// <summary>
@@ -439,7 +448,10 @@ public class PrivateRaceScreen : MonoBehaviour
 
         // As with create, every outcome goes to _OnRaceJoined, which tells failures apart using
         // the response flags.
-        gameSparksManager.PrivateRaceJoin(_OnRaceJoined, accessCode, _OnRaceJoined, _OnRaceJoined);
+        int requestId = ++m_requestId;
+        gameSparksManager.PrivateRaceJoin(r => { if (requestId == m_requestId) _OnRaceJoined(r); }, accessCode,
+            r => { if (requestId == m_requestId) _OnRaceJoined(r); },
+            r => { if (requestId == m_requestId) _OnRaceJoined(r); });
     }
 
     /// <summary>
@@ -1055,6 +1067,7 @@ public class PrivateRaceScreen : MonoBehaviour
         // cancelled attempt runs later.
         StopAllCoroutines();
         CancelInvoke();
+        ++m_requestId;
 
         m_panelContainer.SetActive(true);
         m_innerContainer.SetActive(true);
