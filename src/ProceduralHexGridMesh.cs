@@ -177,7 +177,7 @@ public class ProceduralHexGridMesh : MonoBehaviour
         vertexDistanceBuffer = new int[gridWidth * gridHeight];
 
         // Hex center points offset (position them so that 0,0 point would be center of the grid)
-        Vector3 offset = new Vector3(-gridWidth * hexDiameter * 0.5f, 0, -gridWidth * hexDiameter * 0.5f);
+        Vector3 offset = new Vector3(-gridWidth * hexDiameter * 0.5f, 0, -gridHeight * hexDiameter * 0.5f);
         for (int x = 0; x < gridWidth; x++)
         {
             for (int y = 0; y < gridHeight; y++)
