@@ -266,9 +266,9 @@ namespace RaceEditor
 
                 _Transform.position = Vector3.LerpUnclamped( currentPosition, mouseWorldPosition, t );
 
-                // Keys pan slower when zoomed in: the ratio runs from 0 at minimum size to 1 at
-                // maximum.
-                m_moveSpeedRatio = ( updatedOrthoSize - m_minMaxSize.x ) / ( m_minMaxSize.y - m_minMaxSize.x );
+                // Keys pan slower when zoomed in: the ratio is proportional to the size, from
+                // min/max at minimum size to 1 at maximum.
+                m_moveSpeedRatio = updatedOrthoSize / m_minMaxSize.y;
             }
         }
 
