@@ -179,12 +179,13 @@ public class RaceEditorLegLine : MonoBehaviour
         _Refresh();
     }
     /// <summary>
-    /// Field objects are not destroyed here; the extra ones are removed the next time labels are
-    /// refreshed.
+    /// Extra field objects are removed here and the remaining field is reset to "?".
     /// </summary>
     public void ClearNumbers()
     {
         NumSlots = 1;
+        m_fields[0].text = "?";
+        _RefreshLabels();
         Numbers.Clear();
         m_buttonDelete.gameObject.SetActive(false);
     }
