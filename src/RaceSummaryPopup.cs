@@ -779,7 +779,7 @@ public class RaceSummaryPopup : MonoBehaviour
         pInfo.Country = user.Country;
         pInfo.isCertified = user.IsCertified;
 
-        int index = players.IndexOf(pInfo);
+        int index = players.FindIndex(p => p != null && p.ActorId == pInfo.ActorId);
         if (index > -1)
         {
             players[index] = pInfo;
