@@ -17,7 +17,7 @@ public class RankingManager : Singleton<RankingManager>
     private List<User> m_arrivedUsers = new List<User>();
     /// <summary>
     /// Kept parallel to m_arrivedUsers: entry i is the finish time in whole seconds of arrived user
-    /// i. Both lists are only ever appended together.
+    /// i. Both lists are always appended and removed together.
     /// </summary>
     private List<int> m_arrivedUsersTimesS = new List<int>();
     private List<User> m_racingUsers = new List<User>();
@@ -244,6 +244,10 @@ public class RankingManager : Singleton<RankingManager>
         m_racingUsers = new List<User>(UsersManager.Instance.Users);
         _GetOverallRanking(false);
 
+        // Removed first, so a re-init after Reset() does not subscribe the handlers twice.
+        UsersManager.Instance.OnUserAdded -= _OnUserAdded;
+        UsersManager.Instance.OnUserRemoved -= _OnUserRemoved;
+        UsersManager.Instance.OnUserAboutToBeRemoved -= _OnUserRemoved;
         UsersManager.Instance.OnUserAdded += _OnUserAdded;
         UsersManager.Instance.OnUserRemoved += _OnUserRemoved;
         // The about-to-be-removed event is routed to the same handler. The handler is idempotent
@@ -367,6 +371,7 @@ public class RankingManager : Singleton<RankingManager>
         if (i > -1)
         {
             m_arrivedUsers.RemoveAt(i);
+            m_arrivedUsersTimesS.RemoveAt(i);
         }
 
         i = _GetRankedUserIndex(user, m_racingUsers);
