@@ -137,6 +137,8 @@ public class RateAppPopupDialog : SimplePopupDialog<RateAppPopupDialog>
     private void OnDestroy()
     {
         OnRatingWanted -= Show;
+        if (NetworkManager.Instance != null)
+            NetworkManager.Instance.OnLobbyJoined -= OnLobbyJoined;
         StopAllCoroutines();
     }
 }
