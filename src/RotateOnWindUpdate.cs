@@ -52,7 +52,7 @@ public class RotateOnWindUpdate : MonoBehaviour {
                 Quaternion wantedRotation = Quaternion.identity;
                 wantedRotation = originalWorldRotation * Quaternion.Euler(rotationValue * rotationVector);
                 axisTransform.rotation =
-                    ((rotationSpeed != 0f) ? Quaternion.RotateTowards(axisTransform.localRotation, wantedRotation, Time.deltaTime * rotationSpeed) : wantedRotation);
+                    ((rotationSpeed != 0f) ? Quaternion.RotateTowards(axisTransform.rotation, wantedRotation, Time.deltaTime * rotationSpeed) : wantedRotation);
             }
             else
             {
