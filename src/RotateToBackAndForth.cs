@@ -65,6 +65,12 @@ public class RotateToBackAndForth : MonoBehaviour
 
         if (!m_tweenMove.Update())
         {
+            if (!m_shouldPlay && !m_forth)
+            {
+                _OnStopped();
+                return;
+            }
+
             m_forth = !m_forth;
 
             if (m_forth)
@@ -101,8 +107,8 @@ public class RotateToBackAndForth : MonoBehaviour
             StopCallback = callback;
         }
 
-        // Stop sets m_shouldPlay to false, but Update never reads it and _OnStopped is never
-        // called here, so the motion keeps alternating.
+        // Stop sets m_shouldPlay to false; Update then calls _OnStopped once the rotation has
+        // returned to its original orientation.
         if (m_isRunning && !m_shouldPlay)
         {
             return;
