@@ -271,7 +271,7 @@ public class SceneController : MonoBehaviour
                 onSceneFadeEnd.Invoke();
                 // NextScene is empty when this fade-in was not requested through _ChangeScene. In
                 // that case the screen simply stays covered.
-                if (NextScene != string.Empty)
+                if (!string.IsNullOrEmpty(NextScene))
                 {
                     onSceneChange.Invoke();
                     SceneManager.LoadScene(NextScene);
@@ -490,6 +490,8 @@ public class SceneController : MonoBehaviour
         // animating.
         if (m_fadeDir == FadeDir.None && m_loadingBlockerCanvasGroup.alpha == 1f)
         {
+            if (shouldStopCurrentFade)
+                _StopFade();
             _ForceLoadNextScene();
             return false;
         }
@@ -640,7 +642,7 @@ public class SceneController : MonoBehaviour
         // loading.
         onFadeProgressChanged.Invoke(1f);
         onSceneFadeEnd.Invoke();
-        if (NextScene != string.Empty)
+        if (!string.IsNullOrEmpty(NextScene))
         {
             onSceneChange.Invoke();
             SceneManager.LoadScene(NextScene);
