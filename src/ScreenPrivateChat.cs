@@ -1027,6 +1027,11 @@ public class ScreenPrivateChat : Singleton<ScreenPrivateChat>
             yield break;
         }
 
+        if (m_currentConversation == null || m_currentConversation.UserId != userId)
+        {
+            yield break;
+        }
+
         // -- We just add the message to current conversation struct
         m_currentConversation.AllMessages.Add(new PrivateChatMessage()
         {
