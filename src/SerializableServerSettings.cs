@@ -354,13 +354,13 @@ public class SerializableServerSettings
             if (pathToStatic.IndexOf("http://") == 0)
             {
                 pathToStatic = pathToStatic.Replace("http://", "https://");
+                len = pathToStatic.Length;
             }
             // Eliminate trailing / if any.
             if (pathToStatic[len - 1] == '/')
             {
-                // len was taken before the https replacement, which makes the string one character
-                // longer. The last-character check therefore looks at the character before the new
-                // end.
+                // len is taken again after the https replacement, which makes the string one character
+                // longer. The last-character check therefore looks at the new end.
                 pathToStatic = pathToStatic.Substring(0, len - 1);
             }
         }
