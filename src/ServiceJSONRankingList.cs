@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using System.Globalization;
 
 /// <summary>
 /// Ranking list read from JSON; State is always "OK" whatever the content.
@@ -37,8 +38,8 @@ public class ServiceJSONRankingList : ServiceJSONResponseBase
 		/// <summary>
 		/// A failed parse leaves the out value at 0, so bad or null text reads as 0.
 		/// </summary>
-		public float	Remaining	{ get { float res; float.TryParse(r, out res); return res; } }
-		public float	Done		{ get { float res; float.TryParse(d, out res); return res; } }
+		public float	Remaining	{ get { float res; float.TryParse(r, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res); return res; } }
+		public float	Done		{ get { float res; float.TryParse(d, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res); return res; } }
 		public string	Name		{ get { return n; } }
 		/// <summary>
 		/// A missing or unparsable position reads as 0, not -1.
