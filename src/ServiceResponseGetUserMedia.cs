@@ -20,15 +20,15 @@ public class ServiceResponseGetUserMedia : ServiceResponseBase
 	[XmlElement("media_title")]
 	public string MediaTitle
 	{
-		// Getter is private so only Title exposes the trimmed value; a whitespace-only value trims
+		// Getter is public so the serializer reads this element; a whitespace-only value trims
 		// to empty and still wins over the other element.
-		private get { return mediaTitle != null ? mediaTitle.Trim() : null; }
+		get { return mediaTitle != null ? mediaTitle.Trim() : null; }
 		set { mediaTitle = value; }
 	}
 	[XmlElement("title")]
 	public string OtherTitle
 	{
-		private get { return otherTitle != null ? otherTitle.Trim() : null; }
+		get { return otherTitle != null ? otherTitle.Trim() : null; }
 		set { otherTitle = value; }
 	}
 	[XmlIgnore()]
@@ -40,13 +40,13 @@ public class ServiceResponseGetUserMedia : ServiceResponseBase
 	[XmlElement("media_description")]
 	public string MediaDescription
 	{
-		private get { return mediaDescription != null ? mediaDescription.Trim() : null; }
+		get { return mediaDescription != null ? mediaDescription.Trim() : null; }
 		set { mediaDescription = value; }
 	}
 	[XmlElement("description")]
 	public string OtherDescription
 	{
-		private get { return otherDescription != null ? otherDescription.Trim() : null; }
+		get { return otherDescription != null ? otherDescription.Trim() : null; }
 		set { otherDescription = value; }
 	}
 	[XmlIgnore()]
