@@ -23,6 +23,7 @@ namespace Services.GameSparks
 
         protected string m_reponseJSONDictRoot = "scriptData";
         protected bool m_shouldCheckRCErrors = true;
+        private bool m_isServedFromCache = false;
         private static Dictionary<string, CachedResponse> CachedResponses = new Dictionary<string, CachedResponse>();
 
         public RequestBase()
@@ -150,6 +151,7 @@ namespace Services.GameSparks
             T cachedResponse = null;
             if (TryGetFromCache(eventKey, callRateS, out cachedResponse))
             {
+                m_isServedFromCache = true;
                 _OnResponse(cachedResponse);
                 return;
             }
@@ -206,7 +208,7 @@ namespace Services.GameSparks
             // Only valid responses under a positive rate are stored, stamped with the time of
             // storing.
             bool shouldCacheResponse = deserializedResponse != null && m_callRateS > 0.0f;
-            if (m_eventKey != null && m_eventKey.Length > 0)
+            if (!m_isServedFromCache && m_eventKey != null && m_eventKey.Length > 0)
             {
                 if (CachedResponses.ContainsKey(m_eventKey))
                 {
