@@ -41,7 +41,7 @@ namespace Services.GameSparks
 
 				// If every entry was rejected the reply counts as invalid, with an empty array,
 				// rather than valid with no rows.
-				if (realChallengesResult.Count == 0)
+				if (realChallengesResult.Count == 0 && challengesRootList.Count > 0)
 					return FromDefault();
 
 				challengesResult = realChallengesResult.ToArray();
