@@ -161,9 +161,9 @@ namespace Services
 					}
 
                     object _obj;
-                    // This direct cast throws if "enabled" holds a non-bool value; the TryParse
-                    // below then overwrites the result.
-                    this.enabled = dict.TryGetValue("enabled", out _obj) ? ((bool)_obj) : true;
+                    // A non-bool value in "enabled" gives true here; the TryParse below then
+                    // overwrites the result.
+                    this.enabled = dict.TryGetValue("enabled", out _obj) ? ((_obj as bool?) ?? true) : true;
                     if(dict.TryGetValue("enabled", out _obj) == false || bool.TryParse(_obj.ToString(), out this.enabled) == false)
                     {
                         this.enabled = true;
