@@ -37,6 +37,7 @@ public class SettingsPopup : MonoBehaviour
     private UnityEvent OnSettingsValidated = new UnityEvent();
 
     private List<DataCountry> countries = null;
+    private List<DataCountry> shownCountries = new List<DataCountry>();
     private UserInfos newUserInfos;
 
     private void OnEnable()
@@ -96,6 +97,7 @@ public class SettingsPopup : MonoBehaviour
     private void InitCountriesDropDown()
     {
         countryDropdown.ClearOptions();
+        shownCountries.Clear();
         List<UnityEngine.UI.Dropdown.OptionData> list = new List<UnityEngine.UI.Dropdown.OptionData>();
         // -1 means the player's country was not found and the dropdown keeps its default
         // selection.
@@ -103,13 +105,13 @@ public class SettingsPopup : MonoBehaviour
         for (int i = 0; i < countries.Count; i++)
         {
             DataCountry country = countries[i];
-            // Skipped entries make dropdown positions drift from list indices, so the selection
-            // and the saved country can point at different countries.
+            // Skipped entries are left out of shownCountries, which follows the dropdown positions.
             if (string.IsNullOrEmpty(country.name) || string.IsNullOrEmpty(country._id))
                 continue;
             list.Add(new UnityEngine.UI.Dropdown.OptionData(country.name));
+            shownCountries.Add(country);
             if (country._id == Singleton<GameSparksManager>.Instance.playerDetails.country)
-                selectedIndex = i;
+                selectedIndex = shownCountries.Count - 1;
 
         }
 
@@ -131,11 +133,11 @@ public class SettingsPopup : MonoBehaviour
             return;
 
         // Rejects a dropdown index past the end of the country list.
-        if (countries.Count < countryDropdown.value + 1)
+        if (shownCountries.Count < countryDropdown.value + 1)
             return;
 
         newUserInfos = new UserInfos().FromDefault();
-        newUserInfos.country = countries[countryDropdown.value]._id;
+        newUserInfos.country = shownCountries[countryDropdown.value]._id;
 
         Singleton<GameSparksManager>.Instance.SetUserInfos(OnUserInfosSet, newUserInfos);
         // The local country is updated before the server answers, and is not rolled back on error.
