@@ -50,6 +50,7 @@ public class SettingsScreen : Singleton<SettingsScreen>
 
     private List<DataCountry> countries = null;
     private UserInfos newUserInfos;
+    private bool m_savedCGU = false;
 
     [Header("Email change")]
     [SerializeField] private GameObject m_popupGameObjectChangeEmail = null;
@@ -202,9 +203,8 @@ public class SettingsScreen : Singleton<SettingsScreen>
 
             if (countryCurrent._id == GameSparksManager.Instance.playerDetails.country)
             {
-                // This is the list index, not the option index; it matches only while no earlier
-                // entry was skipped.
-                indexCountryValue = i;
+                // The option just added is the player's country.
+                indexCountryValue = optionDatas.Count - 1;
             }
         }
 
@@ -216,6 +216,24 @@ public class SettingsScreen : Singleton<SettingsScreen>
         }
 
         countryDropdown.interactable = true;
+    }
+
+    private int GetCountryListIndex(int optionIndex)
+    {
+        int option = -1;
+        for (int i = 0; i < countries.Count; i++)
+        {
+            if (string.IsNullOrEmpty(countries[i].name) || string.IsNullOrEmpty(countries[i]._id))
+            {
+                continue;
+            }
+            option++;
+            if (option == optionIndex)
+            {
+                return i;
+            }
+        }
+        return optionIndex;
     }
 
     /// <summary>
@@ -261,17 +279,18 @@ public class SettingsScreen : Singleton<SettingsScreen>
     {
         if (GameSparksManager.Instance.IsPlayerRegistered == true)
         {
-            // Guards the dropdown index against the list length; the lookup below uses the option
-            // index directly as a list index.
+            // Guards the dropdown index against the list length; the lookup below maps the option
+            // index to its list entry.
             if (countries != null && countries.Count >= countryDropdown.value + 1)
             {
                 newUserInfos = new UserInfos().FromDefault();
-                newUserInfos.country = countries[countryDropdown.value]._id;
+                newUserInfos.country = countries[GetCountryListIndex(countryDropdown.value)]._id;
                 newUserInfos.talririx = CGU_Toggle.isOn;
 
                 if (!string.IsNullOrEmpty(m_mySex))
                     newUserInfos.sex = m_mySex;
 
+                m_savedCGU = GameSparksManager.Instance.playerDetails.HasAcceptedTALRIRIXRules;
                 // The blocker covers the screen until OnUserInfosSet clears it.
                 m_blocker.SetActive(true);
                 GameSparksManager.Instance.SetUserInfos((response) => { OnUserInfosSet(response, keepOpen, shouldShowAdvanceProfile); }, newUserInfos);
@@ -300,9 +319,8 @@ public class SettingsScreen : Singleton<SettingsScreen>
             if (response.HasError)
             {
                 Debug.LogWarning("Error: " + response.ErrorMessage);
-                // On error the toggle is flipped, not restored to a saved value; that undoes the
-                // change only if the toggle was changed once.
-                CGU_Toggle.isOn = !CGU_Toggle.isOn;
+                // On error the toggle is restored to the value held before the save.
+                CGU_Toggle.isOn = m_savedCGU;
 
                 if (playerDetails != null && playerDetails.talririx != null)
                 {
