@@ -25,7 +25,17 @@ public abstract class Singleton<T> : MonoBehaviour where T : Singleton<T>
 			// FindObjectsOfTypeAll also returns inactive objects, which is why the instance is set
 			// active below.
 			var instances = Resources.FindObjectsOfTypeAll<T>();
-			Singleton<T>.Instance = instances != null && instances.Length > 0 ? instances[0] : null;
+			if (instances != null)
+			{
+				foreach (var candidate in instances)
+				{
+					if (candidate.gameObject.scene.IsValid())
+					{
+						Singleton<T>.Instance = candidate;
+						break;
+					}
+				}
+			}
 		}
 
 		if (Singleton<T>.Instance == null)

@@ -38,6 +38,7 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
 		public bool activeSelf { get { return m_activeSelf; } }
+		public Scene scene { get { return m_scene; } }
 		public bool activeInHierarchy
 		{
 			get
