@@ -30,7 +30,7 @@ public class SmoothFollow : MonoBehaviour
     private Transform currentTransform;
     private float currentSpeed;
     private Vector3 positionTargeted = Vector3.zero;
-    private Vector3 upVector;
+    private Vector3 upVector = Vector3.up;
 
     // use this for initialization
     void Start()
@@ -56,8 +56,8 @@ public class SmoothFollow : MonoBehaviour
     {
         enabled = true;
         targetTransform = newTarget;
-        // upVector is only set in Init. Hard lock used without Init gets a zero vector, so the
-        // offset height is ignored.
+        // upVector is also set in Init. Hard lock used without Init uses its default up vector, so
+        // the offset height still applies.
         upVector = Vector3.up;
         this.Start();
     }
