@@ -302,6 +302,9 @@ public class SpriteSwapButton : MonoBehaviour, IPointerEnterHandler, IPointerExi
 		m_buttonMaterial = Button.image != null ? Button.image.material : null;
 		if (m_buttonMaterial != null && m_buttonMaterial.HasProperty("_ColorMinTresholdRatio") && m_buttonMaterial.HasProperty("_ColorMaxTresholdRatio"))
 		{
+			// Use a private copy so threshold changes affect only this button.
+			m_buttonMaterial = new Material(m_buttonMaterial);
+			Button.image.material = m_buttonMaterial;
 			m_biColorShaderTresholds = new Vector2(m_buttonMaterial.GetFloat("_ColorMinTresholdRatio"), m_buttonMaterial.GetFloat("_ColorMaxTresholdRatio"));
 		}
 		else
@@ -435,6 +438,14 @@ public class SpriteSwapButton : MonoBehaviour, IPointerEnterHandler, IPointerExi
 
 		// We might want to do some visual changes, so lets make sure we swap the status.
 		_ApplyStatusChange();
+	}
+
+	private void OnDestroy()
+	{
+		if (m_biColorShaderTresholds.HasValue && m_buttonMaterial != null)
+		{
+			Destroy(m_buttonMaterial);
+		}
 	}
 
 	public void SetEnability(bool canEnable, bool canClickIfDisabled)
