@@ -46,10 +46,11 @@ public class SpriteSwapButtonPixelPerfect : SpriteSwapButton, ICanvasRaycastFilt
 		// We need to cache the Texture2D, because for some reason we just get the same texture back repeatedly, even
 		// on different sprite swap buttons.
 		var texture = Button.image.sprite.texture;
+		var textureRect = Button.image.sprite.textureRect;
 
 		// Returning if alpha sufficiently height in texture pixel
 		return texture.GetPixel(
-			(int)(normalized.x * texture.width),
-			(int)(normalized.y * texture.height)).a > m_raycastMinAlpha;
+			(int)(textureRect.x + normalized.x * textureRect.width),
+			(int)(textureRect.y + normalized.y * textureRect.height)).a > m_raycastMinAlpha;
 	}
 }
