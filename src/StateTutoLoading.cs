@@ -165,6 +165,7 @@ public class StateTutoLoading : State
 
     private void _OnCourseConfig()
     {
+        GameplayManager.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         var data = TutorialManager.Instance.GetData(m_currentIndex);
 
         AlvaRen.Common.BoatState boatState = new AlvaRen.Common.BoatState();
