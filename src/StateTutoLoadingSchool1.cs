@@ -109,6 +109,7 @@ public class StateTutoLoadingSchool1 : State {
     }
 
     private void _OnCourseConfig() {
+        Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         TutorialManager.StateData? data = TutorialManager.Instance.GetData(m_currentIndex);
 
 		// One BoatState is built for the player, then shifted by 10 units to the right after
