@@ -92,6 +92,7 @@ public class StateTutoLoadingSchool10 : State {
     }
 
     private void _OnCourseConfig() {
+        Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         TutorialManager.StateData? data = TutorialManager.Instance.GetData(m_currentIndex);
 
 		AlvaRen.Common.BoatState boatState = new AlvaRen.Common.BoatState();
