@@ -91,6 +91,7 @@ public class StateTutoLoadingSchool2 : State {
     }
 
     private void _OnCourseConfig() {
+        Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         TutorialManager.StateData? data = TutorialManager.Instance.GetData(m_currentIndex);
 
         AlvaRen.Common.BoatState boatState = new AlvaRen.Common.BoatState();
