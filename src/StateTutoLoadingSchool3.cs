@@ -114,7 +114,7 @@ public class StateTutoLoadingSchool3 : State {
         GameplayManager.Instance.VerifyBuoysStates(((FSM.PrevState as StateTutoBase) != null) ? (FSM.PrevState as StateTutoBase).LegIndex : -1, false, false, true);
 
         // Course setup needs the level config, so it waits for OnLevelConfigChanged when the
-        // config is not loaded yet. That subscription is never removed here.
+        // config is not loaded yet. _OnCourseConfig removes that subscription when it runs.
         if (!GameplayManager.Instance.LevelConfigLoaded) {
             GameplayManager.Instance.OnLevelConfigChanged += _OnCourseConfig;
         } else {
@@ -123,6 +123,7 @@ public class StateTutoLoadingSchool3 : State {
     }
 
     void _OnCourseConfig() {
+        GameplayManager.Instance.OnLevelConfigChanged -= _OnCourseConfig;
 
         TutorialManager.StateData? data = TutorialManager.Instance.GetData(m_currentIndex);
 
