@@ -101,8 +101,8 @@ public class StateTutoLoadingSchool5 : State {
 
         GameplayManager.Instance.VerifyBuoysStates(((FSM.PrevState as StateTutoBase) != null) ? (FSM.PrevState as StateTutoBase).LegIndex : -1, false, false, true);
 
-        // Waits for the level config before placing the boat. The subscription is not removed
-        // here.
+        // Waits for the level config before placing the boat. The subscription is removed when
+        // the handler runs.
         if (!GameplayManager.Instance.LevelConfigLoaded) {
             GameplayManager.Instance.OnLevelConfigChanged += _OnCourseConfig;
         } else {
@@ -111,6 +111,7 @@ public class StateTutoLoadingSchool5 : State {
     }
 
     void _OnCourseConfig() {
+        GameplayManager.Instance.OnLevelConfigChanged -= _OnCourseConfig;
 
         TutorialManager.StateData? data = TutorialManager.Instance.GetData(m_currentIndex);
 
