@@ -131,6 +131,7 @@ public class StateTutoLoadingSchool9 : State
 
 	void _OnCourseConfig()
 	{
+		Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
 		StateData? stateData = TutorialManager.Instance.GetData(m_currentIndex);
 
 		// Init boat states
