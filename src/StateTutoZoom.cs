@@ -19,7 +19,7 @@ public class StateTutoZoom : StateTutoBase
     
     protected override void _StartScenario()
     {
-        // This collider is only a local, and nothing here destroys it. It also supplies the
+        // This collider is only a local, destroyed once the arrows are placed. It supplies the
         // rotation for the start arrows.
         GameObject arrow = GameObject.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialStartLineCollider")) as GameObject;
         StartLineCollision collider = arrow.GetComponent<StartLineCollision>();
@@ -40,6 +40,7 @@ public class StateTutoZoom : StateTutoBase
                 m_arrows.Add(arrow);
             }
         }
+        GameObject.Destroy(collider.gameObject);
 
         if (TutorialPanel.Instance != null)
         {
