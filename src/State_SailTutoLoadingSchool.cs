@@ -134,6 +134,7 @@ public class StateTutoLoadingSchool6 : State
 
     private void _OnCourseConfig()
     {
+        Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         TutorialManager.StateData? data = TutorialManager.Instance.GetData( m_currentIndex );
 
         BoatState lpBoatState = new BoatState();
@@ -409,6 +410,7 @@ public class StateTutoLoadingSchool7 : State
 
     private void _OnCourseConfig()
     {
+        Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         TutorialManager.StateData? data = TutorialManager.Instance.GetData( m_currentIndex );
 
         BoatState lpBoatState = new BoatState();
@@ -692,6 +694,7 @@ public class StateTutoLoadingSchool8 : State
 
     private void _OnCourseConfig()
     {
+        Singleton<GameplayManager>.Instance.OnLevelConfigChanged -= _OnCourseConfig;
         TutorialManager.StateData? data = TutorialManager.Instance.GetData( m_currentIndex );
 
         BoatState lpBoatState = new BoatState();
@@ -740,7 +743,7 @@ public class StateTutoLoadingSchool8 : State
                 lpBoatState,
                 "Autre bateau",
                 1000,
-                TutorialManager.Instance.CurrentGameConfig.Boat,
+                TutorialManager.Instance.BoatConfig_IA,
                 false
             );
 
