@@ -148,11 +148,17 @@ public class StringUtils
         }
 
         StringBuilder sb = new StringBuilder(mainStr);
-        // English picks the suffix from the last digit, e.g. 21 uses rank_suffix_1. Other
+        // English picks the suffix from the last digit, except that ranks ending in 11 to 19 use
+        // rank_suffix_4, e.g. 21 uses rank_suffix_1. Other
         // languages give ranks 1 to 3 their own key and everything else rank_suffix_4.
         if (localizator.CurrentLanguage == SystemLanguage.English)
         {
-            if(rankStr.Substring(rankStr.Length - 1)=="1")
+            if (rankStr.Length > 1 && rankStr[rankStr.Length - 2] == '1')
+            {
+                suffix = localizator.Get("rank_suffix_4", string.Empty, string.Empty);
+                sb.Append(suffix);
+            }
+            else if(rankStr.Substring(rankStr.Length - 1)=="1")
             {
                 suffix = localizator.Get("rank_suffix_1", string.Empty, string.Empty);
                 sb.Append(suffix);
