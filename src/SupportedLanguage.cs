@@ -95,9 +95,12 @@ public struct SupportedLanguage
     }
     if (dict.ContainsKey("systemLanguageCode"))
     {
-      // When parsing fails, TryParse sets the out value to 0; the entry counts as valid only if 0
-      // is not SystemLanguage.Unknown.
-      Enum.TryParse<SystemLanguage>(dict["systemLanguageCode"].ToString().Trim(), out systemLanguage);
+      // When parsing fails, the language is set back to SystemLanguage.Unknown so the entry is
+      // not valid.
+      if (!Enum.TryParse<SystemLanguage>(dict["systemLanguageCode"].ToString().Trim(), out systemLanguage))
+      {
+        systemLanguage = SystemLanguage.Unknown;
+      }
     }
     if (dict.ContainsKey("lc"))
     {
