@@ -50,7 +50,7 @@ public class TestSail : MonoBehaviour
 		float angle = Quaternion.Angle (originalLocalRotation, targetRot);
 		Debug.Log ("Angle difference: " + angle);
 		if (angle > 0) {
-			transform.rotation = Quaternion.Slerp(transform.localRotation, targetRot,Time.deltaTime * 1f);
+			transform.rotation = Quaternion.Slerp(transform.rotation, targetRot,Time.deltaTime * 1f);
 
 
 		}
