@@ -8,9 +8,9 @@ public class TextTimeHelper : TextHelper {
 
 	public void SetTime(float time, bool isTimeDiff = false)
 	{
-		var min = Mathf.FloorToInt(time / 60);
+		var min = Mathf.FloorToInt(Mathf.Abs(time) / 60);
 		// The remainder keeps its fraction: 125.5 gives min 2 and sec 5.5, shown "2:05.500".
-		var sec = time - min * 60;
+		var sec = Mathf.Abs(time) - min * 60;
 		var text =
 			(isTimeDiff ? (time < 0 ? "-" : "+") : string.Empty) +
 			string.Format("{0}:{1}", min.ToString(), string.Format("{0:00.000}", sec));
@@ -26,8 +26,9 @@ public class TextTimeHelper : TextHelper {
         }
         if(time == 0)
         {
-            // Zero clears the label and is never stored, so the next non-zero value always
+            // Zero clears the label and is stored, so the next non-zero value always
             // redraws.
+            lastTimeSaved = 0;
             TextMeshProUGUI.text = string.Empty;
             return;
         }
