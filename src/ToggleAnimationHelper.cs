@@ -30,9 +30,13 @@ public class ToggleAnimationHelper : MonoBehaviour
 
     private void OnEnable()
     {
-        // Every child is hidden in Awake, so nothing shows until the index changes; with no
+        // Every child is hidden in Awake, so the current one is shown here; with no
         // children the modulo divides by zero.
         int seq = Mathf.FloorToInt(Time.time / delayInSeconds) % nbItems; // sequence 
+        for (int i = 0; i < nbItems; i++)
+        {
+            children[i].SetActive(i == seq);
+        }
         prevSeq = seq;
     }
 
