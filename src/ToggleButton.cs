@@ -90,8 +90,12 @@ public class ToggleButton : MonoBehaviour
     //===========================================
     void Awake()
     {
-        // Default is already true, so the setter returns at once; the Toggle hooks come only from
-        // a later change to true.
+        // Default is already true, so the setter returns at once; the Toggle hooks are added here.
+        if (m_isAutoToggle)
+        {
+            m_buttonOn.onClick.AddListener(Toggle);
+            m_buttonOff.onClick.AddListener(Toggle);
+        }
         IsAutoToggle = m_isAutoToggle;
     }
 
