@@ -298,10 +298,11 @@ public class TranslationManager : PlayerPrefsManager<TranslationManager>
           // Changes language again once the list arrives, because an earlier change may have ended
           // up on English when the list was still empty. This is not forced, so with an unchanged
           // server version and the same language it returns early.
-          if(SystemLanguageExtension.IsSupported(Application.systemLanguage, out language))
+          SystemLanguage preferredLanguage = (SystemLanguage)this.GetInt(LanguageKey, (int)Application.systemLanguage);
+          if(SystemLanguageExtension.IsSupported(preferredLanguage, out language))
           {
             // changes language when supported languages are retrieved because it may have failed to load before.
-            ChangeLanguage(Application.systemLanguage);
+            ChangeLanguage(preferredLanguage);
           }
         }
         else
