@@ -310,8 +310,8 @@ public class TutorialHighlightWindAllure : MonoBehaviour
 
 		if (Singleton<UsersManager>.Instance != null && Singleton<UsersManager>.Instance.LocalUser != null)
 		{
-			m_WindSockMain.GetComponent<Image>().enabled = modeDisplayed == displayAllureType.FULL || (modeDisplayed == displayAllureType.LIMITED && (Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees < 112.5f || Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees > -112.5f));
-			m_WindSockMini.GetComponent<Image>().enabled = modeDisplayed == displayAllureType.LIMITED && ((Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees > 112.5f && Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees < 67.5f));
+			m_WindSockMain.GetComponent<Image>().enabled = modeDisplayed == displayAllureType.FULL || (modeDisplayed == displayAllureType.LIMITED && (Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees < 112.5f && Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees > -112.5f));
+			m_WindSockMini.GetComponent<Image>().enabled = modeDisplayed == displayAllureType.LIMITED && ((Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees >= 112.5f || Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees <= -112.5f));
 			// The +90 turns the heading into the dial's frame: a heading of 0 gives 90° on the
 			// dial.
 			m_WindSockRotate.transform.localEulerAngles = new Vector3(0, 0, Singleton<UsersManager>.Instance.LocalUser.BoatData.DisplayedState.Rotation.HeadingDegrees + 90);
