@@ -56,7 +56,7 @@ public class TutorialTipCameraKey : MonoBehaviour
 
         if (m_tutorialTipDesktop != null)
         {
-            m_tutorialTipDesktop.SetActive(false);
+            m_tutorialTipDesktop.SetActive(true);
         }
     }
 }
