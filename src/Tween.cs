@@ -742,9 +742,8 @@ public class Tween
 
                 if ((currentRenderer = renderers[i]) == null)
                     continue;
-                // Only materials that have both _Color and _Tint are changed. Renderers lacking
-                // either one are skipped.
-                if (currentRenderer.material == null || !currentRenderer.material.HasProperty("_Color") || !currentRenderer.material.HasProperty("_Tint"))
+                // Only materials that have _Color are changed. Renderers lacking it are skipped.
+                if (currentRenderer.material == null || !currentRenderer.material.HasProperty("_Color"))
                     continue;
 
                 Color color   = currentRenderer.material.color;
@@ -761,7 +760,7 @@ public class Tween
         if(m_currTime == m_maxTime)
         {
             _finish();
-            return false;
+            return !IsFinished;
         }
         
         return true;
