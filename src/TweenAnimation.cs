@@ -178,6 +178,7 @@ public class TweenAnimation : MonoBehaviour
 		foreach(List<SetupData> list in groups.Values)
 		{
 			list.Sort(_SortSetupData);
+			_SetupSortedSetupData(list);
 		}
 	}
 
@@ -509,7 +510,7 @@ public class TweenAnimation : MonoBehaviour
 			m_remainingDelayTimeS = StartTimeS;
 			if(ShouldSetToOrigOnInit)
 			{
-				Init();
+				Init(m_function, m_origFunctionValue);
 				if(!Reset(false)) return false;
 			}
 			m_isPlaying = true;
@@ -571,8 +572,8 @@ public class TweenAnimation : MonoBehaviour
 			{
 				Renderer render = renderList[i];
 				if(render == null) continue;
-				// Renderers need both _Color and _Tint properties; others are left untouched.
-				if(render.material == null || !render.material.HasProperty("_Color") || !render.material.HasProperty("_Tint")) continue;
+				// Renderers need a _Color property; others are left untouched.
+				if(render.material == null || !render.material.HasProperty("_Color")) continue;
 
 				Color col = render.material.color;
 				// Applies the stored origin alpha, not the value argument, for renderer targets.
