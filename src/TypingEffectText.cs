@@ -84,6 +84,12 @@ public class TypingEffectText : MonoBehaviour
 
 	private void OnEnable()
 	{
+		if (m_partIndex < m_parts.Count)
+		{
+			//Typing was interrupted; the label still holds the partially hidden text, so resume it.
+			return;
+		}
+
 		Content = m_label.text;
 	}
 
