@@ -298,8 +298,8 @@ public struct UserInfos
     }
 
     /// <summary>
-    /// Builds JSON-like text for logs. Values are not escaped, and the output includes the password
-    /// when one is set.
+    /// Builds JSON-like text for logs. Values are not escaped, and the password is masked when
+    /// one is set.
     /// </summary>
     public override string ToString()
     {
@@ -311,7 +311,7 @@ public struct UserInfos
             .AppendFormat(", \"email\" : {0}", !string.IsNullOrEmpty(email) ? string.Format("\"{0}\"", email) : "null")
             .AppendFormat(", \"sex\" : {0}", !string.IsNullOrEmpty(sex) ? string.Format("\"{0}\"", sex) : "null")
             .AppendFormat(", \"nickname\" : {0}", !string.IsNullOrEmpty(nickname) ? string.Format("\"{0}\"", nickname) : "null")
-            .AppendFormat(", \"password\" : {0}", !string.IsNullOrEmpty(password) ? string.Format("\"{0}\"", password) : "null")
+            .AppendFormat(", \"password\" : {0}", !string.IsNullOrEmpty(password) ? "\"***\"" : "null")
             .AppendFormat(", \"surname\" : {0}", !string.IsNullOrEmpty(lastName) ? string.Format("\"{0}\"", lastName) : "null")
             .AppendFormat(", \"firstName\" : {0}", !string.IsNullOrEmpty(firstName) ? string.Format("\"{0}\"", firstName) : "null")
             .AppendFormat(", \"zipCode\" : {0}", !string.IsNullOrEmpty(zipCode) ? string.Format("\"{0}\"", zipCode) : "null")
