@@ -284,9 +284,14 @@ public class UsersManager : Singleton<UsersManager> {
         // Forcing users state termination
         for (int i = this.activeUsers.Count - 1; i >= 0; i--) {
             // Iterates backwards because each removal shifts later indices. Finished users are
-            // only queued, which is why the lists are cleared afterwards; those users are then
-            // dropped without Dispose or OnUserRemoved.
-            this.RemoveUserByIndex(i, shouldDispose);
+            // only queued there, so they are disposed and notified here; the lists are cleared
+            // afterwards.
+            var candidate = this.activeUsers[i];
+            if (!this.RemoveUserByIndex(i, shouldDispose) && candidate != null) {
+                if (shouldDispose) candidate.Dispose();
+                if (candidate == LocalUser) LocalUser = null;
+                if (this.OnUserRemoved != null) this.OnUserRemoved(candidate, candidate.UserRuleState);
+            }
         }
 
         this.activeUsers.Clear();
