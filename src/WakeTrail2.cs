@@ -81,6 +81,7 @@ public class WakeTrail2 : MonoBehaviour
 		int count2 = this.sections.Count;
 		if (count2 < 2)
 		{
+			this.mesh.Clear();
 			return;
 		}
 		if (count != count2)
