@@ -150,7 +150,7 @@ public class WindShadowHelper {
 		} else if (localUser != null && otherUser != null && localUser.BoatData != null && localUser.BoatData.BoatObject != null && otherUser.BoatData != null && otherUser.BoatData.BoatObject != null) {
 			shouldShow = Vector3.Distance(localUser.BoatData.BoatObject.transform.position, otherUser.BoatData.BoatObject.transform.position) < maxWindShadowVisibility;
 		}
-		if (localUser == null && _buoyAsTarget != null) {
+		if (localUser == null && _buoyAsTarget != null && otherUser != null && otherUser.BoatData != null && otherUser.BoatData.BoatObject != null) {
 			shouldShow = Vector3.Distance(_buoyAsTarget.transform.position, otherUser.BoatData.BoatObject.transform.position) < maxWindShadowVisibility;
 		}
 		return shouldShow;
