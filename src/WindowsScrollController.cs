@@ -247,8 +247,12 @@ public class WindowsScrollController : MonoBehaviour
 	public void ClickOnCircle(int index)
 	{
 		CancelInvoke(nameof(this._Next));
-		// Direction is chosen from the index only, so clicking the current bullet slides in the
-		// same window from the left.
+		// Clicking the current bullet keeps the current window in place.
+		if (index == this.m_currWindowIndex)
+		{
+			return;
+		}
+		// Direction is chosen from the index only.
 		GoToWindow(index, index > this.m_currWindowIndex ? 1 : -1);
 	}
 
