@@ -95,7 +95,10 @@ public class FirebaseManager : Singleton<FirebaseManager>
 		if (token != null && !string.IsNullOrEmpty(token.Token))
 		{
 			Debug.LogFormat("Received Registration Token : {0} (copied to clipboard), registering on GameSparks".ColorTo("7a92ff"), token.Token);
-			UniClipboard.SetText(token.Token);
+			if (!GameManager.IsProduction)
+			{
+				UniClipboard.SetText(token.Token);
+			}
 			
 			if (GameManager.Instance != null)
 			{
