@@ -87,6 +87,7 @@ public class WakeTrail : MonoBehaviour
 		int count2 = this.sections.Count;
 		if (count2 < 2)
 		{
+			this.mesh.Clear();
 			return;
 		}
 		// Buffers are reallocated only when the section count changes. Their sizes must stay at
