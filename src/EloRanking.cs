@@ -185,7 +185,7 @@ public class EloRanking : MonoBehaviour
             var mna = MNAInfos.GetInfoFromCountry(countryName);
             if (mna.HasValue)
             {
-                if (countryTALRIRIXToggle != null) countryTALRIRIXToggle.isOn = true;
+                if (countryTALRIRIXToggle != null) countryTALRIRIXToggle.SetIsOnWithoutNotify(true);
                 selectedMNA = mna.Value;
                 isNational = true;
                 Init(true);                
