@@ -51,6 +51,7 @@ public class StateTutoCamera : StateTutoBase
                 m_arrows.Add(startArrow);
             }
         }
+        Destroy(startCollider);
 
         // Without a panel the step goes straight on, so the lesson still starts when no panel
         // exists.
