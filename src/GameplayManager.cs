@@ -845,18 +845,18 @@ public class GameplayManager : Singleton<GameplayManager>
 
                 // The 100000 start values mean a boat farther than that is never picked as
                 // nearest. Each index stays -1 when its sector is empty.
-                float distMin = 100000;
-                float distMin2 = 100000;
-                float distMin3 = 100000;
-                float distMin4 = 100000;
-                float distMin5 = 100000;
-                float distMin6 = 100000;
-                int i2 = -1;
-                int g2 = -1;
-                int j2 = -1;
-                int h2 = -1;
-                int k2 = -1;
-                int l2 = -1;
+                float frontLNearestDist = 100000;
+                float frontRNearestDist = 100000;
+                float rightNearestDist = 100000;
+                float backLNearestDist = 100000;
+                float backRNearestDist = 100000;
+                float leftNearestDist = 100000;
+                int frontLNearestIndex = -1;
+                int frontRNearestIndex = -1;
+                int rightNearestIndex = -1;
+                int backRNearestIndex = -1;
+                int backLNearestIndex = -1;
+                int leftNearestIndex = -1;
                 float diff;
                 int count = frontL.Count;
 
@@ -864,10 +864,10 @@ public class GameplayManager : Singleton<GameplayManager>
                 {
                     diff = Vector3.Distance(boatPos,
                         frontL[i].BoatData.DisplayedState.Advance.Position.ToUnityPosition());
-                    if (diff < distMin)
+                    if (diff < frontLNearestDist)
                     {
-                        distMin = diff;
-                        i2 = i;
+                        frontLNearestDist = diff;
+                        frontLNearestIndex = i;
                     }
                 }
                 count = frontR.Count;
@@ -875,10 +875,10 @@ public class GameplayManager : Singleton<GameplayManager>
                 {
                     diff = Vector3.Distance(boatPos,
                         frontR[i].BoatData.DisplayedState.Advance.Position.ToUnityPosition());
-                    if (diff < distMin2)
+                    if (diff < frontRNearestDist)
                     {
-                        distMin2 = diff;
-                        g2 = i;
+                        frontRNearestDist = diff;
+                        frontRNearestIndex = i;
                     }
                 }
                 count = left.Count;
@@ -886,10 +886,10 @@ public class GameplayManager : Singleton<GameplayManager>
                 {
                     diff = Vector3.Distance(boatPos,
                         left[i].BoatData.DisplayedState.Advance.Position.ToUnityPosition());
-                    if (diff < distMin6)
+                    if (diff < leftNearestDist)
                     {
-                        distMin6 = diff;
-                        l2 = i;
+                        leftNearestDist = diff;
+                        leftNearestIndex = i;
                     }
                 }
                 count = right.Count;
@@ -897,10 +897,10 @@ public class GameplayManager : Singleton<GameplayManager>
                 {
                     diff = Vector3.Distance(boatPos,
                         right[i].BoatData.DisplayedState.Advance.Position.ToUnityPosition());
-                    if (diff < distMin3)
+                    if (diff < rightNearestDist)
                     {
-                        distMin3 = diff;
-                        j2 = i;
+                        rightNearestDist = diff;
+                        rightNearestIndex = i;
                     }
                 }
                 count = backL.Count;
@@ -908,10 +908,10 @@ public class GameplayManager : Singleton<GameplayManager>
                 {
                     diff = Vector3.Distance(boatPos,
                         backL[i].BoatData.DisplayedState.Advance.Position.ToUnityPosition());
-                    if (diff < distMin4)
+                    if (diff < backLNearestDist)
                     {
-                        distMin4 = diff;
-                        k2 = i;
+                        backLNearestDist = diff;
+                        backLNearestIndex = i;
                     }
                 }
                 count = backR.Count;
@@ -919,10 +919,10 @@ public class GameplayManager : Singleton<GameplayManager>
                 {
                     diff = Vector3.Distance(boatPos,
                         backR[i].BoatData.DisplayedState.Advance.Position.ToUnityPosition());
-                    if (diff < distMin5)
+                    if (diff < backRNearestDist)
                     {
-                        distMin5 = diff;
-                        h2 = i;
+                        backRNearestDist = diff;
+                        backRNearestIndex = i;
                     }
                 }
 
@@ -934,7 +934,7 @@ public class GameplayManager : Singleton<GameplayManager>
                     {
                         // i != nearest index, so every boat except the closest in the sector gets
                         // true.
-                        boat.UpdatePriorityMarker(i != i2, showInTimeTrial);
+                        boat.UpdatePriorityMarker(i != frontLNearestIndex, showInTimeTrial);
                     }
                 }
                 count = frontR.Count;
@@ -943,7 +943,7 @@ public class GameplayManager : Singleton<GameplayManager>
                     Boat boat = frontR[i].BoatData.BoatObject;
                     if (boat != null)
                     {
-                        boat.UpdatePriorityMarker(i != g2, showInTimeTrial);
+                        boat.UpdatePriorityMarker(i != frontRNearestIndex, showInTimeTrial);
                     }
                 }
                 count = left.Count;
@@ -952,7 +952,7 @@ public class GameplayManager : Singleton<GameplayManager>
                     Boat boat = left[i].BoatData.BoatObject;
                     if (boat != null)
                     {
-                        boat.UpdatePriorityMarker(i != l2, showInTimeTrial);
+                        boat.UpdatePriorityMarker(i != leftNearestIndex, showInTimeTrial);
                     }
                 }
                 count = right.Count;
@@ -961,7 +961,7 @@ public class GameplayManager : Singleton<GameplayManager>
                     Boat boat = right[i].BoatData.BoatObject;
                     if (boat != null)
                     {
-                        boat.UpdatePriorityMarker(i != j2, showInTimeTrial);
+                        boat.UpdatePriorityMarker(i != rightNearestIndex, showInTimeTrial);
                     }
                 }
                 count = backL.Count;
@@ -970,7 +970,7 @@ public class GameplayManager : Singleton<GameplayManager>
                     Boat boat = backL[i].BoatData.BoatObject;
                     if (boat != null)
                     {
-                        boat.UpdatePriorityMarker(i != k2, showInTimeTrial);
+                        boat.UpdatePriorityMarker(i != backLNearestIndex, showInTimeTrial);
                     }
                 }
                 count = backR.Count;
@@ -979,7 +979,7 @@ public class GameplayManager : Singleton<GameplayManager>
                     Boat boat = backR[i].BoatData.BoatObject;
                     if (boat != null)
                     {
-                        boat.UpdatePriorityMarker(i != h2, showInTimeTrial);
+                        boat.UpdatePriorityMarker(i != backRNearestIndex, showInTimeTrial);
                     }
                 }
 
