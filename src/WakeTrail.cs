@@ -53,12 +53,12 @@ public class WakeTrail : MonoBehaviour
 		// example, a 30° heel and a 1 unit gap shift x by about 0.577.
 		if (this.wakeTransformPosition.y != this.forcedHeight)
 		{
-			float num = Mathf.Tan(this.lastUpdatedHeel * 3.1415927f / 180f) * Mathf.Abs(this.wakeTransformPosition.y - this.forcedHeight);
-			this.wakeTransformPosition.x = this.wakeTransformPosition.x - num;
+			float heelShiftX = Mathf.Tan(this.lastUpdatedHeel * 3.1415927f / 180f) * Mathf.Abs(this.wakeTransformPosition.y - this.forcedHeight);
+			this.wakeTransformPosition.x = this.wakeTransformPosition.x - heelShiftX;
 			this.wakeTransformPosition.y = this.forcedHeight;
 		}
 		this.now = Time.time;
-		int count = this.sections.Count;
+		int oldSectionCount = this.sections.Count;
 		// Newest sections are at index 0, so expired sections are removed from the end.
 		while (this.sections.Count > 0 && this.now > this.sections[this.sections.Count - 1].time + this.time)
 		{
@@ -84,82 +84,82 @@ public class WakeTrail : MonoBehaviour
 				this.sections.Insert(0, wakeTrailSection);
 			}
 		}
-		int count2 = this.sections.Count;
-		if (count2 < 2)
+		int sectionCount = this.sections.Count;
+		if (sectionCount < 2)
 		{
 			this.mesh.Clear();
 			return;
 		}
 		// Buffers are reallocated only when the section count changes. Their sizes must stay at
 		// count * 2.
-		if (count != count2)
+		if (oldSectionCount != sectionCount)
 		{
 			this.mesh.Clear();
-			int num2 = count2 * 2;
-			this.vertices = new Vector3[num2];
-			this.colors = new Color[num2];
-			this.uv = new Vector2[num2];
+			int vertexCount = sectionCount * 2;
+			this.vertices = new Vector3[vertexCount];
+			this.colors = new Color[vertexCount];
+			this.uv = new Vector2[vertexCount];
 		}
-		WakeTrail.WakeTrailSection wakeTrailSection2 = this.sections[0];
+		WakeTrail.WakeTrailSection section = this.sections[0];
 		Matrix4x4 worldToLocalMatrix = this.wakeTransform.worldToLocalMatrix;
-		count2 = this.sections.Count;
-		float num3 = 0f;
-		float num4 = 0f;
-		float num5 = 1f / (float)count2;
-		float num6 = num5 * this.m_tilingV;
-		int num7 = 0;
-		int num8 = 1;
-		float num9 = this.objectSize * 0.5f;
-		for (int i = 0; i < count2; i++)
+		sectionCount = this.sections.Count;
+		float uvV = 0f;
+		float colorT = 0f;
+		float colorStep = 1f / (float)sectionCount;
+		float uvStep = colorStep * this.m_tilingV;
+		int writeIndex = 0;
+		int vertexIndex = 1;
+		float halfObjectSize = this.objectSize * 0.5f;
+		for (int i = 0; i < sectionCount; i++)
 		{
-			wakeTrailSection2 = this.sections[i];
-			Vector3 upDir = wakeTrailSection2.upDir;
-			float num10 = this.startTrailSize;
-			if (this.now - wakeTrailSection2.time > 0f)
+			section = this.sections[i];
+			Vector3 upDir = section.upDir;
+			float trailSize = this.startTrailSize;
+			if (this.now - section.time > 0f)
 			{
 				// Width grows by one startTrailSize unit per second of age. For example,
 				// startTrailSize 2 at 1.5 s old gives 3.5.
-				num10 = this.startTrailSize + this.now - wakeTrailSection2.time;
+				trailSize = this.startTrailSize + this.now - section.time;
 			}
-			Vector3 vector = upDir * num9 * num10;
-			this.vertices[num7] = worldToLocalMatrix.MultiplyPoint3x4(wakeTrailSection2.point - vector);
-			this.vertices[num8] = worldToLocalMatrix.MultiplyPoint3x4(wakeTrailSection2.point + vector);
-			this.uv[num7].x = 0f;
-			this.uv[num7].y = num3;
-			this.uv[num8].x = 1f;
+			Vector3 edgeOffset = upDir * halfObjectSize * trailSize;
+			this.vertices[writeIndex] = worldToLocalMatrix.MultiplyPoint3x4(section.point - edgeOffset);
+			this.vertices[vertexIndex] = worldToLocalMatrix.MultiplyPoint3x4(section.point + edgeOffset);
+			this.uv[writeIndex].x = 0f;
+			this.uv[writeIndex].y = uvV;
+			this.uv[vertexIndex].x = 1f;
 			// The right edge is offset by one V step, which skews the texture along the ribbon.
-			this.uv[num8].y = num3 + num6;
+			this.uv[vertexIndex].y = uvV + uvStep;
 			if (this.alphaInterpolation)
 			{
-				this.interpolatedColor = new Color(this.startColor.r, this.startColor.g, this.startColor.b, num4);
-				this.interpolatedColor.a = Mathf.Lerp(this.startColor.a, this.endColor.a, num4);
+				this.interpolatedColor = new Color(this.startColor.r, this.startColor.g, this.startColor.b, colorT);
+				this.interpolatedColor.a = Mathf.Lerp(this.startColor.a, this.endColor.a, colorT);
 			}
 			else
 			{
-				this.interpolatedColor = Color.Lerp(this.startColor, this.endColor, num4);
+				this.interpolatedColor = Color.Lerp(this.startColor, this.endColor, colorT);
 			}
-			this.colors[num7] = this.interpolatedColor;
-			this.colors[num8] = this.interpolatedColor;
-			num7 += 2;
-			num8 += 2;
-			num3 += num6;
-			num4 += num5;
+			this.colors[writeIndex] = this.interpolatedColor;
+			this.colors[vertexIndex] = this.interpolatedColor;
+			writeIndex += 2;
+			vertexIndex += 2;
+			uvV += uvStep;
+			colorT += colorStep;
 		}
-		int num11 = count2 - 1;
-		this.triangles = new int[num11 * 6];
-		num7 = 0;
-		num8 = 0;
+		int quadCount = sectionCount - 1;
+		this.triangles = new int[quadCount * 6];
+		writeIndex = 0;
+		vertexIndex = 0;
 		// Two triangles per quad, joining section j (vertices 2j, 2j+1) to section j+1.
-		for (int j = 0; j < num11; j++)
+		for (int j = 0; j < quadCount; j++)
 		{
-			this.triangles[num7] = num8;
-			this.triangles[num7 + 1] = num8 + 1;
-			this.triangles[num7 + 2] = num8 + 2;
-			this.triangles[num7 + 3] = num8 + 2;
-			this.triangles[num7 + 4] = num8 + 1;
-			this.triangles[num7 + 5] = num8 + 3;
-			num7 += 6;
-			num8 += 2;
+			this.triangles[writeIndex] = vertexIndex;
+			this.triangles[writeIndex + 1] = vertexIndex + 1;
+			this.triangles[writeIndex + 2] = vertexIndex + 2;
+			this.triangles[writeIndex + 3] = vertexIndex + 2;
+			this.triangles[writeIndex + 4] = vertexIndex + 1;
+			this.triangles[writeIndex + 5] = vertexIndex + 3;
+			writeIndex += 6;
+			vertexIndex += 2;
 		}
 		// Vertices are assigned before triangles, so no index refers past the vertex array.
 		this.mesh.vertices = this.vertices;

@@ -37,23 +37,23 @@ public class WakeTrail2 : MonoBehaviour
 		}
 		this.wakeTransform.localPosition = this.originalLocalPosition;
 		Vector3 position = this.wakeTransform.position;
-		float y = this.referenceTop.position.y;
-		float y2 = this.referenceBot.position.y;
+		float topY = this.referenceTop.position.y;
+		float botY = this.referenceBot.position.y;
 		// The mesh is hidden unless the reference span straddles forcedHeight. Hiding also clears
 		// the history.
-		if (y2 > this.forcedHeight || y < this.forcedHeight)
+		if (botY > this.forcedHeight || topY < this.forcedHeight)
 		{
 			this.HideMesh();
 			return;
 		}
 		// The fraction along bot→top at forcedHeight. For example, bot -1, top 1 and height 0.02
 		// give 0.51. When the span is flat it divides by zero.
-		float num = (this.forcedHeight - y2) / (y - y2);
-		num = Mathf.Min(1f, Mathf.Max(0f, num));
-		position = Vector3.Lerp(this.referenceBot.position, this.referenceTop.position, num);
-		float num2 = Time.time;
-		int count = this.sections.Count;
-		while (this.sections.Count > 0 && num2 > this.sections[this.sections.Count - 1].time + this.time)
+		float heightFraction = (this.forcedHeight - botY) / (topY - botY);
+		heightFraction = Mathf.Min(1f, Mathf.Max(0f, heightFraction));
+		position = Vector3.Lerp(this.referenceBot.position, this.referenceTop.position, heightFraction);
+		float now = Time.time;
+		int oldSectionCount = this.sections.Count;
+		while (this.sections.Count > 0 && now > this.sections[this.sections.Count - 1].time + this.time)
 		{
 			this.sections.RemoveAt(this.sections.Count - 1);
 		}
@@ -74,79 +74,79 @@ public class WakeTrail2 : MonoBehaviour
 				// The half-width direction is stored per section, so later changes to objectSize
 				// do not affect existing points.
 				wakeTrailSection.scaledUpDir = wakeTrailSection.upDir * this.objectSize * 0.5f;
-				wakeTrailSection.time = num2;
+				wakeTrailSection.time = now;
 				this.sections.Insert(0, wakeTrailSection);
 			}
 		}
-		int count2 = this.sections.Count;
-		if (count2 < 2)
+		int sectionCount = this.sections.Count;
+		if (sectionCount < 2)
 		{
 			this.mesh.Clear();
 			return;
 		}
-		if (count != count2)
+		if (oldSectionCount != sectionCount)
 		{
 			this.mesh.Clear();
-			int num3 = count2 * 2;
-			this.vertices = new Vector3[num3];
-			this.colors = new Color[num3];
-			this.uv = new Vector2[num3];
+			int vertexCount = sectionCount * 2;
+			this.vertices = new Vector3[vertexCount];
+			this.colors = new Color[vertexCount];
+			this.uv = new Vector2[vertexCount];
 		}
-		WakeTrail2.WakeTrailSection wakeTrailSection2 = this.sections[0];
+		WakeTrail2.WakeTrailSection section = this.sections[0];
 		Matrix4x4 worldToLocalMatrix = this.wakeTransform.worldToLocalMatrix;
-		count2 = this.sections.Count;
-		float num4 = 0f;
-		float num5 = 0f;
-		float num6 = 1f / (float)count2;
-		float num7 = num6 * this.m_tilingV;
-		int num8 = 0;
-		int num9 = 1;
-		for (int i = 0; i < count2; i++)
+		sectionCount = this.sections.Count;
+		float uvV = 0f;
+		float colorT = 0f;
+		float colorStep = 1f / (float)sectionCount;
+		float uvStep = colorStep * this.m_tilingV;
+		int writeIndex = 0;
+		int vertexIndex = 1;
+		for (int i = 0; i < sectionCount; i++)
 		{
-			wakeTrailSection2 = this.sections[i];
-			float num10 = this.startTrailSize;
-			if (num2 - wakeTrailSection2.time > 0f)
+			section = this.sections[i];
+			float trailSize = this.startTrailSize;
+			if (now - section.time > 0f)
 			{
-				num10 = this.startTrailSize + num2 - wakeTrailSection2.time;
+				trailSize = this.startTrailSize + now - section.time;
 			}
 			// Width is scaled by startTrailSize plus the section's age in seconds.
-			Vector3 vector = wakeTrailSection2.scaledUpDir * num10;
-			this.vertices[num8] = worldToLocalMatrix.MultiplyPoint3x4(wakeTrailSection2.point - vector);
-			this.vertices[num9] = worldToLocalMatrix.MultiplyPoint3x4(wakeTrailSection2.point + vector);
-			this.uv[num8].x = 0f;
-			this.uv[num8].y = num4;
-			this.uv[num9].x = 1f;
-			this.uv[num9].y = num4 + num7;
+			Vector3 edgeOffset = section.scaledUpDir * trailSize;
+			this.vertices[writeIndex] = worldToLocalMatrix.MultiplyPoint3x4(section.point - edgeOffset);
+			this.vertices[vertexIndex] = worldToLocalMatrix.MultiplyPoint3x4(section.point + edgeOffset);
+			this.uv[writeIndex].x = 0f;
+			this.uv[writeIndex].y = uvV;
+			this.uv[vertexIndex].x = 1f;
+			this.uv[vertexIndex].y = uvV + uvStep;
 			if (this.alphaInterpolation)
 			{
-				this.interpolatedColor = new Color(this.startColor.r, this.startColor.g, this.startColor.b, num5);
-				this.interpolatedColor.a = Mathf.Lerp(this.startColor.a, this.endColor.a, num5);
+				this.interpolatedColor = new Color(this.startColor.r, this.startColor.g, this.startColor.b, colorT);
+				this.interpolatedColor.a = Mathf.Lerp(this.startColor.a, this.endColor.a, colorT);
 			}
 			else
 			{
-				this.interpolatedColor = Color.Lerp(this.startColor, this.endColor, num5);
+				this.interpolatedColor = Color.Lerp(this.startColor, this.endColor, colorT);
 			}
-			this.colors[num8] = this.interpolatedColor;
-			this.colors[num9] = this.interpolatedColor;
-			num8 += 2;
-			num9 += 2;
-			num4 += num7;
-			num5 += num6;
+			this.colors[writeIndex] = this.interpolatedColor;
+			this.colors[vertexIndex] = this.interpolatedColor;
+			writeIndex += 2;
+			vertexIndex += 2;
+			uvV += uvStep;
+			colorT += colorStep;
 		}
-		int num11 = count2 - 1;
-		this.triangles = new int[num11 * 6];
-		num8 = 0;
-		num9 = 0;
-		for (int j = 0; j < num11; j++)
+		int quadCount = sectionCount - 1;
+		this.triangles = new int[quadCount * 6];
+		writeIndex = 0;
+		vertexIndex = 0;
+		for (int j = 0; j < quadCount; j++)
 		{
-			this.triangles[num8] = num9;
-			this.triangles[num8 + 1] = num9 + 1;
-			this.triangles[num8 + 2] = num9 + 2;
-			this.triangles[num8 + 3] = num9 + 2;
-			this.triangles[num8 + 4] = num9 + 1;
-			this.triangles[num8 + 5] = num9 + 3;
-			num8 += 6;
-			num9 += 2;
+			this.triangles[writeIndex] = vertexIndex;
+			this.triangles[writeIndex + 1] = vertexIndex + 1;
+			this.triangles[writeIndex + 2] = vertexIndex + 2;
+			this.triangles[writeIndex + 3] = vertexIndex + 2;
+			this.triangles[writeIndex + 4] = vertexIndex + 1;
+			this.triangles[writeIndex + 5] = vertexIndex + 3;
+			writeIndex += 6;
+			vertexIndex += 2;
 		}
 		this.mesh.vertices = this.vertices;
 		this.mesh.colors = this.colors;
