@@ -399,8 +399,8 @@ public class MarinaManager : Singleton<MarinaManager> {
             return;
 
         // Check if current pontoon boat is in setup (condition for applying decoration)
-		BoatDecoration boatDecCoMa = null;
-		BoatDecoration boatDecCu = null;
+		BoatDecoration marinaBoatDecoration = null;
+		BoatDecoration customerBoatDecoration = null;
 
 		MarinaBoatListManager.Data? data = this.GetCurrentBoatData();
         BoatSetupData boatSetup;
@@ -436,19 +436,19 @@ public class MarinaManager : Singleton<MarinaManager> {
         }
 
 		List<BoatDecoration> boatDecorationList = new List<BoatDecoration>();
-		boatDecCoMa = CurrentBoatDecoration;
-		if(boatDecCoMa != null)
+		marinaBoatDecoration = CurrentBoatDecoration;
+		if(marinaBoatDecoration != null)
 		{
-			boatDecorationList.Add(boatDecCoMa);
+			boatDecorationList.Add(marinaBoatDecoration);
 		}
 
 		MarinaCustomerManager customerManager = Singleton<MarinaCustomerManager>.Instance;
 		if(customerManager != null)
 		{
-			boatDecCu = customerManager.CurrentBoatDecoration;
-			if(boatDecCu != null)
+			customerBoatDecoration = customerManager.CurrentBoatDecoration;
+			if(customerBoatDecoration != null)
 			{
-				boatDecorationList.Add(boatDecCu);
+				boatDecorationList.Add(customerBoatDecoration);
 			}
 		}
 
