@@ -460,8 +460,8 @@ namespace AlvaRen.Common
 					return BoatEngineUtils.Evaluate(twaDegrees, vpp.SpeedKnotsOverTwaDegrees) * twsKnots / vpp.SpeedRefKnots;
 				}
 
-				BoatConfig.SailSetup.VppSetup updp = vpps[0];
-				BoatConfig.SailSetup.VppSetup utdp = vpps[1];
+				BoatConfig.SailSetup.VppSetup lowerVpp = vpps[0];
+				BoatConfig.SailSetup.VppSetup upperVpp = vpps[1];
 				int i = 0;
 				// The last polar's reference exceeds twsKnots here, so a bracketing pair is always
 				// found.
@@ -470,18 +470,18 @@ namespace AlvaRen.Common
 					vpp = vpps[i];
 					if (vpp.SpeedRefKnots > twsKnots)
 					{
-						utdp = vpp;
-						updp = vpps[i - 1];
+						upperVpp = vpp;
+						lowerVpp = vpps[i - 1];
 						break;
 					}
 				}
 
-				float speedUpdp = BoatEngineUtils.Evaluate(twaDegrees, updp.SpeedKnotsOverTwaDegrees);
-				float speedUtdp = BoatEngineUtils.Evaluate(twaDegrees, utdp.SpeedKnotsOverTwaDegrees);
+				float lowerSpeed = BoatEngineUtils.Evaluate(twaDegrees, lowerVpp.SpeedKnotsOverTwaDegrees);
+				float upperSpeed = BoatEngineUtils.Evaluate(twaDegrees, upperVpp.SpeedKnotsOverTwaDegrees);
 
 				// Blends the two bracketing polars. Example: refs 10 and 20 with tws 15 takes the
 				// midpoint.
-				return Mathf.LerpUnclamped(speedUpdp, speedUtdp, (twsKnots - updp.SpeedRefKnots) / (utdp.SpeedRefKnots - updp.SpeedRefKnots));
+				return Mathf.LerpUnclamped(lowerSpeed, upperSpeed, (twsKnots - lowerVpp.SpeedRefKnots) / (upperVpp.SpeedRefKnots - lowerVpp.SpeedRefKnots));
 			}
 		}
 
