@@ -177,13 +177,13 @@ public class MarinaCustomerManager : Singleton<MarinaCustomerManager>
             lodGroup.enabled = false;
             
             // get LODs
-            LOD[] lODs = lodGroup.GetLODs();
+            LOD[] lods = lodGroup.GetLODs();
 
             // organize
-            List<Renderer> LODse0_renderers = new List<Renderer>(lODs[0].renderers);
+            List<Renderer> lod0Renderers = new List<Renderer>(lods[0].renderers);
             // Indexing LOD 1 and 2 requires the prefab's LOD group to have at least three levels.
-            List<Renderer> LODse1_renderers = new List<Renderer>(lODs[1].renderers);
-            List<Renderer> LODse2_renderers = new List<Renderer>(lODs[2].renderers);
+            List<Renderer> lod1Renderers = new List<Renderer>(lods[1].renderers);
+            List<Renderer> lod2Renderers = new List<Renderer>(lods[2].renderers);
             // gather bounds
             MeshRenderer[] meshRenderers = m_boatCopy.GetComponentsInChildren<MeshRenderer>();
 
@@ -226,7 +226,7 @@ public class MarinaCustomerManager : Singleton<MarinaCustomerManager>
                             // A renderer in LOD0 or in no LOD at all is shown; one only in LOD1 or
                             // LOD2 is hidden, so only the highest detail appears with the group
                             // disabled.
-                            mr.enabled = LODse0_renderers.Contains(mr) || !LODse1_renderers.Contains(mr) && !LODse2_renderers.Contains(mr);
+                            mr.enabled = lod0Renderers.Contains(mr) || !lod1Renderers.Contains(mr) && !lod2Renderers.Contains(mr);
                         }
                         
                         // extend bounds
