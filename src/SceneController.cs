@@ -575,10 +575,10 @@ public class SceneController : MonoBehaviour
             currDelays += m_moveTweenSetup.DelayBetweenLayers;
             currTimeS -= m_moveTweenSetup.DelayBetweenLayers;
         }
-        int numImagesRight = numImagesLeft + m_imagesRight.Length;
+        int numImagesTotal = numImagesLeft + m_imagesRight.Length;
         currTimeS = m_moveTweenSetup.TimeS;
         currDelays = m_moveTweenSetup.DelayS;
-        for (int i = numImagesRight - 1; i >= numImagesLeft; --i)
+        for (int i = numImagesTotal - 1; i >= numImagesLeft; --i)
         {
             m_moveTweens[i].TweenPos(origPositionRight, Vector3.zero, m_moveTweenSetup.TransitionFadeIn, currTimeS, currDelays, true);
             currDelays += m_moveTweenSetup.DelayBetweenLayers;
@@ -618,10 +618,10 @@ public class SceneController : MonoBehaviour
             currDelays += m_moveTweenSetup.DelayBetweenLayers;
             currTimeS -= m_moveTweenSetup.DelayBetweenLayers;
         }
-        int numImagesRight = numImagesLeft + m_imagesRight.Length;
+        int numImagesTotal = numImagesLeft + m_imagesRight.Length;
         currTimeS = m_moveTweenSetup.TimeS;
         currDelays = m_moveTweenSetup.DelayS;
-        for (int i = numImagesLeft; i < numImagesRight; ++i)
+        for (int i = numImagesLeft; i < numImagesTotal; ++i)
         {
             m_moveTweens[i].TweenPos(Vector3.zero, targetPositionRight, m_moveTweenSetup.TransitionFadeOut, currTimeS, currDelays, true);
             currDelays += m_moveTweenSetup.DelayBetweenLayers;
