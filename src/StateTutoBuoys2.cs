@@ -39,9 +39,9 @@ public class StateTutoBuoys2 : StateTutoBase
         colliderCenter.Setup(LegCollision.Side.Center, legGate, courseWidth, _OnLegValidated);
             
         m_legLineColliderLeft = (GameObject)UnityEngine.Object.Instantiate(legLineCollidersPrefab);
-        LegCollision colliderLeft = m_legLineColliderLeft.GetComponent<LegCollision>();
-        // Stored in the left field but set up as TutoRight; only the Side value decides the zone.
-        colliderLeft.Setup(LegCollision.Side.TutoRight, legGate, courseWidth, _OnForbiddenZoneReached);
+        LegCollision colliderTutoRight = m_legLineColliderLeft.GetComponent<LegCollision>();
+        // The left field holds the TutoRight collider; only the Side value decides the zone.
+        colliderTutoRight.Setup(LegCollision.Side.TutoRight, legGate, courseWidth, _OnForbiddenZoneReached);
         
         if (colliderCenter.ColliderSide == LegCollision.Side.Gate)
         {
