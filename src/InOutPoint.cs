@@ -773,10 +773,10 @@ public class InOutPoint : MonoBehaviour
         int limitAttempCount = 0;
         int maxAttempCount = Mathf.FloorToInt(360f / Mathf.Abs(offsetAngle));
 
-        float foundZangle;
-        while (limitAttempCount < maxAttempCount && !float.IsNaN(foundZangle = _HasCloseAngleZValue(siblingZAngles, zAngle, offsetAngle)))
+        float closeZAngle;
+        while (limitAttempCount < maxAttempCount && !float.IsNaN(closeZAngle = _FindCloseAngleZValue(siblingZAngles, zAngle, offsetAngle)))
         {
-            zAngle = foundZangle + addOffsetAngle;
+            zAngle = closeZAngle + addOffsetAngle;
             limitAttempCount++;
         }
 
@@ -787,7 +787,7 @@ public class InOutPoint : MonoBehaviour
     /// Returns the first value closer than offsetAngle to zValue, or NaN if none. Compares raw
     /// Euler values, so 359 and 1 do not count as close.
     /// </summary>
-    private float _HasCloseAngleZValue(List<float> zValues, float zValue, float offsetAngle)
+    private float _FindCloseAngleZValue(List<float> zValues, float zValue, float offsetAngle)
     {
         int nbValues = zValues.Count;
         float controlValue;
