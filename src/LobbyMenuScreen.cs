@@ -502,10 +502,10 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
             }
 
             // The full-lootbox warning is shown until the player accepts it once (the PlayerPrefs
-            // flag). Accepting continues through _HasAcceptedNoBarrel.
+            // flag). Accepting continues through _OnFullBidonsPopupAccepted.
             if (GameSparksManager.Instance.playerDetails.IsFullOfLootbox() && !activeRaceInfo.isVirtualRace && PlayerPrefs.GetInt("accepted_full_bidons_warning", 0) == 0)
             {
-                LobbyPopupsOverlayManager.Instance.ShowPopupFullBidons(_HasAcceptedNoBarrel);
+                LobbyPopupsOverlayManager.Instance.ShowPopupFullBidons(_OnFullBidonsPopupAccepted);
             }
             else
             {
@@ -514,7 +514,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
                     NavigationHelpManager.Instance.InitHelpers(NavHelpType.ALL);
                 }
 
-                // This step is shared with _HasAcceptedNoBarrel: arm the debounce, then move on to
+                // This step is shared with _OnFullBidonsPopupAccepted: arm the debounce, then move on to
                 // the password check.
                 clickAuthorizedFrom = Time.realtimeSinceStartup + doubleClickDelay;
                 _CheckPasswordNeeded();
@@ -522,7 +522,7 @@ public class LobbyMenuScreen : Singleton<LobbyMenuScreen>
         }
     }
 
-    private void _HasAcceptedNoBarrel()
+    private void _OnFullBidonsPopupAccepted()
     {
         clickAuthorizedFrom = Time.realtimeSinceStartup + doubleClickDelay;
         _CheckPasswordNeeded();
