@@ -70,7 +70,7 @@ public class OffscreenTargetMarker : MonoBehaviour
                 visualRoot.SetActive(false);
             }
             else
-                StartCoroutine(_ShouldActivateRootNextFrame());
+                StartCoroutine(_ActivateRootNextFrame());
         }
     }
 
@@ -228,7 +228,7 @@ public class OffscreenTargetMarker : MonoBehaviour
         }
     }
 
-    System.Collections.IEnumerator _ShouldActivateRootNextFrame()
+    System.Collections.IEnumerator _ActivateRootNextFrame()
     {
         yield return new WaitForEndOfFrame();
 
