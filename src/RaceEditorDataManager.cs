@@ -1366,8 +1366,8 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
     /// </summary>
     private bool _SetFinishLegLineData(RaceEditorLegLine finishLegLine)
     {
-        BeaconData bData;
-        MarkData mData;
+        BeaconData stbdBeacon;
+        MarkData stbdBeaconMark;
 
         RaceEditorBasinOutline basin = Singleton<RaceEditorBasinOutline>.Instance;
         if (basin == null) {
@@ -1380,48 +1380,48 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
         int index;
         float radius = _BuoysRadius;
         // Starboard comity beacon
-        bData = new BeaconData();
-        bData.Id = m_beaconData.Count + 1;
-        bData.IsComity = false;
-        bData.Type = "start";
-        bData.Radius = radius;
-        bData.Position.x = runtimeHandleWithRotation.WorldPositionLeft.x;
-        bData.Position.y = basin.SizeMeter - runtimeHandleWithRotation.WorldPositionLeft.z;
+        stbdBeacon = new BeaconData();
+        stbdBeacon.Id = m_beaconData.Count + 1;
+        stbdBeacon.IsComity = false;
+        stbdBeacon.Type = "start";
+        stbdBeacon.Radius = radius;
+        stbdBeacon.Position.x = runtimeHandleWithRotation.WorldPositionLeft.x;
+        stbdBeacon.Position.y = basin.SizeMeter - runtimeHandleWithRotation.WorldPositionLeft.z;
         // BeaconData.Equals ignores Id, so a gate placed on the start line's exact positions
         // reuses beacons 1 and 2 instead of adding new ones.
-        if ((index = m_beaconData.IndexOf(bData)) < 0) {
-            m_beaconData.Add(bData);
+        if ((index = m_beaconData.IndexOf(stbdBeacon)) < 0) {
+            m_beaconData.Add(stbdBeacon);
         } else {
-            bData = m_beaconData[index];
+            stbdBeacon = m_beaconData[index];
         }
         // Port comity beacon
-        BeaconData bData2 = new BeaconData();
-        bData2.Id = m_beaconData.Count + 1;
-        bData2.IsComity = true;
-        bData2.Type = "start";
-        bData2.Radius = _BuoysRadius;
-        bData2.Position.x = runtimeHandleWithRotation.WorldPositionRight.x;
-        bData2.Position.y = basin.SizeMeter - runtimeHandleWithRotation.WorldPositionRight.z;
-        if ((index = m_beaconData.IndexOf(bData2)) < 0) {
-            m_beaconData.Add(bData2);
+        BeaconData portBeacon = new BeaconData();
+        portBeacon.Id = m_beaconData.Count + 1;
+        portBeacon.IsComity = true;
+        portBeacon.Type = "start";
+        portBeacon.Radius = _BuoysRadius;
+        portBeacon.Position.x = runtimeHandleWithRotation.WorldPositionRight.x;
+        portBeacon.Position.y = basin.SizeMeter - runtimeHandleWithRotation.WorldPositionRight.z;
+        if ((index = m_beaconData.IndexOf(portBeacon)) < 0) {
+            m_beaconData.Add(portBeacon);
         } else {
-            bData2 = m_beaconData[index];
+            portBeacon = m_beaconData[index];
         }
         // Mark data of starboard beacon
-        bool bPortToStbd = bData.Id == 1 && bData2.Id == 2;
-        mData = new MarkData();
-        mData.Id = m_markData.Count + 1;
-        mData.Beacon = bData.Id;
-        mData.Leave = bPortToStbd ? "stbd" : "port";
-        mData.Name = "end1";
-        m_markData.Add(mData);
+        bool bPortToStbd = stbdBeacon.Id == 1 && portBeacon.Id == 2;
+        stbdBeaconMark = new MarkData();
+        stbdBeaconMark.Id = m_markData.Count + 1;
+        stbdBeaconMark.Beacon = stbdBeacon.Id;
+        stbdBeaconMark.Leave = bPortToStbd ? "stbd" : "port";
+        stbdBeaconMark.Name = "end1";
+        m_markData.Add(stbdBeaconMark);
         // Mark data of port beacon
-        MarkData mData2 = new MarkData();
-        mData2.Id = m_markData.Count + 1;
-        mData2.Beacon = bData2.Id;
-        mData2.Leave = bPortToStbd ? "port" : "stbd";
-        mData2.Name = "end2";
-        m_markData.Add(mData2);
+        MarkData portBeaconMark = new MarkData();
+        portBeaconMark.Id = m_markData.Count + 1;
+        portBeaconMark.Beacon = portBeacon.Id;
+        portBeaconMark.Leave = bPortToStbd ? "port" : "stbd";
+        portBeaconMark.Name = "end2";
+        m_markData.Add(portBeaconMark);
 
         // Leg data
         {
@@ -1429,7 +1429,7 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             // The new leg starts where the previous leg ended, so m_legData must already hold the
             // start leg. Its Order is one more than the leg count.
             newLegData.Startmark = (int[])m_legData[m_legData.Count - 1].EndMark.Clone();
-            newLegData.EndMark = new[] { mData.Id, mData2.Id };
+            newLegData.EndMark = new[] { stbdBeaconMark.Id, portBeaconMark.Id };
             newLegData.Order = m_legData.Count + 1;
             m_legData.Add(newLegData);
         }
