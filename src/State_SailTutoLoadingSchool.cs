@@ -213,7 +213,7 @@ public class StateTutoLoadingSchool6 : State
     {
         // The cast to UnityEngine.Object makes the null test use Unity's equality, which also
         // treats a destroyed manager as null.
-        if ( ( Object ) Singleton<GameplayManager>.Instance != null )
+        if ( Singleton<GameplayManager>.Instance != null )
         {
             Singleton<GameplayManager>.Instance.DeactivateAllBuoys();
         }
@@ -488,7 +488,7 @@ public class StateTutoLoadingSchool7 : State
 
     private void _OnDone( bool isForcedQuit = false )
     {
-        if ( ( Object ) Singleton<GameplayManager>.Instance != null )
+        if ( Singleton<GameplayManager>.Instance != null )
         {
             Singleton<GameplayManager>.Instance.DeactivateAllBuoys();
         }
@@ -786,7 +786,7 @@ public class StateTutoLoadingSchool8 : State
 
     private void _OnDone( bool isForcedQuit = false )
     {
-        if ( ( Object ) Singleton<GameplayManager>.Instance != null )
+        if ( Singleton<GameplayManager>.Instance != null )
         {
             Singleton<GameplayManager>.Instance.DeactivateAllBuoys();
         }
