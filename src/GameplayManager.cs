@@ -132,7 +132,7 @@ public class GameplayManager : Singleton<GameplayManager>
         {
             if (RankingManager.Instance != null &&
                 ((PlayerManager.Instance != null && PlayerManager.Instance.LastIsDuel) ||
-                ((Challenge?)GetCurrentChallenge())?.type == "match"))
+                GetCurrentChallenge()?.type == "match"))
             {
                 return RankingManager.Instance.CheckLocalVictoryByForfeit;
             }
@@ -1032,7 +1032,7 @@ public class GameplayManager : Singleton<GameplayManager>
                 buoy.name = "Buoy " + i;
                 buoy.transform.SetParent(buoyRoot.transform);
 
-                buoy.transform.position = beaconConfig.Position.ToUnityPosition((float)LevelConfig.Course.Size);
+                buoy.transform.position = beaconConfig.Position.ToUnityPosition(LevelConfig.Course.Size);
 
                 if (beaconConfig.IsComity)
                 {
@@ -1536,7 +1536,7 @@ public class GameplayManager : Singleton<GameplayManager>
                 legInfo.startBuoysIndexes[j] = beaconId;
                 avgBuoyPos.x += LevelConfig.Course.Beacons[beaconId].Position.x;
                 avgBuoyPos.y += LevelConfig.Course.Beacons[beaconId].Position.y;
-                buoysPos.Add(LevelConfig.Course.Beacons[beaconId].Position.ToUnityPosition((float)LevelConfig.Course.Size));
+                buoysPos.Add(LevelConfig.Course.Beacons[beaconId].Position.ToUnityPosition(LevelConfig.Course.Size));
             }
             // The mean is taken in config space before conversion, so a gate of beacons at x = 100
             // and x = 300 gives x = 200. An empty entry would fail in int.Parse before this
@@ -1544,7 +1544,7 @@ public class GameplayManager : Singleton<GameplayManager>
             avgBuoyPos.x /= startBuoys.Length;
             avgBuoyPos.y /= startBuoys.Length;
 
-            legInfo.avgUnityStartPos = avgBuoyPos.ToUnityPosition((float)LevelConfig.Course.Size);
+            legInfo.avgUnityStartPos = avgBuoyPos.ToUnityPosition(LevelConfig.Course.Size);
             legInfo.legUnityStartPositions = buoysPos;
 
             endBuoys = LevelConfig.Course.Legs[startBuoyId].End.MarksCommaSeparated.Split(',');
@@ -1564,12 +1564,12 @@ public class GameplayManager : Singleton<GameplayManager>
                 legInfo.endBuoysIndexes[j] = beaconId;
                 avgBuoyPos.x += LevelConfig.Course.Beacons[beaconId].Position.x;
                 avgBuoyPos.y += LevelConfig.Course.Beacons[beaconId].Position.y;
-                buoysPos.Add(LevelConfig.Course.Beacons[beaconId].Position.ToUnityPosition((float)LevelConfig.Course.Size));
+                buoysPos.Add(LevelConfig.Course.Beacons[beaconId].Position.ToUnityPosition(LevelConfig.Course.Size));
             }
             avgBuoyPos.x /= endBuoys.Length;
             avgBuoyPos.y /= endBuoys.Length;
 
-            legInfo.avgUnityEndPos = avgBuoyPos.ToUnityPosition((float)LevelConfig.Course.Size);
+            legInfo.avgUnityEndPos = avgBuoyPos.ToUnityPosition(LevelConfig.Course.Size);
             legInfo.legUnityEndPositions = buoysPos;
 
             // Leg type
@@ -1695,10 +1695,10 @@ public class GameplayManager : Singleton<GameplayManager>
         }
         if (LevelConfigLoaded)
         {
-            Debug.DrawRay(new Vector3(0, 1.0f, 0), Vector3.forward * (float)LevelConfig.Course.Size, Color.blue, 1);
-            Debug.DrawRay(new Vector3(0, 1.0f, (float)LevelConfig.Course.Size), Vector3.right * (float)LevelConfig.Course.Size, Color.blue, 1);
-            Debug.DrawRay(new Vector3((float)LevelConfig.Course.Size, 1.0f, (float)LevelConfig.Course.Size), Vector3.back * (float)LevelConfig.Course.Size, Color.blue, 1);
-            Debug.DrawRay(new Vector3((float)LevelConfig.Course.Size, 1.0f, 0), Vector3.left * (float)LevelConfig.Course.Size, Color.blue, 1);
+            Debug.DrawRay(new Vector3(0, 1.0f, 0), Vector3.forward * LevelConfig.Course.Size, Color.blue, 1);
+            Debug.DrawRay(new Vector3(0, 1.0f, LevelConfig.Course.Size), Vector3.right * LevelConfig.Course.Size, Color.blue, 1);
+            Debug.DrawRay(new Vector3(LevelConfig.Course.Size, 1.0f, LevelConfig.Course.Size), Vector3.back * LevelConfig.Course.Size, Color.blue, 1);
+            Debug.DrawRay(new Vector3(LevelConfig.Course.Size, 1.0f, 0), Vector3.left * LevelConfig.Course.Size, Color.blue, 1);
         }
     }
     #endregion
