@@ -218,7 +218,7 @@ public class GameManager : Singleton<GameManager> {
         {
             // Uses the resolution captured before any change, so the scale is applied to the
             // native size.
-            Screen.SetResolution((int)Mathf.FloorToInt(resolution.width * resolutionRatio), (int)Mathf.FloorToInt(resolution.height * resolutionRatio), true);
+            Screen.SetResolution(Mathf.FloorToInt(resolution.width * resolutionRatio), Mathf.FloorToInt(resolution.height * resolutionRatio), true);
         }
         // Builds a seed from the UTC date and time as YYYYMMDDhhmmss digits. With the year
         // multiplied by 10^8, a year of 2000 already gives 2*10^11, far past the int range.
