@@ -119,7 +119,7 @@ public class ElapsedTimePanel : MonoBehaviour
         if (Singleton<GameplayManager>.Instance.LevelConfig != null)
         {
             // Pending shows the full countdown as a negative value, e.g. 300 s gives -300000 ms.
-            preRaceZeroTimeMs = -(int)Singleton<GameplayManager>.Instance.LevelConfig.Challenge.CountDownSec * 1000;
+            preRaceZeroTimeMs = -Singleton<GameplayManager>.Instance.LevelConfig.Challenge.CountDownSec * 1000;
         }
         switch (raceState)
         {
@@ -131,11 +131,11 @@ public class ElapsedTimePanel : MonoBehaviour
             case AlvaRen.Common.Protocol.RaceStateIDs.Warning:
                 // Warning comes before OneMinute, so its remaining time is shifted one minute
                 // further from zero.
-                timerValueMs = -(int)Singleton<GameplayManager>.Instance.RaceStateTimeOutMs - 60000;
+                timerValueMs = -Singleton<GameplayManager>.Instance.RaceStateTimeOutMs - 60000;
                 break;
 
             case AlvaRen.Common.Protocol.RaceStateIDs.OneMinute:
-                timerValueMs = -(int)Singleton<GameplayManager>.Instance.RaceStateTimeOutMs;
+                timerValueMs = -Singleton<GameplayManager>.Instance.RaceStateTimeOutMs;
                 break;
 
             case AlvaRen.Common.Protocol.RaceStateIDs.Racing:
