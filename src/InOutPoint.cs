@@ -447,7 +447,7 @@ public class InOutPoint : MonoBehaviour
     {
         // Cleared before the early return, so even a failed call forces the angle to be
         // recomputed.
-        m_angle = (float)Single.NaN;
+        m_angle = Single.NaN;
         if (point == null)
         {
             point = m_connectedPoint;

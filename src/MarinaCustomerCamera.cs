@@ -59,7 +59,7 @@ public class MarinaCustomerCamera : MonoBehaviour {
         m_camera.transform.localPosition = newPos;
 
         // Look Target position
-        var ratio = (float)Screen.width / (float)Screen.height / ((float)16 / (float)9);
+        var ratio = (float)Screen.width / (float)Screen.height / (16f / 9f);
         Vector3 newTargetPos;
         {
             newTargetPos = new Vector3();

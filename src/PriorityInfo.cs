@@ -158,7 +158,7 @@ public class PriorityInfo : MonoBehaviour
                 if (ruleNr < 100)
                     ruleName = ruleNr.ToString();
                 else
-                    ruleName = ((float)ruleNr / (float)10).ToString();
+                    ruleName = ((float)ruleNr / 10).ToString();
             }
 
             // Rule161 is shown as plain "16" rather than "16.1".
