@@ -125,7 +125,7 @@ public class PromoPopupDialog : SimplePopupDialog<PromoPopupDialog>
 		{
 			if (purchasedPack != null)
 			{
-				PromoButtonManager shopButton = (PromoButtonManager)(FindObjectOfType(typeof(PromoButtonManager)) as PromoButtonManager);
+				PromoButtonManager shopButton = FindObjectOfType(typeof(PromoButtonManager)) as PromoButtonManager;
 				if (shopButton != null)
 				{
 					// Marks this productId as bought so the promo button can refresh without it.
