@@ -79,7 +79,7 @@ public class StartLine : MonoBehaviour
 		{
 			// The marker spawns at the line's pose, is dropped to water level, then turned half a
 			// turn around the vertical axis.
-			falseStart                = (GameObject)Instantiate(falseStartPrefab, transform.position, transform.rotation);
+			falseStart                = Instantiate(falseStartPrefab, transform.position, transform.rotation);
 			Vector3 pos               = falseStart.transform.position;
 			pos.y                    = 0.0f;
 			falseStart.transform.position = pos;
