@@ -338,16 +338,16 @@ public class TranslationManager : PlayerPrefsManager<TranslationManager>
   {
     try
     {
-      GSData data = new GSData((IDictionary<string, object>) (GSJson.From(response) as Dictionary<string, object>));
+      GSData data = new GSData(GSJson.From(response) as Dictionary<string, object>);
       if (data.ContainsKey("sections"))
       {
         GSData gsdatas = data.GetGSData("sections");
-        foreach (KeyValuePair<string, object> kv in (IEnumerable<KeyValuePair<string, object>>) (IDictionary<string, object>) gsdatas.BaseData)
+        foreach (KeyValuePair<string, object> kv in gsdatas.BaseData)
         {
           GSData section = gsdatas.GetGSData(kv.Key);
           if (section != null)
           {
-            foreach (KeyValuePair<string, object> kvtxt in (IEnumerable<KeyValuePair<string, object>>) (IDictionary<string, object>) section.BaseData)
+            foreach (KeyValuePair<string, object> kvtxt in section.BaseData)
             {
               string key = section.GetString(kvtxt.Key);
               string finalKey;
