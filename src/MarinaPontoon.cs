@@ -60,7 +60,7 @@ public class MarinaPontoon : MonoBehaviour {
 
     public void SetupBoat(MarinaBoatListManager.Data boatData, bool isLocked)
 	{
-		m_boatGameObject = GameObject.Instantiate(boatData.Prefab) as GameObject;
+		m_boatGameObject = GameObject.Instantiate(boatData.Prefab);
 		m_boatGameObject.transform.localScale = Vector3.one;
 		m_boatGameObject.transform.localEulerAngles = Vector3.zero;
 		m_boatGameObject.transform.localPosition = Vector3.zero;
