@@ -551,8 +551,7 @@ public class BoatsListManager : Singleton<BoatsListManager>
             return null;
         }
 
-        var nextUpgradeData = new NextUpgradeData(upgrades.PriceInGold[currentLevel], upgrades.DurationInSeconds[currentLevel]);
-        return nextUpgradeData;
+        return new NextUpgradeData(upgrades.PriceInGold[currentLevel], upgrades.DurationInSeconds[currentLevel]);
     }
 
     /// <summary>

@@ -53,8 +53,7 @@ public class RuntimeHandleWithRotation : RuntimeHandle
     {
         get
         {
-            bool value = base.IsSelected;
-            return value;
+            return base.IsSelected;
         }
         set
         {
@@ -69,8 +68,7 @@ public class RuntimeHandleWithRotation : RuntimeHandle
     {
         get
         {
-            bool value = base.IsInteracting || m_currentRotateState != RotateState.Idle || m_currentResizeState != ResizeState.Idle || m_currentMoveSidesState != MoveSidesState.Idle;
-            return value;
+            return base.IsInteracting || m_currentRotateState != RotateState.Idle || m_currentResizeState != ResizeState.Idle || m_currentMoveSidesState != MoveSidesState.Idle;
         }
     }
 
@@ -78,8 +76,7 @@ public class RuntimeHandleWithRotation : RuntimeHandle
     {
         get
         {
-            bool value = base.IsOver || m_rightHandle.IsOver || m_leftHandle.IsOver;
-            return value;
+            return base.IsOver || m_rightHandle.IsOver || m_leftHandle.IsOver;
         }
     }
 

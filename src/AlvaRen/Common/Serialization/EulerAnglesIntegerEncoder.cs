@@ -34,8 +34,7 @@ namespace AlvaRen.Common.Serialization
 			// Values outside those ranges wrap.
 			int intBits = (int)Math.Round(angle * multiplier);
 			int mask = CreateMask(bitCount);
-			int offset = intBits & mask;
-			return offset;
+			return intBits & mask;
 		}
 
 		private static double RecoverSingle(int encoded, int bitCount, int offset, double multiplier)
@@ -44,8 +43,7 @@ namespace AlvaRen.Common.Serialization
 			uint mask = (uint)(CreateMask(bitCount) << offset);
 			uint x = (uint)encoded;
 			uint bits = x & mask;
-			double value = (bits >> offset) / multiplier;
-			return value;
+			return (bits >> offset) / multiplier;
 		}
 
 		private static int CreateMask(int bitCount)

@@ -41,8 +41,7 @@ namespace AlvaRen.Common.Serialization
 			{
 				var xmlReader = XmlReader.Create(reader);
 				var serializer = new XmlSerializer(typeof(GameConfig));
-				var config = serializer.Deserialize(xmlReader) as GameConfig;
-				return config;
+				return serializer.Deserialize(xmlReader) as GameConfig;
 			}
 		}
 
