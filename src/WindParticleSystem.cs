@@ -122,7 +122,7 @@ public class WindParticleSystem : MonoBehaviour
                 }
 
                 // Knots to metres per second, times the boat's visual scaling.
-                mainWindZone.windMain = displayedBoatState.Wind.TwsKnots * 0.5144445f * visualScaling;
+                mainWindZone.windMain = displayedBoatState.Wind.TwsKnots * Constants.KnotsMs * visualScaling;
 
                 // Angle rotated half a turn and rounded to whole degrees, so tiny changes don't
                 // re-rotate every frame.

@@ -774,7 +774,7 @@ namespace AlvaRen.Common
 					speed = boatConfig.Advance.SpeedLimitKnots;
 				}
 				// 1 knot = 0.5144445 m/s.
-				boatState.Advance.Position += ForwardNormalized * (speed * 0.5144445f * deltaTimeS); // knots to Unity Units (aka meters)
+				boatState.Advance.Position += ForwardNormalized * (speed * Constants.KnotsMs * deltaTimeS); // knots to Unity Units (aka meters)
 			}
 
 			public float GetAccel(float twa, BoatConfig boatConfig)
@@ -820,7 +820,7 @@ namespace AlvaRen.Common
 					speed = boatConfig.Advance.SpeedLimitKnots;
 				}
 				// Subtracted, so the boat is pushed opposite the TWD direction vector.
-				boatState.Advance.Position -= ForwardNormalized * (speed * 0.5144445f * deltaTimeS); // knots to Unity Units (aka meters)
+				boatState.Advance.Position -= ForwardNormalized * (speed * Constants.KnotsMs * deltaTimeS); // knots to Unity Units (aka meters)
 			}
 		}
 	}

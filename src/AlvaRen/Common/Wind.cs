@@ -254,7 +254,7 @@ namespace AlvaRen.Common {
             var countWindSpeeds = WindSpeeds.Count;
             var countWindDirections = WindDirections.Count;
             // Converts knots to m/s, so 10 kn becomes 5.14 m/s.
-            var windSpeedMeanMeterPerSecond = inputs.WindSpeedMean * 0.5144445f;
+            var windSpeedMeanMeterPerSecond = inputs.WindSpeedMean * Constants.KnotsMs;
 
             for (int i = 0; i < nbSinusoids; i++) {
 
@@ -324,7 +324,7 @@ namespace AlvaRen.Common {
             WinDirectionsCount = WindDirections.Count;
             // Uses the main helper's speed at the moment of initialisation, which is fixed from
             // then on.
-            var windSpeedMeterPerSecond = mainWindHelper.RWindSpeed * 0.5144445f;
+            var windSpeedMeterPerSecond = mainWindHelper.RWindSpeed * Constants.KnotsMs;
 
             for (int i = 0; i < sinusoidsCount; i++) {
 
