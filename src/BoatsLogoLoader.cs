@@ -83,11 +83,11 @@ public class BoatsLogoLoader : MonoBehaviour
 
 	private void _RefreshCache()
 	{
-		if (m_cacheTexturesIndex.Count >= 100)
+		if (m_cacheTexturesIndex.Count >= MaxNumCachedTextures)
 		{
 			List<string> list = new List<string>(m_cacheTexturesIndex.Keys);
 			// Entries are only removed once more than 100 are cached, so the cache can hold 101.
-			while (list.Count > 100)
+			while (list.Count > MaxNumCachedTextures)
 			{
 				string item = list[list.Count - 1];
 				list.RemoveAt(list.Count - 1);
