@@ -69,6 +69,27 @@ namespace Tests.Social
 		}
 
 		[Fact]
+		public void CancellingACreateBeforeTheServerAnswersIgnoresItsLateReply()
+		{
+			using (var run = RoomsRun.ToLobby())
+			{
+				var screen = Open(run, out LobbyRaceAssistances assist);
+
+				// cancel pressed before the server answers: its late reply opens no race options, no room
+				Ui.Get<TMP_InputField>(screen, "m_createInputCode").text = "regatta";
+				run.Run(0.1f);
+				Ui.Get<SpriteSwapButton>(screen, "m_createValidationButton").Button.onClick.Invoke();
+				Ui.Click(Ui.Get<SpriteSwapButton>(screen, "m_buttonCancel").Button);
+				run.Run(1f);
+				Assert.False(assist.gameObject.activeInHierarchy);
+				Assert.True(Ui.Get<GameObject>(screen, "m_innerContainer").activeSelf);
+				Assert.False(Ui.Get<GameObject>(screen, "m_loadingContainer").activeSelf);
+				Assert.False(PhotonNetwork.inRoom);
+				Assert.Empty(RoomsRun.Faults(run));
+			}
+		}
+
+		[Fact]
 		public void JoiningWithAnotherSkippersCodeWaitsForTheirRoomAndCodeErrorsStayShown()
 		{
 			using (var run = RoomsRun.ToLobby())
