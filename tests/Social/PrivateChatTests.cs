@@ -37,6 +37,8 @@ namespace Tests.Social
 				Assert.True(Ui.Get<GameObject>(badge, "m_notif").activeSelf);
 				FriendsTests.Panel(out SocialManager social);
 				var chat = ScreenPrivateChat.Instance;
+				// the conversation rows are buttons, as in the scene
+				Ui.Get<List<FriendLine>>(chat, "m_friendLines")[0].gameObject.AddComponent<ButtonScaleOnMouse>();
 
 				// Marie's conversation: read on opening
 				social.OpenPrivateChat(FriendsTests.User(1));
@@ -59,6 +61,20 @@ namespace Tests.Social
 				// closing refreshes the badge: only Ellen's message is left unread
 				chat.Close();
 				Social.Wait(run, () => Social.Text(badge, "m_labelCount") == "1");
+
+				// a message still on its way when the player turns to Ellen stays Marie's
+				social.OpenPrivateChat(FriendsTests.User(1));
+				Social.Wait(run, () => Feed(chat).Count == 4);
+				Ui.Get<TMPro.TMP_InputField>(chat, "m_inputMessage").text = "On my way";
+				Ui.Get<SpriteSwapButton>(chat, "m_btnMessageValidation").Button.onClick.Invoke();
+				FriendLine Line(int user) => Ui.Get<List<FriendLine>>(chat, "m_friendLines").First(l => l.gameObject.activeSelf && l.friend.userId == FriendsTests.User(user));
+				Ui.Click(Line(3).GetComponent<ButtonScaleOnMouse>());
+				Social.Wait(run, () => Social.Text(chat, "m_conversationHeaderLabelNickname") != "Marie Tabarin" && Feed(chat).Count > 0);
+				Assert.Equal(new[] { "Race tonight?" }, Feed(chat));
+				Assert.Empty(run.Exceptions);
+				Ui.Click(Line(1).GetComponent<ButtonScaleOnMouse>());
+				Social.Wait(run, () => Social.Text(chat, "m_conversationHeaderLabelNickname") == "Marie Tabarin" && Feed(chat).Count == 5);
+				Assert.Equal("On my way", Feed(chat)[4]);
 				Assert.Empty(run.Exceptions);
 			}
 			var kept = SocialServer.As(FriendsTests.User(1), "Social_GetFriendMessages", new Dictionary<string, object> { { "friendId", me } });
