@@ -244,6 +244,32 @@ namespace Tests.Tutorial
 			Assert.True(Time.time - pressed > 2f, (Time.time - pressed).ToString());
 		}
 
+		static UnityEngine.UI.Image Windsock(string field) { return ((GameObject)typeof(TutorialHighlightWindAllure).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(TutorialHighlightWindAllure.Instance)).GetComponent<UnityEngine.UI.Image>(); }
+
+		[Fact]
+		public void LessonThreeLimitedWindDialShowsTheMainWindsockUpwindAndTheMiniOneOnceBorneAway()
+		{
+			using (var run = ToLobby())
+			{
+				PressMenuButton(3);
+				Assert.True(run.Until(() => Fsm.CurrentState is StateTutoStartLineSchool3, 40f));
+				// close-hauled at 40 degrees: the main windsock, not the mini one
+				run.Run(0.5f);
+				Assert.InRange(Helm.Boat.Rotation.HeadingDegrees, 30f, 50f);
+				Assert.True(Windsock("m_WindSockMain").enabled);
+				Assert.False(Windsock("m_WindSockMini").enabled);
+
+				// borne away past 112.5 degrees: the mini windsock instead
+				Vector2 away = Helm.Position + 2000f * new Vector2(Mathf.Sin(150f * Mathf.Deg2Rad), Mathf.Cos(150f * Mathf.Deg2Rad));
+				Assert.True(Sail(run, new Helm(away), () => Helm.Boat.Rotation.HeadingDegrees > 130f, 20f));
+				run.Run(0.2f);
+				Assert.True(Helm.Boat.Rotation.HeadingDegrees > 112.5f, Helm.Boat.Rotation.HeadingDegrees.ToString());
+				Assert.False(Windsock("m_WindSockMain").enabled);
+				Assert.True(Windsock("m_WindSockMini").enabled);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
 		[Fact]
 		public void SailStepsOfLessonFourPassOnlyOnceSpaceHasReallySetTheGennakerOutOrIn()
 		{
