@@ -612,6 +612,8 @@ public class NetworkManager : Singleton<NetworkManager>
         }
         savedMode = Mode.Game;
         savedChallenge = challenge;
+        // A cancel made while no join was under way must not take the player out of this one.
+        cancelJoin = false;
         if (OnChallengeJoined != null)
         {
             OnChallengeJoined(challenge._id);

@@ -85,6 +85,15 @@ namespace Tests.Social
 				Assert.True(Ui.Get<GameObject>(screen, "m_innerContainer").activeSelf);
 				Assert.False(Ui.Get<GameObject>(screen, "m_loadingContainer").activeSelf);
 				Assert.False(PhotonNetwork.inRoom);
+
+				// created again: the cancel left behind does not take the player out of the new room
+				Ui.Get<TMP_InputField>(screen, "m_createInputCode").text = "regatta";
+				run.Run(0.1f);
+				Ui.Get<SpriteSwapButton>(screen, "m_createValidationButton").Button.onClick.Invoke();
+				Play(run, assist);
+				Social.Wait(run, () => PhotonNetwork.inRoom);
+				run.Run(1f);
+				Assert.True(PhotonNetwork.inRoom);
 				Assert.Empty(RoomsRun.Faults(run));
 			}
 		}
