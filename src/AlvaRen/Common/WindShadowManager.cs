@@ -40,28 +40,28 @@ namespace AlvaRen.Common
 
             //////////////////////////////////////bateauSource//////////////////////////////////////////////////////
 
-            float TwaTmp = shadowCaster.Wind.TwaDegrees;
+            float twaDegrees = shadowCaster.Wind.TwaDegrees;
             float TwaRad = shadowCaster.Wind.TwaDegrees * Mathf.Deg2Rad;
-            double absTwaTmp = TwaTmp >= 0 ? TwaTmp : -TwaTmp;
-            float sign = TwaTmp >= 0 ? 1 : -1;
+            double absTwaDegrees = twaDegrees >= 0 ? twaDegrees : -twaDegrees;
+            float sign = twaDegrees >= 0 ? 1 : -1;
 
             // Apparent wind
             float deltaWindAngle;
-            float num = shadowCaster.Advance.SpeedKnots + shadowCaster.Wind.TwsKnots * (float)Math.Cos(TwaRad);
-            float num2 = (num >= 0 ? num : -num);
+            float alongTrackWindKnots = shadowCaster.Advance.SpeedKnots + shadowCaster.Wind.TwsKnots * (float)Math.Cos(TwaRad);
+            float absAlongTrackWindKnots = (alongTrackWindKnots >= 0 ? alongTrackWindKnots : -alongTrackWindKnots);
             // When the along-track wind is near zero, the apparent wind angle is taken as a
             // quarter turn on the side of the TWA.
-            if (num2 < 0.0001f)
+            if (absAlongTrackWindKnots < 0.0001f)
             {
                 deltaWindAngle = 90 * sign;
             }
             else
             {
-                deltaWindAngle = Mathf.Atan2(shadowCaster.Wind.TwsKnots * Mathf.Sin(TwaRad), num);
+                deltaWindAngle = Mathf.Atan2(shadowCaster.Wind.TwsKnots * Mathf.Sin(TwaRad), alongTrackWindKnots);
             }
             deltaWindAngle /= Mathf.Deg2Rad;
 
-            float apparentWindAngle = shadowCaster.Wind.TwdDegrees - TwaTmp + deltaWindAngle;
+            float apparentWindAngle = shadowCaster.Wind.TwdDegrees - twaDegrees + deltaWindAngle;
 
             while (apparentWindAngle > 360)
             {
@@ -82,7 +82,7 @@ namespace AlvaRen.Common
             while (deltaAWA < -180) deltaAWA += 360;
             while (deltaAWA > 180) deltaAWA -= 360;
             // Mirrors deltaAWA on the port tack so the tables can be read for one side only.
-            deltaAWA = deltaAWA * (TwaTmp != 0 ? -sign : 1);
+            deltaAWA = deltaAWA * (twaDegrees != 0 ? -sign : 1);
 
             // Shadow calculation
             float lengthBoat = (float)WindShadowManager.HullLengthMeters * inputs.WindShadowScaleFactor;
@@ -97,13 +97,13 @@ namespace AlvaRen.Common
             float deltaTwdUp = inputs.UpwindDeltaAwaForWindDirection.Get(deltaAWA);
 
             // wind standardized
-            float angleNormalized = (float)(0.5 * (1 + Math.Tanh((absTwaTmp - inputs.WindShadowAngleCutOff) / inputs.WindShadowAngleSpread)));
+            float angleNormalized = (float)(0.5 * (1 + Math.Tanh((absTwaDegrees - inputs.WindShadowAngleCutOff) / inputs.WindShadowAngleSpread)));
             
             float deltaTws = deltaTwsDown * angleNormalized + (1 - angleNormalized) * deltaTwsUp;
 
             float latCone = deltaWindAngle / inputs.WindShadowConeSize;
             latCone *= latCone;
-            float angCone = (float)(0.5 * (180.0 - absTwaTmp) / inputs.WindShadowConeSize);
+            float angCone = (float)(0.5 * (180.0 - absTwaDegrees) / inputs.WindShadowConeSize);
             latCone = latCone > 1 ? 1 : latCone;
             angCone = angCone > 1 ? 1 : angCone;
 
@@ -114,7 +114,7 @@ namespace AlvaRen.Common
             shadow.DeltaTwd = deltaTwdDown * angleNormalized + (1 - angleNormalized) * deltaTwdUp;
             // Below 145 degrees TWA the lateral cone is used. At or above it, the cone comes from
             // how far the TWA is from 180.
-            shadow.DeltaTwd = absTwaTmp < 145 ? shadow.DeltaTwd * totalCone * sign : shadow.DeltaTwd * distanceCoeff * angCone * sign;
+            shadow.DeltaTwd = absTwaDegrees < 145 ? shadow.DeltaTwd * totalCone * sign : shadow.DeltaTwd * distanceCoeff * angCone * sign;
 
             // if delta is too small don't apply it
             if (Math.Abs(shadow.DeltaTwsPercent) < 0.03f)
