@@ -76,8 +76,8 @@ namespace AlvaRen.Common
             float distanceToBoat = Vector3D.Distance(testPosition, shadowCaster.Advance.Position);
             // Bearing from the test point to the caster, in degrees. Points within about 1 cm of
             // each other in x and z are given 180 so the atan2 is never taken of zero values.
-            float angleShadowSourcePoint = (float)(Math.Round(-(double)testPosition.x * 100.0) == Math.Round(-(double)shadowCaster.Advance.Position.x * 100.0)
-                                        && Math.Round(testPosition.z * 100.0) == Math.Round(shadowCaster.Advance.Position.z * 100.0) ? 180.0 : 57.29577951308232 * Math.Atan2((double)shadowCaster.Advance.Position.z - (double)testPosition.z, -(-(double)shadowCaster.Advance.Position.x) + -(double)testPosition.x));
+            float angleShadowSourcePoint = (float)(Math.Round(-testPosition.x * 100.0) == Math.Round(-shadowCaster.Advance.Position.x * 100.0)
+                                        && Math.Round(testPosition.z * 100.0) == Math.Round(shadowCaster.Advance.Position.z * 100.0) ? 180.0 : 57.29577951308232 * Math.Atan2((double)shadowCaster.Advance.Position.z - testPosition.z, -(-(double)shadowCaster.Advance.Position.x) + -testPosition.x));
             float deltaAWA = apparentWindAngle - angleShadowSourcePoint;
             while (deltaAWA < -180) deltaAWA += 360;
             while (deltaAWA > 180) deltaAWA -= 360;
