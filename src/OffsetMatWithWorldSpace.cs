@@ -14,20 +14,20 @@ public class OffsetMatWithWorldSpace : MonoBehaviour
 	private void Update()
 	{
 		// Degrees to radians.
-		float num = this.m_transform.eulerAngles.y * 0.0174532924f;
-		float num2 = Mathf.Cos(num);
-		float num3 = Mathf.Sin(num);
+		float yawRad = this.m_transform.eulerAngles.y * 0.0174532924f;
+		float cosYaw = Mathf.Cos(yawRad);
+		float sinYaw = Mathf.Sin(yawRad);
 		Vector2 baseOffset = this.m_baseOffset;
 		Vector3 position = this.m_transform.position;
 		if (this.m_X)
 		{
 			// Uses position x and y, rotated by yaw. For example, yaw 0, x 10, y 5 and factor 0.1
 			// give an offset of (1.0, 0.5).
-			baseOffset.x += (position.x * num2 + position.y * num3) * this.m_factor;
+			baseOffset.x += (position.x * cosYaw + position.y * sinYaw) * this.m_factor;
 		}
 		if (this.m_Z)
 		{
-			baseOffset.y += (-position.x * num3 + position.y * num2) * this.m_factor;
+			baseOffset.y += (-position.x * sinYaw + position.y * cosYaw) * this.m_factor;
 		}
 		this.m_material.SetTextureOffset(this.m_textureName, baseOffset);
 	}
