@@ -14,7 +14,7 @@ public class OffsetMatWithWorldSpace : MonoBehaviour
 	private void Update()
 	{
 		// Degrees to radians.
-		float yawRad = this.m_transform.eulerAngles.y * 0.0174532924f;
+		float yawRad = this.m_transform.eulerAngles.y * Mathf.Deg2Rad;
 		float cosYaw = Mathf.Cos(yawRad);
 		float sinYaw = Mathf.Sin(yawRad);
 		Vector2 baseOffset = this.m_baseOffset;
