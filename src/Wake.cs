@@ -56,8 +56,8 @@ public class Wake : MonoBehaviour
 	private void UpdateWakeAnimSpeed(float speed)
 	{
 		// minWavesDampening is a floor, so the texture keeps scrolling when the boat is stopped.
-		float num = Mathf.Max(speed * this.waveDampening, this.minWavesDampening);
-		this.animOffset += num / this.dampening * Time.deltaTime;
+		float dampenedSpeed = Mathf.Max(speed * this.waveDampening, this.minWavesDampening);
+		this.animOffset += dampenedSpeed / this.dampening * Time.deltaTime;
 		if (float.IsNaN(this.animOffset))
 		{
 			this.animOffset = 0f;
@@ -83,17 +83,17 @@ public class Wake : MonoBehaviour
 	/// </summary>
 	private float UpdateWakeScaleDimension(float wavesScale, float speed, Vector2 wakeScaleBounds)
 	{
-		float num = Mathf.Lerp(wakeScaleBounds.x, wakeScaleBounds.y, speed / this.maxSpeedForScaling);
-		float num2 = Mathf.Min(num, wakeScaleBounds.y);
-		if (!((double)wavesScale < (double)num2 - 0.001 || wavesScale > num2 + 0.001f))
+		float lerpedScale = Mathf.Lerp(wakeScaleBounds.x, wakeScaleBounds.y, speed / this.maxSpeedForScaling);
+		float targetScale = Mathf.Min(lerpedScale, wakeScaleBounds.y);
+		if (!((double)wavesScale < (double)targetScale - 0.001 || wavesScale > targetScale + 0.001f))
 		{
 			return wavesScale;
 		}
 		// Each step is held 0.001 short of the target, so the value approaches it but never
 		// overshoots.
-		float num3 = (wavesScale < num2) ? Mathf.Min(Mathf.Lerp(wavesScale, num2, this.wavesLerpTime * Time.deltaTime), num2 - 0.001f) : Mathf.Max(Mathf.Lerp(wavesScale, num2, this.wavesLerpTime * Time.deltaTime), num2 + 0.001f);
-		wavesScale = num3;
-		return num3;
+		float easedScale = (wavesScale < targetScale) ? Mathf.Min(Mathf.Lerp(wavesScale, targetScale, this.wavesLerpTime * Time.deltaTime), targetScale - 0.001f) : Mathf.Max(Mathf.Lerp(wavesScale, targetScale, this.wavesLerpTime * Time.deltaTime), targetScale + 0.001f);
+		wavesScale = easedScale;
+		return easedScale;
 	}
 
 	private void FixedUpdate()
