@@ -128,7 +128,7 @@ public class WakeMulti : MonoBehaviour
 	private void _HandleWakeColor(GameObject wakeGameObject, bool shouldIncrement, float incValue = 0.015f)
 	{
 		incValue = (shouldIncrement ? incValue : (-incValue));
-		bool flag = true;
+		bool allFadedOut = true;
 		// Activated first so the child lookup and material edits always reach every child.
 		wakeGameObject.SetActive(true);
 		MeshRenderer[] componentsInChildren = wakeGameObject.GetComponentsInChildren<MeshRenderer>(true);
@@ -138,11 +138,11 @@ public class WakeMulti : MonoBehaviour
 			{
 				if (!this._IncrementMaterialsAlpha(meshRenderer.materials, incValue))
 				{
-					flag = false;
+					allFadedOut = false;
 				}
 			}
 		}
-		wakeGameObject.SetActive(!flag);
+		wakeGameObject.SetActive(!allFadedOut);
 	}
 
 	/// <summary>
