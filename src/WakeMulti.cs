@@ -94,14 +94,13 @@ public class WakeMulti : MonoBehaviour
 	/// </summary>
 	private bool _ShouldShowTrail(float threshold, bool isPort)
 	{
-		bool flag = true;
 		if (this.m_newHeelAngle < -threshold)
 		{
 			return !isPort;
 		}
 		if (this.m_newHeelAngle > threshold)
 		{
-			return isPort == flag;
+			return isPort;
 		}
 		return true;
 	}
