@@ -666,9 +666,9 @@ public class Tween
         }
         else if(m_isPosition || m_isScale || m_isRotation)
         {
-            float xDiffInt = m_to.x - m_from.x;
-            float yDiffInt = m_to.y - m_from.y;
-            float zDiffInt = m_to.z - m_from.z;
+            float xDiff = m_to.x - m_from.x;
+            float yDiff = m_to.y - m_from.y;
+            float zDiff = m_to.z - m_from.z;
             
             if(m_isRotation && m_shouldLookForShorter)
             {
@@ -677,23 +677,23 @@ public class Tween
                 // of -340.
                 for(float i = -360.0f; i <= 360.0f; i += 720.0f)
                 {
-                    float yDiff = m_to.y + i - m_from.y;
-                    if(Mathf.Abs(yDiffInt) > Mathf.Abs(yDiff))
-                        yDiffInt = yDiff;
+                    float yWrappedDiff = m_to.y + i - m_from.y;
+                    if(Mathf.Abs(yDiff) > Mathf.Abs(yWrappedDiff))
+                        yDiff = yWrappedDiff;
                     
-                    float zDiff = m_to.z + i - m_from.z;
-                    if(Mathf.Abs(zDiffInt) > Mathf.Abs(zDiff))
-                        zDiffInt = zDiff;
+                    float zWrappedDiff = m_to.z + i - m_from.z;
+                    if(Mathf.Abs(zDiff) > Mathf.Abs(zWrappedDiff))
+                        zDiff = zWrappedDiff;
                         
-                    float xDiff = m_to.x + i - m_from.x;
-                    if(Mathf.Abs(xDiffInt) > Mathf.Abs(xDiff))
-                        xDiffInt = xDiff;
+                    float xWrappedDiff = m_to.x + i - m_from.x;
+                    if(Mathf.Abs(xDiff) > Mathf.Abs(xWrappedDiff))
+                        xDiff = xWrappedDiff;
                 }
             }
             
             // Uses the eased percent, so easings that overshoot carry the value past 'to' for a
             // while.
-            Vector3 v = new Vector3(m_from.x + xDiffInt * perc, m_from.y + yDiffInt * perc, m_from.z + zDiffInt * perc);
+            Vector3 v = new Vector3(m_from.x + xDiff * perc, m_from.y + yDiff * perc, m_from.z + zDiff * perc);
             
             if(m_isPosition)
             {
