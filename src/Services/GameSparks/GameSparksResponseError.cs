@@ -339,16 +339,16 @@ namespace Services.GameSparks
 
         protected object _GetRootFromJSONString(string jsonStr)
         {
-            Dictionary<string, object> dictList = MiniJSON.Json.Deserialize(jsonStr) as Dictionary<string, object>;
+            Dictionary<string, object> topLevelDict = MiniJSON.Json.Deserialize(jsonStr) as Dictionary<string, object>;
             // With an empty root, the whole top-level object is returned. Otherwise a missing root
             // key returns null, and the From methods then fall back to FromDefault.
             if (string.IsNullOrEmpty(m_JSONDictRoot))
             {
-                return dictList;
+                return topLevelDict;
             }
-            if (dictList == null || !dictList.ContainsKey(m_JSONDictRoot))
+            if (topLevelDict == null || !topLevelDict.ContainsKey(m_JSONDictRoot))
                 return null;
-            return dictList[m_JSONDictRoot];
+            return topLevelDict[m_JSONDictRoot];
         }
     }
     #endregion
