@@ -121,17 +121,17 @@ public class LobbyMissionManager : MonoBehaviour
             TutorialManager.Instance.onNextLoadingOpenOBRARENWindow = false;
             OpenWindowFinished();
         }
-        SchoolButton[] array = FindObjectsOfType<SchoolButton>();
-        if (array != null)
+        SchoolButton[] schoolButtons = FindObjectsOfType<SchoolButton>();
+        if (schoolButtons != null)
         {
-            int num = 0;
-            int num2;
-            if ((num2 = array.Length) > 0)
+            int index = 0;
+            int buttonCount;
+            if ((buttonCount = schoolButtons.Length) > 0)
             {
                 SchoolButton schoolButton;
-                for (; num < num2; num++)
+                for (; index < buttonCount; index++)
                 {
-                    if ((schoolButton = array[num]) != null)
+                    if ((schoolButton = schoolButtons[index]) != null)
                     {
                         schoolButton.SetDisplay();
                     }
