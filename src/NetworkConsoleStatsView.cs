@@ -133,11 +133,11 @@ public class NetworkConsoleStatsView : MonoBehaviour
 
         this.AverageIncomingBytesCount.text = string.Format("{0,1} bytes",
                 (float)stats.TotalIncomingByteCount
-                / (float)inMessages);
+                / inMessages);
 
         this.AverageOutgoingBytesCount.text = string.Format("{0,1} bytes",
                 (float)stats.TotalOutgoingByteCount
-                / (float)outMessages);
+                / outMessages);
     }
 
     public void ResetStats()

@@ -1163,7 +1163,7 @@ public class NetworkManager : Singleton<NetworkManager>
 
         if (totalPlayersInRooms > 0 && totalRooms > 0)
         {
-            avgPlayersPerRoom = (float)totalPlayersInRooms / (float)totalRooms;
+            avgPlayersPerRoom = (float)totalPlayersInRooms / totalRooms;
         }
 
         if (OnRoomListUpdated != null)

@@ -151,7 +151,7 @@ public class XPBar : MonoBehaviour
 					AnimationTarget tmp = m_animationTargets[animTargetCount - 1];
 					m_level = tmp.TargetLevel;
 					m_xp = tmp.TargetXp;
-					m_percentage = (float)tmp.TargetXp / (float)tmp.MaxXp;
+					m_percentage = (float)tmp.TargetXp / tmp.MaxXp;
 				}
 				m_animationTargets.Clear();
 
@@ -234,7 +234,7 @@ public class XPBar : MonoBehaviour
 
 			m_level = actualLevel;
 			m_xp = actualXp;
-			m_percentage = (float)actualXp / (float)xp;
+			m_percentage = (float)actualXp / xp;
 		}
 
 		_RefreshDisplay();
@@ -258,7 +258,7 @@ public class XPBar : MonoBehaviour
 
 		m_tween = new Tween(this);
 		// Duration scales with the share of the bar covered, e.g. 50 of 100 XP takes 0.4 s.
-		float animTimePercent = (float)(m_animationTargets[0].TargetXp - m_animationTargets[0].OrigXp) / (float)m_animationTargets[0].MaxXp;
+		float animTimePercent = (float)(m_animationTargets[0].TargetXp - m_animationTargets[0].OrigXp) / m_animationTargets[0].MaxXp;
 		m_tween.TweenFunctionFloat(_OnAnimation, m_animationTargets[0].OrigXp, m_animationTargets[0].TargetXp, Transitions.Type.easeOut, timeS * animTimePercent);
 	}
 
