@@ -420,7 +420,7 @@ public class LootBoxOpenScreen : SimplePopupDialog<LootBoxOpenScreen>
 			}
 			// Scales the spawned icon count to at most 100 against this can type's maximum, e.g.
 			// 250 gold out of a 500 max gives 50 icons; it never exceeds the real amount.
-			gainToSpawn = (int)((float)gain.gainNb / (float)max * Mathf.Min(max, 100));
+			gainToSpawn = (int)((float)gain.gainNb / max * Mathf.Min(max, 100));
 			gainToSpawn = Mathf.Min (gainToSpawn, gain.gainNb);
 		}
 

@@ -970,7 +970,7 @@ public class ReflectionCamera : MonoBehaviour
 
         // The width keeps the screen aspect at the base height; with 128 on a 1920x1080 screen,
         // the width is 227.
-        int textureWidth = (int)(((float)m_renderTextureHeightBase / (float)Screen.height) * Screen.width);
+        int textureWidth = (int)(((float)m_renderTextureHeightBase / Screen.height) * Screen.width);
         if ((m_reflectionCamera.targetTexture == null)
             || (m_reflectionCamera.targetTexture.width != textureWidth)
             || m_reflectionCamera.targetTexture.height != m_renderTextureHeightBase)

@@ -110,7 +110,7 @@ public class ProceduralHexGridMesh : MonoBehaviour
             int magnitude = vertexDistanceBuffer[vertexIndex];
             // Ratio of this vertex's distance to the farthest vertex's distance; vertices at or
             // beyond circularRadius are drawn faded.
-            float distanceFromCenter = (float)magnitude / (float)this.magnitudeMax;
+            float distanceFromCenter = (float)magnitude / this.magnitudeMax;
 
             Color finalColor;
 

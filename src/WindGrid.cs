@@ -223,7 +223,7 @@ public class WindGrid : MonoBehaviour
                 wind = windManager ? windManager.Wind : null;
             }
 
-            float step = (float)m_gridSize / (float)m_numCellsPerRowCol * 1f;
+            float step = (float)m_gridSize / m_numCellsPerRowCol * 1f;
             float halfSize = m_halfGridSize * 1f;
 
             if (wind != null)

@@ -39,7 +39,7 @@ namespace AlvaRen.Common
         // Generate a random float between 0 and 1
         public float NextUniformFloat()
         {
-            return (float)NextLCG() / (float)Modulus;
+            return (float)NextLCG() / Modulus;
         }
     }
 

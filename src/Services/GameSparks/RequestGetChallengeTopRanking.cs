@@ -232,7 +232,7 @@ namespace Services.GameSparks
                     responseGetChallengeTopRanking.Pagination = new PaginationData();
                     // The page number starts at 1. For example, offset 40 with 20 entries gives
                     // page 3, and offset 10 with 20 entries gives page 1.
-                    responseGetChallengeTopRanking.Pagination.CurrentPageNumber = (int)((float)m_offset / (float)m_entryCount) + 1;
+                    responseGetChallengeTopRanking.Pagination.CurrentPageNumber = (int)((float)m_offset / m_entryCount) + 1;
 
                     int length = responseGetChallengeTopRanking.data != null ? responseGetChallengeTopRanking.data.Length : 0;
                     // Getting more rows than m_entryCount can only happen because of the extra
