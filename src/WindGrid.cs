@@ -223,8 +223,8 @@ public class WindGrid : MonoBehaviour
                 wind = windManager ? windManager.Wind : null;
             }
 
-            float step = (float)m_gridSize / m_numCellsPerRowCol * 1f;
-            float halfSize = m_halfGridSize * 1f;
+            float step = (float)m_gridSize / m_numCellsPerRowCol;
+            float halfSize = m_halfGridSize;
 
             if (wind != null)
             {
