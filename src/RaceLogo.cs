@@ -47,7 +47,7 @@ public class RaceLogo : MonoBehaviour
             {
                 if (Singleton<PlayerManager>.Instance.Challenges[i]._id == id)
                 {
-                    Services.GameSparks.Challenge chal = (Services.GameSparks.Challenge)Singleton<PlayerManager>.Instance.Challenges[i];
+                    Services.GameSparks.Challenge chal = Singleton<PlayerManager>.Instance.Challenges[i];
                     // If several challenges match, the last one wins; with no match the default
                     // LogoUrl stays.
                     LogoUrl = chal.description.ingame_picture;
