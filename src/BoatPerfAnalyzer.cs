@@ -64,7 +64,7 @@ public class BoatPerfAnalyzer : Singleton<BoatPerfAnalyzer>
             }
             else if (lastStopTime > 0)
             {
-                speedCurve.AddKey(Time.time - lastStopTime, (float)userBoatState.Advance.SpeedKnots);
+                speedCurve.AddKey(Time.time - lastStopTime, userBoatState.Advance.SpeedKnots);
             }
 
             if(lastStopTime > 0 && toggleStopTime)
@@ -73,12 +73,12 @@ public class BoatPerfAnalyzer : Singleton<BoatPerfAnalyzer>
                 Debug.LogWarningFormat("Max speed {0:0.00} reached in {1:0.00}s", previousSpeed, time);
                 lastStopTime = -1;
             }
-            previousSpeed = (float)userBoatState.Advance.SpeedKnots;
+            previousSpeed = userBoatState.Advance.SpeedKnots;
 
             // Divides out the up- or downwind ratio, chosen by whether the absolute TWA is under
             // 90. Example: 10 kn at ratio 1.05 gives about 9.52, and step 5 gives 9.52 × 1.05,
             // which is 10.
-            float baseModSpeed = (float)previousSpeed / (Mathf.Abs(userBoatState.Wind.TwaDegrees) < 90 ? userBoatState.BoatModification.UpwindSpeedRatio : userBoatState.BoatModification.DownwindSpeedRatio);
+            float baseModSpeed = previousSpeed / (Mathf.Abs(userBoatState.Wind.TwaDegrees) < 90 ? userBoatState.BoatModification.UpwindSpeedRatio : userBoatState.BoatModification.DownwindSpeedRatio);
             ModSpeed = userBoatState.Advance.SpeedKnots.ToString("0.##");
             ModRatios = new Vector3(userBoatState.BoatModification.UpwindSpeedRatio, userBoatState.BoatModification.DownwindSpeedRatio, userBoatState.BoatModification.RotationSpeedRatio);
             string snapList = string.Empty;
