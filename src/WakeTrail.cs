@@ -105,7 +105,7 @@ public class WakeTrail : MonoBehaviour
 		sectionCount = this.sections.Count;
 		float uvV = 0f;
 		float colorT = 0f;
-		float colorStep = 1f / (float)sectionCount;
+		float colorStep = 1f / sectionCount;
 		float uvStep = colorStep * this.m_tilingV;
 		int writeIndex = 0;
 		int vertexIndex = 1;
