@@ -215,7 +215,7 @@ public static class VRIXMLProjection
 	{
 		// Flips the vertical axis against yMax: with yMax 100, a point at y 30 lands at Unity z
 		// 70. Unity y is always 0.
-		return new Vector3(x * 1, 0, (yMax - y) * 1);
+		return new Vector3(x * Constants.MeterToUnityUnits, 0, (yMax - y) * Constants.MeterToUnityUnits);
 	}
 }
 
@@ -226,16 +226,16 @@ public static class OBRARENSimulationProjection
 	/// </summary>
 	public static Vector3 ToUnityPosition(this Vector3D obrarenPositionMeters)
 	{
-		return new Vector3(obrarenPositionMeters.z * 1, obrarenPositionMeters.y * 1, obrarenPositionMeters.x * 1);
+		return new Vector3(obrarenPositionMeters.z * Constants.MeterToUnityUnits, obrarenPositionMeters.y * Constants.MeterToUnityUnits, obrarenPositionMeters.x * Constants.MeterToUnityUnits);
 	}
 
 	public static Vector3D FromUnityPosition(Vector3 unityPosition)
 	{
-		return new Vector3D(unityPosition.z / 1, unityPosition.y / 1, unityPosition.x / 1);
+		return new Vector3D(unityPosition.z / Constants.MeterToUnityUnits, unityPosition.y / Constants.MeterToUnityUnits, unityPosition.x / Constants.MeterToUnityUnits);
 	}
 	public static Vector3D FromUnityPosition(Vector2 unityPosition)
 	{
-		return new Vector3D(unityPosition.y / 1, 0, unityPosition.x / 1);
+		return new Vector3D(unityPosition.y / Constants.MeterToUnityUnits, 0, unityPosition.x / Constants.MeterToUnityUnits);
 	}
 	
 	public static Quaternion ToUnityBoatRotation(Vector3D obrarenRotationDegrees)
