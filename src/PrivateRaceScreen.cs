@@ -404,9 +404,8 @@ public class PrivateRaceScreen : MonoBehaviour
         // One handler is passed for all three callbacks, so success and both failure paths all go
         // through _OnRaceCreated and its checks, unless the request was cancelled since.
         int requestId = ++m_requestId;
-        gameSparksManager.PrivateRaceCreate(r => { if (requestId == m_requestId) _OnRaceCreated(r); }, accessCode, boatSetupData.BoatId,
-            r => { if (requestId == m_requestId) _OnRaceCreated(r); },
-            r => { if (requestId == m_requestId) _OnRaceCreated(r); });
+        System.Action<ResponsePrivateRaceStart> onRaceCreated = r => { if (requestId == m_requestId) _OnRaceCreated(r); };
+        gameSparksManager.PrivateRaceCreate(onRaceCreated, accessCode, boatSetupData.BoatId, onRaceCreated, onRaceCreated);
     }
 
     /// <summary>
@@ -449,9 +448,8 @@ public class PrivateRaceScreen : MonoBehaviour
         // As with create, every outcome goes to _OnRaceJoined, which tells failures apart using
         // the response flags.
         int requestId = ++m_requestId;
-        gameSparksManager.PrivateRaceJoin(r => { if (requestId == m_requestId) _OnRaceJoined(r); }, accessCode,
-            r => { if (requestId == m_requestId) _OnRaceJoined(r); },
-            r => { if (requestId == m_requestId) _OnRaceJoined(r); });
+        System.Action<ResponsePrivateRaceJoin> onRaceJoined = r => { if (requestId == m_requestId) _OnRaceJoined(r); };
+        gameSparksManager.PrivateRaceJoin(onRaceJoined, accessCode, onRaceJoined, onRaceJoined);
     }
 
     /// <summary>
