@@ -3,6 +3,7 @@ using GameSparks.Server;
 using UnityEngine;
 using Xunit;
 using static Tests.Tutorial.School;
+using Tests.Support;
 
 namespace Tests.Tutorial
 {
@@ -244,7 +245,7 @@ namespace Tests.Tutorial
 			Assert.True(Time.time - pressed > 2f, (Time.time - pressed).ToString());
 		}
 
-		static UnityEngine.UI.Image Windsock(string field) { return ((GameObject)typeof(TutorialHighlightWindAllure).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(TutorialHighlightWindAllure.Instance)).GetComponent<UnityEngine.UI.Image>(); }
+		static UnityEngine.UI.Image Windsock(string field) { return Ui.Get<GameObject>(TutorialHighlightWindAllure.Instance, field).GetComponent<UnityEngine.UI.Image>(); }
 
 		[Fact]
 		public void LessonThreeLimitedWindDialShowsTheMainWindsockUpwindAndTheMiniOneOnceBorneAway()
