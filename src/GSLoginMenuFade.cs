@@ -2,11 +2,11 @@ using UnityEngine;
 
 public class GSLoginMenuFade : FadeInOnEnable
 {
-	private bool m_shouldCheckLogin = false;
+	private bool m_shouldCheckLogin = true;
 
 	/// <summary>
-	/// Login checks run only once m_shouldCheckLogin is set; until then this only falls through to
-	/// the base update.
+	/// Login checks run while m_shouldCheckLogin is set, which ShowExplicitly clears; otherwise this
+	/// only falls through to the base update.
 	/// </summary>
 	protected override void Update()
 	{
