@@ -24,7 +24,7 @@ public class MoveToBackAndForth : MonoBehaviour
     bool m_isRunning;
     bool m_forth;
 
-    void Start()
+    void Awake()
     {
         m_tweenMove = new Tween(gameObject);
         m_rectTransform = GetComponent<RectTransform>();
