@@ -158,11 +158,12 @@ public class ServiceManager : Singleton<ServiceManager>
         if(shouldCache) {
             string cacheId = sc.CurrentURL;
             // The checksum is cut off the cache key, so calls differing only in key-only arguments
-            // or content checksum share an entry.
+            // or content checksum share an entry; the post content is part of the key.
             int checkIndex = cacheId.LastIndexOf("&checksum=");
             if(checkIndex > -1) {
                 cacheId = cacheId.Substring(0, checkIndex);
             }
+            cacheId += postContent;
             ServiceCaller<T> previous = (m_servicesCache.ContainsKey(cacheId)) ? m_servicesCache[cacheId] as ServiceCaller<T> : null;
             if(previous != null) {
                 long tsS = previous.LastCallTimeStampS;
