@@ -22,9 +22,9 @@ public class DsqPopUpDialogProxy : MonoBehaviour
         if(DsqPopUpDialog.Instance)
         {
             DsqPopUpDialog.Instance.Show(reason);
-            DsqPopUpDialog.Instance.OnStayButtonClick.RemoveListener(OnStayClickExtraActions.Invoke);
+            DsqPopUpDialog.Instance.OnStayButtonClick.RemoveAllListeners();
             DsqPopUpDialog.Instance.OnStayButtonClick.AddListener(OnStayClickExtraActions.Invoke);
-            DsqPopUpDialog.Instance.OnLeaveButtonClick.RemoveListener(OnLeaveClickExtraActions.Invoke);
+            DsqPopUpDialog.Instance.OnLeaveButtonClick.RemoveAllListeners();
             DsqPopUpDialog.Instance.OnLeaveButtonClick.AddListener(OnLeaveClickExtraActions.Invoke);
         }
         else

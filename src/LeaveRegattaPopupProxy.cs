@@ -13,9 +13,9 @@ public class LeaveRegattaPopupProxy : MonoBehaviour
         if (LeaveRegattaPopup.Instance)
         {
             LeaveRegattaPopup.Instance.Show();
-            LeaveRegattaPopup.Instance.OnStayButtonClick.RemoveListener(OnStayClickExtraActions.Invoke);
+            LeaveRegattaPopup.Instance.OnStayButtonClick.RemoveAllListeners();
             LeaveRegattaPopup.Instance.OnStayButtonClick.AddListener(OnStayClickExtraActions.Invoke);
-            LeaveRegattaPopup.Instance.OnLeaveButtonClick.RemoveListener(OnLeaveClickExtraActions.Invoke);
+            LeaveRegattaPopup.Instance.OnLeaveButtonClick.RemoveAllListeners();
             LeaveRegattaPopup.Instance.OnLeaveButtonClick.AddListener(OnLeaveClickExtraActions.Invoke);
         }
         else
