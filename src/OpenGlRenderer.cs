@@ -65,10 +65,10 @@ public abstract class OpenGlRenderer<T> : Singleton<T> where T: OpenGlRenderer<T
 
         //  2D Lines
         GL.PushMatrix();
-        GL.Begin(GL.LINES);
-        // The pixel matrix is loaded after GL.Begin but before any vertex, so 2D listeners pass
-        // screen pixel coordinates with the origin at the bottom left.
+        // The pixel matrix is loaded before GL.Begin, so 2D listeners pass screen pixel
+        // coordinates with the origin at the bottom left.
         GL.LoadPixelMatrix();
+        GL.Begin(GL.LINES);
         if (onRenderLines2D != null) onRenderLines2D.Invoke();
         GL.End();
         GL.PopMatrix();
