@@ -1214,6 +1214,9 @@ public class RaceEditorDataManager : Singleton<RaceEditorDataManager>
             }
         }
 
+        if (!isFinal && float.IsNaN(shortestDistance)) {
+            return float.NaN;
+        }
         int errorCount = m_errors.Count;
         if (isFinal) {
             if (errorCount > 0) {
