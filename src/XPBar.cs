@@ -121,6 +121,7 @@ public class XPBar : MonoBehaviour
 		}
 
 		StopAllCoroutines();
+		m_animationTargets.Clear();
 
 		if (xpToAdd <= 0)
 		{
@@ -143,7 +144,8 @@ public class XPBar : MonoBehaviour
 		{
 			int animTargetCount = m_animationTargets.Count;
 
-			// A new gain interrupts the running animation by jumping straight to its final state.
+			// Queued targets are jumped to first; Refresh empties the queue, so a gain starts from
+			// the state it was given.
 			if (animTargetCount > 0)
 			{
 				{
