@@ -280,11 +280,11 @@ namespace AlvaRen.Common.Projection {
 		/// <returns>The position3 d.</returns>
 		/// <param name="position">Position.</param>
 		public  static Vector3D ToPosition3D(UnityEngine.Vector3 position){
-			// Unity (1, 2, 3) becomes simulation (3, 1, 2).
+			// Unity (1, 2, 3) becomes simulation (3, 2, 1).
 			return new Vector3D(
 				position.z,
-				position.x,
-				position.y
+				position.y,
+				position.x
 				);
 
 		}
@@ -293,8 +293,8 @@ namespace AlvaRen.Common.Projection {
 		{
 			return new Vector3D(
 				position.z,
-				position.x,
-				0
+				0,
+				position.x
 				);
 		}
 	}
