@@ -313,7 +313,7 @@ public class Leaderboard : MonoBehaviour
         {
             var userData = GetDataByPlace(place + 1);
 
-            if (userData != null)
+            if (userData != null && place < rankingRange)
             {
                 expandableLeaderboardItems[place].SetUser(userData);
                 expandableLeaderboardItems[place].gameObject.SetActive(true);
@@ -351,11 +351,10 @@ public class Leaderboard : MonoBehaviour
 
     void RefreshLeaderboardList()
     {
-        // With two users or fewer the cap below is zero or negative; with five users and a
-        // minimized length of 3 it stays 3.
+        // The number of slots shown: with five users and a minimized length of 3 it stays 3.
         rankingRange = isMinimized ? expandableListLengthMinimized : expandableLeaderboardItems.Length;
 
-        rankingRange = Mathf.Min(rankingRange, userDatas.Count - 2);
+        rankingRange = Mathf.Min(rankingRange, userDatas.Count);
     }
 }
 
