@@ -474,9 +474,14 @@ public class GSBoatConfig
 
         /// <summary>
         /// A missing or unparsable coordinate keeps its previous value, which is 0 for a new Coord.
+        /// An entry that is not a JSON object keeps both.
         /// </summary>
         public Coord FromJsonDict(Dictionary<string, object> dictRoot)
         {
+            if (dictRoot == null)
+            {
+                return this;
+            }
             object o = null;
             if (dictRoot.TryGetValue("x", out o) && o != null)
             {
