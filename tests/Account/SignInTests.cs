@@ -71,6 +71,51 @@ namespace Tests.Account
 		}
 
 		[Fact]
+		public void TheLoginFadeHidesOnceTheLobbyHasLoaded()
+		{
+			using (var run = GameRun.Start())
+			{
+				PlayerPrefs.SetInt("OBRAREN_TutorialDone", 1);
+				Assert.True(run.Until(() => Scenes.GuestButtonShown, 60f));
+				var fade = Scenes.Blank<GSLoginMenuFade>("LoginFade", Lobby.Menu.transform);
+				var group = Ui.Get<CanvasGroup>(fade, "m_targetCanvasGroup");
+				fade.gameObject.SetActive(true);
+				run.Run(0.5f);
+				Assert.Equal(1f, group.alpha);
+
+				Scenes.PressGuestButton();
+				Assert.True(run.Until(() => Lobby.Loaded, 60f));
+				run.Run(0.5f);
+				Assert.Equal(0f, fade.Alpha);
+				Assert.Equal(0f, group.alpha);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void RegisterScreenValidatedAsItOpensShowsItsError()
+		{
+			using (var run = Lobby.Start())
+			{
+				var register = Tests.Services.ServicesRun.Screen<ScreenRegister>("ScreenRegister");
+				var error = Ui.Get<SetupError>(register, "m_setupError");
+				var anim = Ui.Get<MoveToBackAndForth>(error, "m_anim");
+				Scenes.Set(anim, "m_moveSettings", new MoveToBackAndForth.MoveSettings { TargetPosition = new Vector3(0f, 40f, 0f), MoveTimeS = 0.3f });
+				register.Close(false);
+				run.Run(0.5f);
+
+				Lobby.Menu.DisplayRegisterPopup(false);
+				Assert.True(register.gameObject.activeSelf);
+				Ui.Click(Ui.Get<SpriteSwapButton>(register, "m_buttonValidate").Button);
+				Assert.Equal("Please enter a password", Ui.Get<TextMeshProUGUI>(error, "m_label").text);
+				run.Run(0.1f);
+				Assert.NotEqual(Vector2.zero, anim.GetComponent<RectTransform>().anchoredPosition);
+				Assert.True(register.gameObject.activeSelf);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void SignOutThenWrongPasswordShowsItsErrorAndTheRightOneSignsInUntilTheSessionIsTerminated()
 		{
 			using (var run = Lobby.Start())
