@@ -202,6 +202,26 @@ namespace Tests.Editor
 			}
 		}
 
+		[Fact]
+		public void ALegRenumberedOffThePathKeepsTheLastValidCourse()
+		{
+			using (var run = Open(out var s))
+			{
+				BuildCourse(s);
+				s.Id.text = "7";
+				Ui.Click(s.Validate);
+				string valid = RaceEditorDataManager.LastValidJsonData;
+				Assert.Contains("\"_id\":7", valid);
+
+				// the last leg typed as 4: no path from leg 2, so the length shows a dash
+				var last = UnityEngine.Object.FindObjectsOfType<RaceEditorLegLine>().Single(l => l.Numbers.Contains(3));
+				Number(last, "4");
+				Assert.Equal("Race course total distance : -", s.LengthLabel.text);
+				Assert.Equal(valid, RaceEditorDataManager.LastValidJsonData);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
 		static void Copy(string from, string to)
 		{
 			Directory.CreateDirectory(to);

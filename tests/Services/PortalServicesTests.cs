@@ -176,6 +176,20 @@ namespace Tests.Services
 		}
 
 		[Fact]
+		public void CachedPostsOfDifferentContentAreAskedEachOnItsOwn()
+		{
+			using (var run = ServicesRun.Boot())
+			{
+				var answers = new System.Collections.Generic.List<ServiceResponseBase>();
+				Singleton<ServiceManager>.Instance.CallPostCached<ServiceResponseBase>("MessageRead", answers.Add, 60, "<read><id>77</id></read>");
+				Singleton<ServiceManager>.Instance.CallPostCached<ServiceResponseBase>("MessageRead", answers.Add, 60, "<read><id>78</id></read>");
+				Assert.True(run.Until(() => answers.Count == 2, 5f));
+				Assert.NotSame(answers[0], answers[1]);
+				Assert.True(Service.CheckResponse(answers[1]));
+			}
+		}
+
+		[Fact]
 		public void CallsGoOutUnderTheirOwnServiceNamesAndFields()
 		{
 			using (var run = ServicesRun.Boot())
