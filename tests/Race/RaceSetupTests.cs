@@ -1,13 +1,25 @@
 using System.Linq;
 using AlvaRen.Common;
 using AlvaRen.Common.Protocol;
+using Tests.Support;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Race
 {
 	public class RaceSetupTests
 	{
+		/// <summary>A button in the HUD calling the given action when tapped.</summary>
+		static Button HudButton(string name, Transform parent, UnityAction onClick)
+		{
+			var button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+			button.transform.SetParent(parent, false);
+			button.onClick.AddListener(onClick);
+			return button;
+		}
+
 		[Fact]
 		public void LevelConfigSetsUpTheCourseAndTheRaceStatesRunWithTheirCountdown()
 		{
@@ -99,6 +111,41 @@ namespace Tests.Race
 				PhotonServer.SendEventToClient((byte)EventCodes.KickStart, null);
 				Assert.True(room.Run.Until(() => Singleton<GameManager>.Instance.SceneController.IsInLobbyScene, 10f));
 				Assert.False(PhotonNetwork.inRoom);
+				room.AssertNoExceptions();
+			}
+		}
+
+		[Fact]
+		public void TheLeavePopupRunsOnlyTheActionsOfTheButtonThatOpenedItLast()
+		{
+			using (var room = RaceRoom.Join())
+			{
+				Assert.True(room.Run.Until(() => room.Raised(EventCodes.RequestLevelConfigXML).Count > 0, 5f));
+				room.SendConfig(RaceRoom.Config());
+
+				// the HUD's leave popup, hidden, its stay button calling it as the prefab does
+				var hud = GameObject.Find("HUD").transform;
+				var popup = Scenes.Blank<LeaveRegattaPopup>("LeaveRegattaPopup", hud);
+				var popupRoot = Ui.Get<GameObject>(popup, "rootObject");
+				var stay = HudButton("StayButton", popupRoot.transform, popup.InvokeOnStayListeners);
+				popupRoot.SetActive(false);
+				Scenes.Set(popup, "m_isAutoInit", true);
+				popup.gameObject.SetActive(true);
+
+				// two buttons open it, each with its own proxy and stay actions
+				int stayedA = 0, stayedB = 0;
+				var proxyA = Scenes.Blank<LeaveRegattaPopupProxy>("LeaveProxyA", hud);
+				Ui.Get<UnityEvent>(proxyA, "OnStayClickExtraActions").AddListener(() => stayedA++);
+				var proxyB = Scenes.Blank<LeaveRegattaPopupProxy>("LeaveProxyB", hud);
+				Ui.Get<UnityEvent>(proxyB, "OnStayClickExtraActions").AddListener(() => stayedB++);
+				var openA = HudButton("LeaveButtonA", hud, proxyA.ShowDialog);
+				var openB = HudButton("LeaveButtonB", hud, proxyB.ShowDialog);
+
+				Ui.Click(openA);
+				Assert.True(popup.Visible);
+				Ui.Click(openB);
+				Ui.Click(stay);
+				Assert.Equal(new[] { 0, 1 }, new[] { stayedA, stayedB });
 				room.AssertNoExceptions();
 			}
 		}

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AlvaRen.Common.Protocol;
 using AlvaRen.Common.Serialization;
+using Tests.Support;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -181,6 +182,50 @@ namespace Tests.Race
 				Assert.Equal(new[] { "Bob", "Guest1" }, Singleton<RankingManager>.Instance.OverallSortedList.Select(u => u.Name));
 				float half = room.Gameplay.LevelConfig.Boat.General.VisualHullLengthMeters / 2f;
 				Assert.Equal((int)(200 - half), (int)Singleton<UsersManager>.Instance.GetUserById(bob).DistanceToLegEnd);
+				room.AssertNoExceptions();
+			}
+		}
+
+		[Fact]
+		public void AMinimizedLeaderboardListsTheFirstThreeBoatsAndExpandedEveryBoat()
+		{
+			using (var room = RaceRoom.Join())
+			{
+				var names = new[] { "Bob", "Carl", "Dan", "Eve" };
+				var actors = names.Select(n => room.AddRacer(n)).ToArray();
+				Assert.True(room.Run.Until(() => room.Raised(EventCodes.RequestLevelConfigXML).Count > 0, 5f));
+				room.SendConfig(RaceRoom.Config(12f));
+				Assert.True(room.Run.Until(() => Singleton<UsersManager>.Instance.UsersCount == 5, 5f));
+				var nicknames = new Dictionary<byte, object> { { (byte)room.LocalId, "Guest1" } };
+				for (int i = 0; i < names.Length; i++) nicknames[(byte)actors[i]] = names[i];
+				PhotonServer.SendEventToClient((byte)EventCodes.NicknamesUpdate, nicknames);
+
+				// the HUD's leaderboard with six slots, shown from the warning on
+				var board = Scenes.Blank<Leaderboard>("Leaderboard", GameObject.Find("HUD").transform);
+				Scenes.Set(board, "alwaysVisible", true);
+				var slots = Ui.Get<Transform>(board, "expandableListRoot");
+				for (int i = 0; i < 6; i++) Scenes.Blank<LeaderboardEntry>("Entry" + i, slots).gameObject.SetActive(true);
+				board.gameObject.SetActive(true);
+				string[] Shown() => slots.GetComponentsInChildren<LeaderboardEntry>().Select(e => Text(e, "userName")).ToArray();
+
+				// five boats up the first leg, each racer 50 m ahead of the one before
+				var boats = new[] { new RaceRoom.Boat(room.LocalId, 500, 200, 45, 5) { UserState = UserStateIDs.Racing, Leg = 1 } }
+					.Concat(actors.Select((a, i) => new RaceRoom.Boat(a, 460 + 20 * i, 250 + 50 * i, 45, 5) { UserState = UserStateIDs.Racing, Leg = 1 })).ToArray();
+				room.SendStates(RaceStateIDs.Warning, 240000, boats);
+				room.Run.Run(1f);
+				// the ranking starts with the race; the board lists it from the next state update on
+				for (int i = 0; i < 2; i++)
+				{
+					room.SendStates(RaceStateIDs.Racing, -1, boats);
+					room.Run.Run(1f);
+				}
+				var all = new[] { "Eve", "Dan", "Carl", "Bob", "Guest1" };
+				Assert.Equal(all, Shown());
+
+				board.ToggleSize();
+				Assert.Equal(all.Take(3), Shown());
+				board.ToggleSize();
+				Assert.Equal(all, Shown());
 				room.AssertNoExceptions();
 			}
 		}
