@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameSparks.Core;
+using GameSparks.Server;
+using Services.GameSparks;
 using TMPro;
 using Tests.Support;
 using UnityEngine;
@@ -168,6 +171,33 @@ namespace Tests.Editor
 				Assert.False(user.BoatData.LastNetworkState.Penalty.IsActive);
 				Frames();
 				Assert.False(penalties.IsOn);
+				Assert.Empty(run.Exceptions);
+			}
+		}
+
+		/// <summary>An outline point that is not an object reads as (0, 0); the boat list still loads.</summary>
+		[Fact]
+		public void TheBoatListLoadsWhenAnOutlinePointIsNotAnObject()
+		{
+			using (var run = Tests.Account.Lobby.Start())
+			{
+				// the J70's upwind outline holds a number among its points
+				var list = GSJson.From(@"{ ""scriptData"": { ""rc"": ""ok"", ""res"": [
+					{ ""general"": { ""boatId"": 50, ""name"": ""J70"", ""unityTag"": ""j70"", ""unityPrefabName"": ""j70"", ""visualScaling"": 0.5 },
+					  ""outline"": { ""pointsUpwind"": [ { ""x"": 1, ""y"": 3 }, 7, { ""x"": -1, ""y"": 3 } ] } },
+					{ ""general"": { ""boatId"": 40, ""name"": ""Star"", ""unityTag"": ""star"", ""unityPrefabName"": ""star"", ""visualScaling"": 0.5 } } ] } }");
+				GameSparksServer.SetHandler("Boat_GetConfigList", (p, r) => (Dictionary<string, object>)list);
+
+				// the event sent and its answer read as the boat list request does (past its one-minute
+				// cache, which this process's earlier runs share)
+				ResponseGetBoatConfigs boats = null;
+				new GameSparks.Api.Requests.LogEventRequest().SetEventKey("Boat_GetConfigList").Send(response => boats = new ResponseGetBoatConfigs().FromEventResponse(response));
+				Assert.True(run.Until(() => boats != null, 10f), string.Join("\n", run.Exceptions));
+				Assert.True(boats.IsValid);
+				Assert.Equal(new[] { "J70", "Star" }, boats.Data.Select(b => b.General.Name));
+				var outline = boats.Data[0].Outline;
+				Assert.Equal(new[] { "1 3", "0 0", "-1 3" }, outline.PointsUpwind.Select(c => c.x + " " + c.y));
+				Assert.Equal(new[] { "1 3", "0 0", "-1 3" }, outline.PointsDownwind.Select(c => c.x + " " + c.y));
 				Assert.Empty(run.Exceptions);
 			}
 		}

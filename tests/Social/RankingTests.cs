@@ -101,5 +101,37 @@ namespace Tests.Social
 				Assert.Empty(run.Exceptions);
 			}
 		}
+
+		/// <summary>A gain shown while an earlier one still animates starts from the level and XP given with it.</summary>
+		[Fact]
+		public void TheLobbyPanelsXPBarAnimatesAGainFromTheStateGivenWithIt()
+		{
+			using (var run = Social.Lobby())
+			{
+				// the panel's bar, 200 wide; the levels take 100, 200, 400 XP, ...
+				var bar = PlayerInfoHelper.Instance.XPBar;
+				Scenes.Set(bar, "m_baseWidth", 200f);
+				var fill = Ui.Get<RectTransform>(bar, "m_barTransform");
+				var level = Ui.Get<TMPro.TextMeshProUGUI>(bar, "m_labelLevel");
+				// the player's level 2 with 300 XP, which the bar shows once its animation is done
+				var xp = Singleton<GameSparksManager>.Instance.playerDetails.XP;
+				xp.level = 2;
+				xp.points = 300;
+
+				// a gain of 40 from level 0 still animates when 200 more come from level 2 with 100 XP
+				Assert.True(bar.Refresh(0, 10, 40));
+				run.Run(0.1f);
+				Assert.True(bar.Refresh(2, 100, 200));
+				Assert.Equal("2", level.text);
+				Assert.Equal(50f, fill.rect.width, 1);
+				run.Run(0.15f);
+				Assert.Equal("2", level.text);
+				Assert.InRange(fill.rect.width, 51f, 149f);
+				run.Run(1f);
+				Assert.Equal("2", level.text);
+				Assert.Equal(150f, fill.rect.width, 1);
+				Assert.Empty(run.Exceptions);
+			}
+		}
 	}
 }
