@@ -188,10 +188,8 @@ namespace Tests.Editor
 					{ ""general"": { ""boatId"": 40, ""name"": ""Star"", ""unityTag"": ""star"", ""unityPrefabName"": ""star"", ""visualScaling"": 0.5 } } ] } }");
 				GameSparksServer.SetHandler("Boat_GetConfigList", (p, r) => (Dictionary<string, object>)list);
 
-				// the event sent and its answer read as the boat list request does (past its one-minute
-				// cache, which this process's earlier runs share)
 				ResponseGetBoatConfigs boats = null;
-				new GameSparks.Api.Requests.LogEventRequest().SetEventKey("Boat_GetConfigList").Send(response => boats = new ResponseGetBoatConfigs().FromEventResponse(response));
+				Singleton<GameSparksManager>.Instance.GetBoatConfigs(response => boats = response);
 				Assert.True(run.Until(() => boats != null, 10f), string.Join("\n", run.Exceptions));
 				Assert.True(boats.IsValid);
 				Assert.Equal(new[] { "J70", "Star" }, boats.Data.Select(b => b.General.Name));

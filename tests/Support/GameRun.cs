@@ -35,11 +35,17 @@ namespace Tests.Support
 
 		/// <summary>The game's static fields as a new process has them, read before any test runs.</summary>
 		static readonly Dictionary<FieldInfo, object> s_initialStatics = new Dictionary<FieldInfo, object>();
+		/// <summary>The static collections that a new process starts empty.</summary>
+		static readonly HashSet<FieldInfo> s_initiallyEmpty = new HashSet<FieldInfo>();
 
 		[System.Runtime.CompilerServices.ModuleInitializer]
 		internal static void ReadInitialStatics()
 		{
-			foreach (var f in GameStatics()) s_initialStatics[f] = f.GetValue(null);
+			foreach (var f in GameStatics())
+			{
+				s_initialStatics[f] = f.GetValue(null);
+				if (s_initialStatics[f] is System.Collections.ICollection c && c.Count == 0) s_initiallyEmpty.Add(f);
+			}
 		}
 
 		static IEnumerable<FieldInfo> GameStatics()
@@ -68,8 +74,9 @@ namespace Tests.Support
 			foreach (var pair in s_initialStatics)
 			{
 				object now = pair.Key.GetValue(null), initial = pair.Value;
-				if (initial is System.Collections.IDictionary d && d.Count == 0 && now == initial) d.Clear();
-				else if (initial is System.Collections.IList l && !l.IsFixedSize && l.Count == 0 && now == initial) l.Clear();
+				bool wasEmpty = s_initiallyEmpty.Contains(pair.Key);
+				if (initial is System.Collections.IDictionary d && wasEmpty && now == initial) d.Clear();
+				else if (initial is System.Collections.IList l && !l.IsFixedSize && wasEmpty && now == initial) l.Clear();
 				else if (!pair.Key.IsInitOnly) pair.Key.SetValue(null, initial);
 			}
 		}
