@@ -21,13 +21,13 @@ public class OffsetMatWithWorldSpace : MonoBehaviour
 		Vector3 position = this.m_transform.position;
 		if (this.m_X)
 		{
-			// Uses position x and y, rotated by yaw. For example, yaw 0, x 10, y 5 and factor 0.1
+			// Uses position x and z, rotated by yaw. For example, yaw 0, x 10, z 5 and factor 0.1
 			// give an offset of (1.0, 0.5).
-			baseOffset.x += (position.x * cosYaw + position.y * sinYaw) * this.m_factor;
+			baseOffset.x += (position.x * cosYaw + position.z * sinYaw) * this.m_factor;
 		}
 		if (this.m_Z)
 		{
-			baseOffset.y += (-position.x * sinYaw + position.y * cosYaw) * this.m_factor;
+			baseOffset.y += (-position.x * sinYaw + position.z * cosYaw) * this.m_factor;
 		}
 		this.m_material.SetTextureOffset(this.m_textureName, baseOffset);
 	}

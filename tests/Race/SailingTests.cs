@@ -112,6 +112,22 @@ namespace Tests.Race
 			}
 		}
 
+		/// <summary>The sea's texture is pinned to the world: its offset follows the plane across the water, x and z.</summary>
+		[Fact]
+		public void TheSeaTextureOffsetFollowsThePlaneAlongXAndZ()
+		{
+			EngineLoop.Reset();
+			var sea = new GameObject("Sea", typeof(MeshRenderer));
+			sea.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+			sea.AddComponent<OffsetMatWithWorldSpace>();
+			sea.transform.position = new Vector3(10f, 5f, 20f);
+			EngineLoop.Step();
+			Vector2 offset = sea.GetComponent<MeshRenderer>().material.mainTextureOffset;
+			EngineLoop.Reset();
+			Assert.Equal(1f, offset.x, 4);
+			Assert.Equal(2f, offset.y, 4);
+		}
+
 		/// <summary>Joins, sets the course up with this config and puts the local boat in the race state given.</summary>
 		static RaceRoom Sail(GameConfig config, RaceStateIDs raceState, RaceRoom.Boat mine)
 		{
