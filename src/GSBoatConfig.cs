@@ -287,6 +287,8 @@ public class GSBoatConfig
                 UnityTag = general.UnityTag;
                 UnityPrefabName = general.UnityPrefabName;
                 SternMaxPercent = general.SternMaxPercent;
+                TrainingChallengeId = general.TrainingChallengeId;
+                PrivateChallengeId = general.PrivateChallengeId;
                 MatchRaceCourseId = general.MatchRaceCourseId;
             }
         }

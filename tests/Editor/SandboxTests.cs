@@ -199,5 +199,19 @@ namespace Tests.Editor
 				Assert.Empty(run.Exceptions);
 			}
 		}
+
+		/// <summary>A boat config copied for editing keeps its training and private race ids.</summary>
+		[Fact]
+		public void AnEditedBoatConfigKeepsItsTrainingAndPrivateRaceIds()
+		{
+			var config = new GSBoatConfig().FromDefault();
+			config.General.TrainingChallengeId = 12;
+			config.General.PrivateChallengeId = 34;
+			var helper = ScriptableObject.CreateInstance<BoatConfigHelper>();
+			helper.SetConfig(config);
+			var edited = helper.GetConfig();
+			Assert.Equal(12, edited.General.TrainingChallengeId);
+			Assert.Equal(34, edited.General.PrivateChallengeId);
+		}
 	}
 }
